@@ -1,0 +1,6 @@
+namespace SFDGameScriptInterface
+{
+    public abstract class IObjectOnUpdateTrigger : IObjectTrigger
+    {
+    }
+}

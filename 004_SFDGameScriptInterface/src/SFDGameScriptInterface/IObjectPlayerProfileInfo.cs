@@ -1,0 +1,7 @@
+namespace SFDGameScriptInterface
+{
+    public abstract class IObjectPlayerProfileInfo : IObject
+    {
+        public abstract IProfile GetProfile();
+    }
+}

@@ -1,0 +1,28 @@
+using System.Collections.Generic;
+
+using Lidgren.Network;
+
+namespace SFD
+{
+    public static partial class NetMessage
+    {
+        /// <summary>
+        /// Fire: Removes old fire that have cleanup
+        /// </summary>
+        public static class FireRemoveUpdate
+        {
+            /// <summary>Removed nodes and objects Ids</summary>
+            public class Data
+            {
+                public List<int> RemovedFireNodes;
+                public List<int> RemovedFireObjects;
+
+                public Data()
+                {
+                    this.RemovedFireNodes = new List<int>();
+                    this.RemovedFireObjects = new List<int>();
+                }
+            }
+        }
+    }
+}

@@ -1,0 +1,3 @@
+namespace SFD.MenuControls;
+
+public delegate void MenuItemColorSelectionCancelEvent(MenuItemColor menuItem);

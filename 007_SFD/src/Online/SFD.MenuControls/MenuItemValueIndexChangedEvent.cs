@@ -1,0 +1,3 @@
+namespace SFD.MenuControls;
+
+public delegate void MenuItemValueIndexChangedEvent(MenuItem sender, int index);

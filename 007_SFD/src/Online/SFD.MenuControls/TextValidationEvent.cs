@@ -1,0 +1,3 @@
+namespace SFD.MenuControls;
+
+public delegate void TextValidationEvent(string textToValidate, TextValidationEventArgs e);

@@ -1,0 +1,42 @@
+using Box2D.XNA;
+using SFD.Tiles;
+using SFD.Effects;
+using SFD.Weapons;
+using SFD.Weapons.Melee;
+using SFD.Materials;
+using SFD.Derbis;
+using SFD.Projectiles;
+using SFD.Tools;
+using Microsoft.Xna.Framework;
+using SFD.Weapons.Firearm;
+using SFD.Misc;
+using SFD.Weapons.Projectile;
+using System.CodeDom;
+using SFD.Network;
+using SFD.Messages;
+using Microsoft.Xna.Framework.Graphics;
+using Microsoft.Xna.Framework.Input;
+using SFD.Particles;
+using SFD.GameModes;
+using SFD.Casings;
+using SFDGameScriptInterface;
+
+
+namespace SFD.Objects
+{
+    public class ObjectBGFanAnim : ObjectData
+    {
+        float rotation;
+        public ObjectBGFanAnim(ObjectDataStartParams startParams) : base(startParams) { }
+        public override void Draw(SpriteBatch spriteBatch, float ms)
+        {
+            rotation += ms * 0.0075f;
+            foreach (var decal in this.m_objectDecals)
+            {
+                Vector2 pos = (decal.HaveOffset) ? Body.GetWorldPoint(decal.LocalOffset) : Body.Position;
+                Camera.ConvertBox2DToScreen(ref pos, out pos);
+                spriteBatch.Draw(decal.Texture, pos, null, Color.Gray, rotation, decal.TextureOrigin, Camera.Zoom, SpriteEffects.None, 0f);
+            }
+        }
+    }
+}

@@ -1,0 +1,46 @@
+using Box2D.XNA;
+using SFD.Tiles;
+using SFD.Effects;
+using SFD.Weapons;
+using SFD.Weapons.Melee;
+using SFD.Materials;
+using SFD.Derbis;
+using SFD.Projectiles;
+using SFD.Tools;
+using SFD.Weapons.Explosive;
+using Microsoft.Xna.Framework;
+using SFD.Weapons.Firearm;
+using SFD.Misc;
+using SFD.Weapons.Projectile;
+using System.CodeDom;
+using SFD.Network;
+using SFD.Messages;
+using Microsoft.Xna.Framework.Graphics;
+using Microsoft.Xna.Framework.Input;
+using SFD.Particles;
+using SFD.GameModes;
+using SFD.Casings;
+using SFDGameScriptInterface;
+
+
+namespace SFD.Objects
+{
+    public class ObjectBottle : ObjectGlassSmall
+    {
+        public ObjectBottle(ObjectDataStartParams startParams) : base(startParams) { }
+
+        public override void OnDestroyObject()
+        {
+            if (this.GameOwner != GameOwnerEnum.Client)
+            {
+                TileData data = GameWorld.CreateObjectData("BOTTLE00BROKEN");
+
+                SpawnObjectInformation itemSpawn = new SpawnObjectInformation(data, this.GetWorldPosition(), this.GetAngle() + Constants.RANDOM.NextFloat(-1f, 1f), 1, new Vector2(Constants.RANDOM.NextFloat(-2f, 2f), 5), Constants.RANDOM.NextFloat(-12f, 12f));
+                itemSpawn.SpawnType = GetCurrentSpawnType();
+                GameWorld.CreateTile(itemSpawn);
+            }
+
+            base.OnDestroyObject();
+        }
+    }
+}

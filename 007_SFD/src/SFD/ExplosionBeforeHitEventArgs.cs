@@ -1,0 +1,12 @@
+namespace SFD
+{
+    public class ExplosionBeforeHitEventArgs
+    {
+        public bool Cancel { get; set; }
+
+        public ExplosionBeforeHitEventArgs()
+        {
+            Cancel = false;
+        }
+    }
+}

@@ -1,0 +1,6 @@
+namespace SFD
+{
+    public class ExplosionHitEventArgs
+    {
+    }
+}

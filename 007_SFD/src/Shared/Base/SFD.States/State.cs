@@ -1,0 +1,13 @@
+namespace SFD.States;
+
+public enum State
+{
+    Loading,
+    Editor,
+    EditorTestRun,
+    Game,
+    DSHome,
+    MainMenu,
+    Tutorial,
+    Unknown
+}

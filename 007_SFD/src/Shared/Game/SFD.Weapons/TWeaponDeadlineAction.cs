@@ -1,0 +1,7 @@
+namespace SFD.Weapons;
+
+public enum TWeaponDeadlineAction
+{
+    Drop,
+    Nothing
+}

@@ -1,0 +1,9 @@
+namespace SFD.Sky;
+
+public enum SkyTypeEnum
+{
+    None,
+    SkyNight = 2,
+    SkyCloudy,
+    SkyRed
+}

@@ -1,0 +1,8 @@
+namespace SFD.Weather;
+
+public enum WeatherTypeEnum
+{
+    None,
+    Snow,
+    Rain
+}

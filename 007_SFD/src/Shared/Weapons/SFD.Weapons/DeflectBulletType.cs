@@ -1,0 +1,8 @@
+namespace SFD.Weapons;
+
+public enum DeflectBulletType
+{
+    None,
+    Absorb,
+    Deflect
+}

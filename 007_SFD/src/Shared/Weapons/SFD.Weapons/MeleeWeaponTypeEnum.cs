@@ -1,0 +1,9 @@
+namespace SFD.Weapons;
+
+public enum MeleeWeaponTypeEnum
+{
+    Fists,
+    Feet,
+    OneHanded,
+    TwoHanded
+}

@@ -1,0 +1,9 @@
+namespace SFD.Weapons;
+
+public enum WeaponCategory
+{
+    Primary,
+    Secondary,
+    Melee,
+    Supply
+}

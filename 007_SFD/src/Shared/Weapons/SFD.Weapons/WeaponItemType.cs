@@ -1,0 +1,13 @@
+namespace SFD.Weapons
+{
+    public enum WeaponItemType
+    {
+        NONE = -1,
+        Handgun = 1,
+        Rifle,
+        Thrown,
+        Melee,
+        Powerup,
+        InstantPickup
+    }
+}

@@ -1,0 +1,364 @@
+using System.Collections.Generic;
+using SFDGameScriptInterface;
+
+namespace SFD.Objects
+{
+    public class ObjectDistanceJointScriptBridge : IObjectDistanceJoint
+    {
+        private ObjectDistanceJoint m_joint;
+        private ObjectDataScriptBridge m_base;
+
+        public ObjectDistanceJointScriptBridge(ObjectDistanceJoint objectData, ObjectDataScriptBridge baseScriptBridge)
+        {
+            this.m_joint = objectData;
+            this.m_base = baseScriptBridge;
+        }
+
+        ~ObjectDistanceJointScriptBridge()
+        {
+        }
+
+        public override void Dispose()
+        {
+            if (this.IsRemoved)
+            {
+                this.m_joint = null;
+
+                if ((object)this.m_base != null)
+                {
+                    this.m_base.Dispose();
+                }
+                this.m_base = null;
+            }
+        }
+
+        public override DistanceJointLengthType GetLengthType()
+        {
+            if (this.IsRemoved)
+            {
+                return DistanceJointLengthType.Fixed;
+            }
+
+            int value = (int)this.m_joint.GetDistanceJointLengthType();
+            return (DistanceJointLengthType)value;
+        }
+
+        public override void SetLengthType(DistanceJointLengthType value)
+        {
+            if (this.IsRemoved)
+            {
+                return;
+            }
+
+            int intValue = (int)value;
+            this.m_joint.SetDistanceJointLengthType((ObjectDistanceJoint.DistanceJointLengthType)intValue);
+        }
+
+        public override SFDGameScriptInterface.LineVisual GetLineVisual()
+        {
+            if (this.IsRemoved)
+            {
+                return SFDGameScriptInterface.LineVisual.Thin;
+            }
+
+            int value = (int)this.m_joint.GetLineVisual();
+            return (SFDGameScriptInterface.LineVisual)value;
+        }
+
+        public override void SetLineVisual(SFDGameScriptInterface.LineVisual value)
+        {
+            if (this.IsRemoved)
+            {
+                return;
+            }
+
+            int intValue = (int)value;
+            this.m_joint.SetLineVisual((LineVisual)intValue);
+        }
+
+        public override IObject GetTargetObject()
+        {
+            if (this.IsRemoved)
+            {
+                return null;
+            }
+
+            ObjectData obj = this.m_joint.GetTargetObject();
+            if (obj != null)
+            {
+                return obj.ScriptBridge;
+            }
+            return null;
+        }
+
+        public override void SetTargetObject(IObject targetObject)
+        {
+            if (this.IsRemoved)
+            {
+                return;
+            }
+
+            this.m_joint.SetTargetObject((object)targetObject != null ? targetObject.UniqueId : 0);
+        }
+
+        public override IObjectTargetObjectJoint GetTargetObjectJoint()
+        {
+            if (this.IsRemoved)
+            {
+                return null;
+            }
+
+            ObjectTargetObjectJoint obj = this.m_joint.GetConnectedTargetObjectJoint();
+            if (obj != null)
+            {
+                return (IObjectTargetObjectJoint)(object)obj.ScriptBridge;
+            }
+            return null;
+        }
+
+        public override void SetTargetObjectJoint(IObjectTargetObjectJoint targetObjectJoint)
+        {
+            if (this.IsRemoved)
+            {
+                return;
+            }
+
+            this.m_joint.SetConnectedTargetObjectJoint((object)targetObjectJoint != null ? targetObjectJoint.UniqueId : 0);
+        }
+
+        public override void SetMaxFire()
+        {
+            this.m_base.SetMaxFire();
+        }
+
+        public override void ClearFire()
+        {
+            this.m_base.ClearFire();
+        }
+
+        public override bool CanBurn
+        {
+            get { return this.m_base.CanBurn; }
+        }
+
+        public override bool IsBurning
+        {
+            get { return this.m_base.IsBurning; }
+        }
+        public override int GetTotalAnimationFrames()
+        {
+            return this.m_base.GetTotalAnimationFrames();
+        }
+
+        public override int GetAnimationFrame()
+        {
+            return this.m_base.GetAnimationFrame();
+        }
+        public override void SetAnimationFrame(int frame)
+        {
+            this.m_base.SetAnimationFrame(frame);
+        }
+
+        public override void SetAnimationFrame(int frame, bool paused)
+        {
+            this.m_base.SetAnimationFrame(frame, paused);
+        }
+
+        public override void PauseAnimation()
+        {
+            this.m_base.PauseAnimation();
+        }
+
+        public override void PlayAnimation()
+        {
+            this.m_base.PlayAnimation();
+        }
+
+        public override bool IsAnimationPaused()
+        {
+            return this.m_base.IsAnimationPaused();
+        }
+
+        public override void TrackAsMissile(bool value)
+        {
+            this.m_base.TrackAsMissile(value);
+        }
+
+        public override bool IsMissile
+        {
+            get { return this.m_base.IsMissile; }
+        }
+
+        public override bool GetStickyFeet()
+        {
+            return this.m_base.GetStickyFeet();
+        }
+
+        public override void SetStickyFeet(bool value)
+        {
+            this.m_base.SetStickyFeet(value);
+        }
+
+        public override Vector2 GetWorldPosition()
+        {
+            return this.m_base.GetWorldPosition();
+        }
+
+        public override void SetWorldPosition(Vector2 worldPosition)
+        {
+            this.m_base.SetWorldPosition(worldPosition);
+        }
+
+        public override void SetWorldPosition(Vector2 worldPosition, bool updateConnectedObjects)
+        {
+            this.m_base.SetWorldPosition(worldPosition, updateConnectedObjects);
+        }
+
+        public override float GetAngle()
+        {
+            return this.m_base.GetAngle();
+        }
+
+        public override void SetAngle(float value)
+        {
+            this.m_base.SetAngle(value);
+        }
+
+        public override void SetAngle(float value, bool updateConnectedObjects)
+        {
+            this.m_base.SetAngle(value, updateConnectedObjects);
+        }
+
+        public override Area GetAABB()
+        {
+            return this.m_base.GetAABB();
+        }
+
+        public override float GetHealth()
+        {
+            return this.m_base.GetHealth();
+        }
+
+        public override void SetHealth(float value)
+        {
+            this.m_base.SetHealth(value);
+        }
+
+        public override bool IsRemoved
+        {
+            get { return this.m_base.IsRemoved; }
+        }
+
+        public override bool RemovalInitiated
+        {
+            get { return this.m_base.RemovalInitiated; }
+        }
+
+        public override bool DestructionInitiated
+        {
+            get { return this.m_base.DestructionInitiated; }
+        }
+
+        public override void Remove()
+        {
+            this.m_base.Remove();
+        }
+
+        public override void Destroy()
+        {
+            this.m_base.Destroy();
+        }
+
+        public override string Name
+        {
+            get { return this.m_base.Name; }
+        }
+
+        public override string CustomId
+        {
+            get { return this.m_base.CustomID; }
+            set { this.m_base.CustomID = value; }
+        }
+
+        public override string CustomID
+        {
+            get { return this.m_base.CustomID; }
+            set { this.m_base.CustomID = value; }
+        }
+
+        public override int UniqueId
+        {
+            get { return this.m_base.UniqueID; }
+        }
+
+        public override int UniqueID
+        {
+            get { return this.m_base.UniqueID; }
+        }
+
+        public override Vector2 GetLinearVelocity()
+        {
+            return this.m_base.GetLinearVelocity();
+        }
+
+        public override void SetLinearVelocity(Vector2 value)
+        {
+            this.m_base.SetLinearVelocity(value);
+        }
+
+        public override void SetLinearVelocity(Vector2 value, bool updateConnectedObjects)
+        {
+            this.m_base.SetLinearVelocity(value, updateConnectedObjects);
+        }
+
+        public override float GetAngularVelocity()
+        {
+            return this.m_base.GetAngularVelocity();
+        }
+
+        public override void SetAngularVelocity(float value)
+        {
+            this.m_base.SetAngularVelocity(value);
+        }
+
+        public override void SetAngularVelocity(float value, bool updateConnectedObjects)
+        {
+            this.m_base.SetAngularVelocity(value, updateConnectedObjects);
+        }
+
+        public override float GetMass()
+        {
+            return this.m_base.GetMass();
+        }
+
+        public override void SetMass(float mass)
+        {
+            this.m_base.SetMass(mass);
+        }
+
+        public override BodyType GetBodyType()
+        {
+            return this.m_base.GetBodyType();
+        }
+
+        public override void SetBodyType(BodyType type)
+        {
+            this.m_base.SetBodyType(type);
+        }
+
+        public override SizeableType Sizeable
+        {
+            get { return this.m_base.Sizeable; }
+        }
+
+        public override Point GetSizeFactor()
+        {
+            return this.m_base.GetSizeFactor();
+        }
+
+        public override void SetSizeFactor(Point size)
+        {
+            this.m_base.SetSizeFactor(size);
+        }
+    }
+}
