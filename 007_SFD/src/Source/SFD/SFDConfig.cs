@@ -478,6 +478,7 @@ namespace SFD
             DefaultConfig.Add("// dynamic, private or ephemeral ports: 49152–65535");
             DefaultConfig.Add("PORT=52233");
             DefaultConfig.Add("AUTOMATIC_PORT_FORWARDING=1");
+            DefaultConfig.Add("ONLINE_SERVICES_URL=" + SFDOnlineServices.SFDServices.ServiceUrl);
             DefaultConfig.Add("SELECTED_LANGUAGE=");
             DefaultConfig.Add("WIDTH=1024");
             DefaultConfig.Add("HEIGHT=768");

@@ -312,6 +312,7 @@ namespace SFD.States
 
             m_game.ShowLoadingText(LanguageHelper.GetText("loading.settings"));
             SFDConfig.GetValueInt("PORT", Constants.NET.HOST_PORT, out Constants.NET.HOST_PORT);
+            SFDConfig.GetValueString("ONLINE_SERVICES_URL", SFDOnlineServices.SFDServices.ServiceUrl, out SFDOnlineServices.SFDServices.ServiceUrl);
 
             int AP = 0;
             SFDConfig.GetValueInt("AUTOMATIC_PORT_FORWARDING", Constants.NET.USE_UPNP ? 1 : 0, out AP);
