@@ -8,16 +8,10 @@ namespace Microsoft.Xna.Framework
         public const float Pi = (float)Math.PI;
         public const float TwoPi = (float)(Math.PI * 2.0);
         public const float PiOver2 = (float)(Math.PI / 2.0);
-        public const float PiOver4 = (float)(Math.PI / 4.0);
 
         public static float ToRadians(float degrees)
         {
             return (float)(degrees * (Math.PI / 180.0));
-        }
-
-        public static float ToDegrees(float radians)
-        {
-            return (float)(radians * (180.0 / Math.PI));
         }
 
         public static float Clamp(float value, float min, float max)
@@ -30,16 +24,6 @@ namespace Microsoft.Xna.Framework
         public static float Max(float value1, float value2)
         {
             return value1 > value2 ? value1 : value2;
-        }
-
-        public static float Min(float value1, float value2)
-        {
-            return value1 < value2 ? value1 : value2;
-        }
-
-        public static float Lerp(float value1, float value2, float amount)
-        {
-            return value1 + (value2 - value1) * amount;
         }
     }
 }

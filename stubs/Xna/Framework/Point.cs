@@ -10,8 +10,6 @@ namespace Microsoft.Xna.Framework
         public int X;
         public int Y;
 
-        public static Point Zero { get { return new Point(0, 0); } }
-
         public Point(int x, int y)
         {
             X = x;

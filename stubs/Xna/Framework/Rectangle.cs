@@ -12,8 +12,6 @@ namespace Microsoft.Xna.Framework
         public int Width;
         public int Height;
 
-        public static Rectangle Empty { get { return new Rectangle(); } }
-
         public Rectangle(int x, int y, int width, int height)
         {
             X = x;
@@ -26,9 +24,6 @@ namespace Microsoft.Xna.Framework
         public int Right { get { return X + Width; } }
         public int Top { get { return Y; } }
         public int Bottom { get { return Y + Height; } }
-        public Point Location { get { return new Point(X, Y); } }
-        public Point Center { get { return new Point(X + Width / 2, Y + Height / 2); } }
-        public bool IsEmpty { get { return X == 0 && Y == 0 && Width == 0 && Height == 0; } }
 
         public void Inflate(int horizontalAmount, int verticalAmount)
         {
@@ -41,16 +36,6 @@ namespace Microsoft.Xna.Framework
         public bool Intersects(Rectangle value)
         {
             return value.X < X + Width && X < value.X + value.Width && value.Y < Y + Height && Y < value.Y + value.Height;
-        }
-
-        public bool Contains(int x, int y)
-        {
-            return X <= x && x < X + Width && Y <= y && y < Y + Height;
-        }
-
-        public bool Contains(Point value)
-        {
-            return Contains(value.X, value.Y);
         }
 
         public static bool operator ==(Rectangle a, Rectangle b)

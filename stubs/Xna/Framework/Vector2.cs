@@ -78,26 +78,6 @@ namespace Microsoft.Xna.Framework
             result = new Vector2(value1.X - value2.X, value1.Y - value2.Y);
         }
 
-        public static Vector2 Min(Vector2 value1, Vector2 value2)
-        {
-            return new Vector2(Math.Min(value1.X, value2.X), Math.Min(value1.Y, value2.Y));
-        }
-
-        public static Vector2 Max(Vector2 value1, Vector2 value2)
-        {
-            return new Vector2(Math.Max(value1.X, value2.X), Math.Max(value1.Y, value2.Y));
-        }
-
-        public static Vector2 Lerp(Vector2 value1, Vector2 value2, float amount)
-        {
-            return new Vector2(value1.X + (value2.X - value1.X) * amount, value1.Y + (value2.Y - value1.Y) * amount);
-        }
-
-        public static Vector2 Transform(Vector2 position, Matrix matrix)
-        {
-            return new Vector2(position.X * matrix.M11 + position.Y * matrix.M21 + matrix.M41, position.X * matrix.M12 + position.Y * matrix.M22 + matrix.M42);
-        }
-
         public static Vector2 operator -(Vector2 value)
         {
             return new Vector2(-value.X, -value.Y);
@@ -132,11 +112,6 @@ namespace Microsoft.Xna.Framework
         {
             float inv = 1f / divider;
             return new Vector2(value.X * inv, value.Y * inv);
-        }
-
-        public static Vector2 operator /(Vector2 value1, Vector2 value2)
-        {
-            return new Vector2(value1.X / value2.X, value1.Y / value2.Y);
         }
 
         public static bool operator ==(Vector2 value1, Vector2 value2)

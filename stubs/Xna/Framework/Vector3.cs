@@ -11,9 +11,6 @@ namespace Microsoft.Xna.Framework
         public float Y;
         public float Z;
 
-        public static Vector3 Zero { get { return new Vector3(0f); } }
-        public static Vector3 One { get { return new Vector3(1f); } }
-
         public Vector3(float x, float y, float z)
         {
             X = x;
@@ -26,53 +23,6 @@ namespace Microsoft.Xna.Framework
             X = value;
             Y = value;
             Z = value;
-        }
-
-        public Vector3(Vector2 value, float z)
-        {
-            X = value.X;
-            Y = value.Y;
-            Z = z;
-        }
-
-        public float Length()
-        {
-            return (float)Math.Sqrt(X * X + Y * Y + Z * Z);
-        }
-
-        public static Vector3 operator -(Vector3 value)
-        {
-            return new Vector3(-value.X, -value.Y, -value.Z);
-        }
-
-        public static Vector3 operator +(Vector3 value1, Vector3 value2)
-        {
-            return new Vector3(value1.X + value2.X, value1.Y + value2.Y, value1.Z + value2.Z);
-        }
-
-        public static Vector3 operator -(Vector3 value1, Vector3 value2)
-        {
-            return new Vector3(value1.X - value2.X, value1.Y - value2.Y, value1.Z - value2.Z);
-        }
-
-        public static Vector3 operator *(Vector3 value, float scaleFactor)
-        {
-            return new Vector3(value.X * scaleFactor, value.Y * scaleFactor, value.Z * scaleFactor);
-        }
-
-        public static Vector3 operator *(float scaleFactor, Vector3 value)
-        {
-            return value * scaleFactor;
-        }
-
-        public static bool operator ==(Vector3 value1, Vector3 value2)
-        {
-            return value1.Equals(value2);
-        }
-
-        public static bool operator !=(Vector3 value1, Vector3 value2)
-        {
-            return !value1.Equals(value2);
         }
 
         public bool Equals(Vector3 other)

@@ -12,9 +12,6 @@ namespace Microsoft.Xna.Framework
         public float Z;
         public float W;
 
-        public static Vector4 Zero { get { return new Vector4(0f, 0f, 0f, 0f); } }
-        public static Vector4 One { get { return new Vector4(1f, 1f, 1f, 1f); } }
-
         public Vector4(float x, float y, float z, float w)
         {
             X = x;
@@ -36,21 +33,6 @@ namespace Microsoft.Xna.Framework
         public static Vector4 operator *(Vector4 value, float scaleFactor)
         {
             return new Vector4(value.X * scaleFactor, value.Y * scaleFactor, value.Z * scaleFactor, value.W * scaleFactor);
-        }
-
-        public static Vector4 operator *(float scaleFactor, Vector4 value)
-        {
-            return value * scaleFactor;
-        }
-
-        public static bool operator ==(Vector4 value1, Vector4 value2)
-        {
-            return value1.Equals(value2);
-        }
-
-        public static bool operator !=(Vector4 value1, Vector4 value2)
-        {
-            return !value1.Equals(value2);
         }
 
         public bool Equals(Vector4 other)
