@@ -1,0 +1,10 @@
+namespace SFDGameScriptInterface
+{
+    public enum AreaTriggerEnabledObjects
+    {
+        None,
+        Players,
+        Objects,
+        All
+    }
+}

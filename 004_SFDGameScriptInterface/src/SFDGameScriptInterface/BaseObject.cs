@@ -1,0 +1,8 @@
+using System;
+
+namespace SFDGameScriptInterface
+{
+    public abstract class BaseObject : MarshalByRefObject
+    {
+    }
+}

@@ -1,0 +1,9 @@
+namespace SFDGameScriptInterface
+{
+    public enum BotType
+    {
+        None,
+        Robot,
+        Fake
+    }
+}

@@ -1,0 +1,9 @@
+namespace SFDGameScriptInterface
+{
+    public enum FireNodeType
+    {
+        Default,
+        Normal = Default,
+        Flamethrower
+    }
+}

@@ -1,0 +1,17 @@
+using System;
+
+namespace SFDGameScriptInterface
+{
+    [Serializable]
+    public struct Point
+    {
+        public int X;
+        public int Y;
+
+        public Point(int x, int y)
+        {
+            X = x;
+            Y = y;
+        }
+    }
+}

@@ -1,0 +1,9 @@
+namespace SFDGameScriptInterface
+{
+    public enum SetFrameTriggerPlayPauseAction
+    {
+        Unchanged,
+        Play,
+        Pause
+    }
+}

@@ -1,0 +1,10 @@
+namespace SFDGameScriptInterface
+{
+    public enum SizeableType
+    {
+        None,
+        H,
+        V,
+        D
+    }
+}

@@ -1,0 +1,9 @@
+namespace SFDGameScriptInterface
+{
+    public enum TextAlignment
+    {
+        Left,
+        Middle,
+        Right
+    }
+}

@@ -1,0 +1,8 @@
+namespace SFDGameScriptInterface
+{
+    public enum WeldJointPlatformCollision
+    {
+        DoNotAdjustCollision,
+        AdjustCollision
+    }
+}
