@@ -23,7 +23,7 @@ namespace SFDLauncher
         {
             SourceFile = sourceFile;
             LocalFile = sourceFile;
-            TempLocalFile = @"temp\" + sourceFile;
+            TempLocalFile = @"temp/" + sourceFile;
             SourceMD5 = md5;
             FullPath = Path.GetFullPath( LocalFile );
             TempFullPath = Path.GetFullPath( TempLocalFile );

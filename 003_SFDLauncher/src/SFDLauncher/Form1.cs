@@ -341,9 +341,9 @@ namespace SFDLauncher
 
         private void RemoveSFDSpecificFiles()
         {
-            if ( Directory.Exists( @".\Content" ) )
+            if ( Directory.Exists( @"./Content" ) )
             {
-                string[] contentSFDFiles = Directory.GetFiles( @".\Content" , "*.sfd*" , SearchOption.AllDirectories );
+                string[] contentSFDFiles = Directory.GetFiles( @"./Content" , "*.sfd*" , SearchOption.AllDirectories );
 
                 foreach ( string file in contentSFDFiles )
                 {
@@ -372,7 +372,7 @@ namespace SFDLauncher
 
         private void RemoveSFDConfig()
         {
-            string configfile = Path.GetFullPath( @".\config.ini" );
+            string configfile = Path.GetFullPath( @"./config.ini" );
 
             try
             {
@@ -388,7 +388,7 @@ namespace SFDLauncher
 
         private void RemoveSFDFilelist()
         {
-            string filelist = Path.GetFullPath( @".\SFD.filelist" );
+            string filelist = Path.GetFullPath( @"./SFD.filelist" );
 
             try
             {
@@ -550,7 +550,7 @@ namespace SFDLauncher
             try
             {
                 string path = Path.GetFullPath( Path.Combine( System.Environment.GetFolderPath( System.Environment.SpecialFolder.MyDocuments ) ,
-                    @"Superfighters Deluxe\Maps\Downloaded" ) );
+                    @"Superfighters Deluxe/Maps/Downloaded" ) );
 
                 if ( !Directory.Exists( path ) )
                 {
