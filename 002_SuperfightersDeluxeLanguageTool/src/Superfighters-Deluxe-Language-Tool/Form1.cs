@@ -10,6 +10,7 @@ using System.Text;
 using System.Threading;
 using Microsoft.VisualBasic;
 using System.Reflection;
+using SFD;
 
 namespace SFDLanguageTool
 {
@@ -61,7 +62,7 @@ namespace SFDLanguageTool
 
             SFDUserDataPath = Path.GetFullPath(Path.Combine(Environment.GetFolderPath(System.Environment.SpecialFolder.Personal), "Superfighters Deluxe"));
             ContentCustomPath = Path.GetFullPath(Path.Combine(SFDUserDataPath, "Content"));
-            ContentCustomLanguagePath = Path.GetFullPath(Path.Combine(ContentCustomPath, "Data/misc/Language"));
+            ContentCustomLanguagePath = Path.GetFullPath(Path.Combine(ContentCustomPath, "Data/Misc/Language"));
 
             CreateDirectory(SFDUserDataPath);
             CreateDirectory(ContentCustomPath);
@@ -103,7 +104,8 @@ namespace SFDLanguageTool
 
             string appPath = Path.GetDirectoryName(Assembly.GetEntryAssembly().Location);
 
-            LanguageFileTranslator.Load(new string[] { appPath });
+            Constants.Paths.SetupPaths();
+            LanguageFileTranslator.Load();
 
             dataGrid_Resize(null, null);
         }
@@ -500,7 +502,7 @@ namespace SFDLanguageTool
         private void dataGrid_Resize(object sender, EventArgs e)
         {
 
-            if (!m_internalResize)
+            if (!m_internalResize && dataGridView.Columns.Count > 3)
             {
                 int margin = 20;
 

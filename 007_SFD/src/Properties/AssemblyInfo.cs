@@ -1,0 +1,4 @@
+using System.Runtime.CompilerServices;
+
+// The language tool starts the game's paths and language list itself (Constants.Paths is internal)
+[assembly: InternalsVisibleTo("Superfighters Deluxe Language Tool")]

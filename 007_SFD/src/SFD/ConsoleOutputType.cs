@@ -1,0 +1,14 @@
+namespace SFD
+{
+    public enum ConsoleOutputType
+    {
+        Information,
+        Warning,
+        Error,
+        Loading,
+        GameStatus,
+        PlayerAction,
+        Script,
+        TextureLookup
+    }
+}
