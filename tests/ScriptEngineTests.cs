@@ -19,5 +19,18 @@ namespace SFD.Tests
             Assert.True(bad.CompilerResults.Errors.HasErrors);
             Assert.StartsWith("CS", bad.CompilerResults.Errors[0].ErrorNumber);
         }
+
+        [Fact]
+        public void SandboxRunsCompiledScriptMethod()
+        {
+            string path = Path.Combine(Path.GetTempPath(), "sfd_sandbox_test_" + System.Guid.NewGuid().ToString("N") + ".dll");
+            ScriptCompiler.CompileCode("public class S { public int Add(int a, int b) { return a + b; } public string Domain() { return System.AppDomain.CurrentDomain.FriendlyName; } }", path, ScriptCompiler.GetAssemblies(typeof(object)));
+            Sandbox sandbox = Sandbox.Create();
+            sandbox.Load(path);
+            sandbox.CreateInstance("s", "S");
+            Assert.Equal(5, sandbox.ExecuteInstance("s", "Add", 2, 3));
+            Assert.Equal("Sandbox", sandbox.ExecuteInstance("s", "Domain"));
+            Sandbox.Unload(sandbox);
+        }
     }
 }

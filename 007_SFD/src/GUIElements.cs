@@ -1,7 +1,6 @@
 using System;
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Graphics;
-using SFD.Sounds;
 using SFD.Weapons;
 using SFD.Tiles;
 using SFD.GUI;

@@ -1,7 +1,5 @@
 using Lidgren.Network;
 using Microsoft.Xna.Framework;
-using SFD.Core;
-using SFD.Maps;
 using System;
 using System.Collections.Generic;
 using System.Threading;

@@ -14,6 +14,7 @@ using Box2D;
 using Box2D.XNA;
 
 using SFDGameScriptInterface;
+using Vector2 = Microsoft.Xna.Framework.Vector2;
 
 using ScriptEngine;
 

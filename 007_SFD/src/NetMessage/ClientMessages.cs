@@ -1,6 +1,5 @@
 using System;
 using Lidgren.Network;
-using SFD.Physics;
 
 namespace SFD
 {

@@ -1,5 +1,4 @@
 using Lidgren.Network;
-using SFD.Helpers;
 using System.Collections.Generic;
 
 namespace SFD

@@ -1,8 +1,6 @@
 using System;
 using System.Collections.Generic;
 using Lidgren.Network;
-using SFD.Helpers;
-using SFD.Physics.Box2D;
 using SFDGameScriptInterface;
 
 namespace SFD

@@ -9,14 +9,11 @@ namespace SFD
         /// <summary>
         /// Fire: Removes old fire that have cleanup
         /// </summary>
-        public static class FireRemoveUpdate
+        public static partial class FireRemoveUpdate
         {
             /// <summary>Removed nodes and objects Ids</summary>
-            public class Data
+            public partial class Data
             {
-                public List<int> RemovedFireNodes;
-                public List<int> RemovedFireObjects;
-
                 public Data()
                 {
                     this.RemovedFireNodes = new List<int>();

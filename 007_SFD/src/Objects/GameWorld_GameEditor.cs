@@ -9,18 +9,9 @@ using SFD.States;
 using SFD.Tiles;
 using SFD.Materials;
 using SFD.Effects;
-using SFD.Colors;
-using SFD.Rendering;
 using SFD.Objects;
-using SFD.Core;
 using SFD.Projectiles;
-using SFD.TriggerActions;
 using SFD.Weapons;
-using SFD.Triggers;
-using SFD.Trigger;
-using SFD.Blocks;
-using SFD.Voting;
-using SFD.MapEvents;
 namespace SFD
 {
     public partial class GameWorld
@@ -601,7 +592,7 @@ namespace SFD
             if (this.EditSelectedObjects.Count == 1)
             {
                 this.m_editResizeSizeable = this.EditCheckTouchSizeable(worldPosition);
-                if (this.m_editResizeSizeable != Tile.SIZEABLE.NONE)
+                if (this.m_editResizeSizeable != Tile.SIZEABLE.N)
                 {
                     EditSetPhysicsOff();
 

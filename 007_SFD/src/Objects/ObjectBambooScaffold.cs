@@ -3,8 +3,6 @@ using Box2D.XNA;
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Graphics;
 using SFD;
-using SFD.Sounds;
-using SFD.Parsing;
 
 namespace SFD.Objects
 {

@@ -4,8 +4,6 @@ using Box2D.XNA;
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Graphics;
 using SFDScript;
-using SFD.Sounds;
-using SFD.Parsing;
 using Microsoft.Win32;
 using SFDGameScriptInterface;
 

@@ -1,23 +1,9 @@
 using System;
 using Box2D.XNA;
 using Microsoft.Xna.Framework;
-using SFD.Animations;
-using SFD.Blocks;
-using SFD.Collision;
 using SFD.Effects;
-using SFD.Enums;
-using SFD.Events;
-using SFD.Events.LogEvents;
-using SFD.Network;
-using SFD.Network.Server;
 using SFD.Objects;
-using SFD.Parsers;
 using SFD.Projectiles;
-using SFD.Projectiles.PreEvent;
-using SFD.Screens;
-using SFD.Sounds;
-using SFD.SFDScriptInterface;
-using SFD.WeaponContent;
 using SFD.Weapons;
 
 namespace SFD

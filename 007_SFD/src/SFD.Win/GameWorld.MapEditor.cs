@@ -8,12 +8,10 @@ using SFD.Effects;
 using SFD.Projectiles;
 using SFD.Objects;
 using SFD.Weapons;
-using SFD.Parts;
 using System.Windows.Forms;
 using Microsoft.Xna.Framework.Input;
 using SFD.Input;
 using SFD.MapEditor;
-using SFD.UI;
 using ContextMenu = System.Windows.Forms.ContextMenu;
 using MenuItem = System.Windows.Forms.MenuItem;
 

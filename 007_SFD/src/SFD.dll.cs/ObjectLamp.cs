@@ -66,9 +66,9 @@ namespace SFD.Objects
             foreach (ObjectDecal decal in this.GetDecals())
             {
                 Vector2 vector = decal.HaveOffset ? base.Body.GetWorldPoint(decal.LocalOffset) : base.Body.Position;
-                base.Camera.ConvertBox2DToScreen(ref vector, out vector);
+                Camera.ConvertBox2DToScreen(ref vector, out vector);
                 float rotation = -base.Body.GetAngle();
-                spriteBatch.Draw(this.drawTexture, vector, null, Color.Gray, rotation, decal.TextureOrigin, base.Camera.Zoom, base.m_faceDirectionSpriteEffect, 0f);
+                spriteBatch.Draw(this.drawTexture, vector, null, Color.Gray, rotation, decal.TextureOrigin, Camera.Zoom, base.m_faceDirectionSpriteEffect, 0f);
             }
         }
 

@@ -24,9 +24,9 @@ namespace SFD.Objects
             foreach (ObjectDecal decal in this.GetDecals())
             {
                 Vector2 vector = decal.HaveOffset ? base.Body.GetWorldPoint(decal.LocalOffset) : base.Body.Position;
-                base.Camera.ConvertBox2DToScreen(ref vector, out vector);
+                Camera.ConvertBox2DToScreen(ref vector, out vector);
                 Vector2 origin = new Vector2(((float) decal.Texture.Width) * 0.5f, (float) decal.Texture.Height);
-                spriteBatch.Draw(decal.Texture, vector + (new Vector2(0f, (float) (decal.Texture.Height / 2)) * base.Camera.Zoom), null, new Color(0xe0, 0xe0, 0xe0), rotation, origin, base.Camera.Zoom, base.m_faceDirectionSpriteEffect, 0f);
+                spriteBatch.Draw(decal.Texture, vector + (new Vector2(0f, (float) (decal.Texture.Height / 2)) * Camera.Zoom), null, new Color(0xe0, 0xe0, 0xe0), rotation, origin, Camera.Zoom, base.m_faceDirectionSpriteEffect, 0f);
             }
         }
     }

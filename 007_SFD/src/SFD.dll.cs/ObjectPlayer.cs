@@ -7,6 +7,7 @@ namespace SFD.Objects
     using SFD.Effects;
     using SFD.Projectiles;
     using SFDGameScriptInterface;
+    using Vector2 = Microsoft.Xna.Framework.Vector2;
     using System;
     using System.Runtime.CompilerServices;
 

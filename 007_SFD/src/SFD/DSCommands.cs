@@ -4,8 +4,7 @@ using System.Net.Sockets;
 
 using Lidgren.Network;
 
-using StateServer = SFD.Network.StateServer;
-using NetMessage = SFD.Network.NetMessage;
+using NetMessage = SFD.NetMessage;
 using System.Drawing;
 
 namespace SFD

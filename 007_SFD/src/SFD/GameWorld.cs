@@ -8,20 +8,12 @@ using Microsoft.Xna.Framework.Input;
 using Box2D.XNA;
 using SFD.Tiles;
 using SFD.Objects;
-using SFD.InterProcessCommunication;
 using SFD.Effects;
 using SFD.Input;
 using System.IO;
 using SFD.States;
-using SFD.Sounds;
 using System.Windows.Forms;
 
-using SFD.HUD;
-using SFD.StatisticsFileFormat;
-using SFD.Parsers;
-using SFD.Voting;
-using SFD.Collision;
-using SFD.Networking;
 using Keyboard = SFD.Input.Keyboard;
 using Keys = Microsoft.Xna.Framework.Input.Keys;
 

@@ -6,6 +6,7 @@ namespace SFD
     using SFD.Projectiles;
     using System;
     using SFD.Tiles;
+    using SFD.Effects;
 
     public class ObjectDataMethods
     {

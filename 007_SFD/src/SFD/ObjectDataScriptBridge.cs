@@ -201,15 +201,15 @@ namespace SFD
                 }
             }
         }
-        public override Area GetAABB()
+        public override SFDGameScriptInterface.Area GetAABB()
         {
             if (this.IsRemoved)
             {
-                return new Area();
+                return new SFDGameScriptInterface.Area();
             }
 
             AABB aabb = m_objectData.GetWorldAABB();
-            Area area = aabb.ToScriptArea();
+            SFDGameScriptInterface.Area area = aabb.ToScriptArea();
             return area;
         }
         public override void SetBodyType(BodyType type) {

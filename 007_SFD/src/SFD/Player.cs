@@ -8,7 +8,6 @@ using SFD.Weapons;
 using SFD.Tiles;
 using SFD.Objects;
 using SFD.Materials;
-using SFD.Weapons.Projectiles;
 using Microsoft.Xna.Framework.Input;
 namespace SFD
 {

@@ -1,4 +1,3 @@
-using SFD.DedicatedServer.Extensions;
 using System;
 using System.Windows.Forms;
 

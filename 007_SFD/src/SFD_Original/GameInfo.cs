@@ -1,4 +1,3 @@
-using SFD.GameObjects;
 using Microsoft.Xna.Framework;
 using System;
 using System.Collections.Generic;

@@ -18,12 +18,7 @@ using SFD.States;
 using SFD.Fire;
 using SFD.Projectiles;
 using SFD.Effects;
-using SFD.Particles;
-using SFD.Fluids;
 using SFD.Gibbing;
-using SFD.Helpers;
-using SFD.MaterialEffects;
-using SFD.Decoratives;
 
 using Microsoft.Xna.Framework.Media;
 

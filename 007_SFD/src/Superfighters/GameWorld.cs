@@ -668,7 +668,7 @@ namespace SFD
         {
             if (this.Weather != null && !EditMode)
             {
-                this.Weather.Draw(msf, this.Camera.ConvertWorldToScreen(Vector2.Zero), this.Camera.Zoom);
+                this.Weather.Draw(msf, Camera.ConvertWorldToScreen(Vector2.Zero), Camera.Zoom);
             }
         }
 
@@ -682,7 +682,7 @@ namespace SFD
 
             //Get drawing zoon
 
-            this.Camera.GetAABB(ref this.m_worldCurrentDrawZone);
+            Camera.GetAABB(ref this.m_worldCurrentDrawZone);
 
             int drawLayerFarBG = 0;
             bool farBGEnabled = Constants.ENABLE_FARBG && !EditMode || (EditMode && this.AllLayersLocked(drawLayerFarBG));
@@ -701,7 +701,7 @@ namespace SFD
             ObjectData highlightObject = this.UpdatePlayersAndGetHighlightObject(msf);
             if (highlightObject != null) { activateHighlightObjectID = highlightObject.ObjectID; }
 
-            Vector2 startingCameraPosition = this.Camera.Position;
+            Vector2 startingCameraPosition = Camera.Position;
             int lastDrawCategory = -1;
 
             List<ObjectData> editGroupLayer = null;
@@ -710,8 +710,8 @@ namespace SFD
             SpriteBatch spriteBatch = this.m_spriteBatch;
             for (int ci = 0; ci < 30; ci++)
             {
-                this.Camera.Position = startingCameraPosition;
-                this.Camera.PrepareConvertBox2DToScreenValues();
+                Camera.Position = startingCameraPosition;
+                Camera.PrepareConvertBox2DToScreenValues();
 
                 Layers<ObjectData> objectDataCategory = this.RenderCategories[ci];
 
@@ -722,7 +722,7 @@ namespace SFD
                     {
                         if (this.Weather != null)
                         {
-                            this.Weather.DrawBG(msf, this.Camera.ConvertWorldToScreen(Vector2.Zero), this.Camera.Zoom);
+                            this.Weather.DrawBG(msf, Camera.ConvertWorldToScreen(Vector2.Zero), Camera.Zoom);
                         }
                     }
                 }
@@ -748,8 +748,8 @@ namespace SFD
 
                 for (int li = 0; li < objectDataCategory.TotalLayers; li++)
                 {
-                    this.Camera.Position = startingCameraPosition;
-                    this.Camera.PrepareConvertBox2DToScreenValues();
+                    Camera.Position = startingCameraPosition;
+                    Camera.PrepareConvertBox2DToScreenValues();
 
                     Layer<ObjectData> objectDataLayer = objectDataCategory.GetLayer(li);
 
@@ -759,12 +759,12 @@ namespace SFD
                         SFDLayerFarBGTag layerTag = (SFDLayerFarBGTag)objectDataLayer.Tag;
                         if (layerTag.FarBackgroundBorderEnabled)
                         {
-                            int y = (int)this.Camera.ConvertWorldToScreenY(layerTag.FarBackgroundBorderPosition + (this.Camera.Position.Y - this.Camera.Position.Y * layerTag.FarBackgroundMovementFactor));
+                            int y = (int)Camera.ConvertWorldToScreenY(layerTag.FarBackgroundBorderPosition + (Camera.Position.Y - Camera.Position.Y * layerTag.FarBackgroundMovementFactor));
                             spriteBatch.Draw(Constants.WhitePixel, new Rectangle(0, y, GameSFD.WIDTH, GameSFD.HEIGHT - y), Color.Black);
                         }
 
-                        this.Camera.Position = startingCameraPosition * layerTag.FarBackgroundMovementFactor;
-                        this.Camera.PrepareConvertBox2DToScreenValues();
+                        Camera.Position = startingCameraPosition * layerTag.FarBackgroundMovementFactor;
+                        Camera.PrepareConvertBox2DToScreenValues();
                     }
 
                     if (!(ci == drawLayerFarBG) || farBGEnabled || EditMode)
@@ -839,10 +839,10 @@ namespace SFD
 
             if (!EditMode)
             {
-                int level = (int)this.Camera.ConvertWorldToScreenX((float)this.BoundsBorders.Left);
-                int right = (int)this.Camera.ConvertWorldToScreenX((float)this.BoundsBorders.Right);
-                int top = (int)this.Camera.ConvertWorldToScreenY((float)this.BoundsBorders.Top);
-                int bottom = (int)this.Camera.ConvertWorldToScreenY((float)this.BoundsBorders.Bottom);
+                int level = (int)Camera.ConvertWorldToScreenX((float)this.BoundsBorders.Left);
+                int right = (int)Camera.ConvertWorldToScreenX((float)this.BoundsBorders.Right);
+                int top = (int)Camera.ConvertWorldToScreenY((float)this.BoundsBorders.Top);
+                int bottom = (int)Camera.ConvertWorldToScreenY((float)this.BoundsBorders.Bottom);
 
                 if (level > 0)
                 {

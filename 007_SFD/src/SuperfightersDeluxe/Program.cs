@@ -4,8 +4,6 @@ using System.Globalization;
 using System.Reflection;
 using System.Threading;
 using System.Windows.Forms;
-using SFD.ErrorDialog;
-using SFD.MapInstallation;
 using SFD.SFDOnlineServices;
 using SFD.States;
 

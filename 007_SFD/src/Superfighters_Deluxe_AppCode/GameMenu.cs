@@ -1,10 +1,8 @@
 using System;
-using SFD.StateMachine;
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Graphics;
 using Microsoft.Xna.Framework.Input;
 using SFD.MenuControls;
-using SFD.MenuControls.MenuItems;
 using SFD.States;
 
 namespace SFD

@@ -4,20 +4,13 @@ using System.Collections.Generic;
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Graphics;
 using Box2D.XNA;
-using SFD.SFF;
 using SFD.Objects;
 using SFDScript;
-using SFDScript.Expressions;
-using SFD.Colors;
 using SFD.Tiles;
 using SFDGameScriptInterface;
-using SFD.Sounds;
-using SFD.Tools;
-using SFD.Triggers;
+using Vector2 = Microsoft.Xna.Framework.Vector2;
 using SFD.Weapons;
 using SFD.Effects;
-using SFD.Parsing;
-using SFD.Data;
 
 namespace SFD 
 {

@@ -1,6 +1,5 @@
 using System.Collections.Generic;
 
-using SFD.Colors;
 
 using Box2D.XNA;
 

@@ -8,11 +8,9 @@ using SFD;
 using SFD.Effects;
 using SFD.Tiles;
 using SFD.Weapons;
-using SFD.Sounds;
 using SFD.Projectiles;
 using SFD.States;
 using SFD.Materials;
-using SFD.Particles;
 using SFD.Objects;
 
 namespace SFD.Objects

@@ -10,11 +10,9 @@ using SFD;
 using SFD.Effects;
 using SFD.Tiles;
 using SFD.Weapons;
-using SFD.Sounds;
 using SFD.Projectiles;
 using SFD.States;
 using SFD.Materials;
-using SFD.Particles;
 using SFD.Objects;
 
 namespace SFD.Objects
@@ -36,7 +34,7 @@ namespace SFD.Objects
 
         public override void UpdateObject(float ms)
         {
-            if (this.GameOwner != Code.GameOwnerEnum.Server)
+            if (this.GameOwner != GameOwnerEnum.Server)
             {
                 this.timer -= ms;
                 if (timer <= 0f)

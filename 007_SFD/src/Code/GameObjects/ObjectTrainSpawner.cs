@@ -10,11 +10,9 @@ using SFD;
 using SFD.Effects;
 using SFD.Tiles;
 using SFD.Weapons;
-using SFD.Sounds;
 using SFD.Projectiles;
 using SFD.States;
 using SFD.Materials;
-using SFD.Particles;
 using SFD.Objects;
 
 namespace SFD.Objects
@@ -149,7 +147,7 @@ namespace SFD.Objects
                 if (localPos.X < this.length && localPos.X > Body.Position.X)
                 {
                     screenPos = this.Body.Position + localPos;
-                    this.Camera.ConvertBox2DToScreen(ref screenPos, out screenPos);
+                    Camera.ConvertBox2DToScreen(ref screenPos, out screenPos);
                     spriteBatch.Draw(train[i], screenPos, null, Color.Gray, this.Body.Rotation, Vector2.Zero, Camera.Zoom, this.m_faceDirectionSpriteEffect, 0.0f);
                 }
             }

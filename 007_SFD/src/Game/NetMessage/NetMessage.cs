@@ -6,8 +6,6 @@ using Box2D.XNA;
 using Lidgren.Network;
 using SFD.Tiles;
 using SFD.Weapons;
-using SFD.Colors;
-using SFD.Voting;
 using SFD.States;
 namespace SFD
 {
@@ -531,7 +529,7 @@ namespace SFD
 
                 Data data = null;
 
-                NetMessage.WriteDataType(NetMessage.MessageType.PlayerWorldUpdate, netOutgoingMessage);
+                NetMessage.WriteDataType(MessageType.PlayerWorldUpdate, netOutgoingMessage);
                 netOutgoingMessage.WriteRangedInteger(0, MAX_COUNT, count);
 
                 for (int i = 0; i < count; i++)
@@ -632,7 +630,7 @@ namespace SFD
 
             public static NetOutgoingMessage Write(ref Data dataToWrite, NetOutgoingMessage netOutgoingMessage)
             {
-                NetMessage.WriteDataType(NetMessage.MessageType.PlayerClientWorldUpdate, netOutgoingMessage);
+                NetMessage.WriteDataType(MessageType.PlayerClientWorldUpdate, netOutgoingMessage);
 
                 NetMessage.WriteShortID(netOutgoingMessage, dataToWrite.PlayerID);
                 PlayerStatusUpdate.Write(ref dataToWrite.StatusData, netOutgoingMessage);

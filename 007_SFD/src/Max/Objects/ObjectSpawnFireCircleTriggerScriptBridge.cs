@@ -4,6 +4,7 @@ using SFDGameScriptInterface;
 
 namespace SFD.Objects
 {
+    using Area = SFDGameScriptInterface.Area;
     public class ObjectSpawnFireCircleTriggerScriptBridge : IObjectSpawnFireCircleTrigger
     {
         private ObjectTriggerBase m_baseTrigger = null;

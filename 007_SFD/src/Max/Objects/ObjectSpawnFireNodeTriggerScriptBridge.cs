@@ -4,6 +4,7 @@ using SFDGameScriptInterface;
 
 namespace SFD.Objects
 {
+    using Area = SFDGameScriptInterface.Area;
     public class ObjectSpawnFireNodeTriggerScriptBridge : IObjectSpawnFireNodeTrigger
     {
         private ObjectTriggerBase m_baseTrigger = null;

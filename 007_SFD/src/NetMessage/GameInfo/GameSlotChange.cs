@@ -1,5 +1,4 @@
 using Lidgren.Network;
-using SFD.Helpers;
 
 namespace SFD
 {

@@ -67,7 +67,7 @@ namespace SFD.Objects
                 {
                     return SFDGameScriptInterface.WeaponItemType.NONE;
                 }
-                return weaponItem.Type;
+                return (SFDGameScriptInterface.WeaponItemType)weaponItem.Type;
             }
         }
 

@@ -1,5 +1,4 @@
 namespace SFD.Effects {
-	using SFD.Effects.BlockEffects;
 	using SFD.Weapons;
 	using System;
 	using System.Collections.Generic;

@@ -1,7 +1,5 @@
 using System;
 using System.Linq;
-using SFD.IO;
-using SFD.Net;
 using Microsoft.Xna.Framework.Graphics;
 using Microsoft.Xna.Framework;
 using SFD.Effects;

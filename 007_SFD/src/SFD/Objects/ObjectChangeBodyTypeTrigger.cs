@@ -1,6 +1,5 @@
 using System.Collections.Generic;
 
-using SFD.IO;
 using Microsoft.Xna.Framework.Graphics;
 using Microsoft.Xna.Framework;
 using Box2D.XNA;

@@ -1,7 +1,6 @@
 using Microsoft.Xna.Framework.Graphics;
 using Microsoft.Xna.Framework;
 using SFD.Projectiles;
-using SFD.Renderer;
 
 namespace SFD.Objects
 {
@@ -92,11 +91,11 @@ namespace SFD.Objects
             {
                 Vector2 bodyPos = this.Body.Position;
                 bodyPos += this.GameWorld.DrawingBox2DSimulationTimestepOver * this.Body.GetLinearVelocity();
-                this.Camera.ConvertBox2DToScreen(ref bodyPos, out bodyPos);
+                Camera.ConvertBox2DToScreen(ref bodyPos, out bodyPos);
 
                 spriteBatch.Draw(m_lightShaftTexture, bodyPos, null,
                      new Color(224, 224, 224, 224) * m_flickerAlphaMultiplier,
-                     -this.GetAngle(), m_lightShaftOrigin, this.Camera.ZoomUpscaled, m_faceDirectionSpriteEffect, 0.0f);
+                     -this.GetAngle(), m_lightShaftOrigin, Camera.ZoomUpscaled, m_faceDirectionSpriteEffect, 0.0f);
             }
 
             if (m_drawLightBehind)

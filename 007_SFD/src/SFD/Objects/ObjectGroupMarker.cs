@@ -7,6 +7,7 @@ using SFDGameScriptInterface;
 
 namespace SFD.Objects
 {
+    using Area = SFDGameScriptInterface.Area;
     public class ObjectGroupMarkerScriptBridge : IObjectGroupMarker
     {
         private ObjectGroupMarker m_trigger;

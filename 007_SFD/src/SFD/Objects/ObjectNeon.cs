@@ -25,10 +25,10 @@ namespace SFD.Objects
             foreach (ObjectDecal decal in m_objectDecals)
             {
                 bodyPos = (decal.HaveOffset ? this.Body.GetWorldPoint(decal.LocalOffset) : this.Body.Position);
-                this.Camera.ConvertBox2DToScreen(ref bodyPos, out bodyPos);
+                Camera.ConvertBox2DToScreen(ref bodyPos, out bodyPos);
 
                 spriteBatch.Draw(decal.Texture, bodyPos, null,
-                    new Color(i, i, i), -this.Body.GetAngle(), decal.TextureOrigin, this.Camera.Zoom, m_faceDirectionSpriteEffect, 0.0f);
+                    new Color(i, i, i), -this.Body.GetAngle(), decal.TextureOrigin, Camera.Zoom, m_faceDirectionSpriteEffect, 0.0f);
             }
         }
     }

@@ -1,4 +1,3 @@
-using SFD.Maps;
 using Box2D.XNA;
 using SFDGameScriptInterface;
 using Microsoft.Xna.Framework.Graphics;

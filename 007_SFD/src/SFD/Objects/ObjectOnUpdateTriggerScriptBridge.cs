@@ -4,6 +4,7 @@ using SFDGameScriptInterface;
 
 namespace SFD.Objects
 {
+    using Area = SFDGameScriptInterface.Area;
     public class ObjectOnUpdateTriggerScriptBridge : IObjectOnUpdateTrigger
     {
         private ObjectTriggerBase m_trigger;

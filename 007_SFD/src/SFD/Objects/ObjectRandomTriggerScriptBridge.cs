@@ -4,6 +4,7 @@ using SFD.Tiles;
 
 namespace SFD.Objects
 {
+    using Area = SFDGameScriptInterface.Area;
     public class ObjectRandomTriggerScriptBridge : IObjectRandomTrigger
     {
         private ObjectTriggerBase m_trigger;

@@ -4,6 +4,7 @@ using SFDGameScriptInterface;
 
 namespace SFD.Objects
 {
+    using Area = SFDGameScriptInterface.Area;
     public class ObjectScriptTriggerScriptBridge : IObjectScriptTrigger
     {
         private ObjectTriggerBase m_trigger;

@@ -1,5 +1,4 @@
 using System.Collections.Generic;
-using SFD.IO;
 using Microsoft.Xna.Framework.Graphics;
 using Microsoft.Xna.Framework;
 

@@ -8,19 +8,11 @@ using Microsoft.Xna.Framework.Audio;
 using Microsoft.Xna.Framework.Graphics;
 using Microsoft.Xna.Framework.Input;
 using SFD.Weapons;
-using SFD.Parsers;
 using Box2D.XNA;
-using SFD.Colors;
 using SFD.Effects;
 using SFD.States;
 using SFD.Tiles;
-using SFD.Network;
-using SFD.Sounds;
-using SFD.Triggers;
 using SFD.Code;
-using SFD.PlayerProperties;
-using SFD.Audio.Sounds;
-using SFD.Particles.Sprites;
 
 namespace SFD{
     public partial class Player

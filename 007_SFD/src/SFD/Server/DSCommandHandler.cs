@@ -1,5 +1,5 @@
 using System;
-using NetMessage = SFD.Network.NetMessage;
+using NetMessage = SFD.NetMessage;
 using Microsoft.Xna.Framework.Graphics;
 using Microsoft.Xna.Framework.Input;
 using Microsoft.Xna.Framework.Audio;

@@ -3,18 +3,13 @@ using System.Collections.Generic;
 using System.Linq;
 using Microsoft.Xna.Framework;
 using SFD;
-using SFD.Sounds;
 using Box2D.XNA;
 using SFD.Objects;
-using SFDScript.TransferObjects;
 using SFD.Weapons;
 using SFD.Effects;
 using SFD.Fire;
 using Lidgren.Network;
 using SFD.Tiles;
-using SFD.Net;
-using SFD.Sessions;
-using SFD.Users;
 using SFDGameScriptInterface;
 
 namespace SFD

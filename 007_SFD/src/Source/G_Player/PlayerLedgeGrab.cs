@@ -202,6 +202,7 @@ namespace SFD
                         ((fixture.IsGlass() || fixture.IsStructure()) && fixture.IsBroken() == false)))
                     {
                         anyFixtures = true;
+                        m_ledgeGrabaabbFixtures.Add(fixture);
                     }
                     return true;
                 }, ref ledgeCheckAABB);

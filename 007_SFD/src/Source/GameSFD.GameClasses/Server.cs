@@ -8,11 +8,8 @@ using SFD.Objects;
 using SFD.Weapons;
 using System.Linq;
 using SFD.Tiles;
-using SFD.Voting;
 using System.Windows.Forms;
 using Box2D.XNA;
-using SFDScripting;
-using SFD.VersionHelpers;
 using SFD.SFDOnlineServices;
 
 namespace SFD
@@ -95,7 +92,7 @@ namespace SFD
                     {
                         UpdateGameServerSettings();
                     }
-                    SendMessage(NetMessage.MessageType.ChatMessage, new NetMessage.ChatMessage.Data("Map changed to: '" + this.GameInfo.CurrentMapInfo.Name + "'", Color.LightBlue));
+                    SendMessage(MessageType.ChatMessage, new NetMessage.ChatMessage.Data("Map changed to: '" + this.GameInfo.CurrentMapInfo.Name + "'", Color.LightBlue));
                 }
                 if (useNewMap)
                 {
@@ -159,9 +156,9 @@ namespace SFD
 
                     gameWorld.NewObjectsCollection.NewObjectsHandled();
 
-                    SendMessage(NetMessage.MessageType.GameWorldInformation, gameWorld);
+                    SendMessage(MessageType.GameWorldInformation, gameWorld);
                     this.SetClientsStartLoading(gameWorld.NewObjectsCollection.HandledNewObjects.Count);
-                    SendMessage(NetMessage.MessageType.Signal, new NetMessage.Signal.Data(NetMessage.Signal.Type.LoadBeginFetchingDataSignal, gameWorld.NewObjectsCollection.HandledNewObjects.Count));
+                    SendMessage(MessageType.Signal, new NetMessage.Signal.Data(NetMessage.Signal.Type.LoadBeginFetchingDataSignal, gameWorld.NewObjectsCollection.HandledNewObjects.Count));
                     m_server.FlushSendQueue();
 
                     ConsoleOutput.ShowMessage(ConsoleOutputType.Information, "Server: Waiting for all clients to load and be ready");
@@ -187,7 +184,7 @@ namespace SFD
                     ConsoleOutput.ShowMessage(ConsoleOutputType.Information, "Server: All clients are ready");
                     CurrentState = ServerClientState.Game;
                     ConsoleOutput.ShowMessage(ConsoleOutputType.Information, "Server: CurrentState set to Game - sending FightSignal to all clients");
-                    SendMessage(NetMessage.MessageType.Signal, new NetMessage.Signal.Data(NetMessage.Signal.Type.FightSignal));
+                    SendMessage(MessageType.Signal, new NetMessage.Signal.Data(NetMessage.Signal.Type.FightSignal));
 
                     foreach (Player player in gameWorld.Players)
                     {
@@ -260,7 +257,7 @@ namespace SFD
             }
             message.UserIdentifiers = userIdentifiers.ToArray();
             message.LoadingStatuses = loadingStatuses.ToArray();
-            SendMessage(NetMessage.MessageType.LoadProgress, message);
+            SendMessage(MessageType.LoadProgress, message);
             m_lastSendLoadTime = NetTime.Now;
         }
 
@@ -269,7 +266,7 @@ namespace SFD
             if (this.GameWorld == null) return;
             if (this.GameWorld.Timers.Count > 0)
             {
-                SendMessage(NetMessage.MessageType.GameTimers, this.GameWorld.Timers, null, senderConnection);
+                SendMessage(MessageType.GameTimers, this.GameWorld.Timers, null, senderConnection);
             }
         }
 
@@ -288,28 +285,28 @@ namespace SFD
                     if (handgun != null)
                     {
                         var rPlayerHandgunWeaponMessageData = new NetMessage.PlayerReceiveItem.Data(player.GetID(), handgun, NetMessage.PlayerReceiveItem.ReceiveSourceType.Other);
-                        SendMessage(NetMessage.MessageType.PlayerReceiveItem, rPlayerHandgunWeaponMessageData, null, senderPlayer);
+                        SendMessage(MessageType.PlayerReceiveItem, rPlayerHandgunWeaponMessageData, null, senderPlayer);
                     }
 
                     RWeapon rifle = player.CurrentRifleWeapon;
                     if (rifle != null)
                     {
                         var rPlayerRifleWeaponMessageData = new NetMessage.PlayerReceiveItem.Data(player.GetID(), rifle, NetMessage.PlayerReceiveItem.ReceiveSourceType.Other);
-                        SendMessage(NetMessage.MessageType.PlayerReceiveItem, rPlayerRifleWeaponMessageData, null, senderPlayer);
+                        SendMessage(MessageType.PlayerReceiveItem, rPlayerRifleWeaponMessageData, null, senderPlayer);
                     }
 
                     MWeapon melee = player.CurrentMeleeWeapon;
                     if (melee != null)
                     {
                         var rPlayerMeleeWeaponMessageData = new NetMessage.PlayerReceiveItem.Data(player.GetID(), melee);
-                        SendMessage(NetMessage.MessageType.PlayerReceiveItem, rPlayerMeleeWeaponMessageData, null, senderPlayer);
+                        SendMessage(MessageType.PlayerReceiveItem, rPlayerMeleeWeaponMessageData, null, senderPlayer);
                     }
 
                     TWeapon thrown = player.CurrentThrownWeapon;
                     if (thrown != null)
                     {
                         var rPlayerThrownWeaponMessageData = new NetMessage.PlayerReceiveItem.Data(player.GetID(), thrown);
-                        SendMessage(NetMessage.MessageType.PlayerReceiveItem, rPlayerThrownWeaponMessageData, null, senderPlayer);
+                        SendMessage(MessageType.PlayerReceiveItem, rPlayerThrownWeaponMessageData, null, senderPlayer);
                     }
 
                     //Sync buffs
@@ -338,7 +335,7 @@ namespace SFD
                     SetClientsReady(false);
                     this.SetClientsStartLoading(0);
                     SetNextGameNumber();
-                    SendMessage(NetMessage.MessageType.Signal, new NetMessage.Signal.Data(NetMessage.Signal.Type.LoadSignal, this.GameInfo.CurrentMapInfo.Guid)); //Sending both map and game id
+                    SendMessage(MessageType.Signal, new NetMessage.Signal.Data(NetMessage.Signal.Type.LoadSignal, this.GameInfo.CurrentMapInfo.Guid)); //Sending both map and game id
                     Load();
                 }
                 catch (Exception ex)
@@ -372,7 +369,7 @@ namespace SFD
                     if (!String.IsNullOrEmpty(args.globalMessageCommand))
                     {
                         string globalMessageCommandResult = senderGameUser.GetProfileName() + ": '" + args.globalMessageCommand + "' passed";
-                        SendMessage(NetMessage.MessageType.ChatMessage, new NetMessage.ChatMessage.Data(globalMessageCommandResult, Color.ForestGreen));
+                        SendMessage(MessageType.ChatMessage, new NetMessage.ChatMessage.Data(globalMessageCommandResult, Color.ForestGreen));
                     }
                     return true;
                 }
@@ -389,7 +386,7 @@ namespace SFD
                     || connectionTag.ConsumeFreeChatTicket())
                 {
                     stringMsg = GameChat.ConstructMetaTextChatMessage(stringMsg, senderGameUser.GetProfileName(), senderGameUser.TeamIcon);
-                    SendMessage(NetMessage.MessageType.ChatMessage, new NetMessage.ChatMessage.Data(stringMsg, Color.White, senderGameUser.GetProfileName(), true, senderGameUser.UserIdentifier));
+                    SendMessage(MessageType.ChatMessage, new NetMessage.ChatMessage.Data(stringMsg, Color.White, senderGameUser.GetProfileName(), true, senderGameUser.UserIdentifier));
                 }
                 else
                 {

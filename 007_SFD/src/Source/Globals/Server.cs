@@ -9,21 +9,11 @@ using System.Net.NetworkInformation;
 using System.Threading;
 using System.Windows.Forms;
 using SFD.States;
-using SFD.Parsers;
-using SFD.Menu;
 using SFD.Tiles;
-using SFD.CustomTiles;
 using SFD.Projectiles;
 using SFD.Objects;
-using SFD.TileEntity;
 using SFD.Effects;
 using SFD.Weapons;
-using SFD.Weapons.Sentries;
-using SFD.Weapon.Firearms;
-using SFD.Weapons.Melee;
-using SFD.Weapons.Throwables;
-using SFD.Voting;
-using SFD.SoundSystem;
 
 namespace SFD
 {

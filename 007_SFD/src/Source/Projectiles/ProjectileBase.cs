@@ -7,15 +7,10 @@ using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Graphics;
 using Microsoft.Xna.Framework.Input;
 using SFD;
-using SFD.Tools;
-using SFD.Sounds;
 using SFD.Weapons;
 using Box2D.XNA;
 using SFD.States;
 using SFD.Effects;
-using SFD.Particles;
-using SFD.Lights;
-using SFD.GameScriptInterface;
 
 namespace SFD.Projectiles
 {

@@ -7,7 +7,6 @@ using SFD.Effects;
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Graphics;
 using SFD.Weapons;
-using SFD.Sounds;
 
 namespace SFD.Projectiles
 {

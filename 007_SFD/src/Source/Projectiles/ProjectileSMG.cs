@@ -5,8 +5,6 @@ using SFD.Effects;
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Graphics;
 using SFD.Weapons;
-using SFD.Sounds;
-using SFD.Weapons.Firearms;
 
 namespace SFD.Projectiles
 {

@@ -9,10 +9,7 @@ using Microsoft.Xna.Framework.Graphics;
 using SFD.Effects;
 using SFD.Materials;
 using SFD.Projectiles;
-using SFD.SFD;
-using SFD.Places;
 using SFD.Weapons;
-using SFD.Sounds;
 using SFD.States;
 using SFD.MenuControls;
 

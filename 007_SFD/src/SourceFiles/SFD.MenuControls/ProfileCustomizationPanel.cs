@@ -1,5 +1,4 @@
 using SFD;
-using SFD.Colors;
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -7,14 +6,11 @@ using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Content;
 using Microsoft.Xna.Framework.Graphics;
 using Microsoft.Xna.Framework.Input;
-using SFD.Coordinates;
 using SFD.Tiles;
-using SFD.Particles;
 using SFD.Effects;
 using SFD.Objects;
 using SFD.Weapons;
 using SFD.States;
-using SFD.Sounds;
 
 namespace SFD.MenuControls
 {

@@ -11,12 +11,8 @@ using Lidgren.Network;
 
 using SFD.Objects;
 using SFD.Weapons;
-using SFD.Explosions;
 using SFD.Effects;
-using SFD.WorldZones;
-using SFD.GameStates;
 using SFD.States;
-using SFD.Network;
 
 namespace SFD
 {

@@ -12,17 +12,10 @@ using System.Data;
 using Box2D.XNA;
 using Lidgren.Network;
 using Microsoft.Xna.Framework;
-using SFD.StatisticsAndAchievements;
-using SFD.StatisticsAndAchievementsTypes;
 using SFD.Weapons;
-using SFD.Sounds;
 using SFD.Projectiles;
 using SFD.Effects;
-using SFD.Weapons.Fighter;
-using SFD.Gamemode;
 using SFD.SFDOnlineServices;
-using AchievementArcadeRubble;
-using Superfighters;
 namespace SFD
 {
     public partial class Server : ClientServerBase
@@ -973,6 +966,10 @@ namespace SFD
             RemoveServer,
             LoginUser,
             UpdateGameServerSettings,
+            AddGame,
+            Heartbeat,
+            RemoveGame,
+            CLOSE_THREAD,
         }
 
         private OnlineServerService m_onlineService_toDoNext = OnlineServerService.None;

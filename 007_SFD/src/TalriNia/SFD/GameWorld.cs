@@ -9,17 +9,12 @@ using Microsoft.Xna.Framework.Graphics;
 
 using SFD.Tiles;
 using SFD.States;
-using SFD.Sounds;
 using SFD.Weapons;
 using SFD.Projectiles;
-using SFD.Particles;
 
 using SFD.Effects;
 
-using SFD.MapEvents;
-using SFD.MapEvents.Events;
 
-using SFD.Tiles.Parents;
 
 namespace SFD
 {
@@ -263,7 +258,7 @@ namespace SFD
                         if (EditSelectedObjects.Count == 1)
                         {
                             ObjectData od = this.EditSelectedObjects[0];
-                            if (od.Tile.Sizeable != Tile.SIZEABLE.NONE)
+                            if (od.Tile.Sizeable != Tile.SIZEABLE.N)
                             {
                                 Vector2 pos = Vector2.Zero;
                                 if (od.GetSizeablePosition(Tile.SIZEABLE.H, out pos))

@@ -423,8 +423,6 @@ namespace SFD
             m_prevStateFullLandingOnGround = this.FullLandingOnGround;
         }
 
-        Vector2 m_lastStuckInFallingPos;
-        float m_lastStuckInFallingTime = 0f;
         private void CheckResolveStuckInFalling(float ms)
         {
             if (this.Falling && Vector2.DistanceSquared(m_lastStuckInFallingPos, this.Position) < 0.001f)

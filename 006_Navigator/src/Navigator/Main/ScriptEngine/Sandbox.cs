@@ -109,7 +109,7 @@ namespace ScriptEngine
                 m_appDomains = new Dictionary<Sandbox, System.AppDomain>();                
             }
 
-            System.AppDomain appDomain = System.AppDomain.CreateDomain(DomainName, null, domainSetupInfo, sandboxPermissions, new StrongName[] { typeof(Sandbox).Assembly.Evidence.GetHostEvidence<System.Security.Policy.StrongName>() });
+            System.AppDomain appDomain = System.AppDomain.CreateDomain(DomainName, null, domainSetupInfo, sandboxPermissions, System.Linq.Enumerable.ToArray(System.Linq.Enumerable.OfType<StrongName>(typeof(Sandbox).Assembly.Evidence)));
             Sandbox sandObj = (Sandbox)Activator.CreateInstanceFrom(appDomain, typeof(Sandbox).Assembly.ManifestModule.FullyQualifiedName, typeof(Sandbox).FullName).Unwrap();
             
             m_appDomains.Add(sandObj, appDomain);

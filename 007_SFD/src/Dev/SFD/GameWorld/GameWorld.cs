@@ -3,8 +3,6 @@ using Lidgren.Network;
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Graphics;
 using SFD.Effects;
-using SFD.Explosions;
-using SFD.Fires;
 using SFD.Objects;
 using SFD.Weather;
 using System;

@@ -1,8 +1,10 @@
 using System;
 using System.Collections.Generic;
+using SFDGameScriptInterface;
 
 namespace SFD
 {
+    using LineVisual = SFD.Objects.LineVisual;
     public class ObjectProperties
     {
         private List<ObjectPropertyInstance> m_properties = null;

@@ -10,12 +10,8 @@ using Lidgren.Network;
 using SFD.Weapons;
 using SFD.Tiles;
 using SFD.States;
-using SFD.Particles;
 using SFD.Objects;
 using SFD.Effects;
-using SFD.Teams;
-using SFD.Sounds;
-using SFD.Junctions;
 
 namespace SFD
 {

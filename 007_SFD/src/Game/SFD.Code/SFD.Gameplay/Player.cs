@@ -593,6 +593,7 @@ namespace SFD
             public Vector2 HitPos;
             public Fixture Fixture;
             public ObjectData ObjectData;
+            public float Angle;
 
             public HitObjectInMelee()
             {
@@ -600,6 +601,11 @@ namespace SFD
                 this.HitPos = Vector2.Zero;
                 this.Fixture = null;
                 this.ObjectData = null;
+            }
+
+            public HitObjectInMelee(ObjectData od, Fixture fixture, Vector2 hitPos)
+                : this(1f, hitPos, fixture, od)
+            {
             }
 
             public HitObjectInMelee(float fraction, Vector2 hitPos, Fixture fixture, ObjectData od)

@@ -3,9 +3,7 @@ using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Graphics;
 using SFD;
 using SFD.Effects;
-using SFD.Textures;
 using SFD.Tiles;
-using SFD.Sounds;
 using SFD.Projectiles;
 
 namespace SFD.Objects

@@ -3,7 +3,6 @@ using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Graphics;
 using SFD;
 using SFD.Effects;
-using SFD.Textures;
 using SFD.Tiles;
 using SFD.Projectiles;
 using SFD.Objects;

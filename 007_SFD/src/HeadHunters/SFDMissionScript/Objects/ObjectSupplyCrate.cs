@@ -5,7 +5,6 @@ using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Graphics;
 using SFD;
 using SFD.Effects;
-using SFD.Textures;
 using SFD.Weapons;
 using SFD.Projectiles;
 using Box2D.XNA;

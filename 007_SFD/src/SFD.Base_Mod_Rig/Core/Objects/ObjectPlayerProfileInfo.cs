@@ -2,14 +2,8 @@ using System;
 using System.Collections.Generic;
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Graphics;
-using SFD.Core;
-using SFD.Cutscene;
 using SFD.Effects;
-using SFD.GameScriptInterface;
-using SFD.Particles;
-using SFD.Sounds;
 using SFD.Tiles;
-using SFD.WorldRendering;
 
 namespace SFD.Objects
 {

@@ -4,6 +4,7 @@ using System.Collections.Generic;
 
 namespace SFD.Objects
 {
+    using Area = SFDGameScriptInterface.Area;
     public class ObjectRailAttachmentJointScriptBridge : IObjectRailAttachmentJoint
     {
         #region Constructors

@@ -3,6 +3,7 @@ using SFD;
 
 namespace SFD.Objects
 {
+    using Area = SFDGameScriptInterface.Area;
     public class ObjectRevoluteJointScriptBridge : IObjectRevoluteJoint
     {
         #region Constructors

@@ -4,7 +4,6 @@ using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Graphics;
 using Box2D.XNA;
 using SFD.Objects;
-using SFD.Decorations;
 
 namespace SFD.Weather
 {

@@ -6,7 +6,6 @@ using SFD.Materials;
 using SFD.States;
 using SFD.Tiles;
 using SFD.Weapons;
-using SFD.Weapons.Projectiles;
 using System;
 using System.Collections.Generic;
 
@@ -559,7 +558,7 @@ namespace SFD
         public void CalculateTransitionCicle()
         {
             this.CalculateCameraArea();
-            this.Camera.PrepareConvertBox2DToScreenValues();
+            Camera.PrepareConvertBox2DToScreenValues();
 
             Player player = this.MyLocalPlayerOne;
             if (player != null && !player.IsDisposed)
@@ -567,7 +566,7 @@ namespace SFD
                 player.Flash = this.ElapsedTotalTime < this.GetStartupPlayerFlashTime();
 
                 Vector2 playerScreenPos = player.Position;
-                this.Camera.ConvertWorldToScreen(ref playerScreenPos, out playerScreenPos);
+                Camera.ConvertWorldToScreen(ref playerScreenPos, out playerScreenPos);
                 this.m_transitionScreenCenter = new Point((int)playerScreenPos.X, (int)playerScreenPos.Y);
             }
         }

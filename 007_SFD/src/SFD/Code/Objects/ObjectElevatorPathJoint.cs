@@ -5,6 +5,7 @@ using Microsoft.Xna.Framework.Graphics;
 using SFD.Tiles;
 using Box2D.XNA;
 using SFDGameScriptInterface;
+using Vector2 = Microsoft.Xna.Framework.Vector2;
 
 namespace SFD.Objects
 {

@@ -8,9 +8,7 @@ using SFD.Weapons;
 using SFD.Effects;
 using SFD.Projectiles;
 using SFD.Materials;
-using SFD.WindowsFormsControlLibrary;
 using SFD.Code;
-using SFD.ScriptEngine;
 using Box2D.XNA;
 
 namespace SFD

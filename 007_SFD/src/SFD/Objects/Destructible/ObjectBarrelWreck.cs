@@ -1,7 +1,6 @@
 using Box2D.XNA;
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Content;
-using SFD.Sounds;
 
 namespace SFD.Objects
 {

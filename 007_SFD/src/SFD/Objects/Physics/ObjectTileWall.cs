@@ -1,3 +1,5 @@
+using SFD.Effects;
+
 namespace SFD.Objects
 {
 	public class ObjectTileWall : ObjectDestructible

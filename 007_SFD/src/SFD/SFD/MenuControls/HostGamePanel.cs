@@ -9,8 +9,8 @@ namespace SFD.MenuControls
 {
     public class HostGamePanel : Panel
     {
-        private List<MapInfo> m_officialMaps = MapHandler.GetOfficialMaps(withPreview: false);
-        private List<MapInfo> m_customMaps = MapHandler.GetAllCustomMaps(withPreview: false);
+        private List<MapInfo> m_officialMaps = MapHandler.GetOfficialMaps(false);
+        private List<MapInfo> m_customMaps = MapHandler.GetAllCustomMaps(false);
         private MenuItemText m_menuItemName;
         private MenuItemDropdown m_menuItemGameMode;
         private MenuItemDropdown m_menuItemOpenSlots;

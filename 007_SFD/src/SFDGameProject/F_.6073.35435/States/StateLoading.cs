@@ -7,13 +7,11 @@ using Microsoft.Xna.Framework.Graphics;
 using Microsoft.Xna.Framework.Input;
 using Microsoft.Xna.Framework.Media;
 using SFD;
-using SFD.Colors;
 using SFD.CollisionGroups;
 using SFD.Effects;
 using SFD.GUI;
 using SFD.Materials;
 using SFD.Projectiles;
-using SFD.Sounds;
 using SFD.Tiles;
 using SFD.Weapons;
 

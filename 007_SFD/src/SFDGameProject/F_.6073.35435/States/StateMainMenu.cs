@@ -8,7 +8,6 @@ using Microsoft.Xna.Framework.Input;
 using Microsoft.Xna.Framework.Media;
 using SFD;
 using SFD.MenuControls;
-using SFD.Sounds;
 using SFD.Tiles;
 
 namespace SFD.States

@@ -94,7 +94,7 @@ namespace SFD
             {
                 return;
             }
-            m_player.RemoveWeaponItem(weaponItemTypeToRemove, true);
+            m_player.RemoveWeaponItem((SFD.Weapons.WeaponItemType)weaponItemTypeToRemove, true);
         }
 
         /// <summary>
@@ -132,7 +132,7 @@ namespace SFD
 
             m_player.WorldBody.SetLinearVelocity(value.ToXNAVector2());
             m_player.AirControlBaseVelocity = value.ToXNAVector2();
-            m_player.ForceServerMovementState(MovementState.InAir);
+            m_player.ForceServerMovementState();
             m_player.ForceServerPositionState();
         }
 
@@ -169,15 +169,15 @@ namespace SFD
         /// <summary>
         /// Gets the aabb of this player.
         /// </summary>
-        public override Area GetAABB()
+        public override SFDGameScriptInterface.Area GetAABB()
         {
             if (this.IsRemoved)
             {
-                return new Area();
+                return new SFDGameScriptInterface.Area();
             }
 
             Microsoft.Xna.Framework.Rectangle bounds = m_player.GetWorldArea();
-            Area worldArea = new Area(bounds.Y + bounds.Height, bounds.Left, bounds.Y, bounds.Right);
+            SFDGameScriptInterface.Area worldArea = new SFDGameScriptInterface.Area(bounds.Y + bounds.Height, bounds.Left, bounds.Y, bounds.Right);
             return worldArea;
         }
 
@@ -269,13 +269,13 @@ namespace SFD
         /// <summary>
         /// Gets the team the player currently is
         /// </summary>
-        public override PlayerTeam GetTeam() { return m_player != null ? m_player.CurrentTeam : PlayerTeam.Independent; }
+        public override PlayerTeam GetTeam() { return m_player != null ? (PlayerTeam)m_player.CurrentTeam : PlayerTeam.Independent; }
 
         /// <summary>
         /// Sets the current team of the player
         /// </summary>
         /// <param name="team">The new team of the player</param>
-        public override void SetTeam(PlayerTeam team) { if (m_player != null) { m_player.SetCurrentTeam(team); } }
+        public override void SetTeam(PlayerTeam team) { if (m_player != null) { m_player.SetCurrentTeam((Team)team); } }
 
         /// <summary>
         /// Returns true if the player is a bot
@@ -538,7 +538,7 @@ namespace SFD
         /// <summary>
         /// Returns the weapon item type the player is currently holding
         /// </summary>
-        public override WeaponItemType CurrentWeaponDrawn { get { return m_player != null ? m_player.CurrentWeaponDrawn : WeaponItemType.NULL; } }
+        public override WeaponItemType CurrentWeaponDrawn { get { return m_player != null ? (WeaponItemType)m_player.CurrentWeaponDrawn : WeaponItemType.NULL; } }
 
         /// <summary>
         /// Returns the melee weapon the player is currently holding

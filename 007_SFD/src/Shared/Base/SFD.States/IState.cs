@@ -1,7 +1,5 @@
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Input;
-using SFD.GameScriptInterface;
-using SFD.ScriptEngine;
 
 namespace SFD.States
 {

@@ -5,7 +5,7 @@ using Microsoft.Xna.Framework;
 
 namespace SFD.Effects
 {
-    class Explosion : BaseEffect
+    public class Explosion : BaseEffect
     {
         private AnimatedEffect[] blasts;
         private float[] delays;

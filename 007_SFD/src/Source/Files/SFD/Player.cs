@@ -3,7 +3,6 @@ using Box2D.XNA;
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Graphics;
 using Lidgren.Network;
-using SFD.ScriptEngine.ScriptInterface;
 using SFD.Weapons;
 
 namespace SFD

@@ -8,17 +8,15 @@ using SFD.Effects;
 using SFD.Tiles;
 using System.Windows.Forms;
 using Microsoft.Xna.Framework.Content;
-using SFD.One_Time_Effects;
 using System.Linq.Expressions;
 using SFD.Code;
 using SFD.Weapons;
 using SFD.Projectiles;
 using Box2D.XNA;
 using SFDGameScriptInterface;
-using SFD.Sounds;
+using Vector2 = Microsoft.Xna.Framework.Vector2;
 using SFD.States;
 using Color = Microsoft.Xna.Framework.Color;
-using SFD.Particles;
 
 namespace SFD
 {

@@ -5,7 +5,6 @@ using SFD.States;
 using SFD.Effects;
 using SFD.Weapons;
 using SFD.Tiles;
-using SFD.Tools;
 using SFD.Projectiles;
 using SFD.Materials;
 

@@ -7,7 +7,6 @@ using SFD.States;
 using SFD.Effects;
 using SFD.Weapons;
 using SFD.Tiles;
-using SFD.Tools;
 using SFD.Projectiles;
 using SFD.Materials;
 

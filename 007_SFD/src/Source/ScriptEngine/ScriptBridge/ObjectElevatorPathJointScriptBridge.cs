@@ -4,6 +4,7 @@ using SFD.Objects;
 
 namespace SFD.Objects
 {
+    using Area = SFDGameScriptInterface.Area;
     using SFDGameScriptInterface;
 
     public class ObjectElevatorPathJointScriptBridge : IObjectElevatorPathJoint

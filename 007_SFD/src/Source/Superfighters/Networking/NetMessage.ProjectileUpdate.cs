@@ -81,7 +81,7 @@ namespace SFD
                     throw new System.Exception("Error: NetMessage.ProjectileUpdate.Write() invalid size of data");
                 }
 
-                NetMessage.WriteDataType(NetMessage.MessageType.ProjectileUpdate, netOutgoingMessage);
+                NetMessage.WriteDataType(MessageType.ProjectileUpdate, netOutgoingMessage);
 
                 netOutgoingMessage.WriteRangedInteger(0, MAX_COUNT, count);
 

@@ -89,7 +89,7 @@ namespace SFD
 
             public static Lidgren.Network.NetOutgoingMessage Write(ref Data messageToWrite, Lidgren.Network.NetOutgoingMessage netOutgoingMessage)
             {
-                NetMessage.WriteDataType(NetMessage.MessageType.Signal, netOutgoingMessage);
+                NetMessage.WriteDataType(MessageType.Signal, netOutgoingMessage);
                 netOutgoingMessage.WriteRangedInteger(0, 31, (int)messageToWrite.Signal);
 
                 switch (messageToWrite.Signal)

@@ -42,7 +42,7 @@ namespace SFD
 
             public static Lidgren.Network.NetOutgoingMessage Write(ref Data dataToWrite, Lidgren.Network.NetOutgoingMessage netOutgoingMessage)
             {
-                NetMessage.WriteDataType(NetMessage.MessageType.Slowmotion, netOutgoingMessage);
+                NetMessage.WriteDataType(MessageType.Slowmotion, netOutgoingMessage);
                 netOutgoingMessage.Write(dataToWrite.MessageCount);
                 netOutgoingMessage.Write(dataToWrite.GloblaSlowmotionModifier);
                 netOutgoingMessage.WriteRangedInteger(0, 255, dataToWrite.Slowmotions.Count);

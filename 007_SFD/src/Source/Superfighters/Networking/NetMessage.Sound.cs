@@ -42,7 +42,7 @@ namespace SFD
 
             public static Lidgren.Network.NetOutgoingMessage Write(ref Data messageToWrite, Lidgren.Network.NetOutgoingMessage netOutgoingMessage)
             {
-                NetMessage.WriteDataType(NetMessage.MessageType.Sound, netOutgoingMessage);
+                NetMessage.WriteDataType(MessageType.Sound, netOutgoingMessage);
                 netOutgoingMessage.Write(messageToWrite.SoundId);
                 netOutgoingMessage.Write(messageToWrite.GlobalSound);
                 if (!messageToWrite.GlobalSound)

@@ -3,6 +3,7 @@ using SFDGameScriptInterface;
 
 namespace SFD.Objects
 {
+    using Area = SFDGameScriptInterface.Area;
     public class ObjectDistanceJointScriptBridge : IObjectDistanceJoint
     {
         private ObjectDistanceJoint m_joint;

@@ -2,17 +2,12 @@ using System;
 using System.Linq;
 using System.Security.Cryptography;
 using Lidgren.Network;
-using SFD.Colors;
 using Microsoft.Xna.Framework;
 using SFD.Effects;
 using Box2D.XNA;
 using SFD.States;
-using SFD.Lobby;
 using System.Threading;
 using System.Timers;
-using SFD.Weps;
-using SFD.Voting;
-using SFD.SteamGameServer;
 
 namespace SFD
 {

@@ -13,6 +13,7 @@ using Microsoft.Xna.Framework.Input;
 using Microsoft.Xna.Framework.Content;
 
 using Lidgren.Network;
+using SFD.Effects;
 
 namespace SFD
 {
@@ -1124,7 +1125,7 @@ namespace SFD
                 this.DoSync = false;
             }
         }
-        private struct BodyDataTransformInfo
+        private partial struct BodyDataTransformInfo
         {
             public Vector2 OriginalPosition;
             public Vector2 OriginalVelocity;

@@ -874,7 +874,7 @@ namespace SFD
         /// <returns>The <see cref="Area"/> visible from the camera</returns>
         public Area GetScreenWorldBounds()
         {
-            return this.Camera.GetScreenWorldBounds();
+            return Camera.GetScreenWorldBounds();
         }
 
         /// <summary>

@@ -6,9 +6,7 @@ using Lidgren.Network;
 using System.Threading;
 using System.Web;
 using System.Runtime.InteropServices;
-using SFD.IO;
 using SFD.Parser;
-using SFD.Globalization;
 
 namespace SFD
 {

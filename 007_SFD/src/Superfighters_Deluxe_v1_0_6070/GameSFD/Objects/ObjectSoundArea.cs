@@ -4,7 +4,6 @@ using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Graphics;
 using Box2D.XNA;
 using SFD.Weapons;
-using SFD.SoundSystem;
 using Microsoft.Xna.Framework.Audio;
 using System.IO;
 using SFD.Effects;

@@ -3,13 +3,6 @@ using Microsoft.Xna.Framework;
 
 namespace SFD.Weapons
 {
-    public enum TWeaponDeadlineAction
-    {
-        Nothing = 0,
-        Unequip,
-        Equip
-    }
-
     public class TWeaponOnDeadlineArgs
     {
         public TWeaponDeadlineAction Action { get;  set; }

@@ -2,8 +2,6 @@ using System;
 using System.Collections.Generic;
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Graphics;
-using SFD.VisualScripting.Scripts;
-using SFD.VisualScripting.Scripts.Common;
 
 namespace SFD.Objects
 {

@@ -1,20 +1,15 @@
 using SFD;
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Graphics;
-using SFD.GameMode;
 using Microsoft.Xna.Framework.Input;
+using Keys = Microsoft.Xna.Framework.Input.Keys;
 using SFD.Input;
 using System.Collections.Generic;
 using System;
 using System.Windows.Forms;
 using SFD.Weapons;
-using SFD.ToolBarControl;
 using System.Diagnostics;
-using SFD.Enums;
 using Microsoft.Xna.Framework.Content;
-using SFD.Browser;
-using SFD.ErrorDialog;
-using SFD.Failures;
 using Lidgren.Network;
 
 namespace SFD.States

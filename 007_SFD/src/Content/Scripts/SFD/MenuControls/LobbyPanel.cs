@@ -2,7 +2,6 @@ using System;
 using Lidgren.Network;
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Input;
-using SFD.Net;
 using SFD.States;
 
 namespace SFD.MenuControls

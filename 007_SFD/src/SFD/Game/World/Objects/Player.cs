@@ -6,7 +6,6 @@ using SFD.Weapons;
 using Box2D.XNA;
 using Microsoft.Xna.Framework.Graphics;
 using Lidgren.Network;
-using SFD.Misc;
 using SFD.States;
 
 namespace SFD

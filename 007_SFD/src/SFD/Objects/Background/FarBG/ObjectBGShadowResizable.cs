@@ -53,9 +53,9 @@ namespace SFD.Objects
         {
             ObjectDecal od = this.m_objectDecals[0];
             Vector2 position = od.HaveOffset ? this.Body.GetWorldPoint(od.LocalOffset) : this.Body.Position;
-            this.Camera.ConvertBox2DToScreen(ref position, out position);
+            Camera.ConvertBox2DToScreen(ref position, out position);
             float angle = -this.Body.GetAngle();
-            spriteBatch.Draw(od.Texture, position, null, Color.Gray, angle, this.m_origin, this.Camera.Zoom * this.m_scale, this.m_faceDirectionSpriteEffect, 0);
+            spriteBatch.Draw(od.Texture, position, null, Color.Gray, angle, this.m_origin, Camera.Zoom * this.m_scale, this.m_faceDirectionSpriteEffect, 0);
         }
     }
 }

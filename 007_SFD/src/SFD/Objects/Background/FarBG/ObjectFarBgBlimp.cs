@@ -29,10 +29,10 @@ namespace SFD.Objects
             foreach (ObjectDecal od in this.GetDecals())
             {
                 Vector2 position = od.HaveOffset ? this.Body.GetWorldPoint(od.LocalOffset) : this.Body.Position;
-                this.Camera.ConvertBox2DToScreen(ref position, out position);
+                Camera.ConvertBox2DToScreen(ref position, out position);
 
                 Vector2 origin = new Vector2(od.Texture.Width * 0.5f, od.Texture.Height * 0.5f);
-                spriteBatch.Draw(od.Texture, position, null, Color.Gray, -this.Body.GetAngle(), origin, this.Camera.Zoom, this.m_faceDirectionSpriteEffect, 0);
+                spriteBatch.Draw(od.Texture, position, null, Color.Gray, -this.Body.GetAngle(), origin, Camera.Zoom, this.m_faceDirectionSpriteEffect, 0);
             }
         }
     }

@@ -60,7 +60,7 @@ namespace SFD.Objects
             {
                 ObjectDecal decal = this.m_objectDecals[0];
                     worldPosition = decal.HaveOffset ? this.Body.GetWorldPoint(decal.LocalOffset) : this.Body.Position;
-                    this.Camera.ConvertBox2DToScreen(ref worldPosition, out worldPosition);
+                    Camera.ConvertBox2DToScreen(ref worldPosition, out worldPosition);
 
                     Texture2D texture = decal.Texture;
 
@@ -71,7 +71,7 @@ namespace SFD.Objects
                         new Color(0.5f, 0.5f, 0.5f, this.DrawAlpha),
                         -this.Body.GetAngle(),
                         m_solidColorOrigin,
-                        this.Camera.Zoom * m_solidColorScale * this.DrawFactor, //Scale
+                        Camera.Zoom * m_solidColorScale * this.DrawFactor, //Scale
                         base.m_faceDirectionSpriteEffect,
                         0.0f);
             }
@@ -83,7 +83,7 @@ namespace SFD.Objects
                 {
                     ObjectDecal decal = this.m_objectDecals[i];
                     worldPosition = decal.HaveOffset ? this.Body.GetWorldPoint(decal.LocalOffset) : this.Body.Position;
-                    this.Camera.ConvertBox2DToScreen(ref worldPosition, out worldPosition);
+                    Camera.ConvertBox2DToScreen(ref worldPosition, out worldPosition);
 
                     Texture2D texture = decal.Texture;
                     Vector2 origin = decal.TextureOrigin;
@@ -101,7 +101,7 @@ namespace SFD.Objects
                         tint,
                         -this.Body.GetAngle(),
                         origin,
-                        this.Camera.Zoom * this.DrawFactor, //Scale
+                        Camera.Zoom * this.DrawFactor, //Scale
                         base.m_faceDirectionSpriteEffect,
                         0.0f);
                 }

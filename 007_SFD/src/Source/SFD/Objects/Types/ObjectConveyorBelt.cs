@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using Box2D.XNA;
 using Microsoft.Xna.Framework;
-using SFD.Graphical;
 using SFD.Effects;
 using SFD.CollisionGroups;
 

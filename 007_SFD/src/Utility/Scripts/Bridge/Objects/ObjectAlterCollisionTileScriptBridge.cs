@@ -1,12 +1,11 @@
 using System;
 using System.Collections.Generic;
-using SFD.Utility;
 using SFDGameScriptInterface;
 using SFD.Tiles;
-using SFD.Particles;
 
 namespace SFD.Objects
 {
+    using Area = SFDGameScriptInterface.Area;
     public class ObjectAlterCollisionTileScriptBridge : IObjectAlterCollisionTile
     {
         private ObjectAlterCollisionTile m_joint;

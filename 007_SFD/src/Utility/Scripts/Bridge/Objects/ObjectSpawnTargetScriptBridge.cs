@@ -1,12 +1,10 @@
 using System.Collections.Generic;
-using SFD.Core;
 using SFD.Weapons;
-using SFD.Utility;
 using SFDGameScriptInterface;
-using SFD.Particles;
 
 namespace SFD.Objects
 {
+    using Area = SFDGameScriptInterface.Area;
     public class ObjectSpawnTargetScriptBridge : IObjectSpawnTarget
     {
         private ObjectSpawnTarget m_joint;

@@ -1,11 +1,9 @@
 using System.Collections.Generic;
-using SFD.Core;
-using SFD.Utility;
 using SFDGameScriptInterface;
-using SFD.Particles;
 
 namespace SFD.Objects
 {
+    using Area = SFDGameScriptInterface.Area;
     public class ObjectSpawnWeaponAreaScriptBridge : IObjectSpawnWeaponArea
     {
         private ObjectSpawnWeaponArea m_object;

@@ -8,6 +8,7 @@ using System.Collections;
 
 namespace SFD.Objects
 {
+    using Area = SFDGameScriptInterface.Area;
     public class ObjectOnDestroyedTriggerScriptBridge : IObjectOnDestroyedTrigger
     {
         private ObjectOnDestroyedTrigger m_trigger;

@@ -8,6 +8,7 @@ using System.Collections;
 
 namespace SFD.Objects
 {
+    using Area = SFDGameScriptInterface.Area;
     public class ObjectSetStickyFeetTriggerScriptBridge : IObjectSetStickyFeetTrigger
     {
         private ObjectSetStickyFeetTrigger m_trigger;

@@ -2,7 +2,6 @@ using System.Drawing;
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Graphics;
 using Color = Microsoft.Xna.Framework.Color;
-using SFD.Sounds;
 using SFD.Effects;
 using SFDGameScriptInterface;
 using Box2D.XNA;

@@ -4,6 +4,7 @@ using SFD.States;
 using SFD.Tiles;
 using SFDGameScriptInterface;
 namespace SFD.Objects {
+    using Area = SFDGameScriptInterface.Area;
     public class ObjectSetFrameTriggerScriptBridge : SFDGameScriptInterface.IObjectSetFrameTrigger {
         private ObjectSetFrameTrigger m_trigger;
 

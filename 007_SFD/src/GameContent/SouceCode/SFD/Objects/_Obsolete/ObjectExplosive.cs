@@ -3,7 +3,7 @@ using Box2D.XNA;
 using Microsoft.Xna.Framework.Graphics;
 using Microsoft.Xna.Framework.Content;
 using SFD.Projectiles;
-using SFD.Sounds;
+using SFD.Effects;
 
 namespace SFD.Objects
 {
@@ -112,7 +112,7 @@ namespace SFD.Objects
                 Vector2 position = decalInfo.HaveOffset ? this.Body.GetWorldPoint(decalInfo.LocalOffset) : this.Body.Position;
 
                 position += this.GameWorld.DrawingBox2DSimulationTimestepOver * this.Body.GetLinearVelocity();
-                this.Camera.ConvertBox2DToScreen(ref position, out position);
+                Camera.ConvertBox2DToScreen(ref position, out position);
 
                 float angle = -this.Body.GetAngle() - this.GameWorld.DrawingBox2DSimulationTimestepOver * Body.GetAngularVelocity();
                 spriteBatch.Draw(decalInfo.Texture, position, null, Color.White, angle, decalInfo.TextureOrigin, Camera.Zoom, SpriteEffects.None, 0);

@@ -4,17 +4,10 @@ using System.Linq.Expressions;
 using SFD.Tiles;
 using Lidgren.Network;
 using SFD.Objects;
-using SFD.Cutscene;
-using SFD.StatusEffects;
-using SFD.WorldGeneration;
 using SFD.Weapons;
 using Box2D.XNA;
-using SFD.Sounds;
 using Microsoft.Xna.Framework;
-using SFD.Weapons.Gun;
-using Microsoft.VisualBasic.CompilerServices;
 using Microsoft.Xna.Framework.Graphics;
-using SFD.SFDOnline;
 
 
 namespace SFD

@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using Box2D.XNA;
-using SFDScript.Parser;
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Audio;
 using Microsoft.Xna.Framework.Content;

@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using Box2D.XNA;
-using SFDScript.Parser;
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Audio;
 using Microsoft.Xna.Framework.Content;
@@ -11,6 +10,7 @@ using Microsoft.Xna.Framework.Media;
 using SFD.Tiles;
 using SFDScript;
 using SFDGameScriptInterface;
+using Vector2 = Microsoft.Xna.Framework.Vector2;
 
 namespace SFD.Objects
 {

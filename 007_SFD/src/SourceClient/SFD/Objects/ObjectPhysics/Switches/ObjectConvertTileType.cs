@@ -1,6 +1,5 @@
 using System;
 using Box2D.XNA;
-using SFDScript.Parser;
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Audio;
 using Microsoft.Xna.Framework.Content;

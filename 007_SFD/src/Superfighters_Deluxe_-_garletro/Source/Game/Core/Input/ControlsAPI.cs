@@ -1,10 +1,9 @@
 using System.Collections.Generic;
 using Microsoft.Xna.Framework.Input;
-using SFD.Core;
 
 namespace SFD
 {
-    public struct VIRTUAL_KEY
+    public partial struct VIRTUAL_KEY
     {
         public const int NONE = -1;
         public const int K_AIM_CLIMB_UP = 0;
@@ -192,7 +191,7 @@ namespace SFD
         }
     }
 
-    public class VirtualKey
+    public partial class VirtualKey
     {
         public int PhysicalKeyValue { get; set; }
         public int VirtualKeyValue { get; private set; }

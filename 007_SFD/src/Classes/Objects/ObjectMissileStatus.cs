@@ -1,0 +1,11 @@
+namespace SFD
+{
+    public enum ObjectMissileStatus
+    {
+        Normal,
+        Inactive,
+        Debris,
+        Dropped,
+        Thrown
+    }
+}

@@ -1,0 +1,9 @@
+namespace SFD
+{
+    public enum ObjectPropertyAppearance
+    {
+        Visible,
+        VisibleWithFilter,
+        Hidden
+    }
+}

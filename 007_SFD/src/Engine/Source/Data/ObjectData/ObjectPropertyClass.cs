@@ -1,0 +1,11 @@
+namespace SFD
+{
+    public enum ObjectPropertyClass
+    {
+        None,
+        TargetObjectData,
+        TargetObjectDataMultiple,
+        CustomHandling,
+        MultilineText
+    }
+}

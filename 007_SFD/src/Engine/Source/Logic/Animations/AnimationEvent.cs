@@ -1,0 +1,13 @@
+namespace SFD
+{
+    public enum AnimationEvent
+    {
+        EnterFrame,
+        AnimationRestart,
+        MeleeHit,
+        KickHit,
+        Throw,
+        Step,
+        Swing
+    }
+}

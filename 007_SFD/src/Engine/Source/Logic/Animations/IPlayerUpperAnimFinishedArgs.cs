@@ -1,0 +1,7 @@
+namespace SFD
+{
+    public struct IPlayerUpperAnimFinishedArgs
+    {
+        public bool KeepOverrideAnimationAlive;
+    }
+}

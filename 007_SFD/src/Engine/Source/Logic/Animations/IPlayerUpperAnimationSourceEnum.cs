@@ -1,0 +1,10 @@
+namespace SFD
+{
+    public enum IPlayerUpperAnimationSourceEnum
+    {
+        None,
+        PostFire,
+        PostReload,
+        Reloading
+    }
+}

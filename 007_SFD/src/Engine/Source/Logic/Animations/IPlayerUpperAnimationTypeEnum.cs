@@ -1,0 +1,8 @@
+namespace SFD
+{
+    public enum IPlayerUpperAnimationTypeEnum
+    {
+        AbortOnInterrupt,
+        WaitToContinue
+    }
+}

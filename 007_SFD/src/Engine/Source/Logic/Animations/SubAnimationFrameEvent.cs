@@ -1,0 +1,4 @@
+namespace SFD
+{
+    public delegate void SubAnimationFrameEvent(AnimationEvent animationEvent, int subAnimation);
+}

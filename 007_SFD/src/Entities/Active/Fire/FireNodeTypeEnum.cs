@@ -1,0 +1,10 @@
+namespace SFD.Fire
+{
+    public enum FireNodeTypeEnum
+    {
+        Default,
+        Flamethrower,
+        Molotov,
+        FlareGun
+    }
+}

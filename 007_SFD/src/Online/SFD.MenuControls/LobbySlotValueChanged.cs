@@ -1,0 +1,3 @@
+namespace SFD.MenuControls;
+
+public delegate void LobbySlotValueChanged(LobbySlot sender, int value);

@@ -1,0 +1,3 @@
+namespace SFD.MenuControls;
+
+public delegate void MenuItemClosedEvent(MenuItem menuItem);

@@ -1,0 +1,3 @@
+namespace SFD.MenuControls;
+
+public delegate void MenuItemColorHighlightedEvent(MenuItemColor menuItem, int colorIndex);

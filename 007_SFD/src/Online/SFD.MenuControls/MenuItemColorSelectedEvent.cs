@@ -1,0 +1,3 @@
+namespace SFD.MenuControls;
+
+public delegate void MenuItemColorSelectedEvent(MenuItemColor menuItem, int colorIndex);

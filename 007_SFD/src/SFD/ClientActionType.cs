@@ -1,0 +1,12 @@
+namespace SFD
+{
+    public enum ClientActionType
+    {
+        Jump,
+        Dive,
+        Roll,
+        RecoveryRoll,
+        JumpAttackHit,
+        JumpKickHit
+    }
+}

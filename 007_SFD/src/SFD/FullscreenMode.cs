@@ -1,0 +1,10 @@
+namespace SFD
+{
+    public enum FullscreenMode
+    {
+        Window,
+        Windowed = Window,
+        FullscreenWindowBorderless,
+        ExclusiveFullscreen
+    }
+}

@@ -1,0 +1,9 @@
+namespace SFD
+{
+    public enum GameOwnerEnum
+    {
+        Local,
+        Server,
+        Client
+    }
+}

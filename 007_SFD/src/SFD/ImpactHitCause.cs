@@ -1,0 +1,9 @@
+namespace SFD
+{
+    public enum ImpactHitCause
+    {
+        CollisionEvent,
+        Box2DSimulation,
+        ServerPlayerEvent
+    }
+}

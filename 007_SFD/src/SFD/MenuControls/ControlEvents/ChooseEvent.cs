@@ -1,0 +1,4 @@
+namespace SFD.MenuControls.ControlEvents
+{
+    public delegate void ChooseEvent(object sender);
+}

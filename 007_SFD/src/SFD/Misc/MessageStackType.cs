@@ -1,0 +1,9 @@
+namespace SFD
+{
+    public enum MessageStackType
+    {
+        Information,
+        Warning,
+        Error
+    }
+}

@@ -1,0 +1,9 @@
+namespace SFD
+{
+    public enum HandleCommandOrigin
+    {
+        Startup,
+        Server,
+        User
+    }
+}

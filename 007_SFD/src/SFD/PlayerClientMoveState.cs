@@ -1,0 +1,9 @@
+namespace SFD
+{
+    public enum PlayerClientMoveState
+    {
+        None,
+        FallingLedgeGrabPerformed,
+        LedgeGrabForced
+    }
+}

@@ -1,0 +1,38 @@
+namespace SFD
+{
+    public enum PlayerState
+    {
+        Grounded,
+        Jumping,
+        Falling,
+        FullLand,
+        Walking,
+        Running,
+        Sprinting,
+        Crouching,
+        ForceKneel,
+        Rolling,
+        RecoverRolling,
+        RecoverFallRollInitiated,
+        Diving,
+        Climbing,
+        LedgeGrabbingTurn,
+        TakingCover,
+        PassThroughClouds,
+        Knockdown,
+        Staggering,
+        Dazed,
+        MeleeHit,
+        Reloading,
+        ReloadingToggle,
+        InThrowingMode,
+        ThrowCharging,
+        Burned,
+        BurningInferno,
+        DeathKneeling,
+        Dead,
+        IsRemoved,
+        ChatActive,
+        InputEnabled
+    }
+}

@@ -1,0 +1,14 @@
+namespace SFD
+{
+    public enum SFDConfigSaveMode
+    {
+        None,
+        Settings,
+        Controls,
+        HostGameOptions,
+        BrowserServerFilters,
+        EditorSettings,
+        LastConnectToIP,
+        All
+    }
+}

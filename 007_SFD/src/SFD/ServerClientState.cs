@@ -1,0 +1,11 @@
+namespace SFD
+{
+    public enum ServerClientState
+    {
+        None,
+        Menu,
+        Lobby,
+        Loading,
+        Game
+    }
+}

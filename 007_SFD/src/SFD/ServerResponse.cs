@@ -1,0 +1,12 @@
+namespace SFD
+{
+    public enum ServerResponse
+    {
+        AllowConnect,
+        SpectatorMode,
+        RefuseConnect,
+        RefuseConnectVersionDiffer,
+        RefuseConnectKicked,
+        RefuseConnectFullLobby
+    }
+}

@@ -1,0 +1,9 @@
+namespace SFD
+{
+    public enum ShowGUIMode
+    {
+        All,
+        HideChat,
+        HideAll
+    }
+}

@@ -1,0 +1,9 @@
+namespace SFD
+{
+    public enum UpdateType
+    {
+        OnlyRequired,
+        Full,
+        All
+    }
+}

@@ -1,0 +1,10 @@
+namespace SFD
+{
+    public enum VIRTUAL_KEY_EVENT
+    {
+        Pressed,
+        Released,
+        Holding,
+        PRESSED = Pressed
+    }
+}

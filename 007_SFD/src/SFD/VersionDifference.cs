@@ -1,0 +1,10 @@
+namespace SFD
+{
+    public enum VersionDifference
+    {
+        Unknown,
+        Same,
+        Older,
+        Newer
+    }
+}

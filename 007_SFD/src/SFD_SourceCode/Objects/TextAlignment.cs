@@ -1,0 +1,9 @@
+namespace SFD
+{
+    public enum TextAlignment
+    {
+        Left,
+        Middle,
+        Right
+    }
+}

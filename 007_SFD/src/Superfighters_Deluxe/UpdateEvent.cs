@@ -1,0 +1,4 @@
+namespace SFD
+{
+    public delegate void UpdateEvent(object obj);
+}

@@ -1,0 +1,9 @@
+namespace SFD
+{
+    public enum StartStatus
+    {
+        Completed,
+        RestartRequired,
+        Fail
+    }
+}

@@ -1,0 +1,9 @@
+namespace SFD
+{
+    public enum TempFolderAction
+    {
+        DeleteIfEmpty,
+        DeleteAll,
+        MoveAll
+    }
+}

@@ -1,0 +1,88 @@
+using Microsoft.Xna.Framework;
+
+namespace SFD.Weapons
+{
+    /// <summary>
+    /// Weapon, Molotovs.
+    /// </summary>
+    public class WpnMolotovs : TWeapon
+    {
+        public WpnMolotovs()
+            : base()
+        {
+            TWeaponProperties weaponProperties = new TWeaponProperties(
+                25, "Molotovs", "WpnMolotovs", false, WeaponCategory.Supply);
+
+            weaponProperties.MaxCarriedTotalThrowables = 5;
+            weaponProperties.NumberOfThrowables = 3;
+
+            weaponProperties.ThrowObjectID = "WpnMolotovsThrown";
+            weaponProperties.ThrowDeadlineTimer = 0f;
+
+            weaponProperties.DrawSoundID = "Weapon.Thrown.Molotovs.Draw";
+            weaponProperties.AimStartSoundID = "PistolAim";
+
+            TWeaponVisuals weaponVisuals = new TWeaponVisuals();
+            weaponVisuals.SetModelTexture("MolotovM");
+            weaponVisuals.SetDrawnTexture("MolotovT");
+
+            weaponVisuals.AnimDraw = "UpperDrawThrown";
+            weaponVisuals.AnimManualAim = "ManualAimThrown";
+            weaponVisuals.AnimManualAimStart = "ManualAimThrownStart";
+
+            weaponVisuals.AnimCrouchUpper = "UpperCrouch";
+            weaponVisuals.AnimIdleUpper = "UpperIdle";
+            weaponVisuals.AnimJumpKickUpper = "UpperJumpKick";
+            weaponVisuals.AnimJumpUpper = "UpperJump";
+            weaponVisuals.AnimJumpUpperFalling = "UpperJumpFalling";
+            weaponVisuals.AnimKickUpper = "UpperKick";
+            weaponVisuals.AnimStaggerUpper = "UpperStagger";
+
+            weaponVisuals.AnimRunUpper = "UpperRun";
+            weaponVisuals.AnimWalkUpper = "UpperWalk";
+
+            weaponVisuals.AnimFullLand = "FullLandThrown";
+
+            weaponVisuals.AnimToggleThrowingMode = "UpperToggleThrowing";
+
+            this.SetPropertiesAndVisuals(weaponProperties, weaponVisuals);
+            this.NumberOfThrowablesLeft = this.Properties.NumberOfThrowables;
+        }
+
+        public WpnMolotovs(TWeaponProperties throwableProperties, TWeaponVisuals throwableVisuals)
+            : base()
+        {
+            this.SetPropertiesAndVisuals(throwableProperties, throwableVisuals);
+            this.NumberOfThrowablesLeft = throwableProperties.NumberOfThrowables;
+        }
+
+        public override void OnThrow(TWeaponOnThrowArgs e)
+        {
+            if (e.Player.GameOwner != GameOwnerEnum.Server)
+            {
+                SoundHandler.PlaySound("GrenadeThrow", e.Player.Position, e.Player.GameWorld);
+            }
+        }
+
+        public override void OnBeginCharge(TWeaponOnBeginChargeArgs e)
+        {
+            if (e.Player.GameOwner != GameOwnerEnum.Server)
+            {
+                SoundHandler.PlaySound("MolotovLight", e.Player.Position, e.Player.GameWorld);
+            }
+        }
+
+        /// <summary>
+        /// A lit molotov is kept at the deadline
+        /// </summary>
+        public override void OnDeadline(TWeaponOnDeadlineArgs e)
+        {
+            e.Action = TWeaponDeadlineAction.Nothing;
+        }
+
+        public override TWeapon Copy()
+        {
+            return new WpnMolotovs(this.Properties, this.Visuals) { NumberOfThrowablesLeft = this.NumberOfThrowablesLeft };
+        }
+    }
+}
