@@ -141,7 +141,7 @@ namespace SFD
         private bool m_disableRectTemporarily;
         private List<Projectile> m_projectileMissed;
         private bool m_abortReloading;
-        private GenericClassPool<ProjectileUpdate.Data> m_writeProjUpdateDataPool;
+        private GenericClassPool<NetMessage.ProjectileUpdate.Data> m_writeProjUpdateDataPool;
         private RWeapon.BeforeCreateProjectileArgs m_BeforeCreateProjectileArgs;
         private bool m_checkDeathLedgeAfterBounce;
         private float m_checkDeathLedgeLastTimestamp;

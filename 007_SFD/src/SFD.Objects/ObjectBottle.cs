@@ -9,6 +9,7 @@ using System.CodeDom;
 using Microsoft.Xna.Framework.Graphics;
 using Microsoft.Xna.Framework.Input;
 using SFDGameScriptInterface;
+using Vector2 = Microsoft.Xna.Framework.Vector2;
 
 
 namespace SFD.Objects
@@ -21,7 +22,7 @@ namespace SFD.Objects
         {
             if (this.GameOwner != GameOwnerEnum.Client)
             {
-                TileData data = GameWorld.CreateObjectData("BOTTLE00BROKEN");
+                ObjectData data = GameWorld.CreateObjectData("BOTTLE00BROKEN");
 
                 SpawnObjectInformation itemSpawn = new SpawnObjectInformation(data, this.GetWorldPosition(), this.GetAngle() + Constants.RANDOM.NextFloat(-1f, 1f), 1, new Vector2(Constants.RANDOM.NextFloat(-2f, 2f), 5), Constants.RANDOM.NextFloat(-12f, 12f));
                 itemSpawn.SpawnType = GetCurrentSpawnType();

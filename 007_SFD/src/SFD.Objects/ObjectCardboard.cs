@@ -10,6 +10,7 @@ using System.CodeDom;
 using Microsoft.Xna.Framework.Graphics;
 using Microsoft.Xna.Framework.Input;
 using SFDGameScriptInterface;
+using Color = Microsoft.Xna.Framework.Color;
 
 
 namespace SFD.Objects
@@ -47,7 +48,7 @@ namespace SFD.Objects
 
         public override void PropertyValueChanged(ObjectPropertyInstance propertyChanged)
         {
-            if (propertyChanged.Base.PropertyID == ObjectPropertyID.ExplodeWhenDestroyed)
+            if (propertyChanged.Base.PropertyID == (int)ObjectPropertyID.ExplodeWhenDestroyed)
             {
                 this.m_doExplodeWhenDestroyed = (bool)propertyChanged.Value;
             }

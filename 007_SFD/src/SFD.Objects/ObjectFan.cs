@@ -8,6 +8,8 @@ using System.CodeDom;
 using Microsoft.Xna.Framework.Graphics;
 using Microsoft.Xna.Framework.Input;
 using SFDGameScriptInterface;
+using Color = Microsoft.Xna.Framework.Color;
+using Vector2 = Microsoft.Xna.Framework.Vector2;
 
 
 namespace SFD.Objects

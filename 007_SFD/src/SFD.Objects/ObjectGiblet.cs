@@ -9,6 +9,7 @@ using System.CodeDom;
 using Microsoft.Xna.Framework.Graphics;
 using Microsoft.Xna.Framework.Input;
 using SFDGameScriptInterface;
+using Vector2 = Microsoft.Xna.Framework.Vector2;
 
 
 namespace SFD.Objects

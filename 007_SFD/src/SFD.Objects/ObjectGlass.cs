@@ -9,6 +9,7 @@ using System.CodeDom;
 using Microsoft.Xna.Framework.Graphics;
 using Microsoft.Xna.Framework.Input;
 using SFDGameScriptInterface;
+using Vector2 = Microsoft.Xna.Framework.Vector2;
 
 
 namespace SFD.Objects
@@ -28,7 +29,7 @@ namespace SFD.Objects
             if (this.GameOwner != GameOwnerEnum.Client)
             {
                 string tileKey;
-                Random random = Constants.RANDOM;
+                SFDRandom random = Constants.RANDOM;
 
                 if (this.Tile.Key.StartsWith("WOODLATTICE")) { tileKey = "WoodDebris00A"; }
                 else { tileKey = "GlassShard00A"; }

@@ -10,6 +10,8 @@ using System.CodeDom;
 using Microsoft.Xna.Framework.Graphics;
 using Microsoft.Xna.Framework.Input;
 using SFDGameScriptInterface;
+using Color = Microsoft.Xna.Framework.Color;
+using Vector2 = Microsoft.Xna.Framework.Vector2;
 
 
 namespace SFD.Objects
@@ -105,7 +107,7 @@ namespace SFD.Objects
 
         public override void PropertyValueChanged(ObjectPropertyInstance propertyChanged)
         {
-            if (propertyChanged.Base.PropertyID == ObjectPropertyID.GrenadeThrown_Exploding)
+            if (propertyChanged.Base.PropertyID == (int)ObjectPropertyID.GrenadeThrown_Exploding)
             {
                 this.drawOutlines = (bool)propertyChanged.Value;
             }

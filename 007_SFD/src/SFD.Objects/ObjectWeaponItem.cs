@@ -10,6 +10,8 @@ using System.CodeDom;
 using Microsoft.Xna.Framework.Graphics;
 using Microsoft.Xna.Framework.Input;
 using SFDGameScriptInterface;
+using Vector2 = Microsoft.Xna.Framework.Vector2;
+using WeaponItemType = SFD.Weapons.WeaponItemType;
 using Color = Microsoft.Xna.Framework.Color;
 
 

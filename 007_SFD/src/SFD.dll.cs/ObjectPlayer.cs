@@ -7,6 +7,8 @@ namespace SFD.Objects
     using SFD.Effects;
     using SFD.Projectiles;
     using SFDGameScriptInterface;
+    using BodyType = Box2D.XNA.BodyType;
+    using CameraMode = SFD.CameraMode;
     using Vector2 = Microsoft.Xna.Framework.Vector2;
     using System;
     using System.Runtime.CompilerServices;

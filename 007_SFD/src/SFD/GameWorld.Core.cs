@@ -267,7 +267,6 @@ namespace SFD
         public bool FirstUpdateIsRun { get; private set; }
         public Dictionary<int, GameTimer> Timers { get; private set; }
         public List<UserScriptBridge> UserScriptBridges { get; private set; }
-        internal Dictionary<ushort, GroupInfo> GroupInfo { get; private set; }
         public ushort EditGroupID { get; set; }
 
         /// <summary>
@@ -334,7 +333,6 @@ namespace SFD
             this.StaticBodies = new Dictionary<int, BodyData>();
             this.CustomIDTableLookup = new Dictionary<string, int>();
             this.SyncedTileAnimations = new Dictionary<string, TileAnimation>();
-            this.GroupInfo = new Dictionary<ushort, GroupInfo>();
             this.Timers = new Dictionary<int, GameTimer>();
             this.UserScriptBridges = new List<UserScriptBridge>();
             this.GameEffects = new GameEffects();
@@ -552,6 +550,15 @@ namespace SFD
             float timeStep = settings.timeStep;
             this.b2_world_active.Step(timeStep, settings.velocityIterations, settings.positionIterations);
             this.b2_world_background.Step(timeStep, settings.velocityIterations, settings.positionIterations);
+        }
+
+        /// <summary>
+        /// Sets whether the Box2D shapes are debug drawn (the debug draw flags are set again on the next draw).
+        /// </summary>
+        internal void ToggleDrawShapes(int drawShapes)
+        {
+            this.b2_settings.drawShapes = (uint)drawShapes;
+            this.b2_flagsSet = false;
         }
 
         /// <summary>
@@ -881,13 +888,6 @@ namespace SFD
                 this.b2_world_background.QueryAABB(callback, ref area);
             }
             return list;
-        }
-
-        internal GroupInfo GetGroupInfo(ushort groupID)
-        {
-            GroupInfo info;
-            this.GroupInfo.TryGetValue(groupID, out info);
-            return info;
         }
 
         public Player GetPlayer(int objectID)

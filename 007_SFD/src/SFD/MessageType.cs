@@ -41,6 +41,7 @@ namespace SFD
         PlayerVirtualKBUpdate,
         PlayerReceiveItem,
         ManualAimStatus,
+        ObjectPositionUpdate,
         SyncPlayerObjectImpact,
         ProjectileUpdate,
         FireUpdate,

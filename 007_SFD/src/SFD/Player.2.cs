@@ -6,6 +6,7 @@ using Box2D.XNA;
 using SFD.Weapons;
 using System.Xml.Serialization;
 using SFDGameScriptInterface;
+using WeaponItemType = SFD.Weapons.WeaponItemType;
 using Vector2 = Microsoft.Xna.Framework.Vector2;
 using Lidgren.Network;
 using SFD.Effects;

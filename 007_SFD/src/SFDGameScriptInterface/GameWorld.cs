@@ -4,6 +4,7 @@ using Microsoft.Xna.Framework;
 using SFD;
 using SFD.Projectiles;
 using SFDGameScriptInterface;
+using BodyType = Box2D.XNA.BodyType;
 using Vector2 = Microsoft.Xna.Framework.Vector2;
 using System;
 using System.Collections.Generic;

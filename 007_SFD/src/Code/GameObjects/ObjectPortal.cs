@@ -24,7 +24,7 @@ namespace SFD.Objects
         public ObjectPortal(ObjectDataStartParams startParams)
             : base(startParams)
         {
-            this.ScriptBridge = new ObjectPortalScriptBridge(this, this.ScriptBridge);
+            this.ScriptBridge = new ObjectPortalScriptBridge(this, (ObjectDataScriptBridge)this.ScriptBridge);
         }
 
         public override void SetProperties()
@@ -36,7 +36,7 @@ namespace SFD.Objects
 
         public override void PropertyValueChanged(ObjectPropertyInstance propertyChanged)
         {
-            if (propertyChanged.Base.PropertyID == ObjectPropertyID.Portal_Destination || propertyChanged.Base.PropertyID == ObjectPropertyID.Portal_EnterDirection || propertyChanged.Base.PropertyID == ObjectPropertyID.Portal_ExitDirection)
+            if (propertyChanged.Base.PropertyID == (int)ObjectPropertyID.Portal_Destination || propertyChanged.Base.PropertyID == (int)ObjectPropertyID.Portal_EnterDirection || propertyChanged.Base.PropertyID == (int)ObjectPropertyID.Portal_ExitDirection)
             {
                 if (!this.GameWorld.EditMode) //In Edit mode this is called by FinalizeProperties
                 {

@@ -47,7 +47,7 @@ namespace SFD.Objects
 
         public override string HandleCustomProperty(ObjectPropertyInstance opi)
         {
-            if (opi.Base.PropertyID == ObjectPropertyID.World_WeaponSpawnChances)
+            if (opi.Base.PropertyID == (int)ObjectPropertyID.World_WeaponSpawnChances)
             {
                 return "WorldWeaponSpawnChances";
             }
@@ -75,17 +75,17 @@ namespace SFD.Objects
 
         public override void PropertyValueChanged(ObjectPropertyInstance propertyChanged)
         {
-            if (propertyChanged.Base.PropertyID == ObjectPropertyID.World_StartupSequenceEnabled)
+            if (propertyChanged.Base.PropertyID == (int)ObjectPropertyID.World_StartupSequenceEnabled)
             {
                 this.GameWorld.StartupSequenceEnabled = (bool)propertyChanged.Value;
             }
 
-            if (propertyChanged.Base.PropertyID == ObjectPropertyID.World_DeathSequenceEnabled)
+            if (propertyChanged.Base.PropertyID == (int)ObjectPropertyID.World_DeathSequenceEnabled)
             {
                 this.GameWorld.DeathSequenceEnabled = (bool)propertyChanged.Value;
             }
 
-            if (propertyChanged.Base.PropertyID == ObjectPropertyID.World_CameraFocusObjects)
+            if (propertyChanged.Base.PropertyID == (int)ObjectPropertyID.World_CameraFocusObjects)
             {
                 this.GameWorld.CameraFocusObjects.Clear();
                 int[] ids = Converter.StringToIntArray((string)this.Properties.Get(ObjectPropertyID.World_CameraFocusObjects).Value);
@@ -99,7 +99,7 @@ namespace SFD.Objects
                 }
             }
 
-            if (propertyChanged.Base.PropertyID == ObjectPropertyID.World_Weather)
+            if (propertyChanged.Base.PropertyID == (int)ObjectPropertyID.World_Weather)
             {
                 if (this.GameWorld.GameOwner != GameOwnerEnum.Server)
                 {
@@ -150,21 +150,21 @@ namespace SFD.Objects
                     return;
                 }
 
-                if (item.Base.PropertyID == ObjectPropertyID.World_Bottom)
+                if (item.Base.PropertyID == (int)ObjectPropertyID.World_Bottom)
                 {
                     this.GameWorld.BoundsWorld.Top = top;
                     this.GameWorld.BoundsWorld.Left = left;
                     this.GameWorld.BoundsWorld.Bottom = bottom;
                     this.GameWorld.BoundsWorld.Right = right;
                 }
-                else if (item.Base.PropertyID == ObjectPropertyID.World_CameraArea)
+                else if (item.Base.PropertyID == (int)ObjectPropertyID.World_CameraArea)
                 {
                     this.GameWorld.BoundsCamera.Top = top;
                     this.GameWorld.BoundsCamera.Left = left;
                     this.GameWorld.BoundsCamera.Bottom = bottom;
                     this.GameWorld.BoundsCamera.Right = right;
                 }
-                else if(item.Base.PropertyID == ObjectPropertyID.World_BordersArea)
+                else if(item.Base.PropertyID == (int)ObjectPropertyID.World_BordersArea)
                 {
                     this.GameWorld.BoundsBorders.Top = top;
                     this.GameWorld.BoundsBorders.Left = left;

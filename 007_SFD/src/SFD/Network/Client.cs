@@ -305,7 +305,7 @@ namespace SFD
 
         public void Update(double elapsed)
         {
-            this.ClientPerformance = GetPerformanceRank(m_game.UPS);
+            this.ClientPerformance = GetPerformanceRank(m_game.m_upsUpdate.UPS);
             this.GameInfo.Update((float)elapsed);
             if (this.CurrentState == ServerClientState.Game && m_client != null)
             {
@@ -359,7 +359,7 @@ namespace SFD
                         int number;
                         if (message.ReadString(out pingNumber) && int.TryParse(pingNumber, out number))
                         {
-                            Pinging.PingReceived(message.SenderEndPoint, number);
+                            Pinging.SFDPingAnswerFrom(message.SenderEndPoint, number);
                         }
                     }
                     break;
@@ -531,13 +531,13 @@ namespace SFD
                         gameWorld.HandleNewObjectData(nod);
                     }
                     break;
-                case MessageType.ObjectPositionUpdate:
+                case MessageType.Box2DEntities:
                     {
                         int count;
                         NetMessage.ObjectPositionUpdate.Data[] data = NetMessage.ObjectPositionUpdate.Read(msg, out count);
                         for (int i = 0; i < count; i++)
                         {
-                            BodyData bodyData = gameWorld.GetBodyDataByID(data[i].BodyID);
+                            BodyData bodyData = gameWorld.GetBodyDataByID(data[i].ID);
                             if (bodyData != null)
                             {
                                 gameWorld.AddPositionUpdate(new ObjectPositionUpdateInfo(bodyData.Owner, data[i]));
@@ -551,7 +551,7 @@ namespace SFD
                         NetMessage.PlayerServerWorldUpdate.Data[] data = NetMessage.PlayerServerWorldUpdate.Read(msg, out count);
                         for (int i = 0; i < count; i++)
                         {
-                            gameWorld.HandlePlayerServerWorldUpdate(data[i]);
+                            HandlePlayerServerWorldUpdate(gameWorld, data[i]);
                         }
                     }
                     break;
@@ -595,34 +595,53 @@ namespace SFD
                         NetMessage.Sound.Data data = NetMessage.Sound.Read(msg);
                         if (data.GlobalSound)
                         {
-                            SoundHandler.PlayGlobalSound(data.SoundID, data.VolumeModifier);
+                            SoundHandler.PlaySound(data.SoundId, data.VolumeModifier, gameWorld);
                         }
                         else
                         {
-                            SoundHandler.PlaySound(data.SoundID, Converter.Box2DToWorld(data.WorldPosition), data.VolumeModifier, gameWorld);
+                            SoundHandler.PlaySound(data.SoundId, Converter.Box2DToWorld(data.WorldPosition), data.VolumeModifier, gameWorld);
                         }
                     }
                     break;
                 case MessageType.Effect:
                     {
                         NetMessage.Effect.Data data = NetMessage.Effect.Read(msg);
-                        EffectHandler.PlayEffect(data.EffectID, data.WorldPosition, gameWorld);
+                        SFD.Effects.EffectHandler.PlayEffect(data.EffectId, data.WorldPosition, gameWorld);
                     }
                     break;
                 case MessageType.PopupMessage:
                     {
                         NetMessage.PopupMessage.Data data = NetMessage.PopupMessage.Read(msg);
-                        gameWorld.ShowPopupMessage(data.Message, data.Color);
+                        PopupMessage.SetText(data.Message, data.Color);
+                        PopupMessage.Visible = !string.IsNullOrEmpty(data.Message);
                     }
                     break;
                 case MessageType.Slowmotion:
-                    gameWorld.SlowmotionHandler.AddSlowmotion(NetMessage.SlowmotionUpdate.Read(msg));
+                    {
+                        NetMessage.SlowmotionUpdate.Data data = NetMessage.SlowmotionUpdate.Read(msg);
+                        if (gameWorld.SlowmotionHandler.MessageIsNewer(data.MessageCount, true))
+                        {
+                            gameWorld.SlowmotionHandler.SlowmotionModifier = data.GloblaSlowmotionModifier;
+                            gameWorld.SlowmotionHandler.SetSlowmotions(data.Slowmotions);
+                        }
+                    }
                     break;
                 case MessageType.GameTimers:
                     NetMessage.GameTimerUpdate.TimersInfo.Read(gameWorld, msg);
                     break;
                 case MessageType.ObjectProperty:
-                    gameWorld.HandleObjectPropertyUpdates(NetMessage.ObjectProperty.Read(msg));
+                    foreach (NetMessage.ObjectProperty.Data data in NetMessage.ObjectProperty.Read(msg))
+                    {
+                        ObjectData objectData = gameWorld.GetObjectDataByID(data.ObjectId);
+                        if (objectData != null)
+                        {
+                            ObjectPropertyInstance property = objectData.Properties.Get(data.PropertyId);
+                            if (property.MessageIsNewer(data.MessageCount, true))
+                            {
+                                property.SetValue(data.Value, true);
+                            }
+                        }
+                    }
                     break;
                 case MessageType.ScriptMethodData:
                     {
@@ -631,7 +650,11 @@ namespace SFD
                         ObjectData objectData = gameWorld.GetObjectDataByID(objectId);
                         if (objectData != null)
                         {
-                            objectData.HandleSyncedMethod(method);
+                            objectData.SyncedMethod(method);
+                        }
+                        else
+                        {
+                            gameWorld.StoreObjectDataSyncedMethod(objectId, method);
                         }
                     }
                     break;

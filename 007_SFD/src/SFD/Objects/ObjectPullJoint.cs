@@ -67,20 +67,20 @@ namespace SFD.Objects
         
         public override void PropertyValueChanged(ObjectPropertyInstance propertyChanged)
         {
-            if(propertyChanged.Base.PropertyID == ObjectPropertyID.JointLineVisual)
+            if(propertyChanged.Base.PropertyID == (int)ObjectPropertyID.JointLineVisual)
             {
                 this.UpdateLineTexture();
                 return;
             }
-            if (propertyChanged.Base.PropertyID == ObjectPropertyID.ForcePerDistance)
+            if (propertyChanged.Base.PropertyID == (int)ObjectPropertyID.ForcePerDistance)
             {
                 m_currentForcePerDistance = (float)propertyChanged.Value;
             }
-            if (propertyChanged.Base.PropertyID == ObjectPropertyID.Force)
+            if (propertyChanged.Base.PropertyID == (int)ObjectPropertyID.Force)
             {
                 m_currentForce = (float)propertyChanged.Value;
             }
-            if (propertyChanged.Base.PropertyID == ObjectPropertyID.JointBodyA || propertyChanged.Base.PropertyID == ObjectPropertyID.TargetObjectJoint)
+            if (propertyChanged.Base.PropertyID == (int)ObjectPropertyID.JointBodyA || propertyChanged.Base.PropertyID == (int)ObjectPropertyID.TargetObjectJoint)
             {
                 UpdateJointExtraData();
             }

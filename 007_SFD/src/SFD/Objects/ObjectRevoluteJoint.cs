@@ -42,7 +42,7 @@ namespace SFD.Objects
 
         public override void PropertyValueChanged(ObjectPropertyInstance propertyChanged)
         {
-            if (propertyChanged.Base.PropertyID == ObjectPropertyID.JointBodyA || propertyChanged.Base.PropertyID == ObjectPropertyID.JointBodyB)
+            if (propertyChanged.Base.PropertyID == (int)ObjectPropertyID.JointBodyA || propertyChanged.Base.PropertyID == (int)ObjectPropertyID.JointBodyB)
             {
                 int value = (int)propertyChanged.Value;
                 if (value == this.ObjectID)

@@ -8,7 +8,7 @@ namespace SFD.Objects
     {
         public ObjectScriptTrigger(ObjectDataStartParams startParams):base(startParams)
         {
-            this.ScriptBridge = new ObjectScriptTriggerScriptBridge(this, this.ScriptBridge);
+            this.ScriptBridge = new ObjectScriptTriggerScriptBridge(this, (ObjectTriggerBaseScriptBridge)this.ScriptBridge);
             this.Use2XTexture();
         }
 

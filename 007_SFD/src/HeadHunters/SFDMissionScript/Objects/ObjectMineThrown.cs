@@ -71,7 +71,7 @@ namespace SFD.Objects
 
         public override void PropertyValueChanged(ObjectPropertyInstance propertyChanged)
         {
-            switch (propertyChanged.Base.PropertyID)
+            switch ((ObjectPropertyID)propertyChanged.Base.PropertyID)
             {
                 case ObjectPropertyID.Mine_Status:
                     m_status = (int)Properties.Get(ObjectPropertyID.Mine_Status).Value;

@@ -139,14 +139,14 @@ namespace SFD.Objects
 
         public override void PropertyValueChanged(ObjectPropertyInstance propertyChanged)
         {
-            if (propertyChanged.Base.PropertyID == ObjectPropertyID.Common_hidden_bool_01)
+            if (propertyChanged.Base.PropertyID == (int)ObjectPropertyID.Common_hidden_bool_01)
             {
                 bool val = (bool)propertyChanged.Value;
 
                 this.SetParachute(val);
             }
 
-            if (propertyChanged.Base.PropertyID == ObjectPropertyID.Common_hidden_int_01)
+            if (propertyChanged.Base.PropertyID == (int)ObjectPropertyID.Common_hidden_int_01)
             {
                 int val = (int)propertyChanged.Value;
 

@@ -50,7 +50,7 @@ namespace SFD.Objects
 
         public override void PropertyValueChanged(ObjectPropertyInstance propertyChanged)
         {
-            if (propertyChanged.Base.PropertyID == ObjectPropertyID.ProfileCustomization)
+            if (propertyChanged.Base.PropertyID == (int)ObjectPropertyID.ProfileCustomization)
             {
                 UpdateProfile();
             }

@@ -73,7 +73,7 @@ namespace SFD.Objects
 
         public override void PropertyValueChanged(ObjectPropertyInstance propertyChanged)
         {
-            if (propertyChanged.Base.PropertyID == ObjectPropertyID.JointLineVisual)
+            if (propertyChanged.Base.PropertyID == (int)ObjectPropertyID.JointLineVisual)
             {
                 UpdateLineTexture();
                 return;
@@ -81,7 +81,7 @@ namespace SFD.Objects
 
 
             //Prevent Joint from attatching self
-            if (propertyChanged.Base.PropertyID == ObjectPropertyID.TargetJoint)
+            if (propertyChanged.Base.PropertyID == (int)ObjectPropertyID.TargetJoint)
             {
                 int id = (int)propertyChanged.Value;
                 if (id == ObjectID)
@@ -90,8 +90,8 @@ namespace SFD.Objects
                 }
             }
 
-            if (propertyChanged.Base.PropertyID == ObjectPropertyID.TargetJoint ||
-                propertyChanged.Base.PropertyID == ObjectPropertyID.JointBodyA)
+            if (propertyChanged.Base.PropertyID == (int)ObjectPropertyID.TargetJoint ||
+                propertyChanged.Base.PropertyID == (int)ObjectPropertyID.JointBodyA)
             {
                 UpdateJointExtraData();
             }

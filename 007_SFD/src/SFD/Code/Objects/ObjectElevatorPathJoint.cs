@@ -5,6 +5,7 @@ using Microsoft.Xna.Framework.Graphics;
 using SFD.Tiles;
 using Box2D.XNA;
 using SFDGameScriptInterface;
+using Color = Microsoft.Xna.Framework.Color;
 using Vector2 = Microsoft.Xna.Framework.Vector2;
 
 namespace SFD.Objects
@@ -80,7 +81,7 @@ namespace SFD.Objects
 
         public override void PropertyValueChanged(ObjectPropertyInstance propertyChanged)
         {
-            if (propertyChanged.Base.PropertyID == ObjectPropertyID.JointLineVisual)
+            if (propertyChanged.Base.PropertyID == (int)ObjectPropertyID.JointLineVisual)
             {
                 UpdateLineTexture();
             }

@@ -37,7 +37,7 @@ namespace SFD.Objects
                 this.GameWorld.TriggerFireplosion(this.GetWorldPosition(), 16f);
                 if (this.GameOwner != GameOwnerEnum.Client)
                 {
-                    this.GameWorld.FireGrid.AddFireNodes(this.Body.GetPosition(), 2.6f, 0.4f, 18, Fire.FireNodeTypeEnum.Default, this.Body.GetAverageLinearVelocity() * 0.04f);
+                    this.GameWorld.FireGrid.AddFireNodes(this.Body.GetPosition(), 2.6f, 0.4f, 18, SFD.Fire.FireNodeTypeEnum.Default, this.Body.GetAverageLinearVelocity() * 0.04f);
                 }
             }
             else if (this.MapObjectID == "GASLAMP00" || this.MapObjectID == "PAPERLANTERN00")
@@ -45,7 +45,7 @@ namespace SFD.Objects
                 this.GameWorld.TriggerFireplosion(this.GetWorldPosition(), 4f);
                 if (this.GameOwner != GameOwnerEnum.Client)
                 {
-                    this.GameWorld.FireGrid.AddFireNodes(this.Body.GetPosition(), 0.5f, 0, 2, Fire.FireNodeTypeEnum.Default, this.Body.GetAverageLinearVelocity() * 0.04f);
+                    this.GameWorld.FireGrid.AddFireNodes(this.Body.GetPosition(), 0.5f, 0, 2, SFD.Fire.FireNodeTypeEnum.Default, this.Body.GetAverageLinearVelocity() * 0.04f);
                 }
             }
             else if (this.MapObjectID == "BARRELWRECK")
@@ -90,7 +90,7 @@ namespace SFD.Objects
         private bool m_drawAsWhite = false;
         public override void PropertyValueChanged(ObjectPropertyInstance propertyChanged)
         {
-            if (propertyChanged.Base.PropertyID == ObjectPropertyID.DrawAsWhite)
+            if (propertyChanged.Base.PropertyID == (int)ObjectPropertyID.DrawAsWhite)
                 this.m_drawAsWhite = (bool)propertyChanged.Value;
         }
 

@@ -49,7 +49,7 @@ namespace SFD.Objects
 
         public override void PropertyValueChanged(ObjectPropertyInstance propertyChanged)
         {
-            if (propertyChanged.Base.PropertyID == ObjectPropertyID.JointBodies)
+            if (propertyChanged.Base.PropertyID == (int)ObjectPropertyID.JointBodies)
             {
                 this.UpdateJointExtraData();
             }

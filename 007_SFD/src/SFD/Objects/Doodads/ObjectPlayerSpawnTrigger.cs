@@ -36,11 +36,11 @@ namespace SFD.Objects
 
 		public override void PropertyValueChanged(ObjectPropertyInstance propertyChanged)
 		{
-			if (propertyChanged.Base.PropertyID == ObjectPropertyID.ScriptPlayerSpawnProfileInfoTarget)
+			if (propertyChanged.Base.PropertyID == (int)ObjectPropertyID.ScriptPlayerSpawnProfileInfoTarget)
 			{
 				UpdateProfile();
 			}
-			else if (propertyChanged.Base.PropertyID == ObjectPropertyID.ScriptPlayerSpawnWeaponRifle || propertyChanged.Base.PropertyID == ObjectPropertyID.ScriptPlayerSpawnWeaponHandgun || propertyChanged.Base.PropertyID == ObjectPropertyID.ScriptPlayerSpawnWeaponMelee)
+			else if (propertyChanged.Base.PropertyID == (int)ObjectPropertyID.ScriptPlayerSpawnWeaponRifle || propertyChanged.Base.PropertyID == (int)ObjectPropertyID.ScriptPlayerSpawnWeaponHandgun || propertyChanged.Base.PropertyID == (int)ObjectPropertyID.ScriptPlayerSpawnWeaponMelee)
 			{
 				UpdateEquipment();
 			}

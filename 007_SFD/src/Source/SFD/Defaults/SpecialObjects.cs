@@ -8,6 +8,8 @@ using SFD.Objects;
 using SFD.Weapons;
 using SFD.Projectiles;
 using SFDGameScriptInterface;
+using Color = Microsoft.Xna.Framework.Color;
+using Vector2 = Microsoft.Xna.Framework.Vector2;
 
 namespace SFD.Objects
 {

@@ -201,15 +201,15 @@ namespace SFD.Objects
 
         public override void PropertyValueChanged(ObjectPropertyInstance propertyChanged)
         {
-            if (propertyChanged.Base.PropertyID == ObjectPropertyID.SoundAreaFadeInTime)
+            if (propertyChanged.Base.PropertyID == (int)ObjectPropertyID.SoundAreaFadeInTime)
             {
                 m_fadeInTime = (int)propertyChanged.Value;
             }
-            if (propertyChanged.Base.PropertyID == ObjectPropertyID.SoundAreaFadeInDistance)
+            if (propertyChanged.Base.PropertyID == (int)ObjectPropertyID.SoundAreaFadeInDistance)
             {
                 m_fadeInDistance = Converter.WorldToBox2D((int)propertyChanged.Value);
             }
-            if (propertyChanged.Base.PropertyID == ObjectPropertyID.SoundAreaVolumeIntensity)
+            if (propertyChanged.Base.PropertyID == (int)ObjectPropertyID.SoundAreaVolumeIntensity)
             {
                 //Percent to float
                 m_soundIntensity = (float)propertyChanged.Value * 0.01f;
@@ -218,7 +218,7 @@ namespace SFD.Objects
             {
                 return;
             }
-            if (propertyChanged.Base.PropertyID == ObjectPropertyID.SoundAreaAmbientSound)
+            if (propertyChanged.Base.PropertyID == (int)ObjectPropertyID.SoundAreaAmbientSound)
             {
                 if (IsLastSoundEffectArea() && m_ambientSoundEffect != null)
                 {

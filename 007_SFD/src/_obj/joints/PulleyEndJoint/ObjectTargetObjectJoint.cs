@@ -69,7 +69,7 @@ namespace SFD.Objects
         public override void PropertyValueChanged(ObjectPropertyInstance propertyChanged)
         {
             //If the targeted objectID == this ObjectID => Automatically return 0
-            if (propertyChanged.Base.PropertyID == ObjectPropertyID.JointBodyA)
+            if (propertyChanged.Base.PropertyID == (int)ObjectPropertyID.JointBodyA)
             {
                 int newTargetedObject = (int)propertyChanged.Value;
                 if(newTargetedObject == this.ObjectID)
@@ -81,7 +81,7 @@ namespace SFD.Objects
             RecreateJoint();
 
             // Update the extra data of pulley joints when the target object changes
-            if (propertyChanged.Base.PropertyID == ObjectPropertyID.JointBodyA)
+            if (propertyChanged.Base.PropertyID == (int)ObjectPropertyID.JointBodyA)
             {
                 foreach (ObjectData o in GetConnectedJoints(false))
                 {

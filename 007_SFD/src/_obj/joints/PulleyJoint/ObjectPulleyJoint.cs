@@ -91,8 +91,8 @@ namespace SFD.Objects
         }
         public override void PropertyValueChanged(ObjectPropertyInstance propertyChanged)
         {
-            if (propertyChanged.Base.PropertyID == ObjectPropertyID.TargetObjectJoint ||
-                propertyChanged.Base.PropertyID == ObjectPropertyID.PulleyEndJoint)
+            if (propertyChanged.Base.PropertyID == (int)ObjectPropertyID.TargetObjectJoint ||
+                propertyChanged.Base.PropertyID == (int)ObjectPropertyID.PulleyEndJoint)
             {
                 UpdateJointExtraData();
             }

@@ -38,11 +38,11 @@ namespace SFD.Objects
 
         public override void PropertyValueChanged(ObjectPropertyInstance propertyChanged)
         {
-            if (propertyChanged.Base.PropertyID == ObjectPropertyID.BGShadow_Width)
+            if (propertyChanged.Base.PropertyID == (int)ObjectPropertyID.BGShadow_Width)
             {
                 this.m_Width = (int)propertyChanged.Value * 8;
             }
-            else if (propertyChanged.Base.PropertyID == ObjectPropertyID.BGShadow_Height)
+            else if (propertyChanged.Base.PropertyID == (int)ObjectPropertyID.BGShadow_Height)
             {
                 this.m_Height = (int)propertyChanged.Value * 8;
             }

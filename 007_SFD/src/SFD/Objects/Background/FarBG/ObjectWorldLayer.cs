@@ -43,15 +43,15 @@ namespace SFD.Objects
             {
                 case Category.TYPE.FBG:
                         GameWorld.SFDLayerFarBGTag tag = (GameWorld.SFDLayerFarBGTag)this.m_layer.Tag;
-                        if (propertyChanged.Base.PropertyID == ObjectPropertyID.WorldBackgroundLayer_BorderEnabled)
+                        if (propertyChanged.Base.PropertyID == (int)ObjectPropertyID.WorldBackgroundLayer_BorderEnabled)
                         {
                             tag.FarBackgroundBorderEnabled = (bool)propertyChanged.Value;
                         }
-                        else if (propertyChanged.Base.PropertyID == ObjectPropertyID.WorldBackgroundLayer_BorderPosition)
+                        else if (propertyChanged.Base.PropertyID == (int)ObjectPropertyID.WorldBackgroundLayer_BorderPosition)
                         {
                             tag.FarBackgroundBorderPosition = (int)propertyChanged.Value;
                         }
-                        else if (propertyChanged.Base.PropertyID == ObjectPropertyID.WorldBackgroundLayer_Distance)
+                        else if (propertyChanged.Base.PropertyID == (int)ObjectPropertyID.WorldBackgroundLayer_Distance)
                         {
                             int value = (int)propertyChanged.Value;
                             if (value < 0)

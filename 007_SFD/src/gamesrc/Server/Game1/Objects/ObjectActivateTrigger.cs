@@ -83,11 +83,11 @@ namespace SFD.Objects
         /// <param name="propertyChanged">The property instance that is being modified</param>
         public override void PropertyValueChanged(ObjectPropertyInstance propertyChanged) //Property value changed
         {
-            if (propertyChanged.Base.PropertyID == ObjectPropertyID.ScriptButtonHighlightObject)
+            if (propertyChanged.Base.PropertyID == (int)ObjectPropertyID.ScriptButtonHighlightObject)
             {
                 UpdateHightlightObject();
             }
-            if (propertyChanged.Base.PropertyID == ObjectPropertyID.ScriptTriggerEnabled)
+            if (propertyChanged.Base.PropertyID == (int)ObjectPropertyID.ScriptTriggerEnabled)
             {
                 this.Activateable = IsEnabled;
                 this.ActivateableHighlightning = IsEnabled;

@@ -36,7 +36,7 @@ namespace SFD.Objects
 
         void MObjectPropertyInstanceValueChangingEvent(ObjectPropertyInstanceValueChangingEventArgs args)
         {
-            if (args.Item.Base.PropertyID == ObjectPropertyID.TriggerDestroyCount && (int)args.NewValue < 0)
+            if (args.Item.Base.PropertyID == (int)ObjectPropertyID.TriggerDestroyCount && (int)args.NewValue < 0)
             {
                 args.NewValue = 0;
             }

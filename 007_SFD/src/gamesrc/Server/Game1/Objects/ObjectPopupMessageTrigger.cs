@@ -33,7 +33,7 @@ namespace SFD.Objects
 
         public override string HandleCustomProperty(ObjectPropertyInstance opi)
         {
-            if (opi.Base.PropertyID == ObjectPropertyID.Color)
+            if (opi.Base.PropertyID == (int)ObjectPropertyID.Color)
             {
                 return "ColorDialog";
             }

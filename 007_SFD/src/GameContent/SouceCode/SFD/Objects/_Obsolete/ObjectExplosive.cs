@@ -39,7 +39,7 @@ namespace SFD.Objects
                 spawnInfo.SpawnType = this.GetCurrentSpawnType();
                 this.GameWorld.CreateTile(spawnInfo);
 
-                this.GameWorld.FireGrid.AddFireNodes(this.Body.GetPosition(), 2.2f, 0.4f, 18, Fire.FireNodeTypeEnum.Default, this.Body.GetAverageLinearVelocity() * 0.04f);
+                this.GameWorld.FireGrid.AddFireNodes(this.Body.GetPosition(), 2.2f, 0.4f, 18, SFD.Fire.FireNodeTypeEnum.Default, this.Body.GetAverageLinearVelocity() * 0.04f);
             }
 
             if (this.GameOwner != GameOwnerEnum.Server)
@@ -80,7 +80,7 @@ namespace SFD.Objects
         private bool m_drawAsWhite = false;
         public override void PropertyValueChanged(ObjectPropertyInstance propertyChanged)
         {
-            if (propertyChanged.Base.PropertyID == ObjectPropertyID.DrawAsWhite)
+            if (propertyChanged.Base.PropertyID == (int)ObjectPropertyID.DrawAsWhite)
                 this.m_drawAsWhite = (bool)propertyChanged.Value;
         }
 

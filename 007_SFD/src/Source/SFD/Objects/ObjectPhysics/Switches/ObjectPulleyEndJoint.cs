@@ -10,6 +10,7 @@ using Microsoft.Xna.Framework.Media;
 using SFD.Tiles;
 using SFDScript;
 using SFDGameScriptInterface;
+using Color = Microsoft.Xna.Framework.Color;
 
 namespace SFD.Objects
 {

@@ -10,6 +10,8 @@ using Microsoft.Xna.Framework.Media;
 using SFD.Tiles;
 using SFDScript;
 using SFDGameScriptInterface;
+using BodyType = Box2D.XNA.BodyType;
+using Color = Microsoft.Xna.Framework.Color;
 using Vector2 = Microsoft.Xna.Framework.Vector2;
 
 namespace SFD.Objects

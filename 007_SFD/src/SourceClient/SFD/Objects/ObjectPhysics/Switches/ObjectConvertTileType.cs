@@ -8,6 +8,9 @@ using Microsoft.Xna.Framework.Input;
 using Microsoft.Xna.Framework.Media;
 using SFD.Tiles;
 using SFDGameScriptInterface;
+using BodyType = Box2D.XNA.BodyType;
+using Color = Microsoft.Xna.Framework.Color;
+using Vector2 = Microsoft.Xna.Framework.Vector2;
 
 namespace SFD.Objects
 {
