@@ -150,7 +150,7 @@ namespace SFD
             }
         }
 
-        internal void DrawLine(SpriteBatch spriteBatch, Vector2 worldPos1, Vector2 worldPos2, Color color, float thickness)
+        internal void DrawLine(SpriteBatch spriteBatch, Vector2 worldPos1, Vector2 worldPos2, Color color, float thickness = 1f)
         {
             Vector2 screenPos2 = Camera.ConvertWorldToScreen(worldPos2);
             Vector2 screenPos1 = Camera.ConvertWorldToScreen(worldPos1);

@@ -212,6 +212,12 @@ namespace Box2D.XNA
             return m_a;
         }
 
+        public float Rotation
+        {
+            get { return m_a; }
+            set { SetTransform(m_xf.Position, value); }
+        }
+
         public void GetTransform(out Transform xf)
         {
             xf = m_xf;
@@ -320,6 +326,11 @@ namespace Box2D.XNA
             return m_w;
         }
 
+        public void SetAngularDamping(float angularDamping)
+        {
+            m_angularDamping = angularDamping;
+        }
+
         public void SetAngularVelocity(float w)
         {
             if (m_type == BodyType.Static)
@@ -403,6 +414,19 @@ namespace Box2D.XNA
         public float GetMass()
         {
             return m_mass;
+        }
+
+        /// <summary>The mass the fixtures would give the body, also when it is static.</summary>
+        public float GetStaticMass()
+        {
+            float mass = 0f;
+            for (Fixture f = m_fixtureList; f != null; f = f.m_next)
+            {
+                MassData md;
+                f.GetMassData(out md);
+                mass += md.mass;
+            }
+            return mass;
         }
 
         public float GetInertia()
@@ -503,9 +527,9 @@ namespace Box2D.XNA
             return m_bullet;
         }
 
-        public void SetBullet(bool flag)
+        public void SetBullet(bool isBullet)
         {
-            m_bullet = flag;
+            m_bullet = isBullet;
         }
 
         public bool IsAwake()
@@ -644,6 +668,11 @@ namespace Box2D.XNA
         /// The bodies of the given type reachable through joints of the given types (null: all) within maxDepth joints, at most maxCount,
         /// skipping those in ignore; this body is left out when excludeSelf.
         /// </summary>
+        public List<Body> GetConnectedJointBodies(BodyType bodyType, BodyFilter filter, int maxCount, HashSet<Body> ignore, HashSet<JointType> jointTypes, bool excludeSelf)
+        {
+            return GetConnectedJointBodies(bodyType, int.MaxValue, maxCount, ignore, jointTypes, excludeSelf);
+        }
+
         public List<Body> GetConnectedJointBodies(BodyType bodyType, int maxDepth, int maxCount, HashSet<Body> ignore, HashSet<JointType> jointTypes, bool excludeSelf)
         {
             List<Body> result = Collect(this, maxDepth, maxCount, ignore, jointTypes, bodyType);

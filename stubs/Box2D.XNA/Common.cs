@@ -12,6 +12,12 @@ namespace Box2D.XNA
         Dynamic,
     }
 
+    /// <summary>Which of the connected bodies a search keeps besides its body type (Default: all).</summary>
+    public enum BodyFilter
+    {
+        Default,
+    }
+
     public enum ShapeType
     {
         Unknown = -1,

@@ -622,7 +622,7 @@ namespace SFD
 
         internal void EditMouseLeftMoveStart(Vector2 worldPosition)
         {
-            if (this.EditSelectedObjects.Count > 0 && this.m_editLeftMoveAction == EditLeftMoveAction.None)
+            if (this.EditSelectedObjects.Count > 0 && (this.m_editLeftMoveAction == EditLeftMoveAction.None || this.m_editLeftMoveAction == EditLeftMoveAction.Move))
             {
                 EditSetPhysicsOff();
                  
@@ -648,7 +648,7 @@ namespace SFD
                 this.m_editLeftMoveAction = EditLeftMoveAction.Select;
             }
 
-            if (this.EditSelectedObjects.Count > 0 && this.m_editLeftMoveAction == EditLeftMoveAction.None && this.m_editSelectionPositionBeforeMove.Count == this.EditSelectedObjects.Count)
+            if (this.EditSelectedObjects.Count > 0 && (this.m_editLeftMoveAction == EditLeftMoveAction.None || this.m_editLeftMoveAction == EditLeftMoveAction.Move) && this.m_editSelectionPositionBeforeMove.Count == this.EditSelectedObjects.Count)
             {
                 EditSetPhysicsOff();
 
@@ -818,7 +818,7 @@ namespace SFD
 
         internal void EditMouseLeftMoveEnd(Vector2 worldPosition)
         {
-            if (this.EditSelectedObjects.Count > 0 && this.m_editLeftMoveAction == EditLeftMoveAction.None)
+            if (this.EditSelectedObjects.Count > 0 && (this.m_editLeftMoveAction == EditLeftMoveAction.None || this.m_editLeftMoveAction == EditLeftMoveAction.Move))
             {
                 //Control down = Copy objects
                 if (IsControlPressed())

@@ -68,7 +68,7 @@ namespace SFD.Objects
         {
             if (!IsDisposed)
             {
-                ObjectProperty property = Properties.Get(ObjectPropertyID.SpawnWeaponArea_SpawnFrequencyModifier);
+                ObjectPropertyInstance property = Properties.Get(ObjectPropertyID.SpawnWeaponArea_SpawnFrequencyModifier);
                 property.ObjectPropertyInstanceValueChangingEvent -= new ObjectPropertyInstanceValueChangingEvent(ObjectSpawnWeaponArea_ObjectPropertyInstanceValueChangingEvent);
             }
             base.Dispose();

@@ -3,6 +3,7 @@ using SFD.Tiles;
 using SFD.Weapons;
 using SFD.Materials;
 using SFD.Projectiles;
+using SFD.Effects;
 using Microsoft.Xna.Framework;
 using System.CodeDom;
 using Microsoft.Xna.Framework.Graphics;

@@ -502,7 +502,7 @@ namespace SFD
                             string text = "";
                             if (this.InThrowingMode)
                             {
-                                text = (this.ManualAimStart ? this.ThrowingModeVisuals.AnimManualAimStart : this.ThrowingModeVisuals.AnimManualAim);
+                                text = (this.ManualAimStart ? ThrowingModeVisuals.AnimManualAimStart : ThrowingModeVisuals.AnimManualAim);
                             }
                             else
                             {

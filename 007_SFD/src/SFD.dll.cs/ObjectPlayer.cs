@@ -9,6 +9,7 @@ namespace SFD.Objects
     using SFDGameScriptInterface;
     using BodyType = Box2D.XNA.BodyType;
     using CameraMode = SFD.CameraMode;
+    using Explosion = SFD.Explosion;
     using Vector2 = Microsoft.Xna.Framework.Vector2;
     using System;
     using System.Runtime.CompilerServices;

@@ -20,7 +20,7 @@ namespace SFD
         /// <summary>
         /// Damage of the whole explosion
         /// </summary>
-        public float SourceExplosionDamage { get; private set; }
+        public float SourceExplosionDamage { get; internal set; }
 
         public Explosion(Vector2 direction, Vector2 hitPosition, Fixture hitFixture, float impactPercentage, Vector2 sourcePosition, float sourceRadius, float sourceDamage)
         {

@@ -29,7 +29,7 @@ namespace SFD
     /// <summary>
     /// This is the main type for your game
     /// </summary>
-    public class GameSFD : Game
+    public partial class GameSFD : Game
     {
         internal static object SpriteBatchResourceObject = new object();
         internal static object GraphicsDeviceResourceObject = new object();

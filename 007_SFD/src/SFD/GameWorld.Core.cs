@@ -163,7 +163,7 @@ namespace SFD
         #region Fields
         private GameSFD m_game;
         private Player m_me;
-        private ObjectData m_objectWorldData;
+        private ObjectWorld m_objectWorldData;
 
         internal World b2_world_active;
         internal World b2_world_background;
@@ -323,6 +323,10 @@ namespace SFD
             this.b2_world_background.DebugDraw = this.b2_debugDraw;
             this.b2_flagsSet = false;
 
+            //Default areas (top, left, bottom, right) until the world's properties set them
+            this.BoundsWorld = new Area(1000f, -1000f, -1000f, 1000f);
+            this.BoundsCamera = new Area(500f, -500f, -500f, 500f);
+            this.BoundsBorders = new Area(500f, -500f, -500f, 500f);
             this.RenderCategories = new SFDRenderCategories<ObjectData>(TOTAL_RENDER_CATEGORIES, 0);
             this.Players = new List<Player>();
             this.BringPlayerToFront = new List<Player>();
@@ -368,7 +372,7 @@ namespace SFD
             this.CreateFireGrid();
             this.InitializeGibbingData();
 
-            m_objectWorldData = ObjectData.CreateNew(new ObjectDataStartParams(0, 0, 0, "WORLD", gameOwner));
+            m_objectWorldData = (ObjectWorld)ObjectData.CreateNew(new ObjectDataStartParams(0, 0, 0, "WORLD", gameOwner));
             m_objectWorldData.SetGameWorld(this);
             this.PropertiesWorld = m_objectWorldData.Properties;
 
@@ -942,6 +946,19 @@ namespace SFD
             output = default(RayCastOutput);
             output.fraction = 1f;
             return output.fraction;
+        }
+        #endregion
+
+        #region Session data
+        /// <summary>
+        /// Removes all session data entries.
+        /// </summary>
+        public void ClearSessionData()
+        {
+            if (m_sessionDataEntries != null)
+            {
+                m_sessionDataEntries.Clear();
+            }
         }
         #endregion
 

@@ -768,12 +768,12 @@ namespace SFD
                     if (player.LastDirectionX == -1)
                     {
                         contactCount = player.Contacts.LeftCollisionContactsCount;
-                        Box2D.XNA.Contact[] leftCollisionContacts = player.Contacts.LeftCollisionContacts;
+                        PlayerContact[] leftCollisionContacts = player.Contacts.LeftCollisionContacts;
                     }
                     else
                     {
                         contactCount = player.Contacts.RightCollisionContactsCount;
-                        Box2D.XNA.Contact[] rightCollisionContacts = player.Contacts.RightCollisionContacts;
+                        PlayerContact[] rightCollisionContacts = player.Contacts.RightCollisionContacts;
                     }
 
                     if (contactCount > 0)

@@ -520,8 +520,8 @@ namespace SFD
                 int sourceEndHorPos = ((int)(right / this.Weather.GetStripWorldSize) + 1) * this.Weather.GetStripWorldSize; //go to upper complete x pos
 
                 RayCastInput[] rayCastInputs = new RayCastInput[(sourceEndHorPos - sourceHorPos) / this.Weather.GetStripWorldSize];
-                Tuple<bool, float, Vector2, Fixture>[] hits = new Tuple<bool, float, Vector2, Fixture>[rayCastInputs.Length];
-                Tuple<bool, float, Vector2, Fixture>[] sourceHits = new Tuple<bool, float, Vector2, Fixture>[rayCastInputs.Length];
+                ValueTuple<bool, float, Vector2, Fixture>[] hits = new ValueTuple<bool, float, Vector2, Fixture>[rayCastInputs.Length];
+                ValueTuple<bool, float, Vector2, Fixture>[] sourceHits = new ValueTuple<bool, float, Vector2, Fixture>[rayCastInputs.Length];
                 float box2dStripSize = Converter.ConvertWorldToBox2D(this.Weather.GetStripWorldSize);
                 for (int i = 0; i < rayCastInputs.Length; i++)
                 {
@@ -529,8 +529,8 @@ namespace SFD
                     rayCastInputs[i].maxFraction = 1;
                     rayCastInputs[i].p1 = new Vector2(x, aabb.upperBound.Y);
                     rayCastInputs[i].p2 = new Vector2(x, aabb.lowerBound.Y);
-                    hits[i] = new Tuple<bool, float, Vector2, Fixture>(false, 1, Vector2.Zero, null);
-                    sourceHits[i] = new Tuple<bool, float, Vector2, Fixture>(false, 1, Vector2.Zero, null);
+                    hits[i] = new ValueTuple<bool, float, Vector2, Fixture>(false, 1, Vector2.Zero, null);
+                    sourceHits[i] = new ValueTuple<bool, float, Vector2, Fixture>(false, 1, Vector2.Zero, null);
                 }
 
                 //Physical world collision (cached)
@@ -659,7 +659,7 @@ namespace SFD
                 rayCastInputsTmp[1] = new RayCastInput();
                 rayCastInputsTmp[1].maxFraction = 1;
 
-                Tuple<bool, float, Vector2, Fixture>[] hits = new Tuple<bool, float, Vector2, Fixture>[rayCastInputs.Length];
+                ValueTuple<bool, float, Vector2, Fixture>[] hits = new ValueTuple<bool, float, Vector2, Fixture>[rayCastInputs.Length];
 
                 float box2dStripSize = Converter.ConvertWorldToBox2D(this.Weather.GetStripWorldSize);
                 for (int i = 0; i < rayCastInputs.Length; i++)
@@ -668,7 +668,7 @@ namespace SFD
                     rayCastInputs[i].maxFraction = 1;
                     rayCastInputs[i].p1 = new Vector2(x, aabb.upperBound.Y);
                     rayCastInputs[i].p2 = new Vector2(x, aabb.lowerBound.Y);
-                    hits[i] = new Tuple<bool, float, Vector2, Fixture>(false, 1, Vector2.Zero, null);
+                    hits[i] = new ValueTuple<bool, float, Vector2, Fixture>(false, 1, Vector2.Zero, null);
                 }
 
                 Fixture fixture = body.GetFixtureList();

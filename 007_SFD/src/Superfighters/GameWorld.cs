@@ -233,7 +233,7 @@ namespace SFD
             HashSet<GameUser> spectatingReady = RemovePlayerSpectatingFlag();
 
             if (this.GameType == GameTypeEnum.SinglePlayer) { return; } //Only versus games
-            if (this.GameType == GameTypeEnum.Unspecified) { return; }
+            if (this.GameType == GameTypeEnum.Unknown) { return; }
 
             List<GameUser> winningGameUsers = this.GetGameOverWinningGameUsers();
             foreach (GameUser gameUser in this.GameInfo.GameUsers)

@@ -19,11 +19,6 @@ namespace Microsoft.Xna.Framework
             m_packedValue = Pack(r, g, b, a);
         }
 
-        public Color(byte r, byte g, byte b, byte a)
-        {
-            m_packedValue = Pack(r, g, b, a);
-        }
-
         public Color(float r, float g, float b)
         {
             m_packedValue = Pack(ToByte(r), ToByte(g), ToByte(b), 255);
@@ -151,6 +146,7 @@ namespace Microsoft.Xna.Framework
         public static Color White { get { return new Color(255, 255, 255); } }
         public static Color Gray { get { return new Color(128, 128, 128); } }
         public static Color LightGray { get { return new Color(211, 211, 211); } }
+        public static Color DarkGray { get { return new Color(169, 169, 169); } }
         public static Color Red { get { return new Color(255, 0, 0); } }
         public static Color DarkRed { get { return new Color(139, 0, 0); } }
         public static Color Green { get { return new Color(0, 128, 0); } }

@@ -24,6 +24,7 @@ namespace Microsoft.Xna.Framework
         public int Right { get { return X + Width; } }
         public int Top { get { return Y; } }
         public int Bottom { get { return Y + Height; } }
+        public Point Center { get { return new Point(X + Width / 2, Y + Height / 2); } }
 
         public void Inflate(int horizontalAmount, int verticalAmount)
         {

@@ -105,7 +105,7 @@ namespace SFD
                     this.Armor = player.Armor;
                     if (player.StandingOnBody != null)
                     {
-                        this.StandingOnBodyID = NetMessage.BodyData.Read(player.StandingOnBody).BodyID;
+                        this.StandingOnBodyID = BodyData.Read(player.StandingOnBody).BodyID;
                     }
                     else
                     {

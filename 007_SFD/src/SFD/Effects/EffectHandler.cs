@@ -34,7 +34,7 @@ namespace SFD.Effects {
 				gameWorld.GameEffects.Add(CreateEffect(effectId, worldPosition, gameWorld, effectParams));
 		}
 
-		public static BaseEffect[] CreateEffect(string effectId, Vector2 worldPosition, GameWorld gameWorld, object[] args) {
+		public static BaseEffect[] CreateEffect(string effectId, Vector2 worldPosition, GameWorld gameWorld, params object[] args) {
 			EffectCollection effects = new EffectCollection(0);
 
 			if (gameWorld.InLoading)

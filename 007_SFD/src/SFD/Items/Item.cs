@@ -11,26 +11,18 @@ namespace SFD
         public const string FEMALE_SUFFIX = "_fem";
 
         public ItemPart[] Parts { get; private set; }
-        public Texture2D Overlay { get; private set; }
         public string ID { get; private set; }
         public string GameName { get; private set; }
         public int EquipmentLayer { get; private set; }
         public string ColorPalette { get; private set; }
-        public bool CanEquip { get; private set; }
-        public bool CanScript { get; private set; }
-        public string Model { get; private set; }
 
-        public Item(ItemPart[] parts, Texture2D overlay, string id, string gameName, int equipmentLayer, string colorPalette, bool canEquip, bool canScript, string model)
+        public Item(ItemPart[] parts, Texture2D overlay, string gameName, string id, int equipmentLayer, string colorPalette, bool feedHand, bool feetSlowdown, string model)
         {
             this.Parts = parts;
-            this.Overlay = overlay;
             this.ID = id;
             this.GameName = gameName;
             this.EquipmentLayer = equipmentLayer;
             this.ColorPalette = colorPalette;
-            this.CanEquip = canEquip;
-            this.CanScript = canScript;
-            this.Model = model;
         }
 
         public bool IsFemale

@@ -83,7 +83,7 @@ namespace SFD
             List<Item> items = new List<Item>();
             foreach (Item item in m_itemList)
             {
-                if (item.CanEquip && item.EquipmentLayer == equipmentLayer && GetItemForGender(item, gender) == item)
+                if (item.EquipmentLayer == equipmentLayer && GetItemForGender(item, gender) == item)
                 {
                     items.Add(item);
                 }

@@ -7,7 +7,7 @@ namespace SFD
     /// A player's looks: name, gender, the equipped item on each layer and its three colours.
     /// Player 1's profile is kept in profile.sfdp in the user's Profile folder.
     /// </summary>
-    public class Profile
+    public partial class Profile
     {
         public const string FILE_NAME = "profile.sfdp";
         public const int NAME_MAX_LENGTH = 24;

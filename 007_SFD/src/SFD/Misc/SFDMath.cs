@@ -110,6 +110,11 @@ namespace SFD
             return new Color(from + (to - from) * amount);
         }
 
+        public static Color ColorInterpolate(Color from, Color to, float amount)
+        {
+            return ColorInterpolate(from.ToVector4(), to.ToVector4(), amount);
+        }
+
         /// <summary>Moves value towards zero by amount without passing zero</summary>
         public static float DampenTowardsZero(float value, float amount)
         {

@@ -4,7 +4,9 @@ using System.Linq;
 using System.Threading;
 using Lidgren.Network;
 using Microsoft.Xna.Framework;
+using SFD.MenuControls;
 using SFD.States;
+using SFD.Effects;
 
 namespace SFD
 {
@@ -664,6 +666,47 @@ namespace SFD
             }
         }
 
+        /// <summary>
+        /// Takes the server's state of a player: its status and, through the world's position updates, its body
+        /// </summary>
+        private void HandlePlayerServerWorldUpdate(GameWorld gameWorld, NetMessage.PlayerServerWorldUpdate.Data data)
+        {
+            Player player = gameWorld.GetPlayer(data.PlayerID);
+            if (player == null || !player.ClientDataNetMessageCount.MessageIsNewer(data.MessageCount, true))
+            {
+                return;
+            }
+            NetMessage.PlayerStatusUpdate.Data status = data.StatusData;
+            if (status != null)
+            {
+                if (!player.IsLocal)
+                {
+                    player.AimAngle = status.AimAngle;
+                    player.AimSpeed = status.AimSpeed;
+                }
+                player.Movement = status.Movement;
+                player.CurrentAction = status.PlayerAction;
+                player.DiveRotation = status.DiveRotation;
+                player.ClimbingDirection = status.ClimbingDirection;
+                if (status.Health != null)
+                {
+                    player.Health.CurrentValue = status.Health.CurrentValue;
+                }
+                if (status.Armor != null)
+                {
+                    player.Armor.CurrentValue = status.Armor.CurrentValue;
+                }
+                if (status.Energy != null)
+                {
+                    player.Energy.CurrentValue = status.Energy.CurrentValue;
+                }
+            }
+            if (data.PositionData != null && player.WorldBody != null)
+            {
+                gameWorld.AddPositionUpdate(new ObjectPositionUpdateInfo(player.WorldBody, data.PositionData));
+            }
+        }
+
         private void ReadGameUsers(NetMessage.GameInfo.GameUserUpdate.Data data)
         {
             for (int i = data.StartIndex; i < data.EndIndex && i < data.GUNDs.Length; i++)
@@ -720,7 +763,7 @@ namespace SFD
                 case NetMessage.Signal.Type.GameOverUpdateSignal:
                     if (this.GameWorld != null)
                     {
-                        this.GameWorld.SetGameOverResult((GameWorld.GameOverResultUpdate)signal.Object);
+                        this.GameWorld.GameOverData.SetValues(((GameWorld.GameOverResultUpdate)signal.Object).GameOverResult);
                     }
                     break;
                 case NetMessage.Signal.Type.ChatMessageRejectedAsSpam:
@@ -894,19 +937,39 @@ namespace SFD
 
         public void KeyDownEvent(Microsoft.Xna.Framework.Input.Keys key)
         {
-            Player player = this.MyLocalPlayerOne;
-            if (player != null && !GameChat.ChatActive)
+            if (this.GameWorld != null && !GameSFD.MainInputPaused)
             {
-                player.KeyDown(key);
+                this.GameInfo.VoteInfo.CheckVotes(key);
+                HandleKeyEvent(key, VIRTUAL_KEY_EVENT.Pressed);
             }
         }
 
         public void KeyUpEvent(Microsoft.Xna.Framework.Input.Keys key)
         {
-            Player player = this.MyLocalPlayerOne;
-            if (player != null)
+            if (this.GameWorld != null && !GameSFD.MainInputPaused)
             {
-                player.KeyUp(key);
+                HandleKeyEvent(key, VIRTUAL_KEY_EVENT.Released);
+            }
+        }
+
+        /// <summary>
+        /// Runs the key on the local player one at once and sends it to the server
+        /// </summary>
+        private void HandleKeyEvent(Microsoft.Xna.Framework.Input.Keys key, VIRTUAL_KEY_EVENT keyEvent)
+        {
+            if (key == Microsoft.Xna.Framework.Input.Keys.Enter || key == Microsoft.Xna.Framework.Input.Keys.Escape || GameChat.ChatActive)
+            {
+                return;
+            }
+            Player player = this.MyLocalPlayerOne;
+            if (player != null && player.IsInputEnabled)
+            {
+                foreach (VirtualKey virtualKey in VirtualKeyboard.TranslateKey(key, 1))
+                {
+                    player.HandlePlayerKeyUpdate(virtualKey.VirtualKeyValue, keyEvent == VIRTUAL_KEY_EVENT.Pressed, Player.PlayerInputType.ByRules, false);
+                    player.VirtualKeyboard.CheckFlippedMovemet();
+                    SendKeyEvent(virtualKey.VirtualKeyValue, keyEvent, false);
+                }
             }
         }
 

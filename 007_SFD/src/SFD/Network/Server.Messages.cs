@@ -68,7 +68,7 @@ namespace SFD
                 case MessageType.GameWorldInformation:
                     {
                         NetMessage.GameWorldInformation.Data worldData = new NetMessage.GameWorldInformation.Data((GameWorld)data);
-                        Send(NetMessage.GameWorldInformation.Write(ref worldData, server.CreateMessage()), NetMessage.GameWorldInformation.Delivery, exceptConnection, singleTarget);
+                        Send(NetMessage.GameWorldInformation.Write(ref worldData, server.CreateMessage()), NetMessage.ObjectLoadPacket.Delivery, exceptConnection, singleTarget);
                     }
                     break;
                 case MessageType.LoadProgress:

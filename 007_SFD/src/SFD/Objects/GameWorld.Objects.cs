@@ -1,3 +1,5 @@
+using System.Collections.Generic;
+
 namespace SFD
 {
     public partial class GameWorld
@@ -14,6 +16,18 @@ namespace SFD
             }
             objectData.MissileData = null;
             m_missileUpdateObjects.Remove(objectData);
+        }
+        #endregion
+
+        #region Lookups
+        public List<ObjectData> GetObjectDataByMapObjectID(string[] mapObjectIDs)
+        {
+            List<ObjectData> list = new List<ObjectData>();
+            foreach (string mapObjectID in mapObjectIDs)
+            {
+                list.AddRange(this.GetObjectDataByMapObjectID(mapObjectID));
+            }
+            return list;
         }
         #endregion
     }

@@ -155,6 +155,14 @@ namespace SFD
                 }
             }
         }
+
+        /// <summary>
+        /// Writes a player's profile (empty when there is none).
+        /// </summary>
+        public void Write(Profile profile)
+        {
+            this.Write(profile == null ? "" : Profile.ToBase64(profile));
+        }
         #endregion
 
         #region Read
@@ -163,6 +171,15 @@ namespace SFD
         public ushort ReadUShort() { return (ushort)this.IParams[m_readI++]; }
         public string ReadString() { return this.SParams[m_readS++]; }
         public bool ReadBoolean() { return this.BParams[m_readB++]; }
+
+        /// <summary>
+        /// Reads what Write(Profile) wrote.
+        /// </summary>
+        public Profile ReadProfile()
+        {
+            string data = this.ReadString();
+            return string.IsNullOrEmpty(data) ? null : Profile.FromBase64(data);
+        }
 
         /// <summary>
         /// Reads what Write(SpawnObjectInformation) wrote and creates the object data for it.

@@ -170,8 +170,8 @@ namespace SFD.Projectiles
                 }
                 else if (rocketRidePlayer.IsLocal)
                 {
-                    bool isLeftPressed = rocketRidePlayer.VirtualKeyboard.PressingKey(Keys.Left, false);
-                    bool isRightPressed = rocketRidePlayer.VirtualKeyboard.PressingKey(Keys.Right, false);
+                    bool isLeftPressed = rocketRidePlayer.VirtualKeyboard.PressingKey(VIRTUAL_KEY.K_AIM_RUN_LEFT, false);
+                    bool isRightPressed = rocketRidePlayer.VirtualKeyboard.PressingKey(VIRTUAL_KEY.K_AIM_RUN_RIGHT, false);
                     if (isLeftPressed != this.m_isLeftPressed || isRightPressed != this.m_isRightPressed)
                     {
                         this.ImportantUpdate = true;
@@ -371,7 +371,7 @@ namespace SFD.Projectiles
             if (!this.m_lastHitState || !this.HitFlag)
             {
                 this.m_lastHitState = this.HitFlag;
-                spriteBatch.Draw(this.Visuals.BulletTraceTexture, this.Camera.ConvertWorldToScreen(this.Position), null, Constants.COLORS.GRAY, this.GetAngle(), new Vector2(2f, (float)(this.Visuals.BulletTraceTexture.Height / 2)), this.Camera.Zoom, SpriteEffects.None, 0f);
+                spriteBatch.Draw(this.Visuals.BulletTraceTexture, Camera.ConvertWorldToScreen(this.Position), null, Constants.COLORS.GRAY, this.GetAngle(), new Vector2(2f, (float)(this.Visuals.BulletTraceTexture.Height / 2)), Camera.Zoom, SpriteEffects.None, 0f);
             }
         }
 

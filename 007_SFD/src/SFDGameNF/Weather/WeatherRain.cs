@@ -86,7 +86,7 @@ namespace SFD.Weather
                 }
 
                 SpriteBatchBeginBGWeatherTarget();
-                Color targetColor = new Color(96, 96, 160, (byte)((128f) * fadeScale));
+                Color targetColor = new Color(96, 96, 160, (int)((128f) * fadeScale));
                 for (int i = 0; i < m_bgRaindropPositions.Count; i++)
                 {
                     Rectangle rect = m_bgRaindropPositions[i].GetLocalRect(scale);
@@ -98,7 +98,7 @@ namespace SFD.Weather
                 SpriteBatchEndBGWeatherTarget();
 
                 SpriteBatchBeginWeatherTarget();
-                Color newTargetColor = new Color(96, 96, 160, (byte)((128f) * fadeScale));
+                Color newTargetColor = new Color(96, 96, 160, (int)((128f) * fadeScale));
                 for (int i = 0; i < m_raindropPositions.Count; i++)
                 {
                     Rectangle rect = m_raindropPositions[i].GetLocalRect(scale);

@@ -307,8 +307,8 @@ namespace SFD
                     LedgeGrabData.FixtureShape = (PolygonShape)bestEdge.GetShape();
                     LedgeGrabData.Body = bestEdge.GetBody();
                     LedgeGrabData.LocalVertexPoint = localVertex;
-                    LedgeGrabData.VertexIndex = vertexIndex;
-                    LedgeGrabData.VertexNormalIndex = vertexNormalIndex;
+                    LedgeGrabData.VertexIndex = (byte)vertexIndex;
+                    LedgeGrabData.VertexNormalIndex = (byte)vertexNormalIndex;
                     LedgeGrabData.ObjectData = ObjectData.Read(bestEdge);
                     LedgeGrabData.GrabDirectionX = direction;
 

@@ -114,7 +114,7 @@ namespace SFD
 
                 if (resetSessionData)
                 {
-                    gameWorld.ClearSessionData();
+                    gameWorld.SessionDataEntries = null;
                 }
 
                 ConsoleOutput.ShowMessage(ConsoleOutputType.Information, "Server: Loading raw map completed");
@@ -164,7 +164,7 @@ namespace SFD
                     ConsoleOutput.ShowMessage(ConsoleOutputType.Information, "Server: Waiting for all clients to load and be ready");
                     this.LoadingCriticalPartsOver = true;
                     SendLoadStatus(true);
-                    while(this.Running && !WaitingClientsLoading())
+                    while(this.Running && !WaitingClientsLoading(true, 30f))
                     {
                         SendLoadStatus();
                         Thread.Sleep(10);
@@ -184,7 +184,7 @@ namespace SFD
                     ConsoleOutput.ShowMessage(ConsoleOutputType.Information, "Server: All clients are ready");
                     CurrentState = ServerClientState.Game;
                     ConsoleOutput.ShowMessage(ConsoleOutputType.Information, "Server: CurrentState set to Game - sending FightSignal to all clients");
-                    SendMessage(MessageType.Signal, new NetMessage.Signal.Data(NetMessage.Signal.Type.FightSignal));
+                    SendMessage(MessageType.Signal, new NetMessage.Signal.Data(NetMessage.Signal.Type.FightSignal, null));
 
                     foreach (Player player in gameWorld.Players)
                     {

@@ -39,7 +39,7 @@ namespace SFD
                 }
             }
 
-            if (m_game.CurrentState == SFD.States.State.Home)
+            if (m_game.CurrentState == SFD.States.State.DSHome)
             {
                 return;
             }
@@ -468,7 +468,7 @@ namespace SFD
                         }
 
                         GameVote vote = new GameVoteMap(GameVote.GetNextVoteID(), maps);
-                        vote.ValidRemoteUniqueIdentifiers.AddRange(GetConnectedUniqueIdentifiers(x => x.GameConnectionTag() != null && x.GameConnectionTag().FirstGameUser != null && x.GameConnectionTag().FirstGameUser.CanVote));
+                        vote.ValidRemoteUniqueIdentifiers.UnionWith(GetConnectedUniqueIdentifiers(x => x.GameConnectionTag() != null && x.GameConnectionTag().FirstGameUser != null && x.GameConnectionTag().FirstGameUser.CanVote));
                         GameInfo.VoteInfo.AddVote(vote);
                         SendMessage(MessageType.GameVote, new Pair<GameVote, bool>(vote, false));
                     }

@@ -277,6 +277,7 @@ namespace SFD.Projectiles
             Vector2 rayEnd = rayBegin + this.Direction * Converter.WorldToBox2D(GetSpeed() * cover_s) * this.CatchUpSpeedModifier;
 
             //The Epsilon value, if vertical or horizontal collisions are missed; increase this value
+            aabb = default(AABB);
             AABB.Create(ref aabb, rayBegin, rayEnd, 0.005f); 
         }
 

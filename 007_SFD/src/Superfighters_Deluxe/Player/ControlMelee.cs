@@ -168,11 +168,11 @@ namespace SFD
                 }
                 ObjectData objectData = ObjectData.Read(fixture);
                 bool hasTile = objectData.Tile != null;
-                bool filterIdIsTwo = objectData.Tile != null && objectData.Tile.FilterID == 2;
-                bool filterIdIsThree = objectData.Tile != null && objectData.Tile.FilterID == 3;
+                bool filterIdIsTwo = objectData.Tile != null && (int)objectData.Tile.Type == 2;
+                bool filterIdIsThree = objectData.Tile != null && (int)objectData.Tile.Type == 3;
                 if (!hasTile && !(objectData is Objects.ObjectCrate))
                 {
-                    if (objectData is Objects.ObjectGlass && objectData.Body.IsStatic && !objectData.Dead)
+                    if (objectData is Objects.ObjectGlass && objectData.Body.GetType() == BodyType.Static && !objectData.Dead)
                     {
                         float wMax2 = this.GameWorld.GetRayCast(out rciStatic, out rco);
                         float wMax3 = this.GameWorld.GetRayCast(out rciStaticDown, out rco);

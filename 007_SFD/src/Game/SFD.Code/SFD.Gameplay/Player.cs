@@ -849,7 +849,7 @@ namespace SFD
                     {
                         //First stage: Ignore all players that overlap with the weapon at creation
                         AABB aabb;
-                        od.Body.CreateAABB(out aabb);
+                        aabb = default(AABB); od.Body.GetAABB(ref aabb);
 
                         for (int i = 0; i < GameWorld.Players.Count; i++)
                         {

@@ -935,7 +935,12 @@ namespace SFD
 			}
 		}
 
-		public static bool DrawString(SpriteBatch spriteBatch,SpriteFont font, string text, Vector2 position, Color color, float rotation, Vector2 origin, float scale, SpriteEffects spriteEffects, int layerDepth)
+		public static bool DrawString(SpriteBatch spriteBatch, SpriteFont font, string text, Vector2 position, Color color, float rotation, Vector2 origin)
+		{
+			return DrawString(spriteBatch, font, text, position, color, rotation, origin, 1f, SpriteEffects.None, 0);
+		}
+
+		public static bool DrawString(SpriteBatch spriteBatch,SpriteFont font, string text, Vector2 position, Color color, float rotation, Vector2 origin, float scale, SpriteEffects spriteEffects, float layerDepth)
 		{
 			try
 			{

@@ -1,5 +1,6 @@
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Graphics;
+using SFD.Tiles;
 
 namespace SFD.MenuControls
 {
@@ -66,7 +67,7 @@ namespace SFD.MenuControls
             }
             if (!this.m_iconOnly)
             {
-                this.m_label.Color = Constants.GetTeamColor((Team)this.Value, Constants.TeamColorType.ChatName);
+                this.m_label.Color = Constants.COLORS.GetTeamColor((Team)this.Value, Constants.COLORS.TeamColorType.ChatName);
                 this.m_label.Draw(spriteBatch, elapsed, new Vector2(area.X + 24, area.Y + (HEIGHT - Label.HEIGHT) / 2));
             }
         }

@@ -20,7 +20,7 @@ namespace SFD.Objects
 			{
 				m_previewPlayer = new Player(GameSFD.Handle, null, null, GameOwnerEnum.Client);
 				m_previewPlayer.SetName("");
-				m_previewPlayer.ApplyProfile(m_previewProfile, equipament: false);
+				m_previewPlayer.ApplyProfile(m_previewProfile);
 				m_previewPlayer.SetAnimation(Animation.Idle, PlayerAction.Idle);
 			}
 		}
@@ -104,7 +104,7 @@ namespace SFD.Objects
 			}
 			if (base.GameWorld.EditMode)
 			{
-				m_previewPlayer.ApplyProfile(m_previewProfile, equipament: true);
+				m_previewPlayer.ApplyProfile(m_previewProfile);
 			}
 		}
 

@@ -60,7 +60,7 @@ namespace SFD.Objects
 				if (weapon != null)
 				{
 					SpawnObjectInformation objectParams = new SpawnObjectInformation(base.GameWorld.IDCounter.NextObjectData(weapon.BaseProperties.ModelID), GetWorldCenterPosition(), GetAngle(), 1);
-					Box2D.XNA.Body objectFromSpawnParams = base.GameWorld.CreateWeaponItem(objectParams, weapon.BaseProperties.SpawnsInSheath, syncCreate: true, createParticles: false);
+					Box2D.XNA.Body objectFromSpawnParams = base.GameWorld.CreateWeaponItem(objectParams, weapon.BaseProperties.SpawnsInSheath, true, true);
 					ObjectData objectData = ObjectData.Read(objectFromSpawnParams.GetFixtureList());
 					objectData.InternalData = weapon;
 					return objectData;

@@ -1,5 +1,3 @@
-using SFD.Effects;
-
 namespace SFD.Objects
 {
 	public class ObjectTileWall : ObjectDestructible

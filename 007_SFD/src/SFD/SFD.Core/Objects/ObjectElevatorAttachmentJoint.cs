@@ -100,18 +100,18 @@ namespace SFD.Objects
 			}
 		}
 
-		public override void PropertyValueChanged(Objects.ObjectPropertyInstance propertyChanged)
+		public override void PropertyValueChanged(ObjectPropertyInstance propertyChanged)
 		{
-			if (propertyChanged.Base.PropertyID == ObjectPropertyID.JointBodyA)
+			if (propertyChanged.Base.PropertyID == (int)ObjectPropertyID.JointBodyA)
 			{
 				RevertMassChange();
 			}
 
-			if (propertyChanged.Base.PropertyID == ObjectPropertyID.ElevatorAccelerationDistance ||
-				propertyChanged.Base.PropertyID == ObjectPropertyID.JointMotorSpeed ||
-				propertyChanged.Base.PropertyID == ObjectPropertyID.JointMaxMotorTorque ||
-				propertyChanged.Base.PropertyID == ObjectPropertyID.JointBodyA ||
-				propertyChanged.Base.PropertyID == ObjectPropertyID.TargetElevatorPathJoint)
+			if (propertyChanged.Base.PropertyID == (int)ObjectPropertyID.ElevatorAccelerationDistance ||
+				propertyChanged.Base.PropertyID == (int)ObjectPropertyID.JointMotorSpeed ||
+				propertyChanged.Base.PropertyID == (int)ObjectPropertyID.JointMaxMotorTorque ||
+				propertyChanged.Base.PropertyID == (int)ObjectPropertyID.JointBodyA ||
+				propertyChanged.Base.PropertyID == (int)ObjectPropertyID.TargetElevatorPathJoint)
 			{
 				UpdateJointExtraData();
 			}

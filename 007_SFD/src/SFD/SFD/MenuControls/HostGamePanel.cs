@@ -99,7 +99,7 @@ namespace SFD.MenuControls
             {
                 m_gameName = GameInfo.DefaultGameName();
                 m_gameInfo.GameName = m_gameName;
-                m_gameInfo.UpdateGameInfo(GameSFD.Handle.Server, m_currentMapInfoValue, doUpdateServer: false);
+                m_gameInfo.UpdateGameInfo(GameSFD.Handle.Server, m_currentMapInfoValue, startup: true);
             }
             else
             {
@@ -459,10 +459,10 @@ namespace SFD.MenuControls
             SaveHostOptions();
             m_gameName = m_menuItemName.Value;
             m_gameInfo.GameName = m_gameName;
-            m_gameInfo.UpdateGameInfo(GameSFD.Handle.Server, m_currentMapInfoValue, doUpdateServer: true);
+            m_gameInfo.UpdateGameInfo(GameSFD.Handle.Server, m_currentMapInfoValue, startup: false);
             if (m_isNewGame && m_gameInfo.CurrentMapInfo != null)
             {
-                OpenSubPanel(new LobbyPanel(isHost: true));
+                OpenSubPanel(new LobbyPanel(isHostStarting: true));
             }
             if (!m_isNewGame)
             {

@@ -13,7 +13,6 @@ using Microsoft.Xna.Framework.Input;
 using Microsoft.Xna.Framework.Content;
 
 using Lidgren.Network;
-using SFD.Effects;
 
 namespace SFD
 {
@@ -333,8 +332,8 @@ namespace SFD
 
             public EditHistoryItemLayer(int categoryIndex, int layerIndex, 
                 EditHistoryLayerAction action, 
-                EditHistoryItemLayerData dataBefore,
-                EditHistoryItemLayerData dataAfter)
+                EditHistoryItemLayerData dataBefore = null,
+                EditHistoryItemLayerData dataAfter = null)
             {
                 this.CategoryIndex = categoryIndex;
                 this.LayerIndex = layerIndex;
@@ -360,7 +359,7 @@ namespace SFD
             public EditHistoryItemObjectData DataBefore { get; set; }
             public EditHistoryItemObjectData DataAfter { get; set; }
 
-            public EditHistoryItemObject(ObjectData od, EditHistoryObjectAction action, EditHistoryItemObjectData dataBefore, EditHistoryItemObjectData dataAfter)
+            public EditHistoryItemObject(ObjectData od, EditHistoryObjectAction action, EditHistoryItemObjectData dataBefore, EditHistoryItemObjectData dataAfter = null)
             {
                 this.ObjectId = od.ObjectID;
                 this.CustomId = od.CustomID;
@@ -401,7 +400,7 @@ namespace SFD
 
             public object[] Properties { get; set; }
 
-            public EditHistoryItemLayerData(int categoryIndex, int layerIndex, string name, object[] properties)
+            public EditHistoryItemLayerData(int categoryIndex, int layerIndex, string name, object[] properties = null)
             {
                 this.CategoryIndex = categoryIndex;
                 this.LayerIndex = layerIndex;

@@ -514,7 +514,7 @@ namespace SFD
                                                     }
 
                                                     String joinMessage = LanguageHelper.GetText("menu.lobby.newPlayerJoined", profileStatus);
-                                                    if (gameUser.GameSlot != null && gameUser.GameSlot.CurrentTeam != SFDGameScriptInterface.TeamType.Independent)
+                                                    if (gameUser.GameSlot != null && gameUser.GameSlot.CurrentTeam != Team.Independent)
                                                     {
                                                         joinMessage = LanguageHelper.GetText("menu.lobby.newPlayerJoinedTeam", profileStatus, ((int)gameUser.GameSlot.CurrentTeam).ToString());
                                                     }

@@ -5,7 +5,7 @@ namespace SFD.MenuControls
 {
     public class MenuItemSeparator : MenuItemButton
     {
-        public MenuItemSeparator(string text) : base(text)
+        public MenuItemSeparator(string text) : base(text, null)
         {
 
             this.lblName = new Label(text, Constants.Font1, Constants.COLORS.MENU_BLUE, false);

@@ -245,7 +245,7 @@ namespace SFD.Objects
                             m_ambientSoundEffect.IsLooped = true;
                             m_ambientSoundEffect.Volume = 0;
                             m_ambientSoundEffect.Play();
-                            m_ambientSoundEffects[ambientSound].Item2 = m_ambientSoundEffect;
+                            m_ambientSoundEffects[ambientSound] = new Tuple<SoundEffect, SoundEffectInstance>(m_ambientSoundEffects[ambientSound].Item1, m_ambientSoundEffect);
                         }
                         m_ambientSoundEffect.Volume = 0;
                     }

@@ -353,7 +353,7 @@ namespace SFD
                 return false;
 
             SFD.Weapons.MWeapon.PlayerBulletDeflectionAction deflectAction =
-                (attempBlockingBullet ? SFD.Weapons.MWeapon.PlayerBulletDeflectionAction.Block : SFD.Weapons.MWeapon.PlayerBulletDeflectionAction.Attack);
+                (attempBlockingBullet ? SFD.Weapons.MWeapon.PlayerBulletDeflectionAction.DuringBlock : SFD.Weapons.MWeapon.PlayerBulletDeflectionAction.OnAttack);
 
             //Get aabbs
             AABB aabb, aabbMelee, aabbBullet;

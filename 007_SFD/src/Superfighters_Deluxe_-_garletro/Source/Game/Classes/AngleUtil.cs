@@ -16,5 +16,13 @@ namespace SFD
         {
             return new Vector2((float)Math.Cos(angle), (float)Math.Sin(angle));
         }
+
+        /// <summary>
+        /// Gets the signed angle (between -Pi and Pi) from one vector to another.
+        /// </summary>
+        public static float Angle(this Vector2 from, Vector2 to)
+        {
+            return (float)Math.Atan2(from.X * to.Y - from.Y * to.X, from.X * to.X + from.Y * to.Y);
+        }
     }
 }

@@ -3,7 +3,7 @@ using Microsoft.Xna.Framework.Graphics;
 
 namespace SFD
 {
-    public static class Utils
+    public static partial class Utils
     {
         public static Texture2D NewTexture2D(GraphicsDevice graphicsDevice, int width, int height)
         {

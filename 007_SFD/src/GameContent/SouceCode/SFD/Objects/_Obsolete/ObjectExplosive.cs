@@ -3,7 +3,6 @@ using Box2D.XNA;
 using Microsoft.Xna.Framework.Graphics;
 using Microsoft.Xna.Framework.Content;
 using SFD.Projectiles;
-using SFD.Effects;
 
 namespace SFD.Objects
 {

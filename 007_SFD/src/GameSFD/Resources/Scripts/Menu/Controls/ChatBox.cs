@@ -53,7 +53,7 @@ namespace SFD.MenuControls
         {
             base.Draw(batch, elapsed);
             Vector2 boxPos = new Vector2(BorderArea.X - 10, -(BorderArea.Y - BorderArea.Height + 6));
-            GameChat.Draw(batch, elapsed, boxPos, Focus);
+            GameChat.Draw(batch, elapsed, boxPos, Focus != Focus.None);
         }
 
         public override void Dispose()

@@ -1612,7 +1612,7 @@ namespace SFD
         {
             get
             {
-                return this.m_meleeFists;
+                return Player.m_meleeFists;
             }
         }
 

@@ -18,6 +18,17 @@ namespace SFD
         public const int DROP = K_DROP;
     }
 
+    public partial class PlayerVirtualKeyboard
+    {
+        /// <summary>
+        /// The first key bound to the virtual key for the local player
+        /// </summary>
+        public VirtualKey GetFirstVirtualKeyFor(int virtualKey)
+        {
+            return VirtualKeyboard.GetFirstVirtualKeyFor(virtualKey, VirtualKeyboard.PLAYER_1_KEYS);
+        }
+    }
+
     public partial class VirtualKey
     {
         public const int AimUp = VIRTUAL_KEY.K_AIM_CLIMB_UP;

@@ -74,7 +74,7 @@ namespace SFD
         };
     }
 
-    public class PlayerVirtualKeyboard : NetMessageCount
+    public partial class PlayerVirtualKeyboard : NetMessageCount
     {
         public bool[] KeysPressed;
         public bool[] KeysSuppressed;

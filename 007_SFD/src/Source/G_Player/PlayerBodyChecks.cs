@@ -6,6 +6,22 @@ namespace SFD
     public partial class Player
     {
         /// <summary>
+        /// Gets the player's Box2D body.
+        /// </summary>
+        public Body GetBody()
+        {
+            return this.WorldBody;
+        }
+
+        /// <summary>
+        /// Ensures the timing sequence is sent to the server after a movement of the given kind.
+        /// </summary>
+        internal void ForceClientMovementState(PlayerClientMoveState moveState)
+        {
+            this.ForceClientMovementState();
+        }
+
+        /// <summary>
         /// Fixture filter of the kick ray cast: a kickable fixture that is not the player's own.
         /// </summary>
         private bool KickRayCastFixtureCheck(Fixture fixture)

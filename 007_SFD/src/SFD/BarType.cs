@@ -1,0 +1,7 @@
+namespace SFD
+{
+    public enum BarType
+    {
+        Health
+    }
+}
