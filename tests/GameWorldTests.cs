@@ -1,13 +1,66 @@
+using System;
 using System.Collections.Generic;
+using System.IO;
 using Box2D.XNA;
 using Microsoft.Xna.Framework;
 using SFD;
+using SFD.CollisionGroups;
+using SFD.Materials;
+using SFD.Projectiles;
+using SFD.Tiles;
+using SFD.Weapons;
 using Xunit;
 
 namespace SFD.Tests
 {
     public class GameWorldTests
     {
+        private static readonly object m_loadLock = new object();
+        private static GameSFD m_game;
+
+        /// <summary>
+        /// Loads what a match needs, in StateLoading's order (once).
+        /// </summary>
+        private static GameSFD LoadGame()
+        {
+            lock (m_loadLock)
+            {
+                if (m_game == null)
+                {
+                    string dir = Path.GetDirectoryName(typeof(GameWorld).Assembly.Location);
+                    Directory.SetCurrentDirectory(dir);
+                    Constants.ExecutablePath = dir;
+                    Constants.Paths.ContentPath = Path.Combine(dir, "Content");
+                    GameSFD game = new GameSFD();
+                    Constants.Load(game);
+                    Animations.Load(game);
+                    Textures.Initialize(game);
+                    Textures.Load();
+                    ColorDatabase.Load(game);
+                    ColorPaletteDatabase.Load(game);
+                    CollisionGroupDatabase.Load(game);
+                    ProjectileDatabase.Load(game);
+                    MaterialDatabase.Load(game);
+                    WeaponDatabase.Load(game);
+                    Constants.WhitePixel = Utils.NewTexture2D(game.GraphicsDevice, 1, 1);
+                    Constants.ErrorTexture8x8 = Utils.NewTexture2D(game.GraphicsDevice, 8, 8);
+                    TileDatabase.Load(game);
+                    ObjectProperties.Load();
+                    Items.Load(game);
+                    m_game = game;
+                }
+                return m_game;
+            }
+        }
+
+        private static void Run(GameWorld world, int updates)
+        {
+            for (int i = 0; i < updates; i++)
+            {
+                world.Update(1000f / 60f, 1000f / 60f, true, i == 0);
+            }
+        }
+
         [Fact]
         public void SteppedWorldMovesADroppedBody()
         {
@@ -38,6 +91,31 @@ namespace SFD.Tests
 
             Assert.InRange(world.ElapsedTotalTime, 450f, 500f);
             Assert.True(body.GetPosition().Y < 3f, "the body falls under gravity: " + body.GetPosition());
+            world.Dispose();
+        }
+
+        [Fact]
+        public void PistolRoundDamagesAnotherPlayerAndKillsItAtZeroHealth()
+        {
+            GameSFD game = LoadGame();
+            GameWorld world = new GameWorld(game, new IDCounter(GameOwnerEnum.Local), GameOwnerEnum.Local);
+            world.CreatePlayer(new SpawnObjectInformation(world.CreateObjectData("PLAYER"), new Vector2(0f, 20f)), new Profile(), Team.Team1);
+            world.CreatePlayer(new SpawnObjectInformation(world.CreateObjectData("PLAYER"), new Vector2(60f, 20f)), new Profile(), Team.Team2);
+            Player shooter = world.Players[0];
+            Player target = world.Players[1];
+            Run(world, 5);
+            RWeapon pistol = WeaponDatabase.GetWeapon(WeaponItem.ID.PISTOL).RWeaponData;
+
+            world.CreateProjectile(WeaponItem.ID.PISTOL, pistol, target.Position + new Vector2(-30f, 0f), new Vector2(1f, 0f), shooter.ObjectData.ObjectID);
+            Run(world, 10);
+            Assert.InRange(target.Health.CurrentValue, 1f, 99f);
+            Assert.False(target.IsDead);
+
+            target.Health.CurrentValue = 1f;
+            world.CreateProjectile(WeaponItem.ID.PISTOL, pistol, target.Position + new Vector2(-30f, 0f), new Vector2(1f, 0f), shooter.ObjectData.ObjectID);
+            Run(world, 10);
+            Assert.True(target.IsDead);
+            Assert.False(shooter.IsDead);
             world.Dispose();
         }
 

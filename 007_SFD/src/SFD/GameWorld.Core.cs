@@ -42,8 +42,8 @@ namespace SFD
         /// </summary>
         public enum WorldMapType
         {
-            Map = 0,
-            Editor = 1
+            Map = MapType.Versus,
+            Editor = MapType.Custom
         }
 
         /// <summary>
@@ -339,6 +339,7 @@ namespace SFD
             this.SyncedTileAnimations = new Dictionary<string, TileAnimation>();
             this.Timers = new Dictionary<int, GameTimer>();
             this.UserScriptBridges = new List<UserScriptBridge>();
+            this.ScriptBridge = new GameWorldScriptBridge(this);
             this.GameEffects = new GameEffects();
             this.WeaponSpawnManagerOLD = new WeaponSpawnManagerOLD();
             this.SlowmotionHandler = new SlowmotionHandler(this);
@@ -374,6 +375,7 @@ namespace SFD
 
             m_objectWorldData = (ObjectWorld)ObjectData.CreateNew(new ObjectDataStartParams(0, 0, 0, "WORLD", gameOwner));
             m_objectWorldData.SetGameWorld(this);
+            m_objectWorldData.InitializeBase();
             this.PropertiesWorld = m_objectWorldData.Properties;
 
             m_mainTimer = new GameTimerMain(0f, this);
@@ -934,7 +936,8 @@ namespace SFD
                     return bridge;
                 }
             }
-            return null;
+            GameUser gameUser = this.GameInfo != null ? this.GameInfo.GetGameUserByUserIdentifier(userIdentifier) : null;
+            return gameUser != null ? new UserScriptBridge(this, gameUser) : null;
         }
 
         /// <summary>

@@ -55,6 +55,10 @@ namespace SFD
             this.GameOwner = startParams.GameOwner;
             this.Type = startParams.Type;
             this.StartParams = startParams;
+            if (TileDatabase.Exist(startParams.MapObjectID))
+            {
+                this.SetTile(TileDatabase.Get(startParams.MapObjectID));
+            }
         }
 
         private void DefaultValues()
