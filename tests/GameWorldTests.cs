@@ -1,56 +1,20 @@
-using System;
 using System.Collections.Generic;
-using System.IO;
 using Box2D.XNA;
 using Microsoft.Xna.Framework;
 using SFD;
-using SFD.CollisionGroups;
-using SFD.Materials;
-using SFD.Projectiles;
-using SFD.Tiles;
 using SFD.Weapons;
 using Xunit;
 
 namespace SFD.Tests
 {
+    [Collection("Game data")]
     public class GameWorldTests
     {
-        private static readonly object m_loadLock = new object();
-        private static GameSFD m_game;
+        private readonly GameSFD m_game;
 
-        /// <summary>
-        /// Loads what a match needs, in StateLoading's order (once).
-        /// </summary>
-        private static GameSFD LoadGame()
+        public GameWorldTests(GameDataFixture data)
         {
-            lock (m_loadLock)
-            {
-                if (m_game == null)
-                {
-                    string dir = Path.GetDirectoryName(typeof(GameWorld).Assembly.Location);
-                    Directory.SetCurrentDirectory(dir);
-                    Constants.ExecutablePath = dir;
-                    Constants.Paths.ContentPath = Path.Combine(dir, "Content");
-                    GameSFD game = new GameSFD();
-                    Constants.Load(game);
-                    Animations.Load(game);
-                    Textures.Initialize(game);
-                    Textures.Load();
-                    ColorDatabase.Load(game);
-                    ColorPaletteDatabase.Load(game);
-                    CollisionGroupDatabase.Load(game);
-                    ProjectileDatabase.Load(game);
-                    MaterialDatabase.Load(game);
-                    WeaponDatabase.Load(game);
-                    Constants.WhitePixel = Utils.NewTexture2D(game.GraphicsDevice, 1, 1);
-                    Constants.ErrorTexture8x8 = Utils.NewTexture2D(game.GraphicsDevice, 8, 8);
-                    TileDatabase.Load(game);
-                    ObjectProperties.Load();
-                    Items.Load(game);
-                    m_game = game;
-                }
-                return m_game;
-            }
+            m_game = data.Game;
         }
 
         private static void Run(GameWorld world, int updates)
@@ -97,8 +61,8 @@ namespace SFD.Tests
         [Fact]
         public void PistolRoundDamagesAnotherPlayerAndKillsItAtZeroHealth()
         {
-            GameSFD game = LoadGame();
-            GameWorld world = new GameWorld(game, new IDCounter(GameOwnerEnum.Local), GameOwnerEnum.Local);
+            GameWorld world = new GameWorld(m_game, new IDCounter(GameOwnerEnum.Local), GameOwnerEnum.Local);
+            new GameInfo(GameOwnerEnum.Local).SetGameWorld(world); // the game-over check on a death reads the match's game info
             world.CreatePlayer(new SpawnObjectInformation(world.CreateObjectData("PLAYER"), new Vector2(0f, 20f)), new Profile(), Team.Team1);
             world.CreatePlayer(new SpawnObjectInformation(world.CreateObjectData("PLAYER"), new Vector2(60f, 20f)), new Profile(), Team.Team2);
             Player shooter = world.Players[0];

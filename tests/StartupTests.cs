@@ -1,13 +1,17 @@
 using System;
 using System.Collections;
+using System.Collections.Generic;
 using System.IO;
 using System.Linq;
+using System.Reflection;
 using System.Threading;
 using System.Windows.Forms;
-using Microsoft.Xna.Framework;
 using SFD;
+using SFD.MenuControls;
 using SFD.States;
 using Xunit;
+using Xunit.Abstractions;
+using Xunit.Sdk;
 
 namespace SFD.Tests
 {
@@ -16,37 +20,73 @@ namespace SFD.Tests
     {
     }
 
+    /// <summary>
+    /// Runs the tests of a class in the order of their names (the last one ends the game)
+    /// </summary>
+    public class ByNameOrderer : ITestCaseOrderer
+    {
+        public IEnumerable<TTestCase> OrderTestCases<TTestCase>(IEnumerable<TTestCase> testCases) where TTestCase : ITestCase
+        {
+            return testCases.OrderBy(t => t.TestMethod.Method.Name, StringComparer.Ordinal);
+        }
+    }
+
     [Collection("Startup")]
+    [TestCaseOrderer("SFD.Tests.ByNameOrderer", "SFD.Tests")]
     public class StartupTests
     {
         /// <summary>
-        /// The game started once through Program.Main (as the README's command starts it), run until the tests end
+        /// The online-services stand-in and the game started once through Program.Main, as the README's command starts it
         /// </summary>
         public class RunningGame : IDisposable
         {
             public readonly GameSFD Game;
-            private readonly Thread m_thread;
+            public readonly Thread Thread;
+            public readonly string CrashReportFolder = Path.Combine(Path.GetTempPath(), "sfd_startup_reports_" + Guid.NewGuid().ToString("N"));
+            public readonly string News = "Startup news " + Guid.NewGuid().ToString("N");
+            private readonly OnlineServices.OnlineServicesServer m_services;
 
             public RunningGame()
             {
-                m_thread = new Thread(() => AppDomain.CurrentDomain.ExecuteAssembly(typeof(GameSFD).Assembly.Location, new string[0]));
-                m_thread.SetApartmentState(ApartmentState.STA);
-                m_thread.IsBackground = true;
-                m_thread.Start();
+                // The stand-in listens where the game's setting ONLINE_SERVICES_URL points (config.ini, or the default)
+                string url = SFD.SFDOnlineServices.SFDServices.ServiceUrl;
+                string config = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.Personal), "Superfighters Deluxe", "config.ini");
+                if (File.Exists(config))
+                {
+                    url = File.ReadAllLines(config).Where(l => l.StartsWith("ONLINE_SERVICES_URL=")).Select(l => l.Substring(20)).DefaultIfEmpty(url).First();
+                }
+                int port = new Uri(url).Port;
+                string newsFile = Path.Combine(Path.GetTempPath(), "sfd_startup_news_" + Guid.NewGuid().ToString("N") + ".txt");
+                File.WriteAllText(newsFile, News);
+                m_services = new OnlineServices.OnlineServicesServer(port, newsFile, CrashReportFolder);
+                m_services.Start();
+
+                Thread = new Thread(() => AppDomain.CurrentDomain.ExecuteAssembly(typeof(GameSFD).Assembly.Location, new string[0]));
+                Thread.SetApartmentState(ApartmentState.STA);
+                Thread.IsBackground = true;
+                Thread.Start();
                 Assert.True(WaitFor(() => GameSFD.Handle != null && GameSFD.Handle.CurrentState == State.MainMenu && !GameSFD.Handle.LoadingState.Active, 120), "the game reaches the main menu");
                 Game = GameSFD.Handle;
             }
 
+            public Form Window
+            {
+                get { return (Form)Control.FromHandle(Game.Window.Handle); }
+            }
+
             public void OnGameThread(Action action)
             {
-                Form form = (Form)Control.FromHandle(Game.Window.Handle);
-                form.Invoke(action);
+                Window.Invoke(action);
             }
 
             public void Dispose()
             {
-                OnGameThread(() => Game.Exit());
-                m_thread.Join(TimeSpan.FromSeconds(20));
+                if (Thread.IsAlive)
+                {
+                    OnGameThread(() => Game.Exit());
+                    Thread.Join(TimeSpan.FromSeconds(20));
+                }
+                m_services.Dispose();
             }
         }
 
@@ -67,31 +107,192 @@ namespace SFD.Tests
             return condition();
         }
 
-        [Fact]
-        public void MakeMainMenuMap()
+        private static object Field(object owner, string name)
         {
+            Type type = owner.GetType();
+            FieldInfo field = null;
+            while (field == null && type != null)
+            {
+                field = type.GetField(name, BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.Public);
+                type = type.BaseType;
+            }
+            return field.GetValue(owner);
+        }
+
+        /// <summary>
+        /// A key pressed and released on the game window: key messages posted to it (the XNA stand-in's keyboard reads the window's key messages)
+        /// </summary>
+        private void Press(Keys key)
+        {
+            Type xplatUI = typeof(Control).Assembly.GetType("System.Windows.Forms.XplatUI");
+            MethodInfo post = xplatUI.GetMethods(BindingFlags.Static | BindingFlags.NonPublic | BindingFlags.Public).First(m => m.Name == "PostMessage" && m.GetParameters().Length == 4);
+            Type msg = post.GetParameters()[1].ParameterType;
+            IntPtr handle = m_game.Game.Window.Handle;
+            post.Invoke(null, new object[] { handle, Enum.ToObject(msg, 0x100), (IntPtr)(int)key, IntPtr.Zero });
+            Thread.Sleep(120);
+            post.Invoke(null, new object[] { handle, Enum.ToObject(msg, 0x101), (IntPtr)(int)key, IntPtr.Zero });
+            Thread.Sleep(120);
+        }
+
+        private Form WaitForForm(Type formType)
+        {
+            Form found = null;
+            WaitFor(() => (found = new ArrayList(Application.OpenForms).OfType<Form>().FirstOrDefault(f => formType.IsInstanceOfType(f) && f.Visible)) != null);
+            return found;
+        }
+
+        private MainMenuPanel MainMenuPanel
+        {
+            get
+            {
+                Assert.True(m_game.Thread.IsAlive, "the game runs\n" + ConsoleOutput.GetLatestMessages());
+                return (MainMenuPanel)Field(m_game.Game.GetState(State.MainMenu), "m_mainMenuPanel");
+            }
+        }
+
+        private void BackToMainMenu()
+        {
+            if (m_game.Game.CurrentState == State.Editor)
+            {
+                m_game.OnGameThread(() => ((StateEditor)m_game.Game.GetState(State.Editor)).Leave());
+            }
+            else if (m_game.Game.CurrentState != State.MainMenu)
+            {
+                m_game.OnGameThread(() => m_game.Game.ChangeState(State.MainMenu));
+            }
+            Assert.True(WaitFor(() => m_game.Game.CurrentState == State.MainMenu && !m_game.Game.LoadingState.Active));
             m_game.OnGameThread(() =>
             {
-                GameWorld world = StateEditor.CreateNewWorld();
-                world.PropertiesWorld.Get(ObjectPropertyID.World_Name).Value = "Rooftops";
-                world.PropertiesWorld.Get(ObjectPropertyID.World_Author).Value = "MythoLogic Interactive";
-                for (int x = -30; x < 30; x++)
-                {
-                    world.CreateTile("Concrete00", new Vector2(x * 8f + 4f, -4f), 0f);
-                }
-                for (int y = 0; y < 12; y++)
-                {
-                    world.CreateTile("Concrete00", new Vector2(-236f, y * 8f + 4f), 0f);
-                    world.CreateTile("Concrete00", new Vector2(236f, y * 8f + 4f), 0f);
-                }
-                for (int i = 0; i < 4; i++)
-                {
-                    world.CreateTile("SpawnPlayer", new Vector2(-120f + i * 80f, 12f), 0f);
-                }
-                string path = "/tmp/h16/mainmenu.sfdm";
-                Assert.True(world.EditSaveGameWorld(path));
-                world.Dispose();
+                MainMenuPanel.CloseSubPanel();
+                ((SFD.MenuControls.Menu)Field(MainMenuPanel, "menu")).SelectItem(0);
             });
+        }
+
+        [Fact]
+        public void A_MainMenuRunsItsBackgroundMapAndShowsTheNews()
+        {
+            StateMainMenu menu = (StateMainMenu)m_game.Game.GetState(State.MainMenu);
+            Assert.True(WaitFor(() => menu.GetActiveGameWorld() != null), "the background map is loaded");
+            GameWorld world = menu.GetActiveGameWorld();
+            float time = world.ElapsedTotalTime;
+            Assert.True(WaitFor(() => world.ElapsedTotalTime > time + 100f), "the background map runs");
+            Assert.True(WaitFor(() => Field(menu, "m_newsMessages") != null), "the news arrive");
+            Assert.Equal(m_game.News, ((string[])Field(menu, "m_newsMessages"))[0].Trim());
+        }
+
+        [Fact]
+        public void B_MainMenuItemsOpenTheirPanelsAndStates()
+        {
+            Type[] panels = { typeof(HostGamePanel), typeof(GameBrowserPanel), typeof(ConnectToIpPanel), typeof(ProfileCustomizationPanel) };
+            for (int item = 0; item < 7; item++)
+            {
+                BackToMainMenu();
+                for (int i = 0; i < item; i++)
+                {
+                    Press(Keys.Down);
+                }
+                Press(Keys.Enter);
+                if (item < 4 || item == 6)
+                {
+                    Type expected = item == 6 ? typeof(SetupPanel) : panels[item];
+                    Assert.True(WaitFor(() => expected.IsInstanceOfType(Field(MainMenuPanel, "subPanel"))), "menu item " + item + " opens " + expected.Name + "\n" + ConsoleOutput.GetLatestMessages());
+                }
+                else
+                {
+                    State expected = item == 4 ? State.Tutorial : State.Editor;
+                    Assert.True(WaitFor(() => m_game.Game.CurrentState == expected), "menu item " + item + " opens " + expected + "\n" + ConsoleOutput.GetLatestMessages());
+                }
+            }
+            BackToMainMenu();
+        }
+
+        [Fact]
+        public void C_HotkeysToggleConsoleAndFullscreenAndPickResolutionAndSaveScreenshots()
+        {
+            BackToMainMenu();
+            bool console = ConsoleOutput.IsVisible;
+            Press(Keys.F11);
+            Assert.NotEqual(console, ConsoleOutput.IsVisible);
+            Press(Keys.F11);
+            Assert.Equal(console, ConsoleOutput.IsVisible);
+
+            Press(Keys.F12);
+            Assert.True(WaitFor(() => GameSFD.FULLSCREEN == FullscreenMode.FullscreenWindowBorderless));
+            Press(Keys.F12);
+            Assert.True(WaitFor(() => GameSFD.FULLSCREEN == FullscreenMode.Window));
+
+            Press(Keys.F10);
+            Form picker = WaitForForm(typeof(ResolutionPicker));
+            Assert.NotNull(picker);
+            picker.Invoke((Action)(() => picker.Close()));
+
+            int shots = Directory.GetFiles(Constants.Paths.ScreenshotPath, "*.png").Length;
+            Press(Keys.PrintScreen);
+            Assert.True(WaitFor(() => Directory.GetFiles(Constants.Paths.ScreenshotPath, "*.png").Length > shots), "a screenshot is saved");
+        }
+
+        [Fact]
+        public void D_ProcessTempMovesStagedFilesIntoTheGameFolder()
+        {
+            string folder = Path.Combine(Path.GetTempPath(), "sfd_startup_temp_" + Guid.NewGuid().ToString("N"));
+            Directory.CreateDirectory(Path.Combine(folder, "temp", "Content"));
+            File.WriteAllText(Path.Combine(folder, "temp", "Content", "staged.txt"), "new");
+            string current = Directory.GetCurrentDirectory();
+            Directory.SetCurrentDirectory(folder);
+            try
+            {
+                Assert.Equal(StartStatus.Completed, new CheckTempFolderUpdate().CheckTempFolder(new string[0]));
+                Assert.True(File.Exists(Path.Combine(folder, "temp", "Content", "staged.txt")), "without processTemp the staged files stay");
+                new CheckTempFolderUpdate().CheckTempFolder(new[] { "processTemp" });
+            }
+            finally
+            {
+                Directory.SetCurrentDirectory(current);
+            }
+            Assert.Equal("new", File.ReadAllText(Path.Combine(folder, "Content", "staged.txt")));
+            Assert.False(Directory.Exists(Path.Combine(folder, "temp", "Content")));
+            Directory.Delete(folder, true);
+        }
+
+        [Fact]
+        public void E_SfdmArgumentsOpenTheMapInstallerInsteadOfTheGame()
+        {
+            string name = "startup_" + Guid.NewGuid().ToString("N") + ".sfdm";
+            string map = Path.Combine(Path.GetTempPath(), name);
+            File.Copy(Path.Combine(Constants.Paths.ContentOfficialMapsPath, "mainmenu.sfdm"), map);
+            bool handled = false;
+            Thread thread = new Thread(() => handled = new ProgramCheck().DoCheck(new[] { map }));
+            thread.SetApartmentState(ApartmentState.STA);
+            thread.Start();
+
+            Form installer = WaitForForm(typeof(MapInstallerReplaceDialog));
+            Assert.NotNull(installer);
+            Assert.True(WaitFor(() => File.Exists(Path.Combine(Constants.Paths.CustomMapsPath, name))), "the map is installed");
+            installer.Invoke((Action)(() => installer.Controls.OfType<Button>().First(b => b.Visible && b.Text == "OK").PerformClick()));
+            Assert.True(thread.Join(TimeSpan.FromSeconds(20)));
+            Assert.True(handled, "Program.Main returns without starting the game");
+            File.Delete(map);
+            File.Delete(Path.Combine(Constants.Paths.CustomMapsPath, name));
+        }
+
+        [Fact]
+        public void Z_CrashReportIsWrittenAndSentFromTheErrorDialog()
+        {
+            BackToMainMenu();
+            int reports = Directory.GetFiles(Constants.Paths.ReportPath).Length;
+            Program.ShowError(new Exception("startup test crash"), "Startup test");
+            Assert.True(WaitFor(() => Directory.GetFiles(Constants.Paths.ReportPath).Length > reports), "the crash report is written");
+
+            Form dialog = WaitForForm(typeof(SFDErrorDialog));
+            Assert.NotNull(dialog);
+            dialog.Invoke((Action)(() => dialog.Controls.OfType<Button>().First(b => b.Text == "Send crash report").PerformClick()));
+            Assert.True(WaitFor(() => Directory.Exists(m_game.CrashReportFolder) && Directory.GetFiles(m_game.CrashReportFolder).Any(f => File.ReadAllText(f).Contains("startup test crash"))), "the report reaches the online services");
+
+            // "Report successfully sent!": closing it ends the game
+            Form sent = null;
+            Assert.True(WaitFor(() => (sent = new ArrayList(Application.OpenForms).OfType<Form>().FirstOrDefault(f => f.Visible && f.Text == "Success!")) != null));
+            sent.Invoke((Action)(() => sent.Close()));
+            Assert.True(m_game.Thread.Join(TimeSpan.FromSeconds(20)), "the game ends after the error");
         }
     }
 }

@@ -389,6 +389,12 @@ namespace SFD
             {
                 this.LoadGUI();
             }
+
+            //The message collecting the world's small updates until they are sent together
+            if (game != null && (gameOwner == GameOwnerEnum.Server ? game.Server != null && game.Server.NetServer != null : gameOwner == GameOwnerEnum.Client && game.Client != null && game.Client.NetClient != null))
+            {
+                this.ClearMultiPacket();
+            }
         }
         #endregion
 
@@ -581,6 +587,13 @@ namespace SFD
             {
                 this.UpdateGameOverData(false);
                 return;
+            }
+
+            if (!this.GameOverSignalSent && this.GameOwner == GameOwnerEnum.Server && m_game != null && m_game.Server != null)
+            {
+                //The clients show the game over and may vote for the next match (GameOverReadySignal)
+                this.GameOverSignalSent = true;
+                m_game.Server.SendMessage(MessageType.Signal, new NetMessage.Signal.Data(NetMessage.Signal.Type.GameOverSignal, new GameOverResultUpdate(this.GameOverData)));
             }
 
             if (this.GameOverData.GameOverTimeOrVotesDone)

@@ -23,6 +23,7 @@ namespace Microsoft.Xna.Framework
         private bool m_isFixedTimeStep = true;
         private GameTime m_gameTime = new GameTime();
         internal GraphicsDeviceManager m_graphicsDeviceManager;
+        private IMessageFilter m_keyPreProcessor = new KeyMessagePreProcessor();
 
         public Game()
         {
@@ -113,6 +114,7 @@ namespace Microsoft.Xna.Framework
                 }
                 m_window.Form.Show();
                 Initialize();
+                Application.AddMessageFilter(m_keyPreProcessor);
                 RunLoop();
             }
             catch (NoAudioHardwareException e)
@@ -124,10 +126,28 @@ namespace Microsoft.Xna.Framework
             }
             finally
             {
+                Application.RemoveMessageFilter(m_keyPreProcessor);
                 if (!m_window.Form.IsDisposed)
                 {
                     m_window.Form.Hide();
                 }
+            }
+        }
+
+        /// <summary>
+        /// Application.DoEvents dispatches key messages without the preprocessing a message loop gives them
+        /// (menu shortcuts, accept and cancel buttons of the game's other windows): done here.
+        /// </summary>
+        private class KeyMessagePreProcessor : IMessageFilter
+        {
+            public bool PreFilterMessage(ref Message m)
+            {
+                if (m.Msg < 0x100 || m.Msg > 0x109)
+                {
+                    return false;
+                }
+                Control control = Control.FromHandle(m.HWnd);
+                return control != null && control.PreProcessControlMessage(ref m) == PreProcessControlState.MessageProcessed;
             }
         }
 

@@ -1,5 +1,5 @@
 // Stand-in for XNA 4.0 KeyboardState and Keyboard: plain replacement written for this project.
-// The state comes from the key events of the game window (a WinForms Form).
+// The state comes from the key messages of all the process's windows (as XNA reads the keyboard for the process, not for one window).
 using System;
 using System.Collections.Generic;
 using System.Runtime.InteropServices;
@@ -96,10 +96,15 @@ namespace Microsoft.Xna.Framework.Input
         private const int VK_SHIFT = 0x10;
         private const int VK_CONTROL = 0x11;
         private const int VK_MENU = 0x12;
+        private const int WM_KEYDOWN = 0x100;
+        private const int WM_KEYUP = 0x101;
+        private const int WM_SYSKEYDOWN = 0x104;
+        private const int WM_SYSKEYUP = 0x105;
 
         private static object s_lock = new object();
         private static KeyboardState s_state;
         private static Form s_form;
+        private static KeyMessageFilter s_filter = new KeyMessageFilter();
         private static bool s_nativeKeyStateAvailable = Environment.OSVersion.Platform == PlatformID.Unix;
 
         public static KeyboardState GetState()
@@ -113,31 +118,31 @@ namespace Microsoft.Xna.Framework.Input
         internal static void Attach(Form form)
         {
             s_form = form;
-            form.KeyDown += new KeyEventHandler(Form_KeyDown);
-            form.KeyUp += new KeyEventHandler(Form_KeyUp);
+            Application.AddMessageFilter(s_filter);
             form.Deactivate += new EventHandler(Form_Deactivate);
         }
 
         internal static void Detach(Form form)
         {
-            form.KeyDown -= new KeyEventHandler(Form_KeyDown);
-            form.KeyUp -= new KeyEventHandler(Form_KeyUp);
             form.Deactivate -= new EventHandler(Form_Deactivate);
             if (s_form == form)
             {
+                Application.RemoveMessageFilter(s_filter);
                 s_form = null;
                 SetState(new KeyboardState());
             }
         }
 
-        private static void Form_KeyDown(object sender, KeyEventArgs e)
+        private class KeyMessageFilter : IMessageFilter
         {
-            SetKey(e.KeyCode, true);
-        }
-
-        private static void Form_KeyUp(object sender, KeyEventArgs e)
-        {
-            SetKey(e.KeyCode, false);
+            public bool PreFilterMessage(ref Message m)
+            {
+                if (m.Msg == WM_KEYDOWN || m.Msg == WM_KEYUP || m.Msg == WM_SYSKEYDOWN || m.Msg == WM_SYSKEYUP)
+                {
+                    SetKey((System.Windows.Forms.Keys)((int)m.WParam.ToInt64() & 0xFFFF), m.Msg == WM_KEYDOWN || m.Msg == WM_SYSKEYDOWN);
+                }
+                return false;
+            }
         }
 
         private static void Form_Deactivate(object sender, EventArgs e)

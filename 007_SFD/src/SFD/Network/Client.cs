@@ -305,8 +305,24 @@ namespace SFD
             }
         }
 
+        /// <summary>
+        /// Changes the game's state on the game thread (queued by the read thread)
+        /// </summary>
+        private void ChangeGameState(object state)
+        {
+            m_game.ChangeState((State)state);
+        }
+
         public void Update(double elapsed)
         {
+            lock (this.ClientUpdateLockObject)
+            {
+                while (this.updateEventsQueue.Count > 0)
+                {
+                    UpdateEventData updateEvent = this.updateEventsQueue.Dequeue();
+                    updateEvent.UpdateEvent(updateEvent.Object);
+                }
+            }
             this.ClientPerformance = GetPerformanceRank(m_game.m_upsUpdate.UPS);
             this.GameInfo.Update((float)elapsed);
             if (this.CurrentState == ServerClientState.Game && m_client != null)
@@ -396,7 +412,7 @@ namespace SFD
             MessageStack.Show(text, MessageStackType.Error);
             if (m_game != null && m_game.CurrentState != State.MainMenu)
             {
-                m_game.ChangeState(State.MainMenu);
+                this.updateEventsQueue.Enqueue(new UpdateEventData(ChangeGameState, State.MainMenu));
             }
         }
 
@@ -747,7 +763,7 @@ namespace SFD
                     m_loadDataComplete = false;
                     m_abortLoading = false;
                     this.CurrentState = ServerClientState.Loading;
-                    m_game.ChangeState(State.Game);
+                    this.updateEventsQueue.Enqueue(new UpdateEventData(ChangeGameState, State.Game));
                     break;
                 case NetMessage.Signal.Type.LoadBeginFetchingDataSignal:
                     m_loadObjectTotalCount = (int)signal.Object;
@@ -794,6 +810,9 @@ namespace SFD
             this.Loading = true;
             try
             {
+                //The game thread cleans up textures of the last world before the new one is built (as the server's load does)
+                this.WaitingForCleanup = true;
+                m_game.CheckCleanup = true;
                 DateTime timeout = DateTime.Now.AddMilliseconds(LOAD_TIMEOUT_MS);
                 while ((!m_loadDataComplete || m_gameWorldInformation == null) && !m_abortLoading)
                 {
@@ -806,6 +825,10 @@ namespace SFD
                 if (m_abortLoading || m_client == null)
                 {
                     return LanguageHelper.GetText("connection.failed.connectionLost");
+                }
+                while (m_game.CheckCleanup && !m_abortLoading)
+                {
+                    Thread.Sleep(10);
                 }
 
                 this.IDCounter = new IDCounter(GameOwnerEnum.Client);

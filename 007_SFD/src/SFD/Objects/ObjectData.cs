@@ -194,8 +194,11 @@ namespace SFD
             {
                 return;
             }
-            this.Health = new BarMeter(tile.Life, tile.Life);
             this.Destructable = tile.Life > 0f;
+            if (this.Destructable)
+            {
+                this.Health = new BarMeter(tile.Life, tile.Life);
+            }
             this.DoTakeProjectileDamage = tile.DefaultDoTakeProjectileDamage;
             this.DoTakeFireDamage = tile.DefaultDoTakeFireDamage;
             this.DoTakeExplosionDamage = tile.DefaultDoTakeExplosionDamage;

@@ -121,6 +121,11 @@ namespace SFD
             }
             body.SetTransform(Converter.WorldToBox2D(worldPosition), 0);
             data.SetGameWorld(this);
+            if (this.RenderCategories[tile.DrawCategory].TotalLayers == 0)
+            {
+                this.RenderCategories[tile.DrawCategory].AddLayer(0);
+                SetLayerPropertiesData(tile.DrawCategory, 0);
+            }
             data.AddToRenderLayer(0);
 
             data.InitializeBase();

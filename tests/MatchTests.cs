@@ -1,0 +1,80 @@
+using System;
+using System.Linq;
+using System.Net;
+using System.Net.Sockets;
+using System.Threading;
+using Xunit;
+
+namespace SFD.Tests
+{
+    [Collection("Game data")]
+    public class MatchTests
+    {
+        private const string HOST_ADDRESS = "127.0.0.1";
+
+        private readonly GameDataFixture m_data;
+        private readonly GameSFD m_game;
+
+        public MatchTests(GameDataFixture data)
+        {
+            m_data = data;
+            m_game = data.Game;
+            using (UdpClient udp = new UdpClient(new IPEndPoint(IPAddress.Loopback, 0)))
+            {
+                Constants.NET.HOST_PORT = ((IPEndPoint)udp.Client.LocalEndPoint).Port;
+            }
+        }
+
+        private static bool WaitFor(Func<bool> condition)
+        {
+            DateTime timeout = DateTime.Now.AddSeconds(20);
+            while (!condition() && DateTime.Now < timeout)
+            {
+                Thread.Sleep(20);
+            }
+            return condition();
+        }
+
+        [Fact]
+        public void HostedGameWithCpuSlotsStartsTheMatchOnTheMap()
+        {
+            Server server = new Server(m_game);
+            Client client = new Client(m_game);
+            m_game.Server = server;
+            m_game.Client = client;
+            m_data.RunGameLoop(() =>
+            {
+                try
+                {
+                    // LobbyPanel: the server starts, the host's client connects, three slots are set to CPU, Start
+                    server.Start();
+                    Assert.True(client.Connect(HOST_ADDRESS));
+                    Assert.True(WaitFor(() => client.GameInfo.GameSlots[0].GameUser != null));
+                    for (int slot = 1; slot <= 3; slot++)
+                    {
+                        client.SendMessage(MessageType.GameInfo_GameSlotChange, new NetMessage.GameInfo.GameSlotChange.Data(slot, NetMessage.GameInfo.GameSlotChange.DataChangeType.State, 2));
+                    }
+                    Assert.True(WaitFor(() => server.GameInfo.GameSlots.Count(s => s.GameUser != null && s.GameUser.IsBot) == 3));
+                    client.SendMessage(MessageType.Signal, new NetMessage.Signal.Data(NetMessage.Signal.Type.FightSignal, null));
+                    Assert.True(WaitFor(() => client.CurrentState == ServerClientState.Loading));
+
+                    // StateGame.Load builds the client's world from what the server sends
+                    Assert.Null(client.Load());
+
+                    Assert.True(WaitFor(() => client.CurrentState == ServerClientState.Game));
+                    Assert.Equal(server.GameInfo.CurrentMapInfo.Name, client.GameInfo.CurrentMapInfo.Name);
+                    Assert.Equal(4, server.GameWorld.Players.Count);
+                    Assert.Equal(3, server.GameWorld.Players.Count(p => p.IsBot));
+                    Assert.Equal(4, client.GameWorld.Players.Count);
+                }
+                finally
+                {
+                    client.Shutdown();
+                    server.Shutdown();
+                    m_game.Server = null;
+                    m_game.Client = null;
+                }
+            });
+        }
+    }
+}
