@@ -139,8 +139,10 @@ namespace SFD.Tests
                 ObjectProperties.Load();
             }
             Items.Load(game);
+            SoundHandler.Load(game);
             Profile.Player1Profile = Profile.Exist() ? Profile.Load() : new Profile();
             MapHandler.LoadMapInformationAtOnce();
+            Pinging.Initialize();
             return game;
         }
     }

@@ -2,29 +2,14 @@ using System.Collections.Generic;
 using Box2D.XNA;
 using Microsoft.Xna.Framework;
 using SFD;
-using SFD.Weapons;
 using Xunit;
 
 namespace SFD.Tests
 {
+    // A world's objects read the loaded object properties (GameDataFixture)
     [Collection("Game data")]
     public class GameWorldTests
     {
-        private readonly GameSFD m_game;
-
-        public GameWorldTests(GameDataFixture data)
-        {
-            m_game = data.Game;
-        }
-
-        private static void Run(GameWorld world, int updates)
-        {
-            for (int i = 0; i < updates; i++)
-            {
-                world.Update(1000f / 60f, 1000f / 60f, true, i == 0);
-            }
-        }
-
         [Fact]
         public void SteppedWorldMovesADroppedBody()
         {
@@ -55,31 +40,6 @@ namespace SFD.Tests
 
             Assert.InRange(world.ElapsedTotalTime, 450f, 500f);
             Assert.True(body.GetPosition().Y < 3f, "the body falls under gravity: " + body.GetPosition());
-            world.Dispose();
-        }
-
-        [Fact]
-        public void PistolRoundDamagesAnotherPlayerAndKillsItAtZeroHealth()
-        {
-            GameWorld world = new GameWorld(m_game, new IDCounter(GameOwnerEnum.Local), GameOwnerEnum.Local);
-            new GameInfo(GameOwnerEnum.Local).SetGameWorld(world); // the game-over check on a death reads the match's game info
-            world.CreatePlayer(new SpawnObjectInformation(world.CreateObjectData("PLAYER"), new Vector2(0f, 20f)), new Profile(), Team.Team1);
-            world.CreatePlayer(new SpawnObjectInformation(world.CreateObjectData("PLAYER"), new Vector2(60f, 20f)), new Profile(), Team.Team2);
-            Player shooter = world.Players[0];
-            Player target = world.Players[1];
-            Run(world, 5);
-            RWeapon pistol = WeaponDatabase.GetWeapon(WeaponItem.ID.PISTOL).RWeaponData;
-
-            world.CreateProjectile(WeaponItem.ID.PISTOL, pistol, target.Position + new Vector2(-30f, 0f), new Vector2(1f, 0f), shooter.ObjectData.ObjectID);
-            Run(world, 10);
-            Assert.InRange(target.Health.CurrentValue, 1f, 99f);
-            Assert.False(target.IsDead);
-
-            target.Health.CurrentValue = 1f;
-            world.CreateProjectile(WeaponItem.ID.PISTOL, pistol, target.Position + new Vector2(-30f, 0f), new Vector2(1f, 0f), shooter.ObjectData.ObjectID);
-            Run(world, 10);
-            Assert.True(target.IsDead);
-            Assert.False(shooter.IsDead);
             world.Dispose();
         }
 

@@ -491,21 +491,38 @@ namespace SFD
                 this.HandleCheckActivateOnStartupObjects();
             }
 
-            //Players
+            //Players: the bots' input once per cycle, then the held keys around each update
             for (int i = this.Players.Count - 1; i >= 0; i--)
             {
                 Player player = this.Players[i];
                 if (!player.IsRemoved)
                 {
+                    if (isFirst && this.GameOwner != GameOwnerEnum.Client)
+                    {
+                        player.UpdateAI(totalMs);
+                    }
+                    player.HandlePlayerKeyHoldingPreUpdateEvent();
                     player.Update(msSlow, ms);
+                    player.HandlePlayerKeyHoldingPostUpdateEvent();
                 }
             }
             this.MeleeKickUpdate();
 
             //Physics
             this.UpdateObjectBeforeBox2DStep(msSlow / 1000f);
+            foreach (Player player in this.Players)
+            {
+                player.StepPlayerPreBox2DAction(msSlow / 1000f);
+            }
             this.b2_settings.timeStep = msSlow / 1000f;
             this.Step(this.b2_settings);
+            foreach (Player player in this.Players)
+            {
+                if (!player.IsRemoved)
+                {
+                    player.StepPlayerPostBox2DAction();
+                }
+            }
             this.HandleImpulsePoints();
 
             //Objects, projectiles, fire, portals, effects
@@ -540,6 +557,10 @@ namespace SFD
 
             if (isLast)
             {
+                foreach (Player player in this.Players)
+                {
+                    player.PostUpdate(totalMs, totalMs);
+                }
                 if (this.GameOwner == GameOwnerEnum.Server)
                 {
                     this.SendObjectPropertyValues();

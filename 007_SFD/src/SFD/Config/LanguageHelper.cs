@@ -22,6 +22,7 @@ namespace SFD
             string loadedLanguageName;
             m_defaultTexts = new Dictionary<string, string>();
             m_texts = new Dictionary<string, string>();
+            SFDConfig.GetValueString("SELECTED_LANGUAGE", SELECTED_LANGUAGE, out SELECTED_LANGUAGE);
 
             string defaultFile = LanguageFileTranslator.GetCustomOrDefaultLanguageFile(DEFAULT_LANGUAGE, DEFAULT_LANGUAGE, out loadedLanguageName);
             LoadFile(defaultFile, m_defaultTexts);

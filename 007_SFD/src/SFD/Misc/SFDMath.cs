@@ -41,14 +41,16 @@ namespace SFD
             result = new Vector2(x, y);
         }
 
+        /// <summary>Turns the vector a quarter counterclockwise as seen on the screen (y down): the right of the gravity line's up</summary>
         public static void RotateVector90CCW(ref Vector2 vector, out Vector2 result)
         {
-            result = new Vector2(-vector.Y, vector.X);
+            result = new Vector2(vector.Y, -vector.X);
         }
 
+        /// <summary>Turns the vector a quarter clockwise as seen on the screen (y down)</summary>
         public static void RotateVector90CW(ref Vector2 vector, out Vector2 result)
         {
-            result = new Vector2(vector.Y, -vector.X);
+            result = new Vector2(-vector.Y, vector.X);
         }
 
         /// <summary>The projection of u on v</summary>

@@ -42,6 +42,7 @@ namespace SFD
         private volatile bool m_abortLoading;
         private NetMessage.GameWorldInformation.Data m_gameWorldInformation;
         private List<NewObjectData> m_loadedObjects = new List<NewObjectData>();
+        private List<Action<GameWorld>> m_loadingPlayerUpdates = new List<Action<GameWorld>>();
         private int m_loadObjectTotalCount = -1;
         private volatile bool m_loadDataComplete;
         private bool m_spectatorLoad;
@@ -539,6 +540,17 @@ namespace SFD
             GameWorld gameWorld = this.GameWorld;
             if (gameWorld == null || this.Loading)
             {
+                //The server gives the players their users and items while the clients load: kept for the world being built
+                if (messageData.MessageType == MessageType.PlayerUpdateMetaData)
+                {
+                    NetMessage.PlayerUpdateMetaData.Data data = NetMessage.PlayerUpdateMetaData.Read(msg);
+                    m_loadingPlayerUpdates.Add(world => world.UpdatePlayerMetaData(data));
+                }
+                else if (messageData.MessageType == MessageType.PlayerReceiveItem)
+                {
+                    NetMessage.PlayerReceiveItem.Data data = NetMessage.PlayerReceiveItem.Read(msg);
+                    m_loadingPlayerUpdates.Add(world => world.UpdatePlayerReceiveItem(data.PlayerID, data));
+                }
                 return;
             }
             switch (messageData.MessageType)
@@ -759,6 +771,7 @@ namespace SFD
                     m_spectatorLoad = signal.Signal == NetMessage.Signal.Type.LoadSignalSpectatorMode;
                     m_gameWorldInformation = null;
                     m_loadedObjects.Clear();
+                    m_loadingPlayerUpdates.Clear();
                     m_loadObjectTotalCount = -1;
                     m_loadDataComplete = false;
                     m_abortLoading = false;
@@ -845,6 +858,11 @@ namespace SFD
                     }
                     this.GameInfo.DisposeGameWorld(true);
                     this.GameInfo.SetGameWorld(gameWorld);
+                    foreach (Action<GameWorld> playerUpdate in m_loadingPlayerUpdates)
+                    {
+                        playerUpdate(gameWorld);
+                    }
+                    m_loadingPlayerUpdates.Clear();
                 }
                 m_loadedObjects.Clear();
 

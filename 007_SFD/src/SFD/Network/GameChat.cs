@@ -55,10 +55,7 @@ namespace SFD
         public static void InLobby(bool inLobby)
         {
             m_inLobby = inLobby;
-            if (inLobby)
-            {
-                ChatActive = true;
-            }
+            ChatActive = inLobby;
         }
 
         #region Messages

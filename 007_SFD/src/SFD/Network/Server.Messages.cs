@@ -79,7 +79,7 @@ namespace SFD
                     break;
                 case MessageType.GameTimers:
                     {
-                        NetMessage.GameTimerUpdate.TimersInfo.Data timersData = new NetMessage.GameTimerUpdate.TimersInfo.Data((List<GameWorld.GameTimer>)data);
+                        NetMessage.GameTimerUpdate.TimersInfo.Data timersData = new NetMessage.GameTimerUpdate.TimersInfo.Data(new List<GameWorld.GameTimer>(((Dictionary<int, GameWorld.GameTimer>)data).Values));
                         Send(NetMessage.GameTimerUpdate.TimersInfo.Write(ref timersData, server.CreateMessage()), NetMessage.GameTimerUpdate.TimersInfo.Delivery, exceptConnection, singleTarget);
                     }
                     break;
