@@ -66,6 +66,17 @@ namespace SFD.Tests
                     Assert.Equal(4, server.GameWorld.Players.Count);
                     Assert.Equal(3, server.GameWorld.Players.Count(p => p.IsBot));
                     Assert.Equal(4, client.GameWorld.Players.Count);
+
+                    // The users given to the players while the client loaded reach its world: the host's player is its own
+                    int hostUser = client.GameInfo.GameUsers.First(u => u.IsLocal).UserIdentifier;
+                    Assert.Contains(client.GameWorld.Players, p => p.UserIdentifier == hostUser);
+
+                    // A CPU holding the run key runs on the server's world (held keys are handled each update)
+                    Player cpu = server.GameWorld.Players.First(p => p.IsBot);
+                    float startX = cpu.Position.X;
+                    int direction = startX > 0f ? VIRTUAL_KEY.K_AIM_RUN_LEFT : VIRTUAL_KEY.K_AIM_RUN_RIGHT;
+                    cpu.HandlePlayerKeyUpdate(direction, true, Player.PlayerInputType.Forced);
+                    Assert.True(WaitFor(() => Math.Abs(cpu.Position.X - startX) > 16f));
                 }
                 finally
                 {

@@ -15,6 +15,7 @@ namespace SFD.Tests
         private readonly string m_userDataPath = Constants.Paths.SFDUserDataPath;
         private readonly string m_profilePath = Constants.Paths.ProfilePath;
         private readonly string m_customLanguagePath = Constants.Paths.ContentCustomLanguagePath;
+        private readonly Profile m_profile = Profile.Player1Profile;
         private readonly string m_folder = Path.Combine(Path.GetTempPath(), "sfd_settings_" + Guid.NewGuid().ToString("N"));
 
         public SettingsTests(GameDataFixture data)
@@ -34,6 +35,7 @@ namespace SFD.Tests
             Constants.Paths.SFDUserDataPath = m_userDataPath;
             Constants.Paths.ProfilePath = m_profilePath;
             Constants.Paths.ContentCustomLanguagePath = m_customLanguagePath;
+            Profile.Player1Profile = m_profile;
             LanguageHelper.SELECTED_LANGUAGE = LanguageHelper.DEFAULT_LANGUAGE;
             SFDConfig.LoadConfig();
             LanguageFileTranslator.Load();

@@ -76,7 +76,10 @@ namespace SFD.Tests
 
             public void OnGameThread(Action action)
             {
-                Window.Invoke(action);
+                // Never wait forever on a game thread that is stuck (a test run must end)
+                IAsyncResult result = Window.BeginInvoke(action);
+                Assert.True(result.AsyncWaitHandle.WaitOne(TimeSpan.FromSeconds(30)), "the game thread answers");
+                Window.EndInvoke(result);
             }
 
             public void Dispose()
