@@ -1,5 +1,6 @@
 using System;
 using System.IO;
+using System.Linq;
 using System.Reflection;
 using Microsoft.Xna.Framework.Input;
 using SFD.MenuControls;
@@ -55,7 +56,7 @@ namespace SFD.Tests
         }
 
         [Fact]
-        public void TutorialMapIsOfficialAndItsStartupTriggerShowsTheFirstPopup()
+        public void TutorialMapIsOfficialAndItsStartupAndAreaTriggersShowThePopups()
         {
             MapInfo tutorial = MapHandler.GetTutorialMap();
             Assert.NotNull(tutorial);
@@ -66,6 +67,15 @@ namespace SFD.Tests
 
             Assert.True(PopupMessage.Visible);
             Assert.StartsWith("Welcome to the training mission", (string)typeof(PopupMessage).GetField("m_text", BindingFlags.Static | BindingFlags.NonPublic).GetValue(null));
+
+            // a player entering the first area trigger brings up the next lesson
+            ObjectData area = world.StaticObjects.Values.Where(o => o is SFD.Objects.ObjectAreaTrigger).OrderBy(o => o.GetWorldPosition().X).First();
+            world.CreatePlayer(new SpawnObjectInformation(world.IDCounter.NextObjectData("PLAYER"), area.GetWorldPosition()), new Profile(), Team.Independent);
+            for (int i = 0; i < 5; i++)
+            {
+                world.Update(1000f / 60f, 1000f / 60f, true, true);
+            }
+            Assert.StartsWith("Press UP to jump", (string)typeof(PopupMessage).GetField("m_text", BindingFlags.Static | BindingFlags.NonPublic).GetValue(null));
             world.Dispose();
             PopupMessage.ClearAndHide();
         }

@@ -190,10 +190,8 @@ namespace SFD.Tests
             for (int item = 0; item < 7; item++)
             {
                 BackToMainMenu();
-                for (int i = 0; i < item; i++)
-                {
-                    Press(Keys.Down);
-                }
+                int selected = item;
+                m_game.OnGameThread(() => ((SFD.MenuControls.Menu)Field(MainMenuPanel, "menu")).SelectItem(selected));
                 Press(Keys.Enter);
                 if (item < 4 || item == 6)
                 {

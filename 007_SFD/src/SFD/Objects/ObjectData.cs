@@ -574,6 +574,10 @@ namespace SFD
             this.Properties.Add(ObjectPropertyID.Object_CustomID, ObjectPropertyID.NONE);
             this.SetProperties();
             this.Properties.FinishProperties();
+            if (this.Body != null && this.Tile != null && this.Tile.Sizeable != Tile.SIZEABLE.N)
+            {
+                this.AfterResizeFixture();
+            }
         }
 
         public virtual void Initialize()
