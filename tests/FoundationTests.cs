@@ -7,6 +7,8 @@ using Xunit;
 
 namespace SFD.Tests
 {
+    // The language texts are the ones the game loaded (GameDataFixture)
+    [Collection("Game data")]
     public class FoundationTests
     {
         private static string WriteTemp(string extension, string text)
@@ -63,6 +65,19 @@ namespace SFD.Tests
             string[] meleeHit = SFDSimpleReader.Interpret(commands[1]).ToArray();
             Assert.Equal(new[] { "MeleeHit", "0.8", "Melee Hit 01" }, meleeHit);
             Assert.Equal(0.8f, SFDXParser.ParseFloat(meleeHit[1]));
+        }
+
+        [Fact]
+        public void LanguageHelperFallsBackToTheIdAndFormatsArguments()
+        {
+            Assert.False(LanguageHelper.Exists("test.missing.id"));
+            Assert.Equal("test.missing.id", LanguageHelper.GetText("test.missing.id"));
+            Assert.Equal("test.missing 7", LanguageHelper.GetText("test.missing {0}", 7));
+            Assert.Equal("test.missing {1}", LanguageHelper.GetText("test.missing {1}", 7)); // a format the arguments don't fit: the text as it is
+
+            string text = LanguageHelper.GetText("error.mapEditor.loadingFailed", "map.sfdm");
+            Assert.Contains("map.sfdm", text);
+            Assert.DoesNotContain("{0}", text);
         }
     }
 }

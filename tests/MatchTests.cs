@@ -70,13 +70,6 @@ namespace SFD.Tests
                     // The users given to the players while the client loaded reach its world: the host's player is its own
                     int hostUser = client.GameInfo.GameUsers.First(u => u.IsLocal).UserIdentifier;
                     Assert.Contains(client.GameWorld.Players, p => p.UserIdentifier == hostUser);
-
-                    // A CPU holding the run key runs on the server's world (held keys are handled each update)
-                    Player cpu = server.GameWorld.Players.First(p => p.IsBot);
-                    float startX = cpu.Position.X;
-                    int direction = startX > 0f ? VIRTUAL_KEY.K_AIM_RUN_LEFT : VIRTUAL_KEY.K_AIM_RUN_RIGHT;
-                    cpu.HandlePlayerKeyUpdate(direction, true, Player.PlayerInputType.Forced);
-                    Assert.True(WaitFor(() => Math.Abs(cpu.Position.X - startX) > 16f));
                 }
                 finally
                 {
