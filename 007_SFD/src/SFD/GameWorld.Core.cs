@@ -481,6 +481,7 @@ namespace SFD
             if (isFirst)
             {
                 m_explosionsTriggeredThisCycle = 0;
+                this.HandlePositionUpdates();
                 this.HandleQueuedExplosions();
                 this.UpdateRecentExplosions(totalMs);
                 this.HandleQueuedTriggers();

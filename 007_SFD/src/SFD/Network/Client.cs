@@ -48,6 +48,8 @@ namespace SFD
         private bool m_spectatorLoad;
 
         internal bool m_mustSendVirtualKeyboard;
+        private NetMessage.PlayerClientWorldUpdate.Data m_playerClientWorldUpdateData = new NetMessage.PlayerClientWorldUpdate.Data();
+        private ushort m_clientMovementMasterSequenceCount;
 
         public static bool DrawingQueued { get; set; }
 
@@ -323,9 +325,9 @@ namespace SFD
                     UpdateEventData updateEvent = this.updateEventsQueue.Dequeue();
                     updateEvent.UpdateEvent(updateEvent.Object);
                 }
+                this.GameInfo.Update((float)elapsed);
             }
             this.ClientPerformance = GetPerformanceRank(m_game.m_upsUpdate.UPS);
-            this.GameInfo.Update((float)elapsed);
             if (this.CurrentState == ServerClientState.Game && m_client != null)
             {
                 GameWorld gameWorld = this.GameWorld;
@@ -338,6 +340,7 @@ namespace SFD
                         {
                             SendVirtualKeyboard();
                         }
+                        SendPlayerClientWorldUpdate();
                         gameWorld.SendObjectPropertyValues();
                         gameWorld.SendMultiPacket();
                     }
@@ -704,6 +707,10 @@ namespace SFD
             {
                 return;
             }
+            if (player == this.MyLocalPlayerOne)
+            {
+                m_clientMovementMasterSequenceCount = data.ClientMovementMasterSequenceCount;
+            }
             NetMessage.PlayerStatusUpdate.Data status = data.StatusData;
             if (status != null)
             {
@@ -974,6 +981,20 @@ namespace SFD
             }
             NetMessage.PlayerKeyboardUpdate.Data data = new NetMessage.PlayerKeyboardUpdate.Data(player, GameChat.ChatActive, player.VirtualKeyboard.MessageCountSend);
             m_client.SendMessage(NetMessage.PlayerKeyboardUpdate.Write(ref data, m_client.CreateMessage()), NetMessage.PlayerKeyboardUpdate.Delivery.Method, NetMessage.PlayerKeyboardUpdate.Delivery.Channel);
+        }
+
+        /// <summary>
+        /// The client moves its local player one itself and sends the server its movement
+        /// </summary>
+        private void SendPlayerClientWorldUpdate()
+        {
+            Player player = this.MyLocalPlayerOne;
+            if (player == null || player.IsDead || player.IsRemoved)
+            {
+                return;
+            }
+            m_playerClientWorldUpdateData.SetData(player, player.ClientDataNetMessageCount.MessageCountSend, m_clientMovementMasterSequenceCount);
+            m_client.SendMessage(NetMessage.PlayerClientWorldUpdate.Write(ref m_playerClientWorldUpdateData, m_client.CreateMessage()), NetMessage.PlayerClientWorldUpdate.Delivery.Method, NetMessage.PlayerClientWorldUpdate.Delivery.Channel);
         }
 
         public void KeyDownEvent(Microsoft.Xna.Framework.Input.Keys key)

@@ -21,7 +21,8 @@ namespace SFD
     {
         public void Update(double elapsedGameTime)
         {
-            GameInfo.Update((float)elapsedGameTime);
+            lock (ServerUpdateLockObject)
+                GameInfo.Update((float)elapsedGameTime);
             GameWorld.UpdatePendingColorUpdates(GameWorld);
 
             while (ClientServerBase.updateEventsQueue.Count > 0)
