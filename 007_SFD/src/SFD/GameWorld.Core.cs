@@ -975,16 +975,6 @@ namespace SFD
             return gameUser != null ? new UserScriptBridge(this, gameUser) : null;
         }
 
-        /// <summary>
-        /// Ray casts the active world; returns the fraction of the closest hit (1 = no hit).
-        /// </summary>
-        public float GetRayCast(out RayCastInput input, out RayCastOutput output)
-        {
-            input = default(RayCastInput);
-            output = default(RayCastOutput);
-            output.fraction = 1f;
-            return output.fraction;
-        }
         #endregion
 
         #region Session data

@@ -98,7 +98,7 @@ namespace Microsoft.Xna.Framework
                 }
                 // Without a window manager (Xvfb) no form is ever the active one; the game window counts as active then.
                 Form active = Form.ActiveForm;
-                return active == null || active == form;
+                return active == null || active == form || active.IsDisposed || !active.Visible;
             }
         }
         #endregion

@@ -174,9 +174,9 @@ namespace SFD
                 {
                     if (objectData is Objects.ObjectGlass && objectData.Body.GetType() == BodyType.Static && !objectData.Dead)
                     {
-                        float wMax2 = this.GameWorld.GetRayCast(out rciStatic, out rco);
-                        float wMax3 = this.GameWorld.GetRayCast(out rciStaticDown, out rco);
-                        float wMax4 = this.GameWorld.GetRayCast(out rciStaticUp, out rco);
+                        float wMax2 = fixture.RayCast(out rco, ref rciStatic) ? rco.fraction : 1f;
+                        float wMax3 = fixture.RayCast(out rco, ref rciStaticDown) ? rco.fraction : 1f;
+                        float wMax4 = fixture.RayCast(out rco, ref rciStaticUp) ? rco.fraction : 1f;
                         if ((wMax2 != 1f || wMax3 != 1f || wMax4 != 1f) && !hitObjects.ContainsKey(objectData))
                         {
                             ObjectData glassObject = fixture.GetBody().GetUserData() as ObjectData;
@@ -188,7 +188,7 @@ namespace SFD
                     }
                     return true;
                 }
-                float wMax = this.GameWorld.GetRayCast(out rciStatic, out rco);
+                float wMax = fixture.RayCast(out rco, ref rciStatic) ? rco.fraction : 1f;
                 bool continueQuery = true;
                 if (wMax != 1f)
                 {
@@ -208,8 +208,8 @@ namespace SFD
                 {
                     return true;
                 }
-                float downFraction = this.GameWorld.GetRayCast(out rciStaticDown, out rco);
-                float upFraction = this.GameWorld.GetRayCast(out rciStaticUp, out rco);
+                float downFraction = fixture.RayCast(out rco, ref rciStaticDown) ? rco.fraction : 1f;
+                float upFraction = fixture.RayCast(out rco, ref rciStaticUp) ? rco.fraction : 1f;
                 if ((downFraction != 1f || upFraction != 1f) && !hitObjects.ContainsKey(objectData))
                 {
                     ObjectData tileObject = fixture.GetBody().GetUserData() as ObjectData;
