@@ -127,6 +127,14 @@ namespace SFD.Tests
             Textures.Load();
             ColorDatabase.Load(game);
             ColorPaletteDatabase.Load(game);
+            // GameSFD.Initialize's white pixel that the effects draw with
+            if (Constants.WhitePixel == null)
+            {
+                Constants.WhitePixel = Utils.NewTexture2D(device.GraphicsDevice, 1, 1);
+                Constants.WhitePixel.SetData(new Color[] { Color.White });
+            }
+            SFD.Effects.EffectAnimations.Load();
+            SFD.Effects.EffectHandler.Load(game);
             // These load once per process: when the game started through Program.Main (StartupTests) has loaded them, they stay
             if (TileDatabase.Tiles.Count == 0)
             {

@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Reflection;
@@ -39,6 +40,7 @@ namespace SFD.Tests
             Profile.Player1Profile = m_profile;
             LanguageHelper.SELECTED_LANGUAGE = LanguageHelper.DEFAULT_LANGUAGE;
             SFDConfig.LoadConfig();
+            Constants.Load(m_game);
             LanguageFileTranslator.Load();
             LanguageHelper.Load();
             VirtualKeyboard.LoadDefaultKeys();
@@ -136,6 +138,54 @@ namespace SFD.Tests
             Assert.Equal("Testish", LanguageHelper.SELECTED_LANGUAGE);
             Assert.Equal("Vara vard", LanguageHelper.GetText("button.hostGame"));
             Assert.Equal("Back", LanguageHelper.GetText("button.back"));
+        }
+
+        [Fact]
+        public void HostGameOptionsAreSavedToConfigAndShownByTheNextHostGamePanel()
+        {
+            HostPanel host = new HostPanel();
+            HostGamePanel panel = new HostGamePanel(true, true);
+            host.OpenSubPanel(panel);
+            int lastMap = Field<List<MapInfo>>(panel, "m_officialMaps").Count - 1;
+            Field<MenuItemDropdown>(panel, "m_menuItemMaps").SetValue(lastMap);
+            Field<MenuItemDropdown>(panel, "m_menuItemOpenSlots").SetValue(2);
+            Field<MenuItemDropdown>(panel, "m_menuItemMapRotationInterval").SetValue(4);
+            Field<MenuItemDropdown>(panel, "m_menuItemTimeLimitActive").SetValue(1);
+            Field<MenuItemTime>(panel, "m_menuItemTimeLimit").Value = TimeSpan.FromSeconds(90);
+            Field<MenuItemDropdown>(panel, "m_menuItemSuddenDeathEnabled").SetValue(1);
+            Field<MenuItemDropdown>(panel, "m_menuItemEvenTeams").SetValue(1);
+            Field<MenuItemDropdown>(panel, "m_menuItemKickAFKActive").SetValue(0);
+            // Back keeps the options as well as Host does
+            panel.KeyPress(Keys.Escape);
+            Assert.Null(m_game.Server);
+
+            string[] config = File.ReadAllLines(Path.Combine(m_folder, "config.ini"));
+            Assert.Contains("HOST_GAME_TIME_LIMIT_ENABLED=0", config);
+            Assert.Contains("HOST_GAME_TIME_LIMIT_SECONDS=90", config);
+            Assert.Contains("HOST_GAME_OPEN_SLOTS=3", config);
+
+            // The next start reads the config (SFDConfig, then Constants.Load) and the next HostGamePanel starts from it
+            Constants.HOST_GAME_MAP_GUID = Constants.HOST_GAME_MAP_NAME = "";
+            Constants.HOST_GAME_OPEN_SLOTS = 8;
+            Constants.HOST_GAME_MAP_ROTATION_INTERVAL = 3;
+            Constants.HOST_GAME_TIME_LIMIT_ENABLED = true;
+            Constants.HOST_GAME_TIME_LIMIT_SECONDS = 180;
+            Constants.HOST_GAME_TIME_SUDDEN_DEATH = true;
+            Constants.HOST_GAME_EVEN_TEAMS = true;
+            Constants.HOST_GAME_KICK_AFK_ENABLED = false;
+            SFDConfig.LoadConfig();
+            Constants.Load(m_game);
+            panel = new HostGamePanel(true, true);
+            host.OpenSubPanel(panel);
+            Assert.Equal(lastMap, Field<MenuItemDropdown>(panel, "m_menuItemMaps").ValueId);
+            Assert.Equal(2, Field<MenuItemDropdown>(panel, "m_menuItemOpenSlots").ValueId);
+            Assert.Equal(4, Field<MenuItemDropdown>(panel, "m_menuItemMapRotationInterval").ValueId);
+            Assert.Equal(1, Field<MenuItemDropdown>(panel, "m_menuItemTimeLimitActive").ValueId);
+            Assert.Equal(TimeSpan.FromSeconds(90), Field<MenuItemTime>(panel, "m_menuItemTimeLimit").Value);
+            Assert.Equal(1, Field<MenuItemDropdown>(panel, "m_menuItemSuddenDeathEnabled").ValueId);
+            Assert.Equal(1, Field<MenuItemDropdown>(panel, "m_menuItemEvenTeams").ValueId);
+            Assert.Equal(0, Field<MenuItemDropdown>(panel, "m_menuItemKickAFKActive").ValueId);
+            panel.KeyPress(Keys.Escape);
         }
     }
 }

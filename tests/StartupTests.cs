@@ -3,6 +3,8 @@ using System.Collections;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
+using System.Net;
+using System.Net.Sockets;
 using System.Reflection;
 using System.Threading;
 using System.Windows.Forms;
@@ -127,14 +129,66 @@ namespace SFD.Tests
         /// </summary>
         private void Press(Keys key)
         {
+            Post(key, true);
+            Post(key, false);
+        }
+
+        private void Post(Keys key, bool down)
+        {
             Type xplatUI = typeof(Control).Assembly.GetType("System.Windows.Forms.XplatUI");
             MethodInfo post = xplatUI.GetMethods(BindingFlags.Static | BindingFlags.NonPublic | BindingFlags.Public).First(m => m.Name == "PostMessage" && m.GetParameters().Length == 4);
             Type msg = post.GetParameters()[1].ParameterType;
-            IntPtr handle = m_game.Game.Window.Handle;
-            post.Invoke(null, new object[] { handle, Enum.ToObject(msg, 0x100), (IntPtr)(int)key, IntPtr.Zero });
+            post.Invoke(null, new object[] { m_game.Game.Window.Handle, Enum.ToObject(msg, down ? 0x100 : 0x101), (IntPtr)(int)key, IntPtr.Zero });
             Thread.Sleep(120);
-            post.Invoke(null, new object[] { handle, Enum.ToObject(msg, 0x101), (IntPtr)(int)key, IntPtr.Zero });
-            Thread.Sleep(120);
+        }
+
+        private void Press(params Keys[] keys)
+        {
+            foreach (Keys key in keys)
+            {
+                Press(key);
+            }
+        }
+
+        /// <summary>
+        /// Main menu → Host Game → HostGamePanel OK → LobbyPanel (server and the host's client on 127.0.0.1) → slots set to CPU
+        /// through their dropdowns → Start, until the match runs in State.Game
+        /// </summary>
+        private Client HostMatchWithCpuPlayers(int cpuSlots)
+        {
+            BackToMainMenu();
+            using (UdpClient udp = new UdpClient(new IPEndPoint(IPAddress.Loopback, 0)))
+            {
+                Constants.NET.HOST_PORT = ((IPEndPoint)udp.Client.LocalEndPoint).Port;
+            }
+            Press(Keys.Enter);
+            HostGamePanel host = null;
+            Assert.True(WaitFor(() => (host = Field(MainMenuPanel, "subPanel") as HostGamePanel) != null));
+            m_game.OnGameThread(() =>
+            {
+                SFD.MenuControls.Menu menu = (SFD.MenuControls.Menu)((List<Element>)Field(host, "members"))[0];
+                menu.SelectItem(menu.ItemCount - 2);
+            });
+            Press(Keys.Enter);
+            LobbyPanel lobby = null;
+            Assert.True(WaitFor(() => (lobby = Field(host, "subPanel") as LobbyPanel) != null && m_game.Game.Client != null && m_game.Game.Client.GameInfo.GameSlots[0].GameUser != null), "the host joins the lobby\n" + ConsoleOutput.GetLatestMessages());
+            Client client = m_game.Game.Client;
+            List<Element> members = (List<Element>)Field(lobby, "members");
+            for (int slot = 1; slot <= cpuSlots; slot++)
+            {
+                int member = members.IndexOf(((LobbySlotStatus[])Field(lobby, "slotsStatus"))[slot]);
+                m_game.OnGameThread(() => lobby.SelectMember(member));
+                Press(Keys.Enter, Keys.Down, Keys.Enter);
+            }
+            Assert.True(WaitFor(() => client.GameInfo.GameSlots.Count(s => s.GameUser != null && s.GameUser.IsBot) == cpuSlots), "the slots hold CPU players\n" + ConsoleOutput.GetLatestMessages());
+            m_game.OnGameThread(() =>
+            {
+                lobby.SelectMember(members.Count - 1);
+                ((SFD.MenuControls.Menu)members[members.Count - 1]).SelectItem(0);
+            });
+            Press(Keys.Enter);
+            Assert.True(WaitFor(() => m_game.Game.CurrentState == State.Game && !m_game.Game.LoadingState.Active && client.CurrentState == ServerClientState.Game, 60), "the match runs\n" + ConsoleOutput.GetLatestMessages());
+            return client;
         }
 
         private Form WaitForForm(Type formType)
@@ -274,6 +328,56 @@ namespace SFD.Tests
             Assert.True(handled, "Program.Main returns without starting the game");
             File.Delete(map);
             File.Delete(Path.Combine(Constants.Paths.CustomMapsPath, name));
+        }
+
+        [Fact]
+        public void F_HostedMatchWithCpuPlayersRunsToGameOverAndTheNextFight()
+        {
+            Client client = HostMatchWithCpuPlayers(2);
+            Assert.Equal(3, m_game.Game.Server.GameWorld.Players.Count);
+            Assert.Equal(2, client.GameWorld.Players.Count(p => p.IsBot));
+            GameWorld world = client.GameWorld;
+
+            // The host ends the fight with the chat command, typed in the chat
+            Press(Keys.Enter, Keys.OemQuestion, Keys.G, Keys.A, Keys.M, Keys.E, Keys.O, Keys.V, Keys.E, Keys.R, Keys.Enter);
+            Assert.True(WaitFor(() => world.GameOverData.IsOver), "the fight is over\n" + ConsoleOutput.GetLatestMessages());
+            Assert.True(WaitFor(() => client.GameWorld != world && client.CurrentState == ServerClientState.Game && m_game.Game.CurrentState == State.Game, 60), "the next fight runs\n" + ConsoleOutput.GetLatestMessages());
+        }
+
+        [Fact]
+        public void G_EscOpensTheGameMenuAndTabShowsTheScoreboard()
+        {
+            if (m_game.Game.CurrentState != State.Game)
+            {
+                HostMatchWithCpuPlayers(1);
+            }
+            GameMenuPanel panel = (GameMenuPanel)Field(m_game.Game.GameMenu, "m_gameMenuPanel");
+
+            // K_SHOW_SCOREBOARD (Tab in the default config.ini) shows the scoreboard while it is held
+            Post(Keys.Tab, true);
+            Assert.True(WaitFor(() => GameMenu.ScoreboardPanelIsVisible));
+            Post(Keys.Tab, false);
+            Assert.True(WaitFor(() => !GameMenu.ScoreboardPanelIsVisible));
+            // The keys pressed while it showed went to the scoreboard: the menu takes them back once it has closed again
+            Press(Keys.Escape, Keys.Escape);
+            Assert.True(WaitFor(() => !GameMenu.GameMenuPanelActive));
+
+            Press(Keys.Escape);
+            Assert.True(WaitFor(() => GameMenu.GameMenuPanelActive));
+            Press(Keys.Enter);
+            Assert.True(WaitFor(() => !GameMenu.GameMenuPanelActive), "resume");
+
+            Press(Keys.Escape, Keys.Down, Keys.Enter);
+            Assert.True(WaitFor(() => Field(panel, "subPanel") is HostGamePanel), "game info");
+            Press(Keys.Escape, Keys.Down, Keys.Enter);
+            Assert.True(WaitFor(() => Field(panel, "subPanel") is SetupPanel), "settings");
+            // Esc in the settings asks before it drops the changes
+            Press(Keys.Escape, Keys.Enter);
+            Assert.True(WaitFor(() => Field(panel, "subPanel") == null));
+            Press(Keys.Down, Keys.Enter);
+            Assert.True(WaitFor(() => Field(panel, "subPanel") is ConfirmYesNoPanel), "exit asks first");
+            Press(Keys.Enter);
+            Assert.True(WaitFor(() => m_game.Game.CurrentState == State.MainMenu && m_game.Game.Server == null && m_game.Game.Client == null), "exit to the main menu\n" + ConsoleOutput.GetLatestMessages());
         }
 
         [Fact]

@@ -822,7 +822,7 @@ namespace SFD
 								globalMessageCommand = "Shuffle teams disabled";
 							}
 						}
-						else if (GameInfo.ShuffleTeams.ShuffleQueued == true && CurrentState != ServerClientState.Menu)
+						else if (GameInfo.ShuffleTeams.ShuffleQueued == true && CurrentState != ServerClientState.Lobby)
 						{
 							globalMessageCommand = "Shuffle teams queued";
 						}
@@ -834,7 +834,7 @@ namespace SFD
 						}
 					}
 
-					if (CurrentState == ServerClientState.Menu)
+					if (CurrentState == ServerClientState.Lobby)
 					{
 						DoShuffleTeams();
 					}
@@ -885,7 +885,7 @@ namespace SFD
 						SetGameSlotNextTeam(GameInfo.GameSlots[i], (Team)teams[i]);
 					}
 
-					if (CurrentState == ServerClientState.Menu || GameInfo.PlayingGameUserCount == 0)
+					if (CurrentState == ServerClientState.Lobby || GameInfo.PlayingGameUserCount == 0)
 					{
 						UpdateGameSlotTeamChanges(true);
 					}

@@ -615,6 +615,11 @@ namespace SFD
             {
                 //The clients show the game over and may vote for the next match (GameOverReadySignal)
                 this.GameOverSignalSent = true;
+                if (this.GameOverData.GameOverTimeLeft <= 0 && !this.GameOverData.GameOverTimeOrVotesDone)
+                {
+                    //A game over of its own (the last one standing) counts down as SetGameOver's does
+                    this.GameOverData.GameOverTimeLeft = 10;
+                }
                 m_game.Server.SendMessage(MessageType.Signal, new NetMessage.Signal.Data(NetMessage.Signal.Type.GameOverSignal, new GameOverResultUpdate(this.GameOverData)));
             }
 

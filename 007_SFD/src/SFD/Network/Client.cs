@@ -639,7 +639,14 @@ namespace SFD
                 case MessageType.Effect:
                     {
                         NetMessage.Effect.Data data = NetMessage.Effect.Read(msg);
-                        SFD.Effects.EffectHandler.PlayEffect(data.EffectId, data.WorldPosition, gameWorld);
+                        if (data.ObjectData != null)
+                        {
+                            SFD.Effects.EffectHandler.PlayEffect(data.EffectId, data.WorldPosition, gameWorld, data.ObjectData.ReadParams());
+                        }
+                        else
+                        {
+                            SFD.Effects.EffectHandler.PlayEffect(data.EffectId, data.WorldPosition, gameWorld);
+                        }
                     }
                     break;
                 case MessageType.PopupMessage:
@@ -1002,6 +1009,10 @@ namespace SFD
             if (this.GameWorld != null && !GameSFD.MainInputPaused)
             {
                 this.GameInfo.VoteInfo.CheckVotes(key);
+                if (key == GameSFD.m_keyVoteNextRound && this.GameWorld.GameOverData.IsOver)
+                {
+                    SendMessage(MessageType.Signal, new NetMessage.Signal.Data(NetMessage.Signal.Type.GameOverReadySignal, null));
+                }
                 HandleKeyEvent(key, VIRTUAL_KEY_EVENT.Pressed);
             }
         }

@@ -173,6 +173,29 @@ namespace SFD
         public bool ReadBoolean() { return this.BParams[m_readB++]; }
 
         /// <summary>
+        /// Reads the values back in the order they were written (the parameters a generic object, e.g. an effect, was sent with).
+        /// </summary>
+        public object[] ReadParams()
+        {
+            if (this.WriteOrder == null)
+            {
+                return new object[0];
+            }
+            object[] values = new object[this.WriteOrder.Count];
+            for (int i = 0; i < values.Length; i++)
+            {
+                switch (this.WriteOrder[i])
+                {
+                    case ParamType.Float: values[i] = this.ReadFloat(); break;
+                    case ParamType.Int: values[i] = this.ReadInt(); break;
+                    case ParamType.String: values[i] = this.ReadString(); break;
+                    case ParamType.Bool: values[i] = this.ReadBoolean(); break;
+                }
+            }
+            return values;
+        }
+
+        /// <summary>
         /// Reads what Write(Profile) wrote.
         /// </summary>
         public Profile ReadProfile()

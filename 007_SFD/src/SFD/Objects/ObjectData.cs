@@ -194,6 +194,7 @@ namespace SFD
             {
                 return;
             }
+            this.Type = tile.Type;
             this.Destructable = tile.Life > 0f;
             if (this.Destructable)
             {
@@ -680,10 +681,11 @@ namespace SFD
                     {
                         this.GameWorld.DynamicBodies.Remove(bodyData.BodyID);
                         this.GameWorld.StaticBodies.Remove(bodyData.BodyID);
+                        this.GameWorld.RemoveBodyToSync(bodyData);
                     }
                     bodyData.RemoveObjectData(this);
                     World world = this.Body.GetWorld();
-                    if (world != null && !this.IsPlayer)
+                    if (world != null)
                     {
                         world.DestroyBody(this.Body);
                     }

@@ -1,6 +1,8 @@
 using System;
 using System.Collections.Generic;
 using System.Reflection;
+using SFD.Objects;
+using SFD.Weapons;
 
 namespace SFD
 {
@@ -36,6 +38,15 @@ namespace SFD
             { "WPNMINETHROWN", "ObjectMineThrown" },
             { "WPNSHURIKENTHROWN", "ObjectShurikenThrown" },
             { "WORLD", "ObjectWorld" },
+            { "SHELLSMALL", "ObjectShell" },
+            { "SHELLBIG", "ObjectShell" },
+            { "SHELLSHOTGUN", "ObjectShell" },
+            { "SHELLGLAUNCHER", "ObjectShell" },
+            { "MAGSMALL", "ObjectShell" },
+            { "MAGDRUM", "ObjectShell" },
+            { "MAGSMG", "ObjectShell" },
+            { "MAGASSAULTRIFLE", "ObjectShell" },
+            { "WPNGRENADEPIN", "ObjectShell" },
         };
 
         private static Dictionary<string, Type> m_classes;
@@ -74,14 +85,33 @@ namespace SFD
         }
 
         /// <summary>
-        /// Creates the object's class, or null when the key names none (a plain ObjectData is then used).
+        /// The weapon whose model (a weapon lying in the world, e.g. "WpnPistol") the key is, or null.
+        /// </summary>
+        private static WeaponItem GetWeaponItem(string mapObjectID)
+        {
+            if (WeaponDatabase.Weapons != null)
+            {
+                foreach (WeaponItem weapon in WeaponDatabase.Weapons)
+                {
+                    if (weapon != null && string.Equals(weapon.BaseProperties.ModelID, mapObjectID, StringComparison.OrdinalIgnoreCase))
+                    {
+                        return weapon;
+                    }
+                }
+            }
+            return null;
+        }
+
+        /// <summary>
+        /// Creates the object's class, or a weapon lying in the world, or null when the key names none (a plain ObjectData is then used).
         /// </summary>
         internal static ObjectData Create(ObjectDataStartParams startParams)
         {
             Type type = GetType(startParams.MapObjectID);
             if (type == null)
             {
-                return null;
+                WeaponItem weapon = GetWeaponItem(startParams.MapObjectID);
+                return weapon != null ? new ObjectWeaponItem(startParams, weapon.BaseProperties.WeaponID, "") : null;
             }
             try
             {

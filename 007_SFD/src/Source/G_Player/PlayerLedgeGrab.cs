@@ -306,7 +306,7 @@ namespace SFD
                     LedgeGrabData.FixtureIndex = bestEdge.TileFixtureIndex;
                     LedgeGrabData.FixtureShape = (PolygonShape)bestEdge.GetShape();
                     LedgeGrabData.Body = bestEdge.GetBody();
-                    LedgeGrabData.LocalVertexPoint = localVertex;
+                    LedgeGrabData.LocalVertexPoint = bestEdge.GetBody().GetLocalPoint(bestEdgeWorldPoint);
                     LedgeGrabData.VertexIndex = (byte)vertexIndex;
                     LedgeGrabData.VertexNormalIndex = (byte)vertexNormalIndex;
                     LedgeGrabData.ObjectData = ObjectData.Read(bestEdge);

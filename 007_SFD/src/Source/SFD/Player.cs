@@ -698,7 +698,7 @@ namespace SFD
             Dictionary<ObjectData, Player.HitObjectInMelee> hitObjects = new Dictionary<ObjectData, Player.HitObjectInMelee>();
             this.WorldBody.GetWorld().QueryAABB(delegate(Fixture testFixture)
             {
-                if (testFixture != null && testFixture.GetUserData() != null && !testFixture.IsSensor())
+                if (testFixture != null && testFixture.GetUserData() != null && !testFixture.IsSensor() && testFixture.GetBody() != this.WorldBody)
                 {
                     ObjectData objectData3 = ObjectData.Read(testFixture);
                     if (!hitObjects.ContainsKey(objectData3))

@@ -179,7 +179,7 @@ namespace SFD
                         float wMax4 = fixture.RayCast(out rco, ref rciStaticUp) ? rco.fraction : 1f;
                         if ((wMax2 != 1f || wMax3 != 1f || wMax4 != 1f) && !hitObjects.ContainsKey(objectData))
                         {
-                            ObjectData glassObject = fixture.GetBody().GetUserData() as ObjectData;
+                            ObjectData glassObject = ObjectData.Read(fixture.GetBody());
                             glassObject.BeforePlayerMeleeHit(this, new PlayerBeforeHitEventArgs(PlayerHitAction.Punch, fixture, Converter.ConvertBox2DToWorld(rco.point), this.GetCurrentMeleeWeaponInUse().Properties.Damage));
                             glassObject.PlayerMeleeHit(this, new PlayerHitEventArgs(PlayerHitAction.Punch, fixture, Converter.ConvertBox2DToWorld(rco.point), this.GetCurrentMeleeWeaponInUse().Properties.Damage));
                             hitObjects.Add(glassObject, new HitObjectInMelee(glassObject, fixture, rco.point));
@@ -212,7 +212,7 @@ namespace SFD
                 float upFraction = fixture.RayCast(out rco, ref rciStaticUp) ? rco.fraction : 1f;
                 if ((downFraction != 1f || upFraction != 1f) && !hitObjects.ContainsKey(objectData))
                 {
-                    ObjectData tileObject = fixture.GetBody().GetUserData() as ObjectData;
+                    ObjectData tileObject = ObjectData.Read(fixture.GetBody());
                     tileObject.BeforePlayerMeleeHit(this, new PlayerBeforeHitEventArgs(PlayerHitAction.Punch, fixture, Converter.ConvertBox2DToWorld(rco.point), this.GetCurrentMeleeWeaponInUse().Properties.Damage));
                     tileObject.PlayerMeleeHit(this, new PlayerHitEventArgs(PlayerHitAction.Punch, fixture, Converter.ConvertBox2DToWorld(rco.point), this.GetCurrentMeleeWeaponInUse().Properties.Damage));
                     hitObjects.Add(tileObject, new HitObjectInMelee(tileObject, fixture, rco.point));
