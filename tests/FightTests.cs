@@ -342,6 +342,55 @@ namespace SFD.Tests
             });
         }
 
+        [Fact]
+        public void CpuPlayerKilledOnTheServerDiesInTheHostsClientWorld()
+        {
+            using (UdpClient udp = new UdpClient(new IPEndPoint(IPAddress.Loopback, 0)))
+            {
+                Constants.NET.HOST_PORT = ((IPEndPoint)udp.Client.LocalEndPoint).Port;
+            }
+            GameSFD game = m_data.Game;
+            System.Reflection.PropertyInfo currentState = typeof(GameSFD).GetProperty("CurrentState");
+            object stateBefore = currentState.GetValue(game);
+            Server server = new Server(game);
+            Client client = new Client(game);
+            game.Server = server;
+            game.Client = client;
+            m_data.RunGameLoop(() =>
+            {
+                try
+                {
+                    server.Start();
+                    Assert.True(client.Connect("127.0.0.1"));
+                    Assert.True(WaitFor(() => client.GameInfo.GameSlots[0].GameUser != null));
+                    client.SendMessage(MessageType.GameInfo_GameSlotChange, new NetMessage.GameInfo.GameSlotChange.Data(1, NetMessage.GameInfo.GameSlotChange.DataChangeType.State, 2));
+                    Assert.True(WaitFor(() => server.GameInfo.GameSlots.Any(s => s.GameUser != null && s.GameUser.IsBot)));
+                    currentState.SetValue(game, SFD.States.State.Game);
+                    client.SendMessage(MessageType.Signal, new NetMessage.Signal.Data(NetMessage.Signal.Type.FightSignal, null));
+                    Assert.True(WaitFor(() => client.CurrentState == ServerClientState.Loading));
+                    Assert.Null(client.Load());
+                    Assert.True(WaitFor(() => client.CurrentState == ServerClientState.Game && server.CurrentState == ServerClientState.Game));
+
+                    Player bot;
+                    lock (server.ServerUpdateLockObject)
+                    {
+                        bot = server.GameWorld.Players.Single(p => p.IsBot);
+                        bot.TakeMeleeDamage(150f);
+                    }
+                    Assert.True(bot.IsDead);
+                    Assert.True(WaitFor(() => { lock (client.ClientUpdateLockObject) { return client.GameWorld.GetPlayer(bot.GetID()).IsDead; } }), "the client's copy dies");
+                }
+                finally
+                {
+                    client.Shutdown();
+                    server.Shutdown();
+                    game.Server = null;
+                    game.Client = null;
+                    currentState.SetValue(game, stateBefore);
+                }
+            });
+        }
+
         private static bool UpdateClientUntil(Client client, Func<bool> condition)
         {
             DateTime timeout = DateTime.Now.AddSeconds(20);

@@ -118,7 +118,7 @@ namespace SFD.Tests
             gameInfo.SetGameWorld(world);
             string scriptPath = Constants.Paths.ScriptPath;
             Constants.Paths.ScriptPath = Directory.CreateDirectory(Path.Combine(Path.GetTempPath(), "sfd_scripts_" + System.Guid.NewGuid().ToString("N"))).FullName;
-            File.WriteAllText(Path.Combine(Constants.Paths.ScriptPath, "MOVER.txt"), "public void OnStartup() { Game.GetSingleObjectByCustomId(\"box\").SetWorldPosition(new Vector2(-80, 60)); }");
+            File.WriteAllText(Path.Combine(Constants.Paths.ScriptPath, "mover.txt"), "public void OnStartup() { Game.GetSingleObjectByCustomId(\"box\").SetWorldPosition(new Vector2(-80, 60)); }");
             try
             {
                 // The server's command handler as it runs the scripts kept over from the last map

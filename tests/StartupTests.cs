@@ -139,6 +139,9 @@ namespace SFD.Tests
             MethodInfo post = xplatUI.GetMethods(BindingFlags.Static | BindingFlags.NonPublic | BindingFlags.Public).First(m => m.Name == "PostMessage" && m.GetParameters().Length == 4);
             Type msg = post.GetParameters()[1].ParameterType;
             post.Invoke(null, new object[] { m_game.Game.Window.Handle, Enum.ToObject(msg, down ? 0x100 : 0x101), (IntPtr)(int)key, IntPtr.Zero });
+            // The loop reads the key message, then a whole frame sees it (a busy machine may run fewer frames than the pause)
+            m_game.OnGameThread(() => { });
+            m_game.OnGameThread(() => { });
             Thread.Sleep(120);
         }
 
@@ -217,7 +220,8 @@ namespace SFD.Tests
             {
                 m_game.OnGameThread(() => m_game.Game.ChangeState(State.MainMenu));
             }
-            Assert.True(WaitFor(() => m_game.Game.CurrentState == State.MainMenu && !m_game.Game.LoadingState.Active));
+            // The game reads keys while its window is the active one (the editor's window hides after the state changes)
+            Assert.True(WaitFor(() => m_game.Game.CurrentState == State.MainMenu && !m_game.Game.LoadingState.Active && m_game.Game.IsActive));
             m_game.OnGameThread(() =>
             {
                 MainMenuPanel.CloseSubPanel();
@@ -255,7 +259,7 @@ namespace SFD.Tests
                 else
                 {
                     State expected = item == 4 ? State.Tutorial : State.Editor;
-                    Assert.True(WaitFor(() => m_game.Game.CurrentState == expected), "menu item " + item + " opens " + expected + "\n" + ConsoleOutput.GetLatestMessages());
+                    Assert.True(WaitFor(() => m_game.Game.CurrentState == expected && !m_game.Game.LoadingState.Active), "menu item " + item + " opens " + expected + "\n" + ConsoleOutput.GetLatestMessages());
                 }
             }
             BackToMainMenu();

@@ -157,6 +157,18 @@ namespace SFD.Tests
         }
 
         [Fact]
+        public void ConveyorBeltCarriesACrateLyingOnIt()
+        {
+            GameWorld world = NewWorld();
+            ObjectData belt = Place(world, "ConveyorBeltMid", new Vector2(0f, 0f));
+            ObjectData crate = Place(world, "Crate00", new Vector2(0f, 20f));
+            Assert.IsType<ObjectConveyorBelt>(belt);
+
+            Assert.True(RunUntil(world, 300, () => crate.GetWorldPosition().X > 8f), "the belt carries the crate");
+            world.Dispose();
+        }
+
+        [Fact]
         public void ExplosionKillingTwoPlayersSlowsTheWorldDownForAWhile()
         {
             GameWorld world = NewWorld();
@@ -249,7 +261,7 @@ namespace SFD.Tests
                         {
                             GameWorld world = client.GameWorld;
                             world.Update(1000f / 60f, 1000f / 60f, true, true);
-                            deaths = world.Players.Count(p => p.Health.CurrentValue <= 0f) >= 2;
+                            deaths = world.Players.Count(p => p.IsDead) >= 2;
                             wreck |= world.DynamicObjects.Values.Any(o => o.MapObjectID == "BARRELWRECK");
                             fire |= world.FireGrid.ActiveFireNodes.Count > 0;
                             slowmotion |= world.SlowmotionHandler.SlowmotionModifier < 1f;

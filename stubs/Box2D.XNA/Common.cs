@@ -91,6 +91,11 @@ namespace Box2D.XNA
             {
                 return filterA.groupIndex > 0;
             }
+            if (filterA.categoryBits == 0 || filterB.categoryBits == 0)
+            {
+                // a fixture of no category (a conveyor belt's wheel) meets whatever its mask names
+                return (filterA.maskBits & filterB.categoryBits) != 0 || (filterB.maskBits & filterA.categoryBits) != 0;
+            }
             return (filterA.maskBits & filterB.categoryBits) != 0 && (filterA.categoryBits & filterB.maskBits) != 0;
         }
 

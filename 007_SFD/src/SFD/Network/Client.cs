@@ -727,7 +727,7 @@ namespace SFD
                     player.AimSpeed = status.AimSpeed;
                 }
                 player.Movement = status.Movement;
-                player.CurrentAction = status.PlayerAction;
+                player.SetStatesClient(status.States, status.PlayerAction, false, status.AnimFrameA, status.AnimFrameB);
                 player.DiveRotation = status.DiveRotation;
                 player.ClimbingDirection = status.ClimbingDirection;
                 if (status.Health != null)

@@ -506,7 +506,36 @@ namespace SFD
             {
                 this.Properties.Get(ObjectPropertyID.Size_Y).SetValue(y, true);
             }
+            this.ResizeFixtures();
             this.AfterResizeFixture();
+        }
+
+        /// <summary>
+        /// Stretches the tile's polygon fixtures over the object's size: points right of the tile's center move right, points below it move down.
+        /// </summary>
+        private void ResizeFixtures()
+        {
+            if (this.Body == null || this.Tile == null)
+            {
+                return;
+            }
+            FixedArray2<int> textureSize = this.GetTextureSize();
+            Vector2 stretch = Converter.WorldToBox2D(new Vector2(textureSize[0] * (this.FixtureSizeXMultiplier - 1), -textureSize[1] * (this.FixtureSizeYMultiplier - 1)));
+            foreach (Fixture fixture in this.Owners)
+            {
+                PolygonShape shape = fixture.GetShape() as PolygonShape;
+                if (shape == null || fixture.TileFixtureIndex >= this.Tile.TileFixtures.Count)
+                {
+                    continue;
+                }
+                Vector2[] vertices = (Vector2[])this.Tile.TileFixtures[fixture.TileFixtureIndex].GetIndices(this.FaceDirection).Clone();
+                for (int i = 0; i < vertices.Length; i++)
+                {
+                    vertices[i] += new Vector2(vertices[i].X > 0f ? stretch.X : 0f, vertices[i].Y < 0f ? stretch.Y : 0f);
+                }
+                shape.Set(vertices, vertices.Length);
+            }
+            this.Body.SetTransform(this.Body.GetPosition(), this.Body.GetAngle());
         }
 
         public virtual void AfterResizeFixture()
@@ -532,7 +561,7 @@ namespace SFD
         }
 
         /// <summary>
-        /// The world position of the end of a sizeable object in the given direction.
+        /// The world position of the end of a sizeable object in the given direction (the edge of its last tile, the object's position being its first tile's center).
         /// </summary>
         public bool GetSizeablePosition(Tile.SIZEABLE direction, out Vector2 position)
         {
@@ -544,13 +573,14 @@ namespace SFD
             int width;
             int height;
             this.GetObjectSize(out width, out height);
+            FixedArray2<int> textureSize = this.GetTextureSize();
             if (direction == Tile.SIZEABLE.H)
             {
-                position = this.GetWorldPosition(new Vector2(width, 0f));
+                position = this.GetWorldPosition(new Vector2(width - textureSize[0] * 0.5f, 0f));
             }
             else
             {
-                position = this.GetWorldPosition(new Vector2(0f, -height));
+                position = this.GetWorldPosition(new Vector2(0f, -(height - textureSize[1] * 0.5f)));
             }
             return true;
         }
@@ -573,6 +603,11 @@ namespace SFD
                 this.ScriptBridge = new ObjectDataScriptBridge(this);
             }
             this.Properties.Add(ObjectPropertyID.Object_CustomID, ObjectPropertyID.NONE);
+            if (this.Tile != null && this.Tile.Sizeable != Tile.SIZEABLE.N)
+            {
+                this.Properties.Add(ObjectPropertyID.Size_X, ObjectPropertyID.NONE);
+                this.Properties.Add(ObjectPropertyID.Size_Y, ObjectPropertyID.NONE);
+            }
             this.SetProperties();
             this.Properties.FinishProperties();
             if (this.Body != null && this.Tile != null && this.Tile.Sizeable != Tile.SIZEABLE.N)

@@ -9,6 +9,7 @@ namespace SFD
     /// <summary>
     /// Which Object* class a map object id (tile key) is created as. Keys listed here name their class; otherwise a key
     /// that is a class name without its "Object" prefix (e.g. "ScriptTrigger" for ObjectScriptTrigger) names that class.
+    /// Conveyor belt keys name the belt's type.
     /// </summary>
     internal static class ObjectDataTypes
     {
@@ -47,6 +48,13 @@ namespace SFD
             { "MAGSMG", "ObjectShell" },
             { "MAGASSAULTRIFLE", "ObjectShell" },
             { "WPNGRENADEPIN", "ObjectShell" },
+        };
+
+        private static readonly Dictionary<string, ObjectConveyorBelt.ConveyorBeltType> m_conveyorBelts = new Dictionary<string, ObjectConveyorBelt.ConveyorBeltType>(StringComparer.OrdinalIgnoreCase)
+        {
+            { "CONVEYORBELTSTART", ObjectConveyorBelt.ConveyorBeltType.Start },
+            { "CONVEYORBELTMID", ObjectConveyorBelt.ConveyorBeltType.Mid },
+            { "CONVEYORBELTEND", ObjectConveyorBelt.ConveyorBeltType.End },
         };
 
         private static Dictionary<string, Type> m_classes;
@@ -107,6 +115,11 @@ namespace SFD
         /// </summary>
         internal static ObjectData Create(ObjectDataStartParams startParams)
         {
+            ObjectConveyorBelt.ConveyorBeltType conveyorBeltType;
+            if (m_conveyorBelts.TryGetValue(startParams.MapObjectID, out conveyorBeltType))
+            {
+                return new ObjectConveyorBelt(startParams, conveyorBeltType);
+            }
             Type type = GetType(startParams.MapObjectID);
             if (type == null)
             {

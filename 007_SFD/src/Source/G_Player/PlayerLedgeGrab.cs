@@ -238,7 +238,8 @@ namespace SFD
                     if (fixture != null && fixture.IsSensor() == false &&
                         (fixture.IsTerrain() || fixture.IsCloud() || fixture.IsLadder() || fixture.IsLadderTop() ||
                         ((fixture.IsGlass() || fixture.IsStructure()) && fixture.IsBroken() == false)) &&
-                        fixture.GetBody() != WorldBody)
+                        fixture.GetBody() != WorldBody &&
+                        (m_disabledFixturesForLedgeGrab == null || m_disabledFixturesForLedgeGrab.Contains(fixture) == false))
                     {
                         ps = fixture.GetShape() as PolygonShape;
                         if (ps != null)

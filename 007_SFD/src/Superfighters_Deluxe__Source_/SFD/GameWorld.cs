@@ -79,6 +79,7 @@ namespace SFD
             {
                 if (string.IsNullOrWhiteSpace(inParam)) return false;
 
+                string fileName = inParam;
                 inParam = inParam.ToUpperInvariant();
 
                 if (ExtensionScripts.ContainsKey(inParam))
@@ -90,7 +91,7 @@ namespace SFD
 
                 string relativeFolder = Constants.Paths.ScriptPath;
 
-                string file = System.IO.Path.Combine(relativeFolder, inParam);
+                string file = System.IO.Path.Combine(relativeFolder, fileName);
                 if (!file.EndsWith(".txt")) file = file + ".txt";
 
                 string code = "";
