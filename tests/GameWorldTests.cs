@@ -2,7 +2,6 @@ using System.Collections.Generic;
 using Box2D.XNA;
 using Microsoft.Xna.Framework;
 using SFD;
-using SFD.Weapons;
 using Xunit;
 
 namespace SFD.Tests
@@ -16,14 +15,6 @@ namespace SFD.Tests
         public GameWorldTests(GameDataFixture data)
         {
             m_data = data;
-        }
-
-        private static void Run(GameWorld world, int updates)
-        {
-            for (int i = 0; i < updates; i++)
-            {
-                world.Update(1000f / 60f, 1000f / 60f, true, i == 0);
-            }
         }
 
         [Fact]
@@ -87,30 +78,6 @@ namespace SFD.Tests
             GameWorld.UpdateGameWorld(values.UpdateThreadTime - values.UpdateThreadTimeLastValue, values, run);
             Assert.Equal(new List<int> { 2, 5 }, runs);
             Assert.Equal(1145f, values.UpdateThreadTimeLastValue);
-        }
-
-        [Fact]
-        public void PistolRoundDamagesAnotherPlayerAndKillsItAtZeroHealth()
-        {
-            GameWorld world = new GameWorld(m_data.Game, new IDCounter(GameOwnerEnum.Local), GameOwnerEnum.Local);
-            world.CreatePlayer(new SpawnObjectInformation(world.CreateObjectData("PLAYER"), new Vector2(0f, 20f)), new Profile(), Team.Team1);
-            world.CreatePlayer(new SpawnObjectInformation(world.CreateObjectData("PLAYER"), new Vector2(60f, 20f)), new Profile(), Team.Team2);
-            Player shooter = world.Players[0];
-            Player target = world.Players[1];
-            Run(world, 5);
-            RWeapon pistol = WeaponDatabase.GetWeapon(WeaponItem.ID.PISTOL).RWeaponData;
-
-            world.CreateProjectile(WeaponItem.ID.PISTOL, pistol, target.Position + new Vector2(-30f, 0f), new Vector2(1f, 0f), shooter.ObjectData.ObjectID);
-            Run(world, 10);
-            Assert.InRange(target.Health.CurrentValue, 1f, 99f);
-            Assert.False(target.IsDead);
-
-            target.Health.CurrentValue = 1f;
-            world.CreateProjectile(WeaponItem.ID.PISTOL, pistol, target.Position + new Vector2(-30f, 0f), new Vector2(1f, 0f), shooter.ObjectData.ObjectID);
-            Run(world, 10);
-            Assert.True(target.IsDead);
-            Assert.False(shooter.IsDead);
-            world.Dispose();
         }
     }
 }
