@@ -3,6 +3,7 @@ using System.CodeDom.Compiler;
 using System.Collections.Generic;
 using System.Diagnostics;
 using System.IO;
+using System.Linq;
 using System.Net;
 using System.Net.Sockets;
 using System.Reflection;
@@ -23,7 +24,7 @@ namespace SFD.Tests
     [Collection("Launcher")]
     public class LauncherTests : IDisposable
     {
-        // Stands in for the game and for explorer.exe: writes the arguments it was started with to started.txt.
+        // Stands in for the game: writes the arguments it was started with to started.txt.
         private static readonly string RecorderExe = CompileRecorder();
 
         private readonly string m_oldDirectory = Environment.CurrentDirectory;
@@ -145,15 +146,26 @@ namespace SFD.Tests
         [Fact]
         public void MapsFolderIsCreatedAndOpened()
         {
-            File.Copy(RecorderExe, "explorer.exe");
+            // The explorer.exe stand-in that the build puts into the install folder beside the launcher
+            File.Copy(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "..", "..", "install", "explorer.exe"), "explorer.exe");
             StartLauncher();
 
             Click((LinkLabel)Control("linkLabelMapsFolder"));
 
             string maps = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.MyDocuments), "Superfighters Deluxe", "Maps", "Downloaded");
             Assert.True(Directory.Exists(maps));
-            Assert.True(Pump(() => File.Exists("started.txt")));
-            Assert.Equal(maps, File.ReadAllText("started.txt"));
+            Process explorer = null;
+            Assert.True(Pump(() => (explorer = StartedExplorer()) != null));
+            try
+            {
+                // Mono runs it as "mono explorer.exe <folder>"; its window stays open on the folder
+                Assert.Equal(new[] { "explorer.exe" }.Concat(maps.Split(' ')), File.ReadAllText("/proc/" + explorer.Id + "/cmdline").TrimEnd('\0').Split('\0').Skip(1));
+                Assert.False(explorer.WaitForExit(2000));
+            }
+            finally
+            {
+                explorer.Kill();
+            }
         }
 
         [Fact]
@@ -235,6 +247,24 @@ namespace SFD.Tests
                 Thread.Sleep(10);
             }
             return done();
+        }
+
+        private static Process StartedExplorer()
+        {
+            foreach (Process process in Process.GetProcesses())
+            {
+                try
+                {
+                    if (File.ReadAllText("/proc/" + process.Id + "/cmdline").Contains("\0explorer.exe\0"))
+                    {
+                        return process;
+                    }
+                }
+                catch (IOException)
+                {
+                }
+            }
+            return null;
         }
 
         private static void Write(string folder, string file, string text)

@@ -63,7 +63,8 @@ namespace SFD.Tests
                 m_services = new OnlineServices.OnlineServicesServer(port, newsFile, CrashReportFolder);
                 m_services.Start();
 
-                Thread = new Thread(() => AppDomain.CurrentDomain.ExecuteAssembly(typeof(GameSFD).Assembly.Location, new string[0]));
+                // As the launcher's Start Game starts it when nothing is newer
+                Thread = new Thread(() => AppDomain.CurrentDomain.ExecuteAssembly(typeof(GameSFD).Assembly.Location, new[] { "upToDate" }));
                 Thread.SetApartmentState(ApartmentState.STA);
                 Thread.IsBackground = true;
                 Thread.Start();
@@ -388,9 +389,10 @@ namespace SFD.Tests
         public void Z_CrashReportIsWrittenAndSentFromTheErrorDialog()
         {
             BackToMainMenu();
-            int reports = Directory.GetFiles(Constants.Paths.ReportPath).Length;
+            string[] reports = Directory.GetFiles(Constants.Paths.ReportPath);
             Program.ShowError(new Exception("startup test crash"), "Startup test");
-            Assert.True(WaitFor(() => Directory.GetFiles(Constants.Paths.ReportPath).Length > reports), "the crash report is written");
+            Assert.True(WaitFor(() => Directory.GetFiles(Constants.Paths.ReportPath).Length > reports.Length), "the crash report is written");
+            Assert.True(WaitFor(() => Directory.GetFiles(Constants.Paths.ReportPath).Except(reports).Select(File.ReadAllText).Any(t => t.Contains("startup test crash") && t.Contains("UTD:True"))), "the report keeps the launcher's upToDate");
 
             Form dialog = WaitForForm(typeof(SFDErrorDialog));
             Assert.NotNull(dialog);

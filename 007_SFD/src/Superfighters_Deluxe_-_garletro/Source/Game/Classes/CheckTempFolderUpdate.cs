@@ -16,6 +16,10 @@ namespace SFD
                     {
                         processTemp = true;
                     }
+                    else if (arg == "upToDate")
+                    {
+                        Constants.UpToDate = true;
+                    }
                 }
             }
 
