@@ -391,8 +391,7 @@ namespace SFD.Tests
             BackToMainMenu();
             string[] reports = Directory.GetFiles(Constants.Paths.ReportPath);
             Program.ShowError(new Exception("startup test crash"), "Startup test");
-            Assert.True(WaitFor(() => Directory.GetFiles(Constants.Paths.ReportPath).Length > reports.Length), "the crash report is written");
-            Assert.True(WaitFor(() => Directory.GetFiles(Constants.Paths.ReportPath).Except(reports).Select(File.ReadAllText).Any(t => t.Contains("startup test crash") && t.Contains("UTD:True"))), "the report keeps the launcher's upToDate");
+            Assert.True(WaitFor(() => Directory.GetFiles(Constants.Paths.ReportPath).Except(reports).Select(File.ReadAllText).Any(t => t.Contains("startup test crash") && t.Contains("UTD:True"))), "the crash report is written, with the launcher's upToDate");
 
             Form dialog = WaitForForm(typeof(SFDErrorDialog));
             Assert.NotNull(dialog);
