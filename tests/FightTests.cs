@@ -1,12 +1,11 @@
 using System;
 using System.Linq;
-using System.Net;
-using System.Net.Sockets;
 using System.Threading;
 using Microsoft.Xna.Framework;
 using SFD.Objects;
 using SFD.Weapons;
 using Xunit;
+using static SFD.Tests.GameDataFixture;
 
 namespace SFD.Tests
 {
@@ -278,10 +277,7 @@ namespace SFD.Tests
         [Fact]
         public void HostsOwnPlayerJumpIsSeenInTheServersWorld()
         {
-            using (UdpClient udp = new UdpClient(new IPEndPoint(IPAddress.Loopback, 0)))
-            {
-                Constants.NET.HOST_PORT = ((IPEndPoint)udp.Client.LocalEndPoint).Port;
-            }
+            UseFreeHostPort();
             if (VirtualKeyboard.BindedKeys == null)
             {
                 VirtualKeyboard.LoadDefaultKeys();
@@ -345,10 +341,7 @@ namespace SFD.Tests
         [Fact]
         public void CpuPlayerKilledOnTheServerDiesInTheHostsClientWorld()
         {
-            using (UdpClient udp = new UdpClient(new IPEndPoint(IPAddress.Loopback, 0)))
-            {
-                Constants.NET.HOST_PORT = ((IPEndPoint)udp.Client.LocalEndPoint).Port;
-            }
+            UseFreeHostPort();
             GameSFD game = m_data.Game;
             System.Reflection.PropertyInfo currentState = typeof(GameSFD).GetProperty("CurrentState");
             object stateBefore = currentState.GetValue(game);
@@ -398,16 +391,6 @@ namespace SFD.Tests
             {
                 client.Update(1000.0 / 60.0);
                 Thread.Sleep(16);
-            }
-            return condition();
-        }
-
-        private static bool WaitFor(Func<bool> condition)
-        {
-            DateTime timeout = DateTime.Now.AddSeconds(20);
-            while (!condition() && DateTime.Now < timeout)
-            {
-                Thread.Sleep(20);
             }
             return condition();
         }

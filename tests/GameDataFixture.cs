@@ -2,6 +2,8 @@ using System;
 using System.Collections.Generic;
 using System.Globalization;
 using System.IO;
+using System.Net;
+using System.Net.Sockets;
 using System.Reflection;
 using System.Runtime.Serialization;
 using System.Threading;
@@ -45,6 +47,30 @@ namespace SFD.Tests
                 {
                     m_game = Load();
                 }
+            }
+        }
+
+        /// <summary>
+        /// Waits up to the given seconds for the condition, and answers it
+        /// </summary>
+        public static bool WaitFor(Func<bool> condition, int seconds = 20)
+        {
+            DateTime timeout = DateTime.Now.AddSeconds(seconds);
+            while (!condition() && DateTime.Now < timeout)
+            {
+                Thread.Sleep(20);
+            }
+            return condition();
+        }
+
+        /// <summary>
+        /// Hosts on a port that is free on this machine
+        /// </summary>
+        public static void UseFreeHostPort()
+        {
+            using (UdpClient udp = new UdpClient(new IPEndPoint(IPAddress.Loopback, 0)))
+            {
+                Constants.NET.HOST_PORT = ((IPEndPoint)udp.Client.LocalEndPoint).Port;
             }
         }
 

@@ -1,9 +1,7 @@
 using System;
 using System.Linq;
-using System.Net;
-using System.Net.Sockets;
-using System.Threading;
 using Xunit;
+using static SFD.Tests.GameDataFixture;
 
 namespace SFD.Tests
 {
@@ -19,20 +17,7 @@ namespace SFD.Tests
         {
             m_data = data;
             m_game = data.Game;
-            using (UdpClient udp = new UdpClient(new IPEndPoint(IPAddress.Loopback, 0)))
-            {
-                Constants.NET.HOST_PORT = ((IPEndPoint)udp.Client.LocalEndPoint).Port;
-            }
-        }
-
-        private static bool WaitFor(Func<bool> condition)
-        {
-            DateTime timeout = DateTime.Now.AddSeconds(20);
-            while (!condition() && DateTime.Now < timeout)
-            {
-                Thread.Sleep(20);
-            }
-            return condition();
+            UseFreeHostPort();
         }
 
         [Fact]

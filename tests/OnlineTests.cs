@@ -2,11 +2,11 @@ using System;
 using System.Linq;
 using System.Net;
 using System.Net.Sockets;
-using System.Threading;
 using OnlineServices;
 using SFD.MenuControls;
 using SFD.SFDOnlineServices;
 using Xunit;
+using static SFD.Tests.GameDataFixture;
 
 namespace SFD.Tests
 {
@@ -20,24 +20,11 @@ namespace SFD.Tests
         {
             m_data = data;
             m_game = data.Game;
-            using (UdpClient udp = new UdpClient(new IPEndPoint(IPAddress.Loopback, 0)))
-            {
-                Constants.NET.HOST_PORT = ((IPEndPoint)udp.Client.LocalEndPoint).Port;
-            }
+            UseFreeHostPort();
             TcpListener listener = new TcpListener(IPAddress.Loopback, 0);
             listener.Start();
             SFDServices.ServiceUrl = "http://127.0.0.1:" + ((IPEndPoint)listener.LocalEndpoint).Port + "/SFDServices.asmx";
             listener.Stop();
-        }
-
-        private static bool WaitFor(Func<bool> condition)
-        {
-            DateTime timeout = DateTime.Now.AddSeconds(15);
-            while (!condition() && DateTime.Now < timeout)
-            {
-                Thread.Sleep(20);
-            }
-            return condition();
         }
 
         [Fact]

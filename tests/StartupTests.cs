@@ -3,8 +3,6 @@ using System.Collections;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
-using System.Net;
-using System.Net.Sockets;
 using System.Reflection;
 using System.Threading;
 using System.Windows.Forms;
@@ -12,6 +10,7 @@ using SFD;
 using SFD.MenuControls;
 using SFD.States;
 using Xunit;
+using static SFD.Tests.GameDataFixture;
 using Xunit.Abstractions;
 using Xunit.Sdk;
 
@@ -103,16 +102,6 @@ namespace SFD.Tests
             m_game = game;
         }
 
-        private static bool WaitFor(Func<bool> condition, int seconds = 20)
-        {
-            DateTime timeout = DateTime.Now.AddSeconds(seconds);
-            while (!condition() && DateTime.Now < timeout)
-            {
-                Thread.Sleep(50);
-            }
-            return condition();
-        }
-
         private static object Field(object owner, string name)
         {
             Type type = owner.GetType();
@@ -161,10 +150,7 @@ namespace SFD.Tests
         private Client HostMatchWithCpuPlayers(int cpuSlots)
         {
             BackToMainMenu();
-            using (UdpClient udp = new UdpClient(new IPEndPoint(IPAddress.Loopback, 0)))
-            {
-                Constants.NET.HOST_PORT = ((IPEndPoint)udp.Client.LocalEndPoint).Port;
-            }
+            UseFreeHostPort();
             Press(Keys.Enter);
             HostGamePanel host = null;
             Assert.True(WaitFor(() => (host = Field(MainMenuPanel, "subPanel") as HostGamePanel) != null));

@@ -1,14 +1,12 @@
 using System;
 using System.Linq;
-using System.Net;
-using System.Net.Sockets;
 using System.Reflection;
-using System.Threading;
 using Microsoft.Xna.Framework;
 using SFD;
 using SFD.Objects;
 using SFD.States;
 using Xunit;
+using static SFD.Tests.GameDataFixture;
 
 namespace SFD.Tests
 {
@@ -191,24 +189,11 @@ namespace SFD.Tests
             Assert.False(survivor.IsDead);
             world.Dispose();
         }
-    
-        private static bool WaitFor(Func<bool> condition)
-        {
-            DateTime timeout = DateTime.Now.AddSeconds(20);
-            while (!condition() && DateTime.Now < timeout)
-            {
-                Thread.Sleep(20);
-            }
-            return condition();
-        }
 
         [Fact]
         public void InAHostedMatchAnExplosionOnTheServerReachesTheClientsWorld()
         {
-            using (UdpClient udp = new UdpClient(new IPEndPoint(IPAddress.Loopback, 0)))
-            {
-                Constants.NET.HOST_PORT = ((IPEndPoint)udp.Client.LocalEndPoint).Port;
-            }
+            UseFreeHostPort();
             GameSFD game = m_data.Game;
             Server server = new Server(game);
             Client client = new Client(game);
