@@ -327,7 +327,7 @@ namespace ScriptEngine
 
             for (int i = 0; i < args.Length; i += 1)
             {
-                typeArray[i] = args[i].GetType();
+                typeArray[i] = args[i] == null ? typeof(object) : args[i].GetType();
             }
 
             return typeArray;
