@@ -83,7 +83,8 @@ namespace ScriptEngine
                 for (int j = 0; j < assemblyTypes.Length; j++)
                 {
 
-                    m_assemblyTypes.Add(assemblyTypes[j].FullName, assemblyTypes[j]);
+                    if (!m_assemblyTypes.ContainsKey(assemblyTypes[j].FullName))
+                        m_assemblyTypes.Add(assemblyTypes[j].FullName, assemblyTypes[j]);
                 }
             }
 
