@@ -144,7 +144,7 @@ namespace SFD.Objects
             for (int i = 0; i < this.train.Count; i++)
             {
                 Vector2 localPos = new Vector2(distanceTraveled - i * trainPieceWidth, 0f);
-                if (localPos.X < this.length && localPos.X > Body.Position.X)
+                if (localPos.X < this.length && localPos.X > 0f)
                 {
                     screenPos = this.Body.Position + localPos;
                     Camera.ConvertBox2DToScreen(ref screenPos, out screenPos);
