@@ -799,7 +799,10 @@ namespace SFD.MapEditor
             {
                 m_helpForm = new MapEditorHelpForm();
             }
-            m_helpForm.Show(this);
+            if (!m_helpForm.Visible)
+            {
+                m_helpForm.Show(this);
+            }
             m_helpForm.BringToFront();
         }
 
@@ -824,6 +827,11 @@ namespace SFD.MapEditor
             if (this.drawSurface.Focused && m_stateEditor.EditorKeyDown(keyData))
             {
                 return true;
+            }
+            bool editingText = this.comboBoxPropertyValue.ContainsFocus || (this.listViewLayers.ContainsFocus && msg.HWnd != this.listViewLayers.Handle);
+            if (editingText && (keyData == Keys.Delete || keyData == (Keys.Control | Keys.X) || keyData == (Keys.Control | Keys.C) || keyData == (Keys.Control | Keys.V)))
+            {
+                return false;
             }
             return base.ProcessCmdKey(ref msg, keyData);
         }
