@@ -570,6 +570,7 @@ namespace SFD
         {
             Shake.Start(OVERKILL_DAMAGE_AMOUNT);
             this.CheckDisarmByHit(hitBy);
+            var currentlyRolling = this.Rolling;
             this.Rolling = false;
             this.AirControlBaseVelocity = Vector2.Zero;
             this.TimeSequence.QueuedKeys[4] = 0;
@@ -702,7 +703,7 @@ namespace SFD
                 }
                 if ((hitBy.CurrentAction == PlayerAction.JumpAttack && currentDistanceDiffVelocity.Y < airAttackFixPower))
                 {
-                    if (this.Rolling)
+                    if (currentlyRolling)
                     {
                         this.LastDirectionX = -hitBy.LastDirectionX;
                         this.StartStaggering(520f);
