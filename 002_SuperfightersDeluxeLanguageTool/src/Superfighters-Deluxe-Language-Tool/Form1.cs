@@ -115,7 +115,7 @@ namespace SFDLanguageTool
 
             try
             {
-                if (path.Contains(".")) { path = Path.GetDirectoryName(path); }
+                if (Path.HasExtension(path)) { path = Path.GetDirectoryName(path); }
                 if (!Directory.Exists(path)) { Directory.CreateDirectory(path); }
             }
             catch

@@ -166,7 +166,7 @@ namespace SFD
 			{
 				try
 				{
-					if (path.Contains("."))
+					if (Path.HasExtension(path))
 					{
 						path = Path.GetDirectoryName(path);
 					}
