@@ -90,7 +90,7 @@ namespace SFD.Tiles
             {
                 try
                 {
-                    string property = node.Property.ToUpper();
+                    string property = node.Property.ToUpperInvariant();
                     if (property.StartsWith("MATERIAL."))
                     {
                         if (ts.tileMaterial == null)
@@ -105,7 +105,7 @@ namespace SFD.Tiles
                         continue;
                     }
 
-                    switch (node.Property.ToUpper())
+                    switch (node.Property.ToUpperInvariant())
                     {
                         case "KEY":
                             ts.key = node.Value.ToUpper();
@@ -409,7 +409,7 @@ namespace SFD.Tiles
                             //Now parse the rest of the animation data
                             foreach (DataNode animNode in node.ChildNodes)
                             {
-                                string animProp = animNode.Property.ToUpper();
+                                string animProp = animNode.Property.ToUpperInvariant();
                                 switch (animProp)
                                 {
                                     case "FRAMETIME":
@@ -467,7 +467,7 @@ namespace SFD.Tiles
                             //Now parse the rest of the fixture data
                             foreach (DataNode fixNode in node.ChildNodes)
                             {
-                                string fixProp = fixNode.Property.ToUpper();
+                                string fixProp = fixNode.Property.ToUpperInvariant();
                                 if (fixProp.StartsWith("MATERIAL."))
                                 {
                                     if (f.material == null)

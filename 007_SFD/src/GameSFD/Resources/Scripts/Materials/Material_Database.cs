@@ -68,7 +68,7 @@ namespace SFD.Materials
             {
                 try
                 {
-                    switch (node.Property.ToUpper())
+                    switch (node.Property.ToUpperInvariant())
                     {
                         case "NAME":
                             matStruct.name = node.Value;
@@ -268,7 +268,7 @@ namespace SFD.Materials
 
         public static void ModifyMaterial(Material material, DataNode node)
         {
-            switch (node.Property.ToUpper())
+            switch (node.Property.ToUpperInvariant())
             {
                 case "MATERIAL.NAME":
                     material.Name = node.Value;
