@@ -192,7 +192,6 @@ namespace SFD.Objects
 
             if (e.ImpactHitCause == ImpactHitCause.CollisionEvent)
             {
-                base.ImpactHit(otherObject, e);
                 return;
             }
 
