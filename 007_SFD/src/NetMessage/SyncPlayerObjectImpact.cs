@@ -23,7 +23,7 @@ namespace SFD
                 data.PlayerID = netIncomingMessage.ReadInt32();
                 data.ObjectImpacts = new List<Player.ObjectImpactData>();
                 int impactsCount = netIncomingMessage.ReadInt32();
-                if (impactsCount < 0 || (long)impactsCount * 320 > (long)netIncomingMessage.LengthBits - (long)netIncomingMessage.Position)
+                if (impactsCount < 0 || (long)impactsCount * 288 > (long)netIncomingMessage.LengthBits - (long)netIncomingMessage.Position)
                 {
                     throw new NetException("Invalid object impacts count: " + impactsCount);
                 }
