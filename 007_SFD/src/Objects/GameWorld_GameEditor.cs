@@ -821,7 +821,7 @@ namespace SFD
             if (this.EditSelectedObjects.Count > 0 && (this.m_editLeftMoveAction == EditLeftMoveAction.None || this.m_editLeftMoveAction == EditLeftMoveAction.Move))
             {
                 //Control down = Copy objects
-                if (IsControlPressed())
+                if (IsControlPressed() && this.EditPreviewObjects.Count > 0)
                 {
                     if ((this.EditPreviewObjects[0].Body.GetPosition() - this.EditSelectedObjects[0].Body.GetPosition()).Length() > 0.01f)
                     {
