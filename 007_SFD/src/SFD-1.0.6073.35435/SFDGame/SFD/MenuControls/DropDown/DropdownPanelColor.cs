@@ -54,7 +54,7 @@ namespace SFD.MenuControls
                     item.NeighborLeftId = -1;
                 }
 
-                if (item.NeighborRightId < 0 || item.NeighborRightId > this.m_colorCount)
+                if (item.NeighborRightId < 0 || item.NeighborRightId >= this.m_colorCount)
                 {
                     item.NeighborRightId = -1;
                 }
@@ -64,7 +64,7 @@ namespace SFD.MenuControls
                     item.NeighborUpId = -1;
                 }
 
-                if (item.NeighborDownId < 0 || item.NeighborDownId > this.m_colorCount)
+                if (item.NeighborDownId < 0 || item.NeighborDownId >= this.m_colorCount)
                 {
                     item.NeighborDownId = -1;
                 }
