@@ -173,7 +173,7 @@ namespace SFD.Fire
                         m_trackingObjectsFireSquare[ od ] = newKey;
 
                         fromSquare.TrackingObjects.Remove( od );
-                        if ( fromSquare.FireNodes.Count <= 0 && fromSquare.TrackingObjects.Count <= 0 )
+                        if ( fromSquare.FireNodes.Count <= 0 && fromSquare.TrackingObjects.Count <= 0 && fromSquare.TransitionFireNodes.Count <= 0 )
                         {
                             fromSquare.IsActive = false;
                             m_activeFireSquares.Remove( fromSquare );
