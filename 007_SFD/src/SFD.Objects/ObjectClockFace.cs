@@ -53,7 +53,7 @@ namespace SFD.Objects
 
             rotation = -Body.GetAngle();
             rotation += 30f / 360f * DateTime.Now.Hour * (float)(2.0f * Math.PI);
-            rotation += 0.1f / 360f * DateTime.Now.Minute * (float)(2.0f * Math.PI);
+            rotation += 0.5f / 360f * DateTime.Now.Minute * (float)(2.0f * Math.PI);
             spriteBatch.Draw(m_handTextureHour, pos, null, Color.Gray, rotation, m_originH, Camera.Zoom * scale, this.m_faceDirectionSpriteEffect, 0);
 
             rotation = -Body.GetAngle();
