@@ -25,7 +25,6 @@ namespace SFD.Objects
                 {
                     SpawnObjectInformation startParams = SpawnObjectInformation.CreateTemplate(this, base.Tile.Key + "_D");
                     base.GameWorld.CreateTile(startParams);
-                    base.GameWorld.CreateTile(base.Tile.Key + "_D", this.GetWorldPosition(), this.GetAngle());
                 }
             }
         }
