@@ -223,6 +223,7 @@ namespace SFD
         {
             this.Update(Constants.PREFFERED_GAMEWORLD_SIMULATION_CHUNK_SIZE, Constants.PREFFERED_GAMEWORLD_SIMULATION_CHUNK_SIZE, true, true);
             this.EditHistoryRevertAction(true);
+            m_editHistoryActionsUndone.Clear();
             this.EditChangesMade = false;
             this.EditSelectedObjects.Clear();
             this.EditSetChangesUnmade();
