@@ -182,6 +182,8 @@ namespace SFD.MenuControls
                 int lastSelectedIndex = m_browser.SelectedIndex;
 
                 ClearBrowserItemsWithEvents();
+                lock (m_browserGamesResourceObject)
+                {
                 SortBrowserGames();
 
                 for (int i = 0; i < m_browserGameServers.Count; i++)
@@ -208,6 +210,7 @@ namespace SFD.MenuControls
                         m_gameServerMenuItems.Add(gameServer, null);
                         invisibleCount++;
                     }
+                }
                 }
                 m_updateBrowser = false;
                 ConsoleOutput.ShowMessage(ConsoleOutputType.Loading, "m_updateBrowser performed");
@@ -401,6 +404,8 @@ namespace SFD.MenuControls
             else
             {
                 ConsoleOutput.ShowMessage(ConsoleOutputType.Information, "Running GET GAMES returned " + gameServers.Length + " games");
+                lock (m_browserGamesResourceObject)
+                {
                 this.m_browserGameServers.Clear();
                 for (int i = 0; i < gameServers.Length; i++)
                 {
@@ -413,6 +418,7 @@ namespace SFD.MenuControls
                         SFD.Pinging.Ping(gameServer.PingTag);
                         m_pingingInAction = true;
                     }
+                }
                 }
                 m_refreshing = false;
                 m_updateBrowser = true;
