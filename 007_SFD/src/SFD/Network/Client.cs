@@ -152,6 +152,7 @@ namespace SFD
             }
             ConsoleOutput.ShowMessage(ConsoleOutputType.Information, "Client: Connecting to " + ip + ":" + port);
             m_discoveryResponseReceived = false;
+            m_stopConnecting = false;
             m_discoveryEvent.Reset();
 
             NetMessage.Connection.DiscoveryRequest.Data requestData = new NetMessage.Connection.DiscoveryRequest.Data(1, false);
@@ -856,6 +857,10 @@ namespace SFD
                 while (m_game.CheckCleanup && !m_abortLoading)
                 {
                     Thread.Sleep(10);
+                }
+                if (m_abortLoading || m_client == null)
+                {
+                    return LanguageHelper.GetText("connection.failed.connectionLost");
                 }
 
                 this.IDCounter = new IDCounter(GameOwnerEnum.Client);
