@@ -47,7 +47,7 @@ namespace SFD
                     {
                         weaponEffect = hitMaterial.Hit.Projectile.Power;
                         hitCalc = hitMaterial.Hit.Projectile.CalcType;
-                        powerCap = hitMaterial.Hit.Punch.PowerCap;
+                        powerCap = hitMaterial.Hit.Projectile.PowerCap;
                     }
                     if (hitCalc == Materials.HitCalculationType.Fixed)
                     {
