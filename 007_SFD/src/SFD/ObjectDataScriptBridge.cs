@@ -125,7 +125,7 @@ namespace SFD
                             Microsoft.Xna.Framework.Vector2 delta = effectedBodies[i].GetPosition() - m_objectData.Body.GetPosition();
                             SFDMath.RotatePosition(ref delta, deltaAngle, out delta);
                             delta = m_objectData.Body.GetPosition() + delta;
-                            effectedBodies[i].SetTransform(delta, value);
+                            effectedBodies[i].SetTransform(delta, effectedBodies[i].GetAngle() + deltaAngle);
                             if (!bodyData.Object.IsDisposed)
                             {
                                 bodyData.Object.SyncTransform();
@@ -358,26 +358,26 @@ namespace SFD
 
 
         public override int GetTotalAnimationFrames() {
-            if (m_objectData.CurrentAnimation == null) {
+            if (this.IsRemoved || m_objectData.CurrentAnimation == null) {
                 return 1;
             }
             return m_objectData.CurrentAnimation.TotalFrames;
         }
         public override int GetAnimationFrame() {
-            if (m_objectData.CurrentAnimation == null) {
+            if (this.IsRemoved || m_objectData.CurrentAnimation == null) {
                 return 1;
             }
             return m_objectData.CurrentAnimation.CurrentFrame;
         }
         public override void SetAnimationFrame(int frame) {
-            if (m_objectData.CurrentAnimation == null) {
+            if (this.IsRemoved || m_objectData.CurrentAnimation == null) {
                 return;
             }
             this.SetAnimationFrame(frame, this.IsAnimationPaused());
         }
         public override void SetAnimationFrame(int frame, bool paused)
         {
-            if (m_objectData.CurrentAnimation == null) {
+            if (this.IsRemoved || m_objectData.CurrentAnimation == null) {
                 return;
             }
             m_objectData.ScriptMethod(ObjectDataSyncedMethod.Methods.AnimationSetFrame, frame, paused);
@@ -395,7 +395,7 @@ namespace SFD
             m_objectData.SetStickyFeet(value);
         }
         public override void PauseAnimation() {
-            if (m_objectData.CurrentAnimation == null) {
+            if (this.IsRemoved || m_objectData.CurrentAnimation == null) {
                 return;
             }
             m_objectData.CurrentAnimation.Pause();
@@ -436,14 +436,14 @@ namespace SFD
 
         public override Vector2 GetLinearVelocity()
         {
-            if (m_objectData.Body == null)
+            if (m_objectData == null || m_objectData.Body == null)
                 return new Vector2();
 
             return new Vector2(m_objectData.Body.GetLinearVelocity().X, m_objectData.Body.GetLinearVelocity().Y);
         }
         public override void SetLinearVelocity(Vector2 value)
         {
-            if (m_objectData.Body == null) {
+            if (m_objectData == null || m_objectData.Body == null) {
                 return;
             }
             m_objectData.Body.SetLinearVelocity(value.ToXNAVector2());
@@ -484,7 +484,7 @@ namespace SFD
 
         public override float GetAngularVelocity()
         {
-            if (m_objectData.Body == null) {
+            if (m_objectData == null || m_objectData.Body == null) {
                 return 0.0f;
             }
 
@@ -492,7 +492,7 @@ namespace SFD
         }
         public override void SetAngularVelocity(float value)
         {
-            if (m_objectData.Body == null) {
+            if (m_objectData == null || m_objectData.Body == null) {
                 return;
             }
             m_objectData.Body.SetAngularVelocity(value);
