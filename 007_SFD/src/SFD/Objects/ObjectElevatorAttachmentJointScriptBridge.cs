@@ -35,43 +35,43 @@ namespace SFD.Objects
 
         public override void SetMotorSpeed(float value)
         {
-            if (m_base.IsRemoved) return;
+            if (this.IsRemoved) return;
             m_joint.Properties.Get(ObjectPropertyID.JointMotorSpeed).Value = value;
         }
 
         public override float GetMotorSpeed()
         {
-            if (m_base.IsRemoved) return 0f;
+            if (this.IsRemoved) return 0f;
             return (float)m_joint.Properties.Get(ObjectPropertyID.JointMotorSpeed).Value;
         }
 
         public override void SetMaxMotorTorque(float value)
         {
-            if (m_base.IsRemoved) return;
+            if (this.IsRemoved) return;
             m_joint.Properties.Get(ObjectPropertyID.JointMaxMotorTorque).Value = value;
         }
 
         public override float GetMaxMotorTorque()
         {
-            if (m_base.IsRemoved) return 0f;
+            if (this.IsRemoved) return 0f;
             return (float)m_joint.Properties.Get(ObjectPropertyID.JointMaxMotorTorque).Value;
         }
 
         public override void SetAccelerationDistance(int value)
         {
-            if (m_base.IsRemoved) return;
+            if (this.IsRemoved) return;
             m_joint.Properties.Get(ObjectPropertyID.ElevatorAccelerationDistance).Value = value;
         }
 
         public override int GetAccelerationDistance()
         {
-            if (m_base.IsRemoved) return 0;
+            if (this.IsRemoved) return 0;
             return (int)m_joint.Properties.Get(ObjectPropertyID.ElevatorAccelerationDistance).Value;
         }
 
         public override IObjectElevatorPathJoint GetElevatorPathJoint()
         {
-            if (m_base.IsRemoved) return null;
+            if (this.IsRemoved) return null;
             ObjectElevatorPathJoint elevatorPathJoint = m_joint.GetElevatorPathJoint();
             if (elevatorPathJoint == null) return null;
             return (ObjectElevatorPathJointScriptBridge)elevatorPathJoint.ScriptBridge;
@@ -79,7 +79,7 @@ namespace SFD.Objects
 
         public override void SetElevatorPathJoint(IObjectElevatorPathJoint elevatorPathJoint)
         {
-            if (m_base.IsRemoved) return;
+            if (this.IsRemoved) return;
             if (elevatorPathJoint != null && elevatorPathJoint is ObjectElevatorPathJointScriptBridge)
             {
                 m_joint.SetTargetElevatorPathJoint(((ObjectElevatorPathJointScriptBridge)elevatorPathJoint).OwnerObjectData);
@@ -272,7 +272,7 @@ namespace SFD.Objects
 
         public override bool IsRemoved
         {
-            get { return m_base.IsRemoved; }
+            get { return m_base == null || m_base.IsRemoved; }
         }
 
         public override bool RemovalInitiated
