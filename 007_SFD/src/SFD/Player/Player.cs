@@ -164,7 +164,7 @@ namespace SFD{
                     result = (this.CurrentPowerupItem != null && this.CurrentPowerupItem.Properties.WeaponID == weaponItem.PItemData.Properties.WeaponID);
                     break;
                 case WeaponItemType.InstantPickup:
-                    result = weaponItem.HItemData.CheckDoPickup(this, weaponItem.HItemData);
+                    result = !weaponItem.HItemData.CheckDoPickup(this, weaponItem.HItemData);
                     break;
                 case WeaponItemType.Thrown:
                     result = (this.CurrentThrownWeapon != null && this.CurrentThrownWeapon.Properties.WeaponID == weaponItem.TWeaponData.Properties.WeaponID);
