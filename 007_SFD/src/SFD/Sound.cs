@@ -650,7 +650,7 @@ namespace SFD
             }
             else
             {
-                PlaySoundEffect(soundID);
+                PlaySoundEffect(soundID, new SoundEffectSettings(volumeModifier));
             }
         }
 
