@@ -724,10 +724,10 @@ namespace SFD
         public override bool CanBurn { get { return true; } }
 
 
-        public override bool RemovalInitiated { get { return m_objectPlayer.RemovalInitiated; } }
+        public override bool RemovalInitiated { get { return m_objectPlayer != null && m_objectPlayer.RemovalInitiated; } }
 
 
-        public override bool DestructionInitiated { get { return m_objectPlayer.DestructionInitiated; } }
+        public override bool DestructionInitiated { get { return m_objectPlayer != null && m_objectPlayer.DestructionInitiated; } }
 
 
         public override void Destroy()
