@@ -64,7 +64,7 @@ namespace SFD.Weapons
             Visuals = visuals;
             CurrentSpareMags = properties.StartMags;
             CurrentRoundsInActiveMag = 0;
-            while (CanReload()) { PerformReload(true); }
+            while (CurrentSpareMags > 0 && CanReload()) { PerformReload(true); }
         }
 
         public abstract RWeapon Copy();
