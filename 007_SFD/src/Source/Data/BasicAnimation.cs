@@ -144,7 +144,7 @@ namespace SFD
             {
                 m_framesX = sheet.Width / frameWidth;
                 m_framesY = sheet.Height / frameHeight;
-                TotalFrames = (m_framesX * m_framesY) + 1;
+                TotalFrames = m_framesX * m_framesY;
             }
 
             UpdateFrameArea();
