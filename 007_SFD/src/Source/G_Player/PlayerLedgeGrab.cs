@@ -256,7 +256,8 @@ namespace SFD
                                     (Math.Abs(worldPoint.Y - vertices[i].Y) < GameSave.TILE_SIZE_IN_WORLD * 1.2f))
                                 {
                                     //If it has a  < -0.73f dot (>137 degree angle) between neighboring normals - continue
-                                    if (CheckFixtureLedgeGrabNormals(fixture, ps, i, gravityLineNormal, out vertexNormalIndex) == false)
+                                    int candidateNormalIndex;
+                                    if (CheckFixtureLedgeGrabNormals(fixture, ps, i, gravityLineNormal, out candidateNormalIndex) == false)
                                     {
                                         continue;
                                     }
@@ -277,6 +278,7 @@ namespace SFD
                                     bestEdgeWorldPoint = localVertex;
                                     bestEdgeWorldPointXDist = Math.Abs(worldPoint.X - vertices[i].X);
                                     vertexIndex = i;
+                                    vertexNormalIndex = candidateNormalIndex;
                                 }
                             }
                         }
