@@ -53,6 +53,12 @@ namespace SFD
             this.Fixture = playerContactToCopy.Fixture;
             this.WorldPoint.X = playerContactToCopy.WorldPoint.X;
             this.WorldPoint.Y = playerContactToCopy.WorldPoint.Y;
+            this.IsCircle = playerContactToCopy.IsCircle;
+            this.NIsValid = playerContactToCopy.NIsValid;
+            this.RNIsValid = playerContactToCopy.RNIsValid;
+            this.LNIsValid = playerContactToCopy.LNIsValid;
+            this.LNWorldPoint = playerContactToCopy.LNWorldPoint;
+            this.RNWorldPoint = playerContactToCopy.RNWorldPoint;
             this.ContactTime = playerContactToCopy.ContactTime;
             this.ContactRelativePosition = playerContactToCopy.ContactRelativePosition;
         }
