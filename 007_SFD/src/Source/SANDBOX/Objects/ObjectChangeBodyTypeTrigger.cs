@@ -405,7 +405,7 @@ namespace SFD.Objects
         {
             get
             {
-                return this.m_base.IsRemoved;
+                return this.m_base == null || this.m_base.IsRemoved;
             }
         }
 
