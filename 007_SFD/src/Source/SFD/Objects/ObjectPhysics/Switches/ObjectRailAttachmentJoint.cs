@@ -215,7 +215,7 @@ namespace SFD.Objects
                     float distanceThreshold = 0.01f;
                     Vector2 currentWorldPos = Body.GetPosition();
                     
-                    if (m_jointLowerObject.IsDisposed || m_jointLowerObject.Body == null || (m_jointLowerObject.Body.GetType() == BodyType.Dynamic && (m_jointUpperObject.IsDisposed || m_jointUpperObject.Body == null)))
+                    if (m_jointLowerObject.IsDisposed || m_jointLowerObject.Body == null || (m_jointLowerObject.Body.GetType() != BodyType.Static && (m_jointUpperObject.IsDisposed || m_jointUpperObject.Body == null)))
                     {
                         DisableUpdateObject();
                         return;
