@@ -675,7 +675,7 @@ namespace SFD
             if (rayCastResult.EndFixture != null)
             {
                 ObjectData objectData = ObjectData.Read(rayCastResult.EndFixture);
-                this.m_recentlyHitObjectsInKick.Add(objectData.ObjectID, this.GameWorld.ElapsedTotalTime);
+                this.m_recentlyHitObjectsInKick[objectData.ObjectID] = this.GameWorld.ElapsedTotalTime;
                 if (objectData.Destructable)
                 {
                     this.AddIgnoreObjectsImpacts(objectData, rayCastResult.EndFixture);
@@ -701,7 +701,7 @@ namespace SFD
                 if (testFixture != null && testFixture.GetUserData() != null && !testFixture.IsSensor() && testFixture.GetBody() != this.WorldBody)
                 {
                     ObjectData objectData3 = ObjectData.Read(testFixture);
-                    if (!hitObjects.ContainsKey(objectData3))
+                    if (!hitObjects.ContainsKey(objectData3) && !this.m_recentlyHitObjectsInKick.ContainsKey(objectData3.ObjectID))
                     {
                         float angle = Vector2.UnitX.Angle(Converter.ConvertBox2DToWorld(testFixture.GetBody().GetWorldCenter() - this.WorldBody.GetWorldCenter()));
                         hitObjects.Add(objectData3, new Player.HitObjectInMelee
