@@ -327,6 +327,7 @@ namespace SFD
 
                         if (vFall.Length() < 3)
                         {
+                            m_bounceContactsCount = 0;
                             return;
                         }
 
