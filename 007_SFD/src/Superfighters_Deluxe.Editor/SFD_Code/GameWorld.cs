@@ -166,12 +166,6 @@ namespace SFD
                         }
 
                         output.Write("EOF");
-                        foreach (ObjectData od in objectDataPreView)
-                        {
-                            od.ObjectIDUnCompression(customIDTable);
-                        }
-                        customIDTable.Clear();
-                        customIDTable = null;
                     }
                     catch
                     {
@@ -210,6 +204,15 @@ namespace SFD
             {
                 MessageBox.Show(String.Format("There was an error while saving file '{0}'.\n{1}", filepath, ex.ToString()), "Error", MessageBoxButtons.OK, MessageBoxIcon.Error);
                 return false;
+            }
+            finally
+            {
+                foreach (ObjectData od in objectDataPreView)
+                {
+                    od.ObjectIDUnCompression(customIDTable);
+                }
+                customIDTable.Clear();
+                customIDTable = null;
             }
 
             EditChangesMade = false;
