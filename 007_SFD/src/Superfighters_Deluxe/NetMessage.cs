@@ -213,6 +213,7 @@ namespace SFD
                 {
                     Data data = new Data();
                     bool multiMode = netIncomingMessage.ReadBoolean();
+                    data.MultiMode = multiMode;
                     data.StartIndex = netIncomingMessage.ReadRangedInteger(0, 31);
                     data.EndIndex = netIncomingMessage.ReadRangedInteger(0, 31);
                     GameUserNetData[] GUNDs = new GameUserNetData[netIncomingMessage.ReadRangedInteger(0, 31)];
