@@ -180,8 +180,6 @@ namespace SFD
                         if ((wMax2 != 1f || wMax3 != 1f || wMax4 != 1f) && !hitObjects.ContainsKey(objectData))
                         {
                             ObjectData glassObject = ObjectData.Read(fixture.GetBody());
-                            glassObject.BeforePlayerMeleeHit(this, new PlayerBeforeHitEventArgs(PlayerHitAction.Punch, fixture, Converter.ConvertBox2DToWorld(rco.point), this.GetCurrentMeleeWeaponInUse().Properties.Damage));
-                            glassObject.PlayerMeleeHit(this, new PlayerHitEventArgs(PlayerHitAction.Punch, fixture, Converter.ConvertBox2DToWorld(rco.point), this.GetCurrentMeleeWeaponInUse().Properties.Damage));
                             hitObjects.Add(glassObject, new HitObjectInMelee(glassObject, fixture, rco.point));
                         }
                         return true;
@@ -213,8 +211,6 @@ namespace SFD
                 if ((downFraction != 1f || upFraction != 1f) && !hitObjects.ContainsKey(objectData))
                 {
                     ObjectData tileObject = ObjectData.Read(fixture.GetBody());
-                    tileObject.BeforePlayerMeleeHit(this, new PlayerBeforeHitEventArgs(PlayerHitAction.Punch, fixture, Converter.ConvertBox2DToWorld(rco.point), this.GetCurrentMeleeWeaponInUse().Properties.Damage));
-                    tileObject.PlayerMeleeHit(this, new PlayerHitEventArgs(PlayerHitAction.Punch, fixture, Converter.ConvertBox2DToWorld(rco.point), this.GetCurrentMeleeWeaponInUse().Properties.Damage));
                     hitObjects.Add(tileObject, new HitObjectInMelee(tileObject, fixture, rco.point));
                 }
                 return continueQuery && !(objectData is Objects.ObjectCrate);
