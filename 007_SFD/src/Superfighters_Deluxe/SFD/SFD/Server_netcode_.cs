@@ -467,7 +467,7 @@ namespace SFD
                                                     gameUser.Profile = connectRequestData.UserProfiles[i];
                                                     gameUser.Profile.Name = this.GameInfo.GetUniqueNameForGameUser(gameUser);
                                                     gameUser.Profile.Updated = true;
-                                                    gameUser.IsSpectator = false;
+                                                    gameUser.IsSpectator = connectRequestData.AsSpectators;
                                                     gameUser.Spectating = userSpectating;
                                                     gameUser.IsHost = isHost;
                                                     gameUser.IsModerator = isHost;
