@@ -59,7 +59,7 @@ namespace SFD
                 {
                     try
                     {
-                        if(File.Exists(newFullName))
+                        if(File.Exists(newFullName) && File.Exists(file))
                         {
                             File.Delete(newFullName);
                         }
@@ -68,7 +68,10 @@ namespace SFD
                             Directory.CreateDirectory(newDirectory);
                         }
 
-                        fileInfo.MoveTo(newFullName);
+                        if(File.Exists(file))
+                        {
+                            fileInfo.MoveTo(newFullName);
+                        }
 
                         if(Directory.GetFiles(deleteTemp, "*", SearchOption.AllDirectories).Length <= 0)
                         {
