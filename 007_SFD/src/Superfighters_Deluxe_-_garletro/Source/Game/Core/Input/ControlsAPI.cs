@@ -292,7 +292,7 @@ namespace SFD
             SFDConfig.GetValueKey("K_TOGGLE_GUI", (int)Keys.F9, out key);
             VirtualKeyboard.BindedKeys[0].Add(new VirtualKey(key, VIRTUAL_KEY.K_TOGGLE_GUI, "K_TOGGLE_GUI", "TOGGLE GUI", VirtualKeyboard.MISC_KEYS));
 
-            SFDConfig.GetValueKey("K_TOGGLE_FULLSCREEN", (int)Keys.Tab, out key);
+            SFDConfig.GetValueKey("K_TOGGLE_FULLSCREEN", (int)Keys.F12, out key);
             VirtualKeyboard.BindedKeys[0].Add(new VirtualKey(key, VIRTUAL_KEY.K_TOGGLE_FULLSCREEN, "K_TOGGLE_FULLSCREEN", "TOGGLE FULLSCREEN", VirtualKeyboard.MISC_KEYS));
 
             SFDConfig.GetValueKey("K_PRINT_SCREEN", (int)Keys.PrintScreen, out key);
