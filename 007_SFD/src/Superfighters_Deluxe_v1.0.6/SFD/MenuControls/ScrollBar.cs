@@ -69,14 +69,14 @@ namespace SFD.MenuControls
         {
             if (mouseSelection.Y > this.handlePosition)
             {
-                while (mouseSelection.Y > this.handlePosition)
+                while (mouseSelection.Y > this.handlePosition && this.localHandlePosition < this.Height - 28)
                 {
                     this.parentMenu.Scroll(1);
                 }
             }
             else if (mouseSelection.Y < this.handlePosition)
             {
-                while (mouseSelection.Y < this.handlePosition)
+                while (mouseSelection.Y < this.handlePosition && this.localHandlePosition > 0)
                 {
                     this.parentMenu.Scroll(-1);
                 }
