@@ -347,7 +347,16 @@ namespace SFD
                     MapInfo tmpMapInfo;
                     for (int j = 0; j < mapFiles.Length; j++)
                     {
-                        tmpMapInfo = LoadMapInfo(mapFiles[j]);
+                        try
+                        {
+                            tmpMapInfo = LoadMapInfo(mapFiles[j]);
+                        }
+                        catch (Exception ex)
+                        {
+                            LastException = ex;
+                            tmpMapInfo = null;
+                            ConsoleOutput.ShowMessage(ConsoleOutputType.Loading, "Ignoring to load map '" + mapFiles[j] + "', file could not be read");
+                        }
                         if (tmpMapInfo != null)
                         {
                             VersionDifference diff = Constants.VersionCheckDifference(tmpMapInfo.Version, "Pre-Alpha v.1.3.0");
