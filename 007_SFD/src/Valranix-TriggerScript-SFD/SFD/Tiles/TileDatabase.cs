@@ -457,6 +457,7 @@ namespace SFD.Tiles
                                 f.punchable = ts.punchable;
                                 f.kickable = ts.kickable;
                                 f.kickableTop = ts.kickableTop;
+                                f.blockMelee = ts.blockMelee;
                                 ts.fixtures.Add(f);
                             }
                             if (ts.tileMaterial != null && f.material == null)
