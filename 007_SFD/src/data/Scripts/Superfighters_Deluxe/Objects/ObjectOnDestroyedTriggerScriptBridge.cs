@@ -103,6 +103,10 @@ namespace SFD.Objects
 
         public override void SetEnabled(bool enabled)
         {
+            if (this.m_base == null)
+            {
+                return;
+            }
             this.m_base.SetEnabled(enabled);
         }
 
@@ -284,7 +288,7 @@ namespace SFD.Objects
 
         public override bool IsRemoved
         {
-            get { return this.m_base.IsRemoved; }
+            get { return this.m_base == null || this.m_base.IsRemoved; }
         }
 
         public override bool RemovalInitiated
