@@ -355,8 +355,11 @@ namespace SFD.Tiles
         private void CalculateUsableColors()
         {
             m_usableColors = Textures.GetTextureColorableFields(Texture, ColorPalette);
-            m_colorPalette = m_colorPalette.Copy();
-            m_colorPalette.AdjustColorFields(m_usableColors);
+            if (m_colorPalette != null)
+            {
+                m_colorPalette = m_colorPalette.Copy();
+                m_colorPalette.AdjustColorFields(m_usableColors);
+            }
         }
 
         /// <summary>
