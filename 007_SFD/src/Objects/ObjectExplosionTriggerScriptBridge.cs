@@ -73,7 +73,7 @@ namespace SFD.Objects
         public override SFDGameScriptInterface.Area GetAABB() { return ((IObject)m_base).GetAABB(); }
         public override float GetHealth() { return ((IObject)m_base).GetHealth(); }
         public override void SetHealth(float value) { ((IObject)m_base).SetHealth(value); }
-        public override bool IsRemoved { get { return ((IObject)m_base).IsRemoved; } }
+        public override bool IsRemoved { get { return m_base == null || ((IObject)m_base).IsRemoved; } }
         public override bool RemovalInitiated { get { return ((IObject)m_base).RemovalInitiated; } }
         public override bool DestructionInitiated { get { return ((IObject)m_base).DestructionInitiated; } }
         public override void Remove() { ((IObject)m_base).Remove(); }

@@ -265,7 +265,7 @@ namespace SFD.Objects
 
         public override bool IsRemoved
         {
-            get { return m_base.IsRemoved; }
+            get { return m_base == null || m_base.IsRemoved; }
         }
 
         public override bool RemovalInitiated

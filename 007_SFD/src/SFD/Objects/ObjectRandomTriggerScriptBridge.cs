@@ -204,7 +204,7 @@ namespace SFD.Objects
         }               
         public override bool IsRemoved {
             get  {
-                return ((IObject)m_base).IsRemoved;
+                return m_base == null || ((IObject)m_base).IsRemoved;
             }
         }  
         public override bool RemovalInitiated {

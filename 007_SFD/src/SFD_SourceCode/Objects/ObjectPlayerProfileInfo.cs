@@ -144,7 +144,7 @@ namespace SFD.Objects
             m_base.SetHealth(value);
         }
 
-        public override bool IsRemoved { get { return m_base.IsRemoved; } }
+        public override bool IsRemoved { get { return m_base == null || m_base.IsRemoved; } }
 
         public override bool RemovalInitiated { get { return m_base.RemovalInitiated; } }
 

@@ -43,37 +43,37 @@ namespace SFD.Objects
 
         public override void SetMotorEnabled(bool enabled)
         {
-            if (m_base.IsRemoved == true) { return; }
+            if (IsRemoved == true) { return; }
             m_joint.Properties.Get(ObjectPropertyID.JointEnableMotor).Value = enabled;
         }
 
         public override bool GetMotorEnabled()
         {
-            if (m_base.IsRemoved == true) { return false; }
+            if (IsRemoved == true) { return false; }
             return (bool)m_joint.Properties.Get(ObjectPropertyID.JointEnableMotor).Value;
         }
 
         public override void SetMotorSpeed(float value)
         {
-            if (m_base.IsRemoved == true) { return; }
+            if (IsRemoved == true) { return; }
             m_joint.Properties.Get(ObjectPropertyID.JointMotorSpeed).Value = value;
         }
 
         public override float GetMotorSpeed()
         {
-            if (m_base.IsRemoved == true) { return 0; }
+            if (IsRemoved == true) { return 0; }
             return (float)m_joint.Properties.Get(ObjectPropertyID.JointMotorSpeed).Value;
         }
 
         public override void SetMaxMotorTorque(float value)
         {
-            if (m_base.IsRemoved == true) { return; }
+            if (IsRemoved == true) { return; }
             m_joint.Properties.Get(ObjectPropertyID.JointMaxMotorTorque).Value = value;
         }
 
         public override float GetMaxMotorTorque()
         {
-            if (m_base.IsRemoved == true) { return 0; }
+            if (IsRemoved == true) { return 0; }
             return (float)m_joint.Properties.Get(ObjectPropertyID.JointMaxMotorTorque).Value;
         }
 
@@ -277,7 +277,7 @@ namespace SFD.Objects
             m_base.SetHealth(value);
         }
 
-        public override bool IsRemoved { get { return m_base.IsRemoved; } }
+        public override bool IsRemoved { get { return m_base == null || m_base.IsRemoved; } }
         public override bool RemovalInitiated { get { return m_base.RemovalInitiated; } }
         public override bool DestructionInitiated { get { return m_base.DestructionInitiated; } }
 

@@ -42,79 +42,79 @@ namespace SFD.Objects
 
         public override void SetMotorEnabled(bool enabled)
         {
-            if (m_base.IsRemoved == true) { return; }
+            if (IsRemoved == true) { return; }
             m_joint.Properties.Get(ObjectPropertyID.JointEnableMotor).Value = enabled;
         }
 
         public override bool GetMotorEnabled()
         {
-            if (m_base.IsRemoved == true) { return false; }
+            if (IsRemoved == true) { return false; }
             return (bool)m_joint.Properties.Get(ObjectPropertyID.JointEnableMotor).Value;
         }
 
         public override void SetLimitEnabled(bool enabled)
         {
-            if (m_base.IsRemoved == true) { return; }
+            if (IsRemoved == true) { return; }
             m_joint.Properties.Get(ObjectPropertyID.JointEnableLimit).Value = enabled;
         }
 
         public override bool GetLimitEnabled()
         {
-            if (m_base.IsRemoved == true) { return false; }
+            if (IsRemoved == true) { return false; }
             return (bool)m_joint.Properties.Get(ObjectPropertyID.JointEnableLimit).Value;
         }
 
         public override void SetJointUpperLimit(float value)
         {
-            if (m_base.IsRemoved == true) { return; }
+            if (IsRemoved == true) { return; }
             m_joint.Properties.Get(ObjectPropertyID.JointUpperAngle).Value = value;
         }
 
         public override float GetJointUpperLimit()
         {
-            if (m_base.IsRemoved == true) { return 0; }
+            if (IsRemoved == true) { return 0; }
             return (float)m_joint.Properties.Get(ObjectPropertyID.JointUpperAngle).Value;
         }
 
         public override void SetJointLowerLimit(float value)
         {
-            if (m_base.IsRemoved == true) { return; }
+            if (IsRemoved == true) { return; }
             m_joint.Properties.Get(ObjectPropertyID.JointLowerAngle).Value = value;
         }
 
         public override float GetJointLowerLimit()
         {
-            if (m_base.IsRemoved == true) { return 0; }
+            if (IsRemoved == true) { return 0; }
             return (float)m_joint.Properties.Get(ObjectPropertyID.JointLowerAngle).Value;
         }
 
         public override void SetMotorSpeed(float value)
         {
-            if (m_base.IsRemoved == true) { return; }
+            if (IsRemoved == true) { return; }
             m_joint.Properties.Get(ObjectPropertyID.JointMotorSpeed).Value = value;
         }
 
         public override float GetMotorSpeed()
         {
-            if (m_base.IsRemoved == true) { return 0; }
+            if (IsRemoved == true) { return 0; }
             return (float)m_joint.Properties.Get(ObjectPropertyID.JointMotorSpeed).Value;
         }
 
         public override void SetMaxMotorTorque(float value)
         {
-            if (m_base.IsRemoved == true) { return; }
+            if (IsRemoved == true) { return; }
             m_joint.Properties.Get(ObjectPropertyID.JointMaxMotorTorque).Value = value;
         }
 
         public override float GetMaxMotorTorque()
         {
-            if (m_base.IsRemoved == true) { return 0; }
+            if (IsRemoved == true) { return 0; }
             return (float)m_joint.Properties.Get(ObjectPropertyID.JointMaxMotorTorque).Value;
         }
 
         public override IObject GetTargetObjectA()
         {
-            if (m_base.IsRemoved == true) { return null; }
+            if (IsRemoved == true) { return null; }
             ObjectData objectData = m_joint.GetTargetObjectA();
             return (objectData != null) ? objectData.ScriptBridge : null;
         }
@@ -122,13 +122,13 @@ namespace SFD.Objects
         public override void SetTargetObjectA(IObject objectA)
         {
             //WARNING: Here we don't use auto-setter-teleport since revolute joint should always stay at location.
-            if (m_base.IsRemoved == true) { return; }
+            if (IsRemoved == true) { return; }
             m_joint.SetTargetObjectA((objectA != null) ? objectA.UniqueId : 0);
         }
 
         public override IObject GetTargetObjectB()
         {
-            if (m_base.IsRemoved == true) { return null; }
+            if (IsRemoved == true) { return null; }
             ObjectData objectData = m_joint.GetTargetObjectB();
             return (objectData != null) ? objectData.ScriptBridge : null;
         }
@@ -136,7 +136,7 @@ namespace SFD.Objects
         public override void SetTargetObjectB(IObject objectB)
         {
             //WARNING: Here we don't use auto-setter-teleport since revolute joint should always stay at location.
-            if (m_base.IsRemoved == true) { return; }
+            if (IsRemoved == true) { return; }
             m_joint.SetTargetObjectB((objectB != null) ? objectB.UniqueId : 0);
         }
 
@@ -253,7 +253,7 @@ namespace SFD.Objects
             m_base.SetHealth(value);
         }
 
-        public override bool IsRemoved { get { return m_base.IsRemoved; } }
+        public override bool IsRemoved { get { return m_base == null || m_base.IsRemoved; } }
         public override bool RemovalInitiated { get { return m_base.RemovalInitiated; } }
         public override bool DestructionInitiated { get { return m_base.DestructionInitiated; } }
 

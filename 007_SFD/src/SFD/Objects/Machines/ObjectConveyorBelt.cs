@@ -28,7 +28,7 @@ namespace SFD.Objects
 
 		public override void SetMotorSpeed(float value)
 		{
-			if (!m_base.IsRemoved)
+			if (!IsRemoved)
 			{
 				m_conveyorBelt.Properties.Get(ObjectPropertyID.JointMotorSpeed).Value = value;
 			}
@@ -36,7 +36,7 @@ namespace SFD.Objects
 
 		public override float GetMotorSpeed()
 		{
-			if (m_base.IsRemoved)
+			if (IsRemoved)
 			{
 				return 0f;
 			}
@@ -45,7 +45,7 @@ namespace SFD.Objects
 
 		public override void SetMaxMotorTorque(float value)
 		{
-			if (!m_base.IsRemoved)
+			if (!IsRemoved)
 			{
 				m_conveyorBelt.Properties.Get(ObjectPropertyID.JointMaxMotorTorque).Value = value;
 			}
@@ -53,7 +53,7 @@ namespace SFD.Objects
 
 		public override float GetMaxMotorTorque()
 		{
-			if (m_base.IsRemoved)
+			if (IsRemoved)
 			{
 				return 0f;
 			}
@@ -193,7 +193,7 @@ namespace SFD.Objects
 		{
 			get
 			{
-				return m_base.IsRemoved;
+				return m_base == null || m_base.IsRemoved;
 			}
 		}
 

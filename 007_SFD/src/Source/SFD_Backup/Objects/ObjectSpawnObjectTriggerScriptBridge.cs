@@ -260,7 +260,7 @@ namespace SFD.Objects
         /// </summary>
         public override bool IsRemoved
         {
-            get { return ((SFDGameScriptInterface.IObject)m_base).IsRemoved; }
+            get { return m_base == null || ((SFDGameScriptInterface.IObject)m_base).IsRemoved; }
         }
         public override bool RemovalInitiated
         {

@@ -45,7 +45,7 @@ namespace SFD.Objects
         /// </summary>
         public override void SetDelay(int value)
         {
-            if (this.m_base.IsRemoved) { return; }
+            if (this.IsRemoved) { return; }
             this.m_joint.Properties.Get(ObjectPropertyID.Delay).Value = value;
         }
 
@@ -54,7 +54,7 @@ namespace SFD.Objects
         /// </summary>
         public override int GetDelay()
         {
-            if (this.m_base.IsRemoved) { return 0; }
+            if (this.IsRemoved) { return 0; }
             return ((int)this.m_joint.Properties.Get(ObjectPropertyID.Delay).Value);
         }
 
@@ -63,7 +63,7 @@ namespace SFD.Objects
         /// </summary>
         public override IObjectElevatorPathJoint GetNextPathJoint()
         {
-            if (this.m_base.IsRemoved) { return null; }
+            if (this.IsRemoved) { return null; }
             ObjectElevatorPathJoint nextJoint = this.m_joint.GetNextPathJoint();
             if (nextJoint != null) { return (IObjectElevatorPathJoint)nextJoint.ScriptBridge; }
             return null;
@@ -74,7 +74,7 @@ namespace SFD.Objects
         /// </summary>
         public override void SetNextPathJoint(IObjectElevatorPathJoint nextPathJoint)
         {
-            if (this.m_base.IsRemoved) { return; }
+            if (this.IsRemoved) { return; }
             int uniqueID = 0;
             if (nextPathJoint != null)
             {
@@ -287,7 +287,7 @@ namespace SFD.Objects
         {
             get
             {
-                return this.m_base.IsRemoved;
+                return this.m_base == null || this.m_base.IsRemoved;
             }
         }
         public override bool RemovalInitiated

@@ -204,7 +204,7 @@ namespace SFD.Objects
         {
             get
             {
-                return this.m_base.IsRemoved;
+                return this.m_base == null || this.m_base.IsRemoved;
             }
         }
         public override bool RemovalInitiated

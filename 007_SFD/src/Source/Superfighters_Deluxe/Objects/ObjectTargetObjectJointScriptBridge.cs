@@ -35,7 +35,7 @@ namespace SFD.Objects
 
         public override IObject GetTargetObject()
         {
-            if (this.m_base.IsRemoved)
+            if (this.IsRemoved)
             {
                 return null;
             }
@@ -178,7 +178,7 @@ namespace SFD.Objects
 
         public override bool IsRemoved
         {
-            get { return this.m_base.IsRemoved; }
+            get { return this.m_base == null || this.m_base.IsRemoved; }
         }
 
         public override bool RemovalInitiated

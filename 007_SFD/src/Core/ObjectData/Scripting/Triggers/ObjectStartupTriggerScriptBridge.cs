@@ -77,7 +77,7 @@ namespace SFD.Objects
         public override SFDGameScriptInterface.Area GetAABB() => m_base.GetAABB();
         public override float GetHealth() => m_base.GetHealth();
         public override void SetHealth(float value) => m_base.SetHealth(value);
-        public override bool IsRemoved => m_base.IsRemoved;
+        public override bool IsRemoved => m_base == null || m_base.IsRemoved;
         public override bool RemovalInitiated => m_base.RemovalInitiated;
         public override bool DestructionInitiated => m_base.DestructionInitiated;
         public override void Remove() => m_base.Remove();

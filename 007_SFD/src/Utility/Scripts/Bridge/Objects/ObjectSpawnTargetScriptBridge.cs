@@ -208,7 +208,7 @@ namespace SFD.Objects
 
         public override bool IsRemoved
         {
-            get { return this.m_base.IsRemoved; }
+            get { return this.m_base == null || this.m_base.IsRemoved; }
         }
 
         public override bool RemovalInitiated
