@@ -189,6 +189,28 @@ namespace SFD.Tests
         }
 
         [Fact]
+        public void KickAtAWallHitsItOnce()
+        {
+            StartMatch(-140f);
+            try
+            {
+                // the kick's ray cast and its box both find the wall in front
+                for (int i = 1; i <= 2; i++)
+                {
+                    m_world.CreateTile(new SpawnObjectInformation(m_world.CreateObjectData("Concrete00"), new Vector2(-130f, i * 8f)));
+                }
+                Run(10);
+                Press(VIRTUAL_KEY.K_KICK);
+                Assert.Equal(PlayerAction.Kick, m_player.CurrentAction);
+                Assert.True(RunUntil(() => m_player.CurrentAction == PlayerAction.Idle, 120), "the kick ends: " + m_player.CurrentAction);
+            }
+            finally
+            {
+                m_world.Dispose();
+            }
+        }
+
+        [Fact]
         public void KatanaPickedUpFromTheFloorCutsHarderThanFists()
         {
             StartMatch(-140f);
@@ -275,7 +297,7 @@ namespace SFD.Tests
         }
 
         [Fact]
-        public void HostsOwnPlayerJumpIsSeenInTheServersWorld()
+        public void HostsOwnPlayerJumpAndCrateImpactReachTheServersWorld()
         {
             UseFreeHostPort();
             if (VirtualKeyboard.BindedKeys == null)
@@ -326,6 +348,18 @@ namespace SFD.Tests
                     Assert.True(UpdateClientUntil(client, () => onServer.Position.Y > ground + 12f), "the server's player rises: " + onServer.Position);
                     client.KeyUpEvent(jumpKey);
                     Assert.True(UpdateClientUntil(client, () => !onServer.InAir && Math.Abs(onServer.Position.Y - ground) < 2f), "and lands: " + onServer.Position);
+
+                    // the host's client reports its player's impact on a crate, as Player.RegisterFallDamageAmongExistingImpacts does
+                    ObjectData crate;
+                    lock (server.ServerUpdateLockObject)
+                    {
+                        crate = server.GameWorld.CreateObjectData("Crate00");
+                        server.GameWorld.CreateTile(new SpawnObjectInformation(crate, onServer.Position + new Vector2(40f, 0f)));
+                    }
+                    float crateHealth = crate.Health.CurrentValue;
+                    Player.ObjectImpactData impact = new Player.ObjectImpactData { ObjectID = crate.ObjectID, ObjectDamage = 20f };
+                    client.SendMessage(MessageType.SyncPlayerObjectImpact, new NetMessage.SyncPlayerObjectImpact.Data { PlayerID = own.GetID(), ObjectImpacts = new System.Collections.Generic.List<Player.ObjectImpactData> { impact } });
+                    Assert.True(WaitFor(() => crate.Health.CurrentValue < crateHealth), "the server's crate takes the impact: " + crate.Health.CurrentValue);
                 }
                 finally
                 {

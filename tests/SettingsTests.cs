@@ -185,7 +185,24 @@ namespace SFD.Tests
             Assert.Equal(1, Field<MenuItemDropdown>(panel, "m_menuItemSuddenDeathEnabled").ValueId);
             Assert.Equal(1, Field<MenuItemDropdown>(panel, "m_menuItemEvenTeams").ValueId);
             Assert.Equal(0, Field<MenuItemDropdown>(panel, "m_menuItemKickAFKActive").ValueId);
+
+            // the options fill more than the panel: a click at the foot of the menu's scroll bar scrolls it to its end
+            Menu menu = Field<List<Element>>(panel, "members").OfType<Menu>().Single();
+            Microsoft.Xna.Framework.Rectangle bar = Field<ScrollBar>(menu, "scrollBar").Area;
+            System.Threading.Thread click = new System.Threading.Thread(() => menu.MouseClick(new Microsoft.Xna.Framework.Rectangle(bar.X + 1, bar.Bottom - 2, 1, 1))) { IsBackground = true };
+            click.Start();
+            Assert.True(click.Join(5000), "the click returns");
+            Assert.True(Field<int>(menu, "topItemId") > 0);
             panel.KeyPress(Keys.Escape);
+        }
+
+        [Fact]
+        public void UserFoldersAreCreatedUnderAHomeFolderWithADotInItsName()
+        {
+            // as Constants.Paths.SetupPaths creates them under the user's home, e.g. /home/john.doe
+            string profilePath = Path.Combine(m_folder, "john.doe", "Superfighters Deluxe", "Profile");
+            Constants.Paths.CreateDirectory(profilePath);
+            Assert.True(Directory.Exists(profilePath));
         }
     }
 }
