@@ -8,7 +8,7 @@ using Xunit;
 
 namespace SFD.Tests
 {
-    // The map editor (issue 14): a map built through the editor's own calls, with the game's data loaded
+    // The map editor: a map built through the editor's own calls, with the game's data loaded
     [Collection("Game data")]
     public class EditorTests
     {

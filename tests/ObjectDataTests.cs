@@ -6,7 +6,7 @@ using Xunit;
 
 namespace SFD.Tests
 {
-    // World objects (issue 10): the class a tile key names, damage until the object leaves the world,
+    // World objects: the class a tile key names, damage until the object leaves the world,
     // and properties through the map's own object save and load, on the loaded game data (GameDataFixture).
     [Collection("Game data")]
     public class ObjectDataTests

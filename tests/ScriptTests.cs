@@ -6,7 +6,7 @@ using Xunit;
 
 namespace SFD.Tests
 {
-    // Map scripts (issue 20): the world's script compiled against the script API, run in the sandbox, called by triggers.
+    // Map scripts: the world's script compiled against the script API, run in the sandbox, called by triggers.
     [Collection("Game data")]
     public class ScriptTests
     {

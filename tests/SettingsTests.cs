@@ -9,7 +9,7 @@ using Xunit;
 
 namespace SFD.Tests
 {
-    // Tutorial, key binds, profile customisation and language choice (issue 19): the panels' own code, the files they write, and the start reading them back.
+    // Tutorial, key binds, profile customisation and language choice: the panels' own code, the files they write, and the start reading them back.
     [Collection("Game data")]
     public class SettingsTests : IDisposable
     {

@@ -10,7 +10,7 @@ using static SFD.Tests.GameDataFixture;
 
 namespace SFD.Tests
 {
-    // A match's world (issue 17): objects break, burn and explode, triggers fire and slow motion runs,
+    // A match's world: objects break, burn and explode, triggers fire and slow motion runs,
     // through the world's own update on the loaded game data (GameDataFixture).
     [Collection("Game data")]
     public class WorldObjectsTests
