@@ -56,21 +56,21 @@ namespace SFD
             switch (weaponTypeInUse)
             {
                 case WeaponItemType.Melee:
-                    int num = -1;
+                    int weaponSlot = -1;
                     MWeapon mWeapon = null;
                     if (localPlayer.GetCurrentMeleeWeaponInUse().Properties.IsMakeshift)
                     {
                         mWeapon = localPlayer.CurrentMeleeMakeshiftWeapon;
-                        num = -1;
+                        weaponSlot = -1;
                     }
                     else
                     {
                         mWeapon = localPlayer.CurrentMeleeWeapon;
-                        num = 0;
+                        weaponSlot = 0;
                     }
                     if (mWeapon != null)
                     {
-                        m_currentWeaponDrawn = num;
+                        m_currentWeaponDrawn = weaponSlot;
                         lblWeaponName = mWeapon.Properties.VisualText.ToUpper();
                         lblAmmo = "";
                         lblAmmoMags = "";
@@ -79,25 +79,25 @@ namespace SFD
                     break;
 
                 case WeaponItemType.Handgun:
-                    RWeapon rWeapon = localPlayer.CurrentHandgunWeapon;
-                    if (rWeapon != null)
+                    RWeapon handgunWeapon = localPlayer.CurrentHandgunWeapon;
+                    if (handgunWeapon != null)
                     {
                         m_currentWeaponDrawn = 1;
-                        lblWeaponName = rWeapon.Properties.VisualText.ToUpper();
-                        lblAmmo = rWeapon.CurrentRoundsInWeapon.ToString();
-                        lblAmmoMags = ((rWeapon.Properties.MaxCarriedSpareMags == 0) ? "-" : rWeapon.CurrentSpareMags.ToString());
+                        lblWeaponName = handgunWeapon.Properties.VisualText.ToUpper();
+                        lblAmmo = handgunWeapon.CurrentRoundsInWeapon.ToString();
+                        lblAmmoMags = ((handgunWeapon.Properties.MaxCarriedSpareMags == 0) ? "-" : handgunWeapon.CurrentSpareMags.ToString());
                         return;
                     }
                     break;
 
                 case WeaponItemType.Rifle:
-                    RWeapon rWeapon2 = localPlayer.CurrentRifleWeapon;
-                    if (rWeapon2 != null)
+                    RWeapon rifleWeapon = localPlayer.CurrentRifleWeapon;
+                    if (rifleWeapon != null)
                     {
                         m_currentWeaponDrawn = 2;
-                        lblWeaponName = rWeapon2.Properties.VisualText.ToUpper();
-                        lblAmmo = rWeapon2.CurrentRoundsInWeapon.ToString();
-                        lblAmmoMags = ((rWeapon2.Properties.MaxCarriedSpareMags == 0) ? "-" : rWeapon2.CurrentSpareMags.ToString());
+                        lblWeaponName = rifleWeapon.Properties.VisualText.ToUpper();
+                        lblAmmo = rifleWeapon.CurrentRoundsInWeapon.ToString();
+                        lblAmmoMags = ((rifleWeapon.Properties.MaxCarriedSpareMags == 0) ? "-" : rifleWeapon.CurrentSpareMags.ToString());
                         return;
                     }
                     break;
@@ -143,36 +143,36 @@ namespace SFD
             {
                 return;
             }
-            Color xB = Constants.COLORS.MENU_BLACK_ALPHA;
-            Color c = new Color(128, 128, 128, 128);
-            Color color = new Color(Constants.COLORS.LIFE_BAR.R / 2, Constants.COLORS.LIFE_BAR.G / 2, Constants.COLORS.LIFE_BAR.B / 2, 128);
+            Color backgroundColor = Constants.COLORS.MENU_BLACK_ALPHA;
+            Color foregroundColor = new Color(128, 128, 128, 128);
+            Color barColor = new Color(Constants.COLORS.LIFE_BAR.R / 2, Constants.COLORS.LIFE_BAR.G / 2, Constants.COLORS.LIFE_BAR.B / 2, 128);
             SpriteFont font = Constants.Font1;
-            float num = (float)(GameSFD.WIDTH - 66 * 5 - 8);
+            float slotsStartX = (float)(GameSFD.WIDTH - 66 * 5 - 8);
             for (int i = 0; i < 5; i++)
             {
-                Vector2 v = new Vector2(num + (float)(i * 66), 10f);
-                Color color2 = xB;
+                Vector2 slotPosition = new Vector2(slotsStartX + (float)(i * 66), 10f);
+                Color slotColor = backgroundColor;
                 if (this.m_currentWeaponDrawn == i)
                 {
-                    color2 = c;
+                    slotColor = foregroundColor;
                 }
-                spriteBatch.Draw(Constants.WhitePixel, new Rectangle((int)v.X, (int)v.Y, 64, 48), color2);
-                DrawWithOutline((i + 1).ToString(), new Vector2(v.X, v.Y - 8f), spriteBatch, c);
+                spriteBatch.Draw(Constants.WhitePixel, new Rectangle((int)slotPosition.X, (int)slotPosition.Y, 64, 48), slotColor);
+                DrawWithOutline((i + 1).ToString(), new Vector2(slotPosition.X, slotPosition.Y - 8f), spriteBatch, foregroundColor);
             }
             spriteBatch.End();
             GameSFD.Handle.StartSpriteBatchCustomEffect(spriteBatch, 1f);
             for (int j = 0; j < 5; j++)
             {
-                Texture2D texture2D = null;
-                int num2 = j;
-                switch (num2)
+                Texture2D itemTexture = null;
+                int slotIndex = j;
+                switch (slotIndex)
                 {
                     case 0:
                         {
                             MWeapon cMeleeWeapon = me.CurrentMeleeWeapon;
                             if (cMeleeWeapon != null)
                             {
-                                texture2D = cMeleeWeapon.Visuals.Model;
+                                itemTexture = cMeleeWeapon.Visuals.Model;
                             }
                             break;
                         }
@@ -181,7 +181,7 @@ namespace SFD
                             RWeapon cHandgunWeapon = me.CurrentHandgunWeapon;
                             if (cHandgunWeapon != null)
                             {
-                                texture2D = cHandgunWeapon.Visuals.Model;
+                                itemTexture = cHandgunWeapon.Visuals.Model;
                             }
                             break;
                         }
@@ -190,7 +190,7 @@ namespace SFD
                             RWeapon cRifleWeapon = me.CurrentRifleWeapon;
                             if (cRifleWeapon != null)
                             {
-                                texture2D = cRifleWeapon.Visuals.Model;
+                                itemTexture = cRifleWeapon.Visuals.Model;
                             }
                             break;
                         }
@@ -199,7 +199,7 @@ namespace SFD
                             TWeapon cThrownWeapon = me.CurrentThrownWeapon;
                             if (cThrownWeapon != null)
                             {
-                                texture2D = cThrownWeapon.Visuals.Model;
+                                itemTexture = cThrownWeapon.Visuals.Model;
                             }
                             break;
                         }
@@ -208,76 +208,76 @@ namespace SFD
                             PItem cPowerupItem = me.CurrentPowerupItem;
                             if (cPowerupItem != null)
                             {
-                                texture2D = cPowerupItem.Visuals.Model;
+                                itemTexture = cPowerupItem.Visuals.Model;
                             }
                             break;
                         }
                 }
-                Vector2 vector = new Vector2(num + (float)(j * 66), 10f);
-                if (texture2D != null)
+                Vector2 slotPosition = new Vector2(slotsStartX + (float)(j * 66), 10f);
+                if (itemTexture != null)
                 {
-                    Vector2 position = new Vector2(vector.X + 32f, vector.Y + 24f);
-                    Vector2 origin = new Vector2((float)(texture2D.Width / 2), (float)(texture2D.Height / 2));
-                    spriteBatch.Draw(texture2D, position, null, Color.Gray, 0f, origin, 2f, SpriteEffects.None, 0f);
+                    Vector2 position = new Vector2(slotPosition.X + 32f, slotPosition.Y + 24f);
+                    Vector2 origin = new Vector2((float)(itemTexture.Width / 2), (float)(itemTexture.Height / 2));
+                    spriteBatch.Draw(itemTexture, position, null, Color.Gray, 0f, origin, 2f, SpriteEffects.None, 0f);
                 }
             }
             spriteBatch.End();
             m_game.StartSpriteBatch(spriteBatch);
-            Color color3 = Color.Magenta;
-            int num3 = 0;
-            DrawWithOutline("LIFE", new Vector2(10f, 4f), spriteBatch, color);
-            color3 = ((me.Health.TimeSinceLastModified <= 50f) ? Color.White : color);
-            num3 = (int)(192f * me.Health.Fullness);
-            if (num3 > 0)
+            Color fillColor = Color.Magenta;
+            int fillWidth = 0;
+            DrawWithOutline("LIFE", new Vector2(10f, 4f), spriteBatch, barColor);
+            fillColor = ((me.Health.TimeSinceLastModified <= 50f) ? Color.White : barColor);
+            fillWidth = (int)(192f * me.Health.Fullness);
+            if (fillWidth > 0)
             {
-                Rectangle destinationRectangle = new Rectangle(10, 24, num3, 12);
-                spriteBatch.Draw(Constants.WhitePixel, destinationRectangle, color3);
+                Rectangle destinationRectangle = new Rectangle(10, 24, fillWidth, 12);
+                spriteBatch.Draw(Constants.WhitePixel, destinationRectangle, fillColor);
             }
-            if (num3 < 192)
+            if (fillWidth < 192)
             {
-                Rectangle destinationRectangle = new Rectangle(10 + num3, 24, 192 - num3, 12);
-                spriteBatch.Draw(Constants.WhitePixel, destinationRectangle, xB);
+                Rectangle destinationRectangle = new Rectangle(10 + fillWidth, 24, 192 - fillWidth, 12);
+                spriteBatch.Draw(Constants.WhitePixel, destinationRectangle, backgroundColor);
             }
             spriteBatch.Draw(Constants.WhitePixel, new Rectangle(10, 24, 192, 2), new Color(32, 32, 32, 32));
             spriteBatch.Draw(Constants.WhitePixel, new Rectangle(10, 24, 2, 12), new Color(32, 32, 32, 32));
-            color3 = c;
-            num3 = (int)(192f * me.Energy.Fullness);
-            DrawWithOutline("ENERGY", new Vector2(10f, 32f), spriteBatch, c);
-            if (num3 > 0)
+            fillColor = foregroundColor;
+            fillWidth = (int)(192f * me.Energy.Fullness);
+            DrawWithOutline("ENERGY", new Vector2(10f, 32f), spriteBatch, foregroundColor);
+            if (fillWidth > 0)
             {
-                Rectangle destinationRectangle = new Rectangle(10, 52, num3, 12);
-                spriteBatch.Draw(Constants.WhitePixel, destinationRectangle, color3);
+                Rectangle destinationRectangle = new Rectangle(10, 52, fillWidth, 12);
+                spriteBatch.Draw(Constants.WhitePixel, destinationRectangle, fillColor);
             }
-            if (num3 < 192)
+            if (fillWidth < 192)
             {
-                Rectangle destinationRectangle = new Rectangle(10 + num3, 52, 192 - num3, 12);
-                spriteBatch.Draw(Constants.WhitePixel, destinationRectangle, xB);
+                Rectangle destinationRectangle = new Rectangle(10 + fillWidth, 52, 192 - fillWidth, 12);
+                spriteBatch.Draw(Constants.WhitePixel, destinationRectangle, backgroundColor);
             }
             spriteBatch.Draw(Constants.WhitePixel, new Rectangle(10, 52, 192, 2), new Color(32, 32, 32, 32));
             spriteBatch.Draw(Constants.WhitePixel, new Rectangle(10, 52, 2, 12), new Color(32, 32, 32, 32));
             string text = this.lblWeaponName.Replace("_", " ");
-            DrawWithOutline(text, new Vector2((float)(GameSFD.WIDTH - 12) - Constants.MeasureString(font, this.lblWeaponName).X, 60f), spriteBatch, c);
+            DrawWithOutline(text, new Vector2((float)(GameSFD.WIDTH - 12) - Constants.MeasureString(font, this.lblWeaponName).X, 60f), spriteBatch, foregroundColor);
             if (me.CurrentWeaponDrawn == WeaponItemType.Melee)
             {
-                int num4 = GameSFD.WIDTH - 192 - 12;
-                int num5 = 80;
+                int durabilityBarX = GameSFD.WIDTH - 192 - 12;
+                int durabilityBarY = 80;
                 MWeapon currentMeleeWeaponInUse = me.GetCurrentMeleeWeaponInUse();
                 if (currentMeleeWeaponInUse.Properties.WeaponID != 7)
                 {
-                    color3 = ((currentMeleeWeaponInUse.Durability.TimeSinceLastModified <= 50f) ? Color.White : color);
-                    num3 = (int)(192f * currentMeleeWeaponInUse.Durability.Fullness);
-                    if (num3 > 0)
+                    fillColor = ((currentMeleeWeaponInUse.Durability.TimeSinceLastModified <= 50f) ? Color.White : barColor);
+                    fillWidth = (int)(192f * currentMeleeWeaponInUse.Durability.Fullness);
+                    if (fillWidth > 0)
                     {
-                        Rectangle destinationRectangle = new Rectangle(num4, num5, num3, 12);
-                        spriteBatch.Draw(Constants.WhitePixel, destinationRectangle, color3);
+                        Rectangle destinationRectangle = new Rectangle(durabilityBarX, durabilityBarY, fillWidth, 12);
+                        spriteBatch.Draw(Constants.WhitePixel, destinationRectangle, fillColor);
                     }
-                    if (num3 < 192)
+                    if (fillWidth < 192)
                     {
-                        Rectangle destinationRectangle = new Rectangle(num4 + num3, num5, 192 - num3, 12);
-                        spriteBatch.Draw(Constants.WhitePixel, destinationRectangle, xB);
+                        Rectangle destinationRectangle = new Rectangle(durabilityBarX + fillWidth, durabilityBarY, 192 - fillWidth, 12);
+                        spriteBatch.Draw(Constants.WhitePixel, destinationRectangle, backgroundColor);
                     }
-                    spriteBatch.Draw(Constants.WhitePixel, new Rectangle(num4, num5, 192, 2), new Color(32, 32, 32, 32));
-                    spriteBatch.Draw(Constants.WhitePixel, new Rectangle(num4, num5, 2, 12), new Color(32, 32, 32, 32));
+                    spriteBatch.Draw(Constants.WhitePixel, new Rectangle(durabilityBarX, durabilityBarY, 192, 2), new Color(32, 32, 32, 32));
+                    spriteBatch.Draw(Constants.WhitePixel, new Rectangle(durabilityBarX, durabilityBarY, 2, 12), new Color(32, 32, 32, 32));
                 }
             }
             if (this.lblAmmo == "")
@@ -288,13 +288,13 @@ namespace SFD
             {
                 text = this.lblAmmo + " | " + this.lblAmmoMags;
             }
-            DrawWithOutline(text, new Vector2((float)(GameSFD.WIDTH - 12) - Constants.MeasureString(font, text).X, 80f), spriteBatch, c);
+            DrawWithOutline(text, new Vector2((float)(GameSFD.WIDTH - 12) - Constants.MeasureString(font, text).X, 80f), spriteBatch, foregroundColor);
             if (me.InThrowingMode)
             {
                 int left = GameSFD.WIDTH - 64;
                 int top = 100;
                 Rectangle destinationRectangle = new Rectangle(left, top, 64, 32);
-                spriteBatch.Draw(this.m_throwingModeIcon, destinationRectangle, c);
+                spriteBatch.Draw(this.m_throwingModeIcon, destinationRectangle, foregroundColor);
             }
         }
 

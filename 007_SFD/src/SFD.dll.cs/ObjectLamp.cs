@@ -65,10 +65,10 @@ namespace SFD.Objects
             }
             foreach (ObjectDecal decal in this.GetDecals())
             {
-                Vector2 vector = decal.HaveOffset ? base.Body.GetWorldPoint(decal.LocalOffset) : base.Body.Position;
-                Camera.ConvertBox2DToScreen(ref vector, out vector);
+                Vector2 decalPosition = decal.HaveOffset ? base.Body.GetWorldPoint(decal.LocalOffset) : base.Body.Position;
+                Camera.ConvertBox2DToScreen(ref decalPosition, out decalPosition);
                 float rotation = -base.Body.GetAngle();
-                spriteBatch.Draw(this.drawTexture, vector, null, Color.Gray, rotation, decal.TextureOrigin, Camera.Zoom, base.m_faceDirectionSpriteEffect, 0f);
+                spriteBatch.Draw(this.drawTexture, decalPosition, null, Color.Gray, rotation, decal.TextureOrigin, Camera.Zoom, base.m_faceDirectionSpriteEffect, 0f);
             }
         }
 
@@ -89,14 +89,14 @@ namespace SFD.Objects
         {
             if (base.GameOwner != GameOwnerEnum.Server)
             {
-                Vector2 vector = Vector2.Zero;
+                Vector2 effectOffset = Vector2.Zero;
                 if (base.Tile.Key == "STREETLAMP00")
                 {
-                    vector = new Vector2(0f, 32f);
+                    effectOffset = new Vector2(0f, 32f);
                 }
-                SoundHandler.PlaySound("BreakGlass", this.GetWorldPosition() + vector, base.GameWorld);
-                EffectHandler.PlayEffect("EL", this.GetWorldPosition() + vector, base.GameWorld);
-                EffectHandler.PlayEffect("G_P", this.GetWorldPosition() + vector, base.GameWorld);
+                SoundHandler.PlaySound("BreakGlass", this.GetWorldPosition() + effectOffset, base.GameWorld);
+                EffectHandler.PlayEffect("EL", this.GetWorldPosition() + effectOffset, base.GameWorld);
+                EffectHandler.PlayEffect("G_P", this.GetWorldPosition() + effectOffset, base.GameWorld);
                 if (base.Tile.Key == "TABLELAMP00")
                 {
                     EffectHandler.PlayEffect("CL_H", this.GetWorldPosition(), base.GameWorld, new object[] { new Color(0xac, 0x7c, 0) });

@@ -23,10 +23,10 @@ namespace SFD.Objects
             float rotation = -base.Body.GetAngle() + (((float) Math.Cos((double) this.m_angle)) * 0.25f);
             foreach (ObjectDecal decal in this.GetDecals())
             {
-                Vector2 vector = decal.HaveOffset ? base.Body.GetWorldPoint(decal.LocalOffset) : base.Body.Position;
-                Camera.ConvertBox2DToScreen(ref vector, out vector);
+                Vector2 decalPosition = decal.HaveOffset ? base.Body.GetWorldPoint(decal.LocalOffset) : base.Body.Position;
+                Camera.ConvertBox2DToScreen(ref decalPosition, out decalPosition);
                 Vector2 origin = new Vector2(((float) decal.Texture.Width) * 0.5f, (float) decal.Texture.Height);
-                spriteBatch.Draw(decal.Texture, vector + (new Vector2(0f, (float) (decal.Texture.Height / 2)) * Camera.Zoom), null, new Color(0xe0, 0xe0, 0xe0), rotation, origin, Camera.Zoom, base.m_faceDirectionSpriteEffect, 0f);
+                spriteBatch.Draw(decal.Texture, decalPosition + (new Vector2(0f, (float) (decal.Texture.Height / 2)) * Camera.Zoom), null, new Color(0xe0, 0xe0, 0xe0), rotation, origin, Camera.Zoom, base.m_faceDirectionSpriteEffect, 0f);
             }
         }
     }

@@ -34,8 +34,8 @@ namespace SFD.Objects
             if (base.GameOwner != GameOwnerEnum.Client)
             {
                 Player internalData = (Player) this.InternalData;
-                Vector2 vector = new Vector2(explosionData.ExplosionForceDirection.X * 7f, 3f + (explosionData.ExplosionForceDirection.Y * 5f));
-                internalData.Fall(vector * explosionData.ExplosionImpactPercentage);
+                Vector2 explosionVelocity = new Vector2(explosionData.ExplosionForceDirection.X * 7f, 3f + (explosionData.ExplosionForceDirection.Y * 5f));
+                internalData.Fall(explosionVelocity * explosionData.ExplosionImpactPercentage);
                 internalData.TakeExplosionDamage(explosionData);
             }
         }
@@ -134,7 +134,7 @@ namespace SFD.Objects
 
         private ObjectImpactDamageResult CheckObjectImpactDamage(Player plr, Fixture otherFixture, ObjectData otherObject, Vector2 worldPoint, SolveImpactContactHitAction action, float objectDamage, bool willKnockDownPlayer, float objBreakDamageModifier, Vector2 plrTotalLinearVelocity, ref float relativeDamage, out float objectHealthAfterImpact)
         {
-            ObjectImpactDamageResult none = ObjectImpactDamageResult.None;
+            ObjectImpactDamageResult result = ObjectImpactDamageResult.None;
             plr.WorldBody.GetMass();
             otherFixture.GetBody().GetMass();
             otherFixture.GetBody().GetLinearVelocityFromWorldPoint(worldPoint);
@@ -143,82 +143,82 @@ namespace SFD.Objects
             {
                 if ((relativeDamage > 0f) || willKnockDownPlayer)
                 {
-                    none = ObjectImpactDamageResult.PlayerDamage;
+                    result = ObjectImpactDamageResult.PlayerDamage;
                 }
-                float currentValue = otherObject.Health.CurrentValue;
+                float objectHealthBeforeImpact = otherObject.Health.CurrentValue;
                 if (otherObject.Destructable && (otherObject.Tile.Material.Resistance.PlayerImpact.Modifier > 0f))
                 {
                     if (objectDamage > 0f)
                     {
-                        none = ObjectImpactDamageResult.Damaged;
+                        result = ObjectImpactDamageResult.Damaged;
                     }
                     otherObject.TakePlayerImpactDamage(objectDamage);
                 }
                 objectHealthAfterImpact = otherObject.Health.CurrentValue;
                 if (otherObject.Health.CurrentValue <= 0f)
                 {
-                    none = ObjectImpactDamageResult.Destroyed;
+                    result = ObjectImpactDamageResult.Destroyed;
                     relativeDamage *= objBreakDamageModifier;
-                    Vector2 vector = plrTotalLinearVelocity * 0.65f;
-                    plr.WorldBody.SetLinearVelocity(vector);
+                    Vector2 slowedVelocity = plrTotalLinearVelocity * 0.65f;
+                    plr.WorldBody.SetLinearVelocity(slowedVelocity);
                 }
                 if (base.GameOwner == GameOwnerEnum.Client)
                 {
-                    otherObject.Health.CurrentValue = currentValue;
+                    otherObject.Health.CurrentValue = objectHealthBeforeImpact;
                 }
             }
-            return none;
+            return result;
         }
 
         public override void SolveImpactContactHit(Contact contact, ObjectData otherObject, Fixture myFixture, Fixture otherFixture, ref WorldManifold worldManifold, ref FixedArray2<PointState> pointStates, ref Manifold manifold)
         {
-            bool flag7;
-            bool flag = !(((PointState) pointStates[0]) == PointState.Add) && !(((PointState) pointStates[1]) == PointState.Add);
-            if (!flag && (otherObject.Health.IsEmpty || !otherObject.DoImpactHit))
+            bool hitByMovingObject;
+            bool noPointAdded = !(((PointState) pointStates[0]) == PointState.Add) && !(((PointState) pointStates[1]) == PointState.Add);
+            if (!noPointAdded && (otherObject.Health.IsEmpty || !otherObject.DoImpactHit))
             {
                 contact.SetEnabled(false);
             }
             else
             {
                 Player internalData = (Player) this.InternalData;
-                if (!flag && internalData.InAir)
+                if (!noPointAdded && internalData.InAir)
                 {
-                    Vector2 vector = PointState.Null != pointStates[0] ? worldManifold._points[0] : (PointState.Null != pointStates[1] ? worldManifold._points[1] : internalData.WorldBody.GetPosition());
+                    Vector2 contactPoint = PointState.Null != pointStates[0] ? worldManifold._points[0] : (PointState.Null != pointStates[1] ? worldManifold._points[1] : internalData.WorldBody.GetPosition());
                     if ((internalData.AirControlBaseVelocity.X < 0f) && (internalData.Contacts.LeftCollisionContactsCount > 0))
                     {
-                        float x = internalData.AirControlBaseVelocity.X;
-                        float num = 0f;
+                        float leftBaseVelocityX = internalData.AirControlBaseVelocity.X;
+                        float leftFixtureVelocityX = 0f;
                         for (int i = 0; i < internalData.Contacts.LeftCollisionContactsCount; i++)
                         {
-                            Fixture fixture = internalData.Contacts.LeftCollisionContacts[i].Fixture;
-                            if (fixture != null)
+                            Fixture leftFixture = internalData.Contacts.LeftCollisionContacts[i].Fixture;
+                            if (leftFixture != null)
                             {
-                                num = fixture.GetBody().GetLinearVelocityFromWorldPoint(vector).X;
-                                if (num > x)
+                                leftFixtureVelocityX = leftFixture.GetBody().GetLinearVelocityFromWorldPoint(contactPoint).X;
+                                if (leftFixtureVelocityX > leftBaseVelocityX)
                                 {
-                                    x = num;
+                                    leftBaseVelocityX = leftFixtureVelocityX;
                                 }
                             }
                         }
-                        internalData.AirControlBaseVelocity.X = x;
+                        internalData.AirControlBaseVelocity.X = leftBaseVelocityX;
                     }
                     if ((internalData.AirControlBaseVelocity.X > 0f) && (internalData.Contacts.RightCollisionContactsCount > 0))
                     {
-                        float num3 = internalData.AirControlBaseVelocity.X;
-                        float num4 = 0f;
+                        float rightBaseVelocityX = internalData.AirControlBaseVelocity.X;
+                        float rightFixtureVelocityX = 0f;
                         for (int j = 0; j < internalData.Contacts.RightCollisionContactsCount; j++)
                         {
-                            Fixture fixture2 = internalData.Contacts.RightCollisionContacts[j].Fixture;
-                            if (fixture2 != null)
+                            Fixture rightFixture = internalData.Contacts.RightCollisionContacts[j].Fixture;
+                            if (rightFixture != null)
                             {
-                                num4 = fixture2.GetBody().GetLinearVelocityFromWorldPoint(vector).X;
-                                if (num4 < num3)
+                                rightFixtureVelocityX = rightFixture.GetBody().GetLinearVelocityFromWorldPoint(contactPoint).X;
+                                if (rightFixtureVelocityX < rightBaseVelocityX)
                                 {
-                                    num3 = num4;
+                                    rightBaseVelocityX = rightFixtureVelocityX;
                                 }
                             }
                         }
-                        internalData.AirControlBaseVelocity.X = num3;
+                        internalData.AirControlBaseVelocity.X = rightBaseVelocityX;
                     }
                 }
                 if (internalData.CaughtByPlayerID == 0)
@@ -227,20 +227,20 @@ namespace SFD.Objects
                     {
                         if ((((PointState) pointStates[k]) == PointState.Add) || ((((PointState) pointStates[k]) == PointState.Persist) && internalData.RefilterContacts))
                         {
-                            Vector2 vector3 = worldManifold._normal;
+                            Vector2 contactNormal = worldManifold._normal;
                             if ((ManifoldType.Circles == manifold._type) && (contact.GetFixtureA() == internalData.GetFixtureCircle()))
                             {
-                                vector3 = -vector3;
+                                contactNormal = -contactNormal;
                             }
-                            Vector2 zero = Vector2.Zero;
-                            float num6 = Vector2.Dot(-internalData.GetGravityLineNormal(), vector3);
-                            bool flag2 = internalData.Contacts.IsValidFeetContact(otherFixture, out zero);
-                            bool flag3 = flag2 || (num6 >= 0.97f);
-                            Vector2 vector5 = ((Vector2) (internalData.LastCaughtInDiveVelocity.HasValue ? internalData.LastCaughtInDiveVelocity.Value : internalData.PreBox2DLinearVelocity)) * internalData.VelocityNetworkFactor;
+                            Vector2 feetContactPoint = Vector2.Zero;
+                            float normalDotUp = Vector2.Dot(-internalData.GetGravityLineNormal(), contactNormal);
+                            bool isFeetContact = internalData.Contacts.IsValidFeetContact(otherFixture, out feetContactPoint);
+                            bool isGroundContact = isFeetContact || (normalDotUp >= 0.97f);
+                            Vector2 playerTotalVelocity = ((Vector2) (internalData.LastCaughtInDiveVelocity.HasValue ? internalData.LastCaughtInDiveVelocity.Value : internalData.PreBox2DLinearVelocity)) * internalData.VelocityNetworkFactor;
                             Vector2 point = worldManifold._points[k];
                             Vector2 linearVelocityFromWorldPoint = otherFixture.GetBody().GetLinearVelocityFromWorldPoint(point);
-                            Vector2 relativeLinearVelocity = vector5;
-                            bool flag4 = internalData.LastCaughtInDiveVelocity.HasValue;
+                            Vector2 relativeLinearVelocity = playerTotalVelocity;
+                            bool wasCaughtInDive = internalData.LastCaughtInDiveVelocity.HasValue;
                             if (((GameOwner == GameOwnerEnum.Server) && !internalData.CanDoPlayerAction()) && (relativeLinearVelocity.Y < -9f))
                             {
                                 relativeLinearVelocity.Y++;
@@ -251,7 +251,7 @@ namespace SFD.Objects
                                 {
                                     contact.SetEnabled(false);
                                 }
-                                if (num6 < -0.6f)
+                                if (normalDotUp < -0.6f)
                                 {
                                     if ((null == internalData.StandingOnBody) || (internalData.StandingOnBody.GetType() == BodyType.Static))
                                     {
@@ -267,73 +267,73 @@ namespace SFD.Objects
                                     }
                                 }
                             }
-                            SFDMath.ProjectUonV(ref linearVelocityFromWorldPoint, ref vector3, out linearVelocityFromWorldPoint);
-                            Vector2 vector11 = relativeLinearVelocity - linearVelocityFromWorldPoint;
-                            if (!MathUtils.IsValid(vector11))
+                            SFDMath.ProjectUonV(ref linearVelocityFromWorldPoint, ref contactNormal, out linearVelocityFromWorldPoint);
+                            Vector2 impactVelocity = relativeLinearVelocity - linearVelocityFromWorldPoint;
+                            if (!MathUtils.IsValid(impactVelocity))
                             {
-                                vector11 = Vector2.Zero;
+                                impactVelocity = Vector2.Zero;
                             }
-                            float num7 = linearVelocityFromWorldPoint.Length();
-                            float num8 = relativeLinearVelocity.Length();
-                            float num9 = vector11.Length();
-                            Vector2 v = vector11;
-                            v.Normalize();
-                            Vector2 vector13 = relativeLinearVelocity;
-                            vector13.Normalize();
-                            bool flag5 = false;
-                            if (!MathUtils.IsValid(vector13))
+                            float otherBodySpeed = linearVelocityFromWorldPoint.Length();
+                            float playerSpeed = relativeLinearVelocity.Length();
+                            float impactSpeed = impactVelocity.Length();
+                            Vector2 impactDirection = impactVelocity;
+                            impactDirection.Normalize();
+                            Vector2 velocityDirection = relativeLinearVelocity;
+                            velocityDirection.Normalize();
+                            bool movingAwayFromSurface = false;
+                            if (!MathUtils.IsValid(velocityDirection))
                             {
-                                vector13 = Vector2.UnitY;
+                                velocityDirection = Vector2.UnitY;
                             }
-                            float num10 = Vector2.Dot(vector3, vector13);
-                            flag5 = num10 >= 0.38f;
-                            if (!flag5)
+                            float velocityNormalDot = Vector2.Dot(contactNormal, velocityDirection);
+                            movingAwayFromSurface = velocityNormalDot >= 0.38f;
+                            if (!movingAwayFromSurface)
                             {
-                                float num11 = 1f;
-                                if (Vector2.Dot(v, vector13) > 0f)
+                                float breakDamageModifier = 1f;
+                                if (Vector2.Dot(impactDirection, velocityDirection) > 0f)
                                 {
-                                    num11 = 1f - ((1f - (num7 / (num8 + num7))) * 0.5f);
+                                    breakDamageModifier = 1f - ((1f - (otherBodySpeed / (playerSpeed + otherBodySpeed))) * 0.5f);
                                 }
-                                bool flag6 = false;
-                                if (num9 >= 2f)
+                                bool isGlancingImpact = false;
+                                if (impactSpeed >= 2f)
                                 {
-                                    flag6 = Math.Abs(Vector2.Dot(vector13, vector3)) <= 0.38f;
+                                    isGlancingImpact = Math.Abs(Vector2.Dot(velocityDirection, contactNormal)) <= 0.38f;
                                 }
                                 bool canIgnoreImpact = internalData.CanIgnoreObjectImpact(otherObject);
-                                flag7 = ((num7 > 5.5f) && (num9 > 5.5f)) && !canIgnoreImpact;
-                                if (flag7 && flag3)
+                                hitByMovingObject = ((otherBodySpeed > 5.5f) && (impactSpeed > 5.5f)) && !canIgnoreImpact;
+                                if (hitByMovingObject && isGroundContact)
                                 {
-                                    flag7 = false;
+                                    hitByMovingObject = false;
                                 }
                                 if (canIgnoreImpact)
                                 {
-                                    num9 *= 0.5f;
+                                    impactSpeed *= 0.5f;
                                 }
                                 bool forceActionAsFall = false;
-                                bool flag9 = !(GameOwner == GameOwnerEnum.Client) || internalData.IsLocal;
+                                bool isServerOrLocal = !(GameOwner == GameOwnerEnum.Client) || internalData.IsLocal;
                                 bool willKnockDownPlayer = false;
                                 SolveImpactContactHitAction action = SolveImpactContactHitAction.None;
-                                float relativeDamage = Player.CalculateFallDamage(num9);
+                                float relativeDamage = Player.CalculateFallDamage(impactSpeed);
                                 float objectDamage = relativeDamage;
-                                if (!flag7)
+                                if (!hitByMovingObject)
                                 {
                                     relativeDamage = Math.Max(relativeDamage - 5.4f, 0f);
                                 }
-                                if (flag7)
+                                if (hitByMovingObject)
                                 {
                                     action = SolveImpactContactHitAction.Fall;
                                 }
                                 else if (!internalData.Rolling && !internalData.Diving)
                                 {
-                                    if (internalData.Falling || flag4 || (internalData.IsDead && internalData.PreventFallThroughCloudsActive))
+                                    if (internalData.Falling || wasCaughtInDive || (internalData.IsDead && internalData.PreventFallThroughCloudsActive))
                                     {
                                         action = SolveImpactContactHitAction.FullLandKnockdown;
                                     }
-                                    else if (((vector11.Y <= -13.3f) && !flag6) || internalData.LayingOnGround)
+                                    else if (((impactVelocity.Y <= -13.3f) && !isGlancingImpact) || internalData.LayingOnGround)
                                     {
                                         action = SolveImpactContactHitAction.FullLandKnockdown;
                                     }
-                                    else if ((vector11.Y <= -11f) && !flag6)
+                                    else if ((impactVelocity.Y <= -11f) && !isGlancingImpact)
                                     {
                                         action = SolveImpactContactHitAction.FullLand;
                                     }
@@ -342,21 +342,21 @@ namespace SFD.Objects
                                 {
                                     if (action == SolveImpactContactHitAction.None)
                                     {
-                                        forceActionAsFall = flag3;
-                                        if (!forceActionAsFall && !flag6)
+                                        forceActionAsFall = isGroundContact;
+                                        if (!forceActionAsFall && !isGlancingImpact)
                                         {
-                                            if ((relativeLinearVelocity.Y <= -13.3f) || (internalData.Disabled && (num8 > Math.Abs((float) -13.3f))))
+                                            if ((relativeLinearVelocity.Y <= -13.3f) || (internalData.Disabled && (playerSpeed > Math.Abs((float) -13.3f))))
                                             {
                                                 action = SolveImpactContactHitAction.Fall;
                                             }
                                         }
                                     }
-                                    else if (!flag3 && !internalData.LayingOnGround)
+                                    else if (!isGroundContact && !internalData.LayingOnGround)
                                     {
                                         action = SolveImpactContactHitAction.Fall;
                                     }
                                 }
-                                if ((action != SolveImpactContactHitAction.None) & flag3)
+                                if ((action != SolveImpactContactHitAction.None) & isGroundContact)
                                 {
                                     internalData.Movement = PlayerMovement.Idle;
                                     internalData.CurrentTargetSpeed = Vector2.Zero;
@@ -365,18 +365,18 @@ namespace SFD.Objects
                                     internalData.InAir = false;
                                     internalData.Falling = false;
                                 }
-                                if (flag9)
+                                if (isServerOrLocal)
                                 {
                                     if ((action == SolveImpactContactHitAction.Fall) || (action == SolveImpactContactHitAction.FullLandKnockdown))
                                     {
-                                        if (!flag7)
+                                        if (!hitByMovingObject)
                                         {
-                                            Vector2 vector16 = otherFixture.GetShape().GetSupportVertex(manifold._localNormal);
-                                            Vector2 vector18 = otherFixture.GetBody().GetWorldPoint(vector16);
-                                            Vector2 vector19 = vector18 - point;
-                                            if ((Math.Abs(vector19.X) < 0.04f) && (Math.Abs(vector19.Y) < 0.04f))
+                                            Vector2 supportVertexLocal = otherFixture.GetShape().GetSupportVertex(manifold._localNormal);
+                                            Vector2 supportVertexWorld = otherFixture.GetBody().GetWorldPoint(supportVertexLocal);
+                                            Vector2 supportVertexOffset = supportVertexWorld - point;
+                                            if ((Math.Abs(supportVertexOffset.X) < 0.04f) && (Math.Abs(supportVertexOffset.Y) < 0.04f))
                                             {
-                                                internalData.AddLedgeGrabFixtureCheck(otherFixture, otherFixture.GetShape().GetSupport(manifold._localNormal), vector18);
+                                                internalData.AddLedgeGrabFixtureCheck(otherFixture, otherFixture.GetShape().GetSupport(manifold._localNormal), supportVertexWorld);
                                             }
                                         }
                                     }
@@ -384,9 +384,9 @@ namespace SFD.Objects
                                 ObjectImpactDamageResult damageResult = ObjectImpactDamageResult.None;
                                 if (!forceActionAsFall)
                                 {
-                                    float currentValue = otherObject.Health.CurrentValue;
+                                    float objectHealthBeforeImpact = otherObject.Health.CurrentValue;
                                     float objectHealthAfterImpact;
-                                    damageResult = this.CheckObjectImpactDamage(internalData, otherFixture, otherObject, point, action, objectDamage, flag7, num11, vector5, ref relativeDamage, out objectHealthAfterImpact);
+                                    damageResult = this.CheckObjectImpactDamage(internalData, otherFixture, otherObject, point, action, objectDamage, hitByMovingObject, breakDamageModifier, playerTotalVelocity, ref relativeDamage, out objectHealthAfterImpact);
                                     if (damageResult == ObjectImpactDamageResult.Destroyed)
                                     {
                                         if (otherObject.ClientSyncEnableContactsOnDestroyedByPlayerImpact)
@@ -396,7 +396,7 @@ namespace SFD.Objects
                                         else
                                         {
                                             willKnockDownPlayer = false;
-                                            flag3 = false;
+                                            isGroundContact = false;
                                             contact.SetEnabled(false);
                                             contact.FlagForFiltering();
                                             action = SolveImpactContactHitAction.Fall;
@@ -409,27 +409,27 @@ namespace SFD.Objects
                                     if (damageResult != ObjectImpactDamageResult.None)
                                     {
                                         Vector2 hitDirection = internalData.WorldBody.GetLinearVelocity() * internalData.VelocityNetworkFactor;
-                                        internalData.RegisterObjectImpact(otherObject, objectDamage, currentValue, objectHealthAfterImpact, relativeDamage, hitDirection, internalData.WorldBody.GetPosition());
+                                        internalData.RegisterObjectImpact(otherObject, objectDamage, objectHealthBeforeImpact, objectHealthAfterImpact, relativeDamage, hitDirection, internalData.WorldBody.GetPosition());
                                     }
                                 }
                                 switch (action)
                                 {
                                     case SolveImpactContactHitAction.Fall:
                                     {
-                                        willKnockDownPlayer = !flag7;
+                                        willKnockDownPlayer = !hitByMovingObject;
                                         Vector2 direction = Vector2.Zero;
-                                        if (flag7)
+                                        if (hitByMovingObject)
                                         {
-                                            if (internalData.Falling || flag4)
+                                            if (internalData.Falling || wasCaughtInDive)
                                             {
-                                                direction = (Vector2) (-vector11 * 0.2f);
+                                                direction = (Vector2) (-impactVelocity * 0.2f);
                                             }
                                             else
                                             {
-                                                direction = (Vector2) ((-vector11 * 0.2f) + (Vector2.UnitY * 2.5f));
+                                                direction = (Vector2) ((-impactVelocity * 0.2f) + (Vector2.UnitY * 2.5f));
                                             }
                                         }
-                                        if (flag9)
+                                        if (isServerOrLocal)
                                         {
                                             internalData.Fall(direction);
                                             internalData.ForceServerPositionState();
@@ -449,7 +449,7 @@ namespace SFD.Objects
                                         internalData.PerformFullLandKnockdown();
                                         if (internalData.IsDead && (otherFixture.IsCloud() && internalData.PreventFallThroughCloudsActive))
                                         {
-                                            flag2 = false;
+                                            isFeetContact = false;
                                         }
                                         break;
 
@@ -459,16 +459,16 @@ namespace SFD.Objects
                                 if ((willKnockDownPlayer && (damageResult != ObjectImpactDamageResult.Destroyed)) && !otherObject.IgnoreBounceChecks)
                                 {
                                     relativeLinearVelocity = internalData.PreBox2DLinearVelocity * internalData.VelocityNetworkFactor;
-                                    num8 = relativeLinearVelocity.Length();
-                                    internalData.Contacts.AddBounceContact(otherFixture, point, vector3, internalData.WorldBody.GetPosition(), relativeLinearVelocity, vector13, num8);
+                                    playerSpeed = relativeLinearVelocity.Length();
+                                    internalData.Contacts.AddBounceContact(otherFixture, point, contactNormal, internalData.WorldBody.GetPosition(), relativeLinearVelocity, velocityDirection, playerSpeed);
                                 }
-                                if (flag2 && (((internalData.StandingOnBody != otherFixture.GetBody()) || !internalData.CheckIgnoreStandingOnBodyVelocity(otherObject)) && internalData.CheckRelativeVelocitySpeedOnFixturePositive(otherFixture, vector3, 2f)))
+                                if (isFeetContact && (((internalData.StandingOnBody != otherFixture.GetBody()) || !internalData.CheckIgnoreStandingOnBodyVelocity(otherObject)) && internalData.CheckRelativeVelocitySpeedOnFixturePositive(otherFixture, contactNormal, 2f)))
                                 {
-                                    Vector2 vector20 = otherFixture.GetBody().GetLinearVelocityFromWorldPoint(zero);
-                                    internalData.WorldBody.SetLinearVelocity(vector20);
-                                    internalData.AirControlBaseVelocity = vector20;
+                                    Vector2 groundVelocity = otherFixture.GetBody().GetLinearVelocityFromWorldPoint(feetContactPoint);
+                                    internalData.WorldBody.SetLinearVelocity(groundVelocity);
+                                    internalData.AirControlBaseVelocity = groundVelocity;
                                 }
-                                if ((GameOwner != GameOwnerEnum.Server) && (flag3 & (num9 > 4f)) && (damageResult != ObjectImpactDamageResult.Destroyed))
+                                if ((GameOwner != GameOwnerEnum.Server) && (isGroundContact & (impactSpeed > 4f)) && (damageResult != ObjectImpactDamageResult.Destroyed))
                                 {
                                     SoundHandler.PlaySound("PlayerLand", internalData.Position, this.GameWorld);
                                 }
@@ -504,12 +504,12 @@ namespace SFD.Objects
                 Player internalData = (Player) this.InternalData;
                 if (!internalData.IsDead || !internalData.Burned)
                 {
-                    float num = 1f;
+                    float igniteMultiplier = 1f;
                     if (this.Fire.IgnitionValue < 22f)
                     {
-                        num = 2f;
+                        igniteMultiplier = 2f;
                     }
-                    this.Fire.IgnitionValue += igniteValue * num;
+                    this.Fire.IgnitionValue += igniteValue * igniteMultiplier;
                     if (this.Fire.IgnitionValue >= 46f)
                     {
                         this.Fire.IgnitionValue = 46f;

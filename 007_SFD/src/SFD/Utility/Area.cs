@@ -88,51 +88,51 @@ namespace SFD
 		}
 		public float GetDistanceFromEdge(Vector2 position)
 		{
-			float num = 0f;
-			float num2 = 0f;
+			float offsetX = 0f;
+			float offsetY = 0f;
 			if (position.X > this.Right)
 			{
-				num = position.X - this.Right;
+				offsetX = position.X - this.Right;
 			}
 			else
 			{
 				if (position.X < this.Left)
 				{
-					num = position.X - this.Left;
+					offsetX = position.X - this.Left;
 				}
 			}
 			if (position.Y > this.Top)
 			{
-				num2 = position.Y - this.Top;
+				offsetY = position.Y - this.Top;
 			}
 			else
 			{
 				if (position.Y < this.Bottom)
 				{
-					num2 = position.Y - this.Bottom;
+					offsetY = position.Y - this.Bottom;
 				}
 			}
-			return (float)Math.Sqrt((double)(num * num + num2 * num2));
+			return (float)Math.Sqrt((double)(offsetX * offsetX + offsetY * offsetY));
 		}
 		public float GetDistanceToEdge(Vector2 position, Vector2 direction)
 		{
-			float num = -1f;
+			float closestDistance = -1f;
 			if (direction.X != 0f)
 			{
 				if (position.X < this.Right)
 				{
-					float num2 = (this.Right - position.X) / direction.X;
-					if (num2 > 0f && (num == -1f || num2 < num))
+					float distanceToRight = (this.Right - position.X) / direction.X;
+					if (distanceToRight > 0f && (closestDistance == -1f || distanceToRight < closestDistance))
 					{
-						num = num2;
+						closestDistance = distanceToRight;
 					}
 				}
 				if (position.X > this.Left)
 				{
-					float num3 = (this.Left - position.X) / direction.X;
-					if (num3 > 0f && (num == -1f || num3 < num))
+					float distanceToLeft = (this.Left - position.X) / direction.X;
+					if (distanceToLeft > 0f && (closestDistance == -1f || distanceToLeft < closestDistance))
 					{
-						num = num3;
+						closestDistance = distanceToLeft;
 					}
 				}
 			}
@@ -140,22 +140,22 @@ namespace SFD
 			{
 				if (position.Y < this.Top)
 				{
-					float num4 = (this.Top - position.Y) / direction.Y;
-					if (num4 > 0f && (num == -1f || num4 < num))
+					float distanceToTop = (this.Top - position.Y) / direction.Y;
+					if (distanceToTop > 0f && (closestDistance == -1f || distanceToTop < closestDistance))
 					{
-						num = num4;
+						closestDistance = distanceToTop;
 					}
 				}
 				if (position.Y > this.Bottom)
 				{
-					float num5 = (this.Bottom - position.Y) / direction.Y;
-					if (num5 > 0f && (num == -1f || num5 < num))
+					float distanceToBottom = (this.Bottom - position.Y) / direction.Y;
+					if (distanceToBottom > 0f && (closestDistance == -1f || distanceToBottom < closestDistance))
 					{
-						num = num5;
+						closestDistance = distanceToBottom;
 					}
 				}
 			}
-			return num;
+			return closestDistance;
 		}
 		public Area()
 		{
