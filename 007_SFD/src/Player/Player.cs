@@ -205,10 +205,10 @@ namespace SFD
             }
             if (this.RunToPositionData.Enabled)
             {
-                float num = this.RunToPositionData.WorldLocation.X - this.Position.X;
-                if (System.Math.Abs(num) > 8f)
+                float distanceX = this.RunToPositionData.WorldLocation.X - this.Position.X;
+                if (System.Math.Abs(distanceX) > 8f)
                 {
-                    if (num < 0f)
+                    if (distanceX < 0f)
                     {
                         this.HandlePlayerKeyUpdate(3, false, Player.PlayerInputType.Forced, false);
                         this.HandlePlayerKeyUpdate(2, true, Player.PlayerInputType.Forced, false);
@@ -244,37 +244,37 @@ namespace SFD
                     if (this.BotType == SFDGameScriptInterface.BotType.Robot)
                     {
                         Player player = null;
-                        float value = 0f;
+                        float closestDistanceX = 0f;
                         for (int i = 0; i < this.GameWorld.Players.Count; i++)
                         {
                             if (!this.GameWorld.Players[i].IsBot && !this.GameWorld.Players[i].IsDead)
                             {
-                                float num = this.GameWorld.Players[i].Position.X - this.Position.X;
-                                if (player == null || System.Math.Abs(num) < System.Math.Abs(value))
+                                float distanceX = this.GameWorld.Players[i].Position.X - this.Position.X;
+                                if (player == null || System.Math.Abs(distanceX) < System.Math.Abs(closestDistanceX))
                                 {
                                     player = this.GameWorld.Players[i];
-                                    value = num;
+                                    closestDistanceX = distanceX;
                                 }
                             }
                         }
                         if (player != null)
                         {
-                            if (value < -16f)
+                            if (closestDistanceX < -16f)
                             {
                                 this.HandlePlayerKeyUpdate(3, false, Player.PlayerInputType.Forced, false);
                                 this.HandlePlayerKeyUpdate(2, true, Player.PlayerInputType.Forced, false);
                             }
-                            else if (value > 16f)
+                            else if (closestDistanceX > 16f)
                             {
                                 this.HandlePlayerKeyUpdate(2, false, Player.PlayerInputType.Forced, false);
                                 this.HandlePlayerKeyUpdate(3, true, Player.PlayerInputType.Forced, false);
                             }
-                            else if (value < -4f && this.LastDirectionX == 1)
+                            else if (closestDistanceX < -4f && this.LastDirectionX == 1)
                             {
                                 this.HandlePlayerKeyUpdate(2, true, Player.PlayerInputType.Forced, false);
                                 return;
                             }
-                            else if (value > 4f && this.LastDirectionX == -1)
+                            else if (closestDistanceX > 4f && this.LastDirectionX == -1)
                             {
                                 this.HandlePlayerKeyUpdate(3, true, Player.PlayerInputType.Forced, false);
                                 return;
@@ -376,7 +376,7 @@ namespace SFD
             if (this.m_registeredObjectImpacts.Count > 0)
             {
                 Player.ObjectImpactData objectImpactData = null;
-                Microsoft.Xna.Framework.Vector2? vector = null;
+                Microsoft.Xna.Framework.Vector2? velocityAfterImpact = null;
                 for (int i = 0; i < this.m_registeredObjectImpacts.Count; i++)
                 {
                     objectImpactData = this.m_registeredObjectImpacts[i];
@@ -386,12 +386,12 @@ namespace SFD
                         {
                             objectImpactData.ObjectData.Destroy();
                         }
-                        vector = new Microsoft.Xna.Framework.Vector2?(objectImpactData.PlayerVelocityAfter);
+                        velocityAfterImpact = new Microsoft.Xna.Framework.Vector2?(objectImpactData.PlayerVelocityAfter);
                     }
                 }
-                if (!this.IsRemoved && vector != null)
+                if (!this.IsRemoved && velocityAfterImpact != null)
                 {
-                    this.WorldBody.SetLinearVelocity(vector.Value);
+                    this.WorldBody.SetLinearVelocity(velocityAfterImpact.Value);
                 }
             }
         }
@@ -400,23 +400,23 @@ namespace SFD
         {
             if (this.m_registeredObjectImpacts.Count > 0)
             {
-                float num = 0f;
-                System.Collections.Generic.List<Player.ObjectImpactData> list = null;
+                float maxPlayerDamage = 0f;
+                System.Collections.Generic.List<Player.ObjectImpactData> newImpacts = null;
                 Player.ObjectImpactData objectImpactData = null;
-                Microsoft.Xna.Framework.Vector2 vector2 = Vector2.Zero;
+                Microsoft.Xna.Framework.Vector2 impactBox2DPosition = Vector2.Zero;
                 for (int i = this.m_registeredObjectImpacts.Count - 1; i >= 0; i--)
                 {
                     objectImpactData = this.m_registeredObjectImpacts[i];
                     if (objectImpactData.IsNew)
                     {
                         objectImpactData.IsNew = false;
-                        if (list == null)
+                        if (newImpacts == null)
                         {
-                            list = new System.Collections.Generic.List<Player.ObjectImpactData>();
+                            newImpacts = new System.Collections.Generic.List<Player.ObjectImpactData>();
                         }
-                        list.Add(objectImpactData);
-                        num = System.Math.Max(num, objectImpactData.PlayerDamage);
-                        vector2 += objectImpactData.PlayerBox2DPosition;
+                        newImpacts.Add(objectImpactData);
+                        maxPlayerDamage = System.Math.Max(maxPlayerDamage, objectImpactData.PlayerDamage);
+                        impactBox2DPosition += objectImpactData.PlayerBox2DPosition;
                     }
                     objectImpactData.LifeTimeLeft -= ms;
                     if (objectImpactData.ObjectData.IsDisposed || objectImpactData.LifeTimeLeft <= 0f)
@@ -424,10 +424,10 @@ namespace SFD
                         this.m_registeredObjectImpacts.RemoveAt(i);
                     }
                 }
-                if (list != null)
+                if (newImpacts != null)
                 {
-                    vector2 /= (float)list.Count;
-                    this.RegisterFallDamageAmongExistingImpacts(num, vector2, list);
+                    impactBox2DPosition /= (float)newImpacts.Count;
+                    this.RegisterFallDamageAmongExistingImpacts(maxPlayerDamage, impactBox2DPosition, newImpacts);
                 }
             }
         }
@@ -445,7 +445,7 @@ namespace SFD
                 data.ObjectImpacts = newImpacts;
                 this.m_game.Client.SendMessage(MessageType.SyncPlayerObjectImpact, data);
             }
-            float num = playerFallDamage;
+            float fallDamageToTake = playerFallDamage;
             for (int i = 0; i < this.m_registeredObjectImpacts.Count; i++)
             {
                 Player.ObjectImpactData objectImpactData = this.m_registeredObjectImpacts[i];
@@ -453,15 +453,15 @@ namespace SFD
                 {
                     if (SFDMath.CalcSafeLength(objectImpactData.PlayerBox2DPosition - fallDamageBox2DPosition) <= this.FALL_DAMAGE_TRESHOLD_RADIUS)
                     {
-                        float num2 = playerFallDamage - objectImpactData.PlayerDamage;
-                        if (num2 > 0f)
+                        float additionalDamage = playerFallDamage - objectImpactData.PlayerDamage;
+                        if (additionalDamage > 0f)
                         {
-                            objectImpactData.PlayerDamage += num2;
-                            num = System.Math.Min(num2, num);
+                            objectImpactData.PlayerDamage += additionalDamage;
+                            fallDamageToTake = System.Math.Min(additionalDamage, fallDamageToTake);
                         }
                         else
                         {
-                            num = 0f;
+                            fallDamageToTake = 0f;
                         }
                     }
                 }
@@ -470,11 +470,11 @@ namespace SFD
                     objectImpactData.PlayerDamage = playerFallDamage;
                 }
             }
-            if (num > 0f)
+            if (fallDamageToTake > 0f)
             {
                 if (this.GameOwner != GameOwnerEnum.Client)
                 {
-                    this.TakeFallDamage(num);
+                    this.TakeFallDamage(fallDamageToTake);
                 }
                 this.CanRecoverFromFall = false;
             }
@@ -486,14 +486,14 @@ namespace SFD
             {
                 throw new System.Exception("Only the server is allowed to call Player.ReceivedClientObjectImpact()");
             }
-            System.Collections.Generic.List<Player.ObjectImpactData> list = null;
-            int num = 0;
-            Microsoft.Xna.Framework.Vector2 vector = Vector2.Zero;
-            float num2 = 0f;
+            System.Collections.Generic.List<Player.ObjectImpactData> newImpacts = null;
+            int impactCount = 0;
+            Microsoft.Xna.Framework.Vector2 impactBox2DPosition = Vector2.Zero;
+            float maxPlayerDamage = 0f;
             for (int i = 0; i < clientObjectImpactDatas.Count; i++)
             {
                 Player.ObjectImpactData objectImpactData = clientObjectImpactDatas[i];
-                bool flag = objectImpactData.ObjectHealthAfter <= 0f;
+                bool objectDestroyed = objectImpactData.ObjectHealthAfter <= 0f;
                 Player.ObjectImpactData objectImpact = this.GetObjectImpact(objectImpactData.ObjectID);
                 if (objectImpact == null)
                 {
@@ -503,14 +503,14 @@ namespace SFD
                     {
                         if (!objectImpact.ObjectData.IsPlayer)
                         {
-                            if (list == null)
+                            if (newImpacts == null)
                             {
-                                list = new System.Collections.Generic.List<Player.ObjectImpactData>();
+                                newImpacts = new System.Collections.Generic.List<Player.ObjectImpactData>();
                             }
-                            list.Add(objectImpact);
-                            num++;
-                            vector += objectImpact.PlayerBox2DPosition;
-                            num2 = System.Math.Max(objectImpact.PlayerDamage, num2);
+                            newImpacts.Add(objectImpact);
+                            impactCount++;
+                            impactBox2DPosition += objectImpact.PlayerBox2DPosition;
+                            maxPlayerDamage = System.Math.Max(objectImpact.PlayerDamage, maxPlayerDamage);
                             objectImpact.IsNew = false;
                             objectImpact.Timestamp = this.GameWorld.ElapsedTotalTime;
                             objectImpact.LifeTimeLeft = System.Math.Min(this.GetAverageRoundtripTime() * 2f + 200f, 500f);
@@ -522,7 +522,7 @@ namespace SFD
                                 objectImpact.ObjectData.Destroy();
                                 this.WorldBody.SetLinearVelocity(objectImpact.PlayerVelocityAfter);
                             }
-                            else if (flag)
+                            else if (objectDestroyed)
                             {
                                 if (objectImpact.ObjectData.Health.CurrentValue <= 5f)
                                 {
@@ -539,14 +539,14 @@ namespace SFD
                         }
                         else
                         {
-                            if (list == null)
+                            if (newImpacts == null)
                             {
-                                list = new System.Collections.Generic.List<Player.ObjectImpactData>();
+                                newImpacts = new System.Collections.Generic.List<Player.ObjectImpactData>();
                             }
-                            list.Add(objectImpact);
-                            num++;
-                            vector += objectImpact.PlayerBox2DPosition;
-                            num2 = System.Math.Max(objectImpact.PlayerDamage, num2);
+                            newImpacts.Add(objectImpact);
+                            impactCount++;
+                            impactBox2DPosition += objectImpact.PlayerBox2DPosition;
+                            maxPlayerDamage = System.Math.Max(objectImpact.PlayerDamage, maxPlayerDamage);
                             objectImpact.IsNew = false;
                             objectImpact.Timestamp = this.GameWorld.ElapsedTotalTime;
                             objectImpact.LifeTimeLeft = System.Math.Min(this.GetAverageRoundtripTime() * 2f + 200f, 500f);
@@ -562,21 +562,21 @@ namespace SFD
                 {
                     if (!objectImpact.ObjectData.IsPlayer)
                     {
-                        num++;
-                        vector += objectImpact.PlayerBox2DPosition;
-                        num2 = System.Math.Max(num2, objectImpact.PlayerDamage);
-                        float num3 = objectImpactData.ObjectDamage - objectImpact.ObjectDamage;
-                        if (num3 > 0f)
+                        impactCount++;
+                        impactBox2DPosition += objectImpact.PlayerBox2DPosition;
+                        maxPlayerDamage = System.Math.Max(maxPlayerDamage, objectImpact.PlayerDamage);
+                        float additionalObjectDamage = objectImpactData.ObjectDamage - objectImpact.ObjectDamage;
+                        if (additionalObjectDamage > 0f)
                         {
-                            objectImpact.ObjectDamage += num3;
-                            objectImpact.ObjectData.TakePlayerImpactDamage(num3);
+                            objectImpact.ObjectDamage += additionalObjectDamage;
+                            objectImpact.ObjectData.TakePlayerImpactDamage(additionalObjectDamage);
                             objectImpact.ObjectHealthAfter = objectImpact.ObjectData.Health.CurrentValue;
                             if (objectImpact.ObjectData.Health.CurrentValue <= 0f)
                             {
                                 objectImpact.ObjectData.Destroy();
                                 this.WorldBody.SetLinearVelocity(objectImpact.PlayerVelocityAfter);
                             }
-                            else if (flag)
+                            else if (objectDestroyed)
                             {
                                 if (objectImpact.ObjectData.Health.CurrentValue <= 5f)
                                 {
@@ -592,16 +592,16 @@ namespace SFD
                     }
                     else
                     {
-                        num++;
-                        vector += objectImpact.PlayerBox2DPosition;
-                        num2 = System.Math.Max(num2, objectImpact.PlayerDamage);
+                        impactCount++;
+                        impactBox2DPosition += objectImpact.PlayerBox2DPosition;
+                        maxPlayerDamage = System.Math.Max(maxPlayerDamage, objectImpact.PlayerDamage);
                     }
                 }
             }
-            if (num2 > 0f)
+            if (maxPlayerDamage > 0f)
             {
-                vector /= (float)num;
-                this.RegisterFallDamageAmongExistingImpacts(num2, vector, list);
+                impactBox2DPosition /= (float)impactCount;
+                this.RegisterFallDamageAmongExistingImpacts(maxPlayerDamage, impactBox2DPosition, newImpacts);
             }
         }
 

@@ -279,10 +279,10 @@ namespace SFD
             {
                 this.DiveRotation = (float)(-Math.PI / 3.0);
             }
-            short num;
-            for (num = 0; num < this.m_subAnimationsLength; num += 1)
+            short subAnimationIndex;
+            for (subAnimationIndex = 0; subAnimationIndex < this.m_subAnimationsLength; subAnimationIndex += 1)
             {
-                this.m_subAnimations[(int)num].Update(ms);
+                this.m_subAnimations[(int)subAnimationIndex].Update(ms);
             }
         }
 
@@ -314,9 +314,9 @@ namespace SFD
                 {
                     this.m_softUpdate = false;
                 }
-                bool flag = false;
-                bool flag2 = this.m_currentAnimation != animation;
-                bool flag1;
+                bool keepUpperAnimationFrame = false;
+                bool animationChanged = this.m_currentAnimation != animation;
+                bool continueUpperAnimation;
                 if (!m_forceHardAubAnimationReset && !this.MeleeWeaponBroken && this.m_currentAnimationPlayerAction == animationPlayerMode)
                 {
                     switch (animationPlayerMode)
@@ -325,41 +325,41 @@ namespace SFD
                             if (animationPlayerMode == PlayerAction.MeleeAttack1){}
                             else if (animationPlayerMode != PlayerAction.MeleeAttack2 && animationPlayerMode != PlayerAction.MeleeAttack3 && animationPlayerMode != PlayerAction.Block)
                             {
-                                flag1 = animationPlayerMode == PlayerAction.ThrowThrowing;
+                                continueUpperAnimation = animationPlayerMode == PlayerAction.ThrowThrowing;
                                 break;
                             }
 
-                            flag1 = true;
+                            continueUpperAnimation = true;
                             break;
 
                         case PlayerAction.DrawWeapon:
-                            flag1 = true;
+                            continueUpperAnimation = true;
                             break;
                     }
                 }
                 else
                 {
-                    flag1 = false;
+                    continueUpperAnimation = false;
                 }
-                flag = flag1;
+                keepUpperAnimationFrame = continueUpperAnimation;
                 this.m_forceHardAubAnimationReset = false;
                 if (this.m_currentAnimation == Animation.NONE)
                 {
                     for (short i = 0; i < this.m_subAnimationsLength; i += 1)
                     {
-                        if (i != 1 || !flag)
+                        if (i != 1 || !keepUpperAnimationFrame)
                         {
                             m_subAnimations[i].SetFrame(0, false);
                         }
                     }
                 }
                 this.m_currentAnimation = animation;
-                bool flag3 = false;
+                bool freezeAnimation = false;
                 if (this.FreezeAnimationOnAction != PlayerAction.None)
                 {
                     if (this.CurrentAction == this.FreezeAnimationOnAction)
                     {
-                        flag3 = true;
+                        freezeAnimation = true;
                     }
                     else
                     {
@@ -374,9 +374,9 @@ namespace SFD
                 this.m_currentAnimationPlayerAction = animationPlayerMode;
                 if (this.AnimationUpperOverride != null)
                 {
-                    flag = (object)this.m_animationUpperOverrideLastValue == (object)this.m_animationUpperOverride;
+                    keepUpperAnimationFrame = (object)this.m_animationUpperOverrideLastValue == (object)this.m_animationUpperOverride;
                 }
-                bool flag2b = true;
+                bool resetLowerFrame = true;
                 switch (this.m_currentAnimation)
                 {
                     case Animation.Idle:
@@ -408,7 +408,7 @@ namespace SFD
                         this.m_subAnimations[0].SetAnimation(Animations.Data.GetAnimation("BaseKick"));
                         this.m_subAnimations[1].SetAnimation(Animations.Data.GetAnimation(this.GetAnimKickUpper()));
                         this.m_subAnimationsLength = 2;
-                        flag2b = false;
+                        resetLowerFrame = false;
                         break;
                     case Animation.LedgeGrab:
                         this.m_subAnimations[0].SetAnimation(Animations.Data.GetAnimation("FullLedgeGrab"));
@@ -432,12 +432,12 @@ namespace SFD
                         this.m_subAnimations[0].SetAnimation(Animations.Data.GetAnimation("BaseJumpKick"));
                         this.m_subAnimations[1].SetAnimation(Animations.Data.GetAnimation(this.GetAnimJumpKickUpper()));
                         this.m_subAnimationsLength = 2;
-                        flag2b = false;
+                        resetLowerFrame = false;
                         break;
                     case Animation.JumpAttack:
                         this.m_subAnimations[0].SetAnimation(Animations.Data.GetAnimation(this.GetAnimJumpAttack(false)));
                         this.m_subAnimationsLength = 1;
-                        flag2b = false;
+                        resetLowerFrame = false;
                         break;
                     case Animation.Crouch:
                     case Animation.Cover:
@@ -464,7 +464,7 @@ namespace SFD
                         this.m_subAnimations[0].SetAnimation(Animations.Data.GetAnimation("FullRoll"));
                         this.m_subAnimations[1].SetAnimation(Animations.Data.GetAnimation(this.GetAnimJumpUpper(false)));
                         this.m_subAnimationsLength = 2;
-                        flag2b = false;
+                        resetLowerFrame = false;
                         break;
                     case Animation.FullLanding:
                         this.m_subAnimations[0].SetAnimation(Animations.Data.GetAnimation(this.GetAnimFullLanding()));
@@ -499,21 +499,21 @@ namespace SFD
                             {
                                 this.m_subAnimations[0].SetAnimation(Animations.Data.GetAnimation("ManualAimBase"));
                             }
-                            string text = "";
+                            string manualAimAnimation = "";
                             if (this.InThrowingMode)
                             {
-                                text = (this.ManualAimStart ? ThrowingModeVisuals.AnimManualAimStart : ThrowingModeVisuals.AnimManualAim);
+                                manualAimAnimation = (this.ManualAimStart ? ThrowingModeVisuals.AnimManualAimStart : ThrowingModeVisuals.AnimManualAim);
                             }
                             else
                             {
-                                text = "ManualAimHandgun";
+                                manualAimAnimation = "ManualAimHandgun";
                                 if (this.CurrentWeaponDrawn == WeaponItemType.Rifle)
                                 {
-                                    text = "ManualAimRifle";
+                                    manualAimAnimation = "ManualAimRifle";
                                 }
                                 if (this.CurrentWeaponDrawn == WeaponItemType.Thrown)
                                 {
-                                    text = "ManualAimThrown";
+                                    manualAimAnimation = "ManualAimThrown";
                                 }
                                 switch (this.CurrentWeaponDrawn)
                                 {
@@ -522,11 +522,11 @@ namespace SFD
                                         {
                                             if (this.ManualAimStart)
                                             {
-                                                text = this.CurrentRifleWeapon.Visuals.AnimManualAimStart;
+                                                manualAimAnimation = this.CurrentRifleWeapon.Visuals.AnimManualAimStart;
                                             }
                                             else
                                             {
-                                                text = this.CurrentRifleWeapon.Visuals.AnimManualAim;
+                                                manualAimAnimation = this.CurrentRifleWeapon.Visuals.AnimManualAim;
                                             }
                                         }
                                         break;
@@ -535,11 +535,11 @@ namespace SFD
                                         {
                                             if (this.ManualAimStart)
                                             {
-                                                text = this.CurrentHandgunWeapon.Visuals.AnimManualAimStart;
+                                                manualAimAnimation = this.CurrentHandgunWeapon.Visuals.AnimManualAimStart;
                                             }
                                             else
                                             {
-                                                text = this.CurrentHandgunWeapon.Visuals.AnimManualAim;
+                                                manualAimAnimation = this.CurrentHandgunWeapon.Visuals.AnimManualAim;
                                             }
                                         }
                                         break;
@@ -548,37 +548,37 @@ namespace SFD
                                         {
                                             if (this.ManualAimStart)
                                             {
-                                                text = this.CurrentThrownWeapon.Visuals.AnimManualAimStart;
+                                                manualAimAnimation = this.CurrentThrownWeapon.Visuals.AnimManualAimStart;
                                             }
                                             else
                                             {
-                                                text = this.CurrentThrownWeapon.Visuals.AnimManualAim;
+                                                manualAimAnimation = this.CurrentThrownWeapon.Visuals.AnimManualAim;
                                             }
                                         }
                                         break;
                                 }
                             }
-                            this.m_subAnimations[1].SetAnimation(Animations.Data.GetAnimation(text));
+                            this.m_subAnimations[1].SetAnimation(Animations.Data.GetAnimation(manualAimAnimation));
                             this.m_subAnimationsLength = 2;
                         }
                         break;
                     case Animation.Falling:
                     {
-                        string text2 = "FullFallF";
-                        float num = 1f;
+                        string fallAnimation = "FullFallF";
+                        float velocityX = 1f;
                         if (this.WorldBody != null)
                         {
-                            num = this.WorldBody.GetLinearVelocity().X;
-                            if (float.IsNaN(num) || float.IsInfinity(num))
+                            velocityX = this.WorldBody.GetLinearVelocity().X;
+                            if (float.IsNaN(velocityX) || float.IsInfinity(velocityX))
                             {
-                                num = 0f;
+                                velocityX = 0f;
                             }
                         }
-                        if (num != 0f && Math.Sign(num) != this.LastDirectionX)
+                        if (velocityX != 0f && Math.Sign(velocityX) != this.LastDirectionX)
                         {
-                            text2 = "FullFallB";
+                            fallAnimation = "FullFallB";
                         }
-                        this.m_subAnimations[0].SetAnimation(Animations.Data.GetAnimation(text2));
+                        this.m_subAnimations[0].SetAnimation(Animations.Data.GetAnimation(fallAnimation));
                         this.m_subAnimationsLength = 1;
                         break;
                     }
@@ -596,10 +596,10 @@ namespace SFD
                 }
                 if (this.AnimationUpperOverride != null)
                 {
-                    string text3 = this.AnimationUpperOverride.OverrideLowerAnimation();
-                    if (!string.IsNullOrEmpty(text3))
+                    string lowerOverrideAnimation = this.AnimationUpperOverride.OverrideLowerAnimation();
+                    if (!string.IsNullOrEmpty(lowerOverrideAnimation))
                     {
-                        this.m_subAnimations[0].SetAnimation(Animations.Data.GetAnimation(text3));
+                        this.m_subAnimations[0].SetAnimation(Animations.Data.GetAnimation(lowerOverrideAnimation));
                     }
                     if (this.AnimationUpperOverride.OverrideUpperAnimation() == this.m_subAnimations[1].GetAnimation().Name && this.m_subAnimationsLength >= 2)
                     {
@@ -608,7 +608,7 @@ namespace SFD
                             this.m_subAnimations[1].SetFrameSilent(this.m_animationUpperOverrideLastWaitFrame);
                             this.m_animationUpperOverrideLastWaitFrame = -1;
                         }
-                        else if (!flag)
+                        else if (!keepUpperAnimationFrame)
                         {
                             this.m_subAnimations[1].SetFrame(0);
                         }
@@ -631,7 +631,7 @@ namespace SFD
                 {
                     for (short j = 0; j < this.m_subAnimationsLength; j += 1)
                     {
-                        if (j != 1 || !flag)
+                        if (j != 1 || !keepUpperAnimationFrame)
                         {
                             if (j == this.m_softUpdatePart - 1)
                             {
@@ -649,9 +649,9 @@ namespace SFD
                 {
                     for (short k = 0; k < this.m_subAnimationsLength; k += 1)
                     {
-                        if (k != 1 || !flag)
+                        if (k != 1 || !keepUpperAnimationFrame)
                         {
-                            if (k != 0 || flag2b || flag2)
+                            if (k != 0 || resetLowerFrame || animationChanged)
                             {
                                 this.m_subAnimations[(int)k].SetFrame(0);
                             }
@@ -662,7 +662,7 @@ namespace SFD
                 {
                     for (int l = 0; l < (int)this.m_subAnimationsLength; l += 1)
                     {
-                        if (l != 1 || !flag)
+                        if (l != 1 || !keepUpperAnimationFrame)
                         {
                             this.m_subAnimations[l].SetUpdatedFrame();
                         }
@@ -672,7 +672,7 @@ namespace SFD
                 {
                     this.m_subAnimations[1].Play();
                 }
-                if (flag3)
+                if (freezeAnimation)
                 {
                     this.StopAnimation();
                 }

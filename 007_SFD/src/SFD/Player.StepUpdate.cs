@@ -40,8 +40,8 @@ namespace SFD
 			this.UpdateInAir();
 			if (this.GameOwner == GameOwnerEnum.Client && !this.IsLocal && this.LayingOnGround && !this.StandingOnGround)
 			{
-				Vector2 vector = this.LastOnGroundPosition - this.WorldBody.GetPosition();
-				if (SFDMath.CalcSafeLength(vector) > 0.08f)
+				Vector2 toLastOnGroundPosition = this.LastOnGroundPosition - this.WorldBody.GetPosition();
+				if (SFDMath.CalcSafeLength(toLastOnGroundPosition) > 0.08f)
 				{
 					this.SimulateFall();
 				}
@@ -60,9 +60,9 @@ namespace SFD
 			}
 			this.UpdateLedgeGrabPosition(false, gravityLineNormal);
 			bool groundedBeforeBox2DStep = false;
-			bool flag = false;
-			bool flag2 = this.CheckTouchingGround(out groundedBeforeBox2DStep, out flag);
-			if (flag2)
+			bool crossContact = false;
+			bool touchingGround = this.CheckTouchingGround(out groundedBeforeBox2DStep, out crossContact);
+			if (touchingGround)
 			{
 				this.m_haveTouchedGroundSinceLastInAir = true;
 				if (this.Diving && (this.GameOwner != GameOwnerEnum.Client || this.IsLocal))
@@ -73,90 +73,90 @@ namespace SFD
 			}
 			else if (!this.InAir && this.m_haveTouchedGroundSinceLastInAir && this.Movement != PlayerMovement.Idle && !this.Falling)
 			{
-				flag2 = true;
+				touchingGround = true;
 			}
-			this.m_disableRectTemporarily = flag;
+			this.m_disableRectTemporarily = crossContact;
 			Vector2 objectSpeed = this.CurrentSpeed;
 			if ((objectSpeed.X < 0f && this.Contacts.LeftCollisionContactsCount > 0) || (objectSpeed.X > 0f && this.Contacts.RightCollisionContactsCount > 0))
 			{
 				objectSpeed = Vector2.Zero;
 			}
-			if ((this.StandingOnGround && flag2) || this.Climbing || this.RocketRideProjectileWorldID > 0 || this.LedgeGrabbing)
+			if ((this.StandingOnGround && touchingGround) || this.Climbing || this.RocketRideProjectileWorldID > 0 || this.LedgeGrabbing)
 			{
 				this.WorldBody.ApplyForce(-this.WorldBody.GetWorld().Gravity * this.WorldBody.GetMass(), this.WorldBody.GetWorldCenter());
 			}
 			if (this.StandingOnBody != null && this.StandingOnGround && this.m_haveTouchedGroundSinceLastInAir)
 			{
-				Vector2 a;
-				Vector2 vector2 = objectSpeed;
+				Vector2 targetVelocity;
+				Vector2 rotatedSpeed = objectSpeed;
 				if (this.CheckIgnoreStandingOnBodyVelocity(ObjectData.Read(this.StandingOnBody)))
 				{
-					a = this.AirControlBaseVelocity;
+					targetVelocity = this.AirControlBaseVelocity;
 				}
 				else
 				{
-					a = this.StandingOnBody.GetLinearVelocityFromWorldPoint(this.WorldBody.GetPosition());
-					Vector2 vector;
+					targetVelocity = this.StandingOnBody.GetLinearVelocityFromWorldPoint(this.WorldBody.GetPosition());
+					Vector2 walkNormal;
 					Fixture fixture;
-					if (this.Contacts.GetWalkNormal(ref this.CurrentSpeed, out vector, out fixture))
+					if (this.Contacts.GetWalkNormal(ref this.CurrentSpeed, out walkNormal, out fixture))
 					{
 						if (fixture.ShapeType == ShapeType.Circle)
 						{
-							a = this.StandingOnBody.GetLinearVelocityFromWorldPoint(this.WorldBody.GetPosition() - vector * Player.BODY_CIRCLE_RADIUS_BOX2D);
+							targetVelocity = this.StandingOnBody.GetLinearVelocityFromWorldPoint(this.WorldBody.GetPosition() - walkNormal * Player.BODY_CIRCLE_RADIUS_BOX2D);
 						}
-						SFDMath.RotatePosition(ref vector2, (float)Math.Atan2((double)vector.Y, (double)vector.X) - Player.MAX_AIM_ANGLE, out vector2);
-						a += vector2;
+						SFDMath.RotatePosition(ref rotatedSpeed, (float)Math.Atan2((double)walkNormal.Y, (double)walkNormal.X) - Player.MAX_AIM_ANGLE, out rotatedSpeed);
+						targetVelocity += rotatedSpeed;
 						if (this.IsDead && fixture.IsCloud() && this.PreventFallThroughCloudsActive)
 						{
 							this.TimeSequence.TimeDisableDownThroughCloud = 250f;
 							this.TimeSequence.TimeTriggerDownThroughCloudsDelay = 0f;
 							this.TimeSequence.TimeTriggerJump = 0f;
 							this.CloudsDisabled = true;
-							a.X = this.WorldBody.GetLinearVelocity().X * 0.9f;
-							a.Y -= 0.1f;
+							targetVelocity.X = this.WorldBody.GetLinearVelocity().X * 0.9f;
+							targetVelocity.Y -= 0.1f;
 						}
 					}
 				}
 				if (this.WorldBody.GetLinearVelocity().Y > 0.01f)
 				{
-					float value = (float)Math.Sign(this.WorldBody.GetLinearVelocity().Y);
-					Vector2 vector4 = gravityLineNormal * this.WorldBody.GetMass() * 1.4f * value;
-					if (a.Length() > vector4.Length())
+					float velocitySignY = (float)Math.Sign(this.WorldBody.GetLinearVelocity().Y);
+					Vector2 dampingVelocity = gravityLineNormal * this.WorldBody.GetMass() * 1.4f * velocitySignY;
+					if (targetVelocity.Length() > dampingVelocity.Length())
 					{
-						a += vector4;
+						targetVelocity += dampingVelocity;
 					}
 					else
 					{
-						Vector2 a2;
-						SFDMath.ProjectUonV(ref a, ref gravityLineNormal, out a2);
-						a2 *= vector4.Length();
-						a -= a2;
+						Vector2 projectedVelocity;
+						SFDMath.ProjectUonV(ref targetVelocity, ref gravityLineNormal, out projectedVelocity);
+						projectedVelocity *= dampingVelocity.Length();
+						targetVelocity -= projectedVelocity;
 					}
 				}
-				if (flag2)
+				if (touchingGround)
 				{
-					this.WorldBody.SetLinearVelocity(a);
-					this.m_setLinearVelocity = a;
+					this.WorldBody.SetLinearVelocity(targetVelocity);
+					this.m_setLinearVelocity = targetVelocity;
 				}
 				else if (!this.m_haveTouchedGroundSinceLastInAir)
 				{
 					Vector2 linearVelocity = this.WorldBody.GetLinearVelocity();
-					linearVelocity.X = a.X;
+					linearVelocity.X = targetVelocity.X;
 					this.WorldBody.SetLinearVelocity(linearVelocity);
 					this.m_setLinearVelocity = linearVelocity;
 				}
 				else
 				{
-					this.WorldBody.SetLinearVelocity(a);
-					this.m_setLinearVelocity = a;
+					this.WorldBody.SetLinearVelocity(targetVelocity);
+					this.m_setLinearVelocity = targetVelocity;
 				}
 			}
 			if (this.InAir && !this.LedgeGrabbing && this.CurrentAction != PlayerAction.Disabled && groundedBeforeBox2DStep)
 			{
-				Vector2 linearVelocity2 = this.WorldBody.GetLinearVelocity();
-				linearVelocity2 = new Vector2(this.AirControlBaseVelocity.X, linearVelocity2.Y) + objectSpeed;
-				this.WorldBody.SetLinearVelocity(linearVelocity2);
-				this.m_setLinearVelocity = linearVelocity2;
+				Vector2 airVelocity = this.WorldBody.GetLinearVelocity();
+				airVelocity = new Vector2(this.AirControlBaseVelocity.X, airVelocity.Y) + objectSpeed;
+				this.WorldBody.SetLinearVelocity(airVelocity);
+				this.m_setLinearVelocity = airVelocity;
 			}
 			if (this.GameOwner == GameOwnerEnum.Client && !this.IsLocal)
 			{
@@ -192,17 +192,17 @@ namespace SFD
 				return;
 			}
 			ObjectData objectData = ObjectData.Read(this.StandingOnBody);
-			Vector2 vector;
+			Vector2 walkNormal;
 			Fixture fixture;
-			if (!objectData.StickyFeet || objectData.IsDisposed || !this.Contacts.GetWalkNormal(ref this.CurrentSpeed, out vector, out fixture))
+			if (!objectData.StickyFeet || objectData.IsDisposed || !this.Contacts.GetWalkNormal(ref this.CurrentSpeed, out walkNormal, out fixture))
 			{
 				return;
 			}
 			Vector2 linearVelocityFromWorldPoint = this.StandingOnBody.GetLinearVelocityFromWorldPoint(this.WorldBody.GetPosition());
-			Vector2 vector2 = this.m_standingOnBodyVelocity - linearVelocityFromWorldPoint;
-			bool flag = Math.Abs(vector2.X) > 0.2f || Math.Abs(vector2.Y) > 0.2f;
-			bool flag2 = false;
-			if (!this.InAir && !flag)
+			Vector2 velocityDifference = this.m_standingOnBodyVelocity - linearVelocityFromWorldPoint;
+			bool bodyVelocityChanged = Math.Abs(velocityDifference.X) > 0.2f || Math.Abs(velocityDifference.Y) > 0.2f;
+			bool feetSeparated = false;
+			if (!this.InAir && !bodyVelocityChanged)
 			{
 				Fixture fixtureCircle = this.GetFixtureCircle();
 				DistanceInput distanceInput = default(DistanceInput);
@@ -221,20 +221,20 @@ namespace SFD
 				distanceOutput.AddForCircle(fixture);
 				if (distanceOutput.distance > 0.22f)
 				{
-					flag2 = true;
+					feetSeparated = true;
 				}
 			}
-			if (!flag && !flag2)
+			if (!bodyVelocityChanged && !feetSeparated)
 			{
 				return;
 			}
-			Vector2 vector3 = Microsoft.Xna.Framework.Vector2.Normalize(vector2);
-			Vector2 vector4 = this.StandingOnBody.GetWorldPoint(this.m_standingOnBodyRelativePosition);
-			if (!flag2)
+			Vector2 correctionDirection = Microsoft.Xna.Framework.Vector2.Normalize(velocityDifference);
+			Vector2 stickyPosition = this.StandingOnBody.GetWorldPoint(this.m_standingOnBodyRelativePosition);
+			if (!feetSeparated)
 			{
-				Vector2 a = vector4 - this.WorldBody.GetPosition();
-				SFDMath.ProjectUonV(ref a, ref vector3, out a);
-				this.WorldBody.SetTransform(this.WorldBody.GetPosition() + a, 0f);
+				Vector2 positionCorrection = stickyPosition - this.WorldBody.GetPosition();
+				SFDMath.ProjectUonV(ref positionCorrection, ref correctionDirection, out positionCorrection);
+				this.WorldBody.SetTransform(this.WorldBody.GetPosition() + positionCorrection, 0f);
 			}
 			else
 			{
@@ -248,14 +248,14 @@ namespace SFD
 					this.WorldBody.SetTransform(rayCastInput.GetHitPosition(rayCastOutput.fraction) + new Vector2(0f, Player.BODY_CIRCLE_RADIUS_BOX2D), 0f);
 				}
 			}
-			Vector2 vector5 = this.CurrentSpeed;
-			if ((vector5.X < 0f && this.Contacts.LeftCollisionContactsCount > 0) || (vector5.X > 0f && this.Contacts.RightCollisionContactsCount > 0))
+			Vector2 walkSpeed = this.CurrentSpeed;
+			if ((walkSpeed.X < 0f && this.Contacts.LeftCollisionContactsCount > 0) || (walkSpeed.X > 0f && this.Contacts.RightCollisionContactsCount > 0))
 			{
-				vector5 = Vector2.Zero;
+				walkSpeed = Vector2.Zero;
 			}
-			Vector2 vector6 = vector5;
-			SFDMath.RotatePosition(ref vector6, (float)Math.Atan2((double)vector.Y, (double)vector.X) - Player.MAX_AIM_ANGLE, out vector6);
-			this.WorldBody.SetLinearVelocity(linearVelocityFromWorldPoint + vector6);
+			Vector2 rotatedWalkSpeed = walkSpeed;
+			SFDMath.RotatePosition(ref rotatedWalkSpeed, (float)Math.Atan2((double)walkNormal.Y, (double)walkNormal.X) - Player.MAX_AIM_ANGLE, out rotatedWalkSpeed);
+			this.WorldBody.SetLinearVelocity(linearVelocityFromWorldPoint + rotatedWalkSpeed);
 			this.m_standingOnBodyVelocity = linearVelocityFromWorldPoint;
 		}
 
@@ -268,8 +268,8 @@ namespace SFD
 				{
 					if (fixture.IsCloud())
 					{
-						Vector2 vector = Microsoft.Xna.Framework.Vector2.UnitY;
-						this.WorldBody.SetTransform(this.WorldBody.GetPosition() + vector * Converter.ConvertWorldToBox2D(1f), this.WorldBody.GetAngle());
+						Vector2 upDirection = Microsoft.Xna.Framework.Vector2.UnitY;
+						this.WorldBody.SetTransform(this.WorldBody.GetPosition() + upDirection * Converter.ConvertWorldToBox2D(1f), this.WorldBody.GetAngle());
 						break;
 					}
 				}
@@ -338,19 +338,19 @@ namespace SFD
 
         public bool TestProjectileHit(Projectile projectile)
         {
-			bool flag = false;
+			bool alreadyMissed = false;
 			for (int i = this.m_projectileMissed.Count - 1; i >= 0; i--)
 			{
 				if (this.m_projectileMissed[i] == projectile)
 				{
-					flag = true;
+					alreadyMissed = true;
 				}
 				else if (this.m_projectileMissed[i].RemovedFlag)
 				{
 					this.m_projectileMissed.RemoveAt(i);
 				}
 			}
-			if (flag)
+			if (alreadyMissed)
 			{
 				return false;
 			}
@@ -559,9 +559,9 @@ namespace SFD
 			this.m_states[3] = sprinting;
 			this.AbortAnimationOverride();
 			this.UpdateAnimation();
-			Vector2 vector;
-			Vector2 vector2;
-			if (!this.GetWeaponInformation(Player.WeaponInformationType.MuzzlePosition, out vector, out vector2))
+			Vector2 muzzlePosition;
+			Vector2 muzzleDirection;
+			if (!this.GetWeaponInformation(Player.WeaponInformationType.MuzzlePosition, out muzzlePosition, out muzzleDirection))
 			{
 				this.m_states[3] = sprinting;
 				this.UpdateAnimation();
@@ -578,7 +578,7 @@ namespace SFD
 			this.FireSequence.WeaponBeforePostFireCooldownID = currentRangedWeaponInUse.Properties.WeaponID;
 			this.FireSequence.WeaponAfterPostFireCooldown = currentRangedWeaponInUse.Properties.CooldownAfterPostAction;
 			this.FireSequence.MinAutoFireTimer = currentRangedWeaponInUse.Properties.ExtraAutomaticCooldown;
-			float num = 0f;
+			float fireDelaySeconds = 0f;
 			if (!this.FireSequence.WeaponBurstMode)
 			{
 				if (currentRangedWeaponInUse.Properties.BurstRoundsToFire > 1)
@@ -596,7 +596,7 @@ namespace SFD
 				{
 					this.FireSequence.WeaponBurstMode = false;
 					this.FireSequence.WeaponBurstCooldown = 0f;
-					num = (float)Math.Min(Math.Max(this.GameWorld.ElapsedTotalTime - (this.FireSequence.LastGameElapsedTimeFired + currentRangedWeaponInUse.Properties.BurstCooldown), 0f), Player.ENERGY_RECHARGE_COOLDOWN) * 0.001f;
+					fireDelaySeconds = (float)Math.Min(Math.Max(this.GameWorld.ElapsedTotalTime - (this.FireSequence.LastGameElapsedTimeFired + currentRangedWeaponInUse.Properties.BurstCooldown), 0f), Player.ENERGY_RECHARGE_COOLDOWN) * 0.001f;
 				}
 			}
 			if (this.FireSequence.WeaponBurstMode)
@@ -616,9 +616,9 @@ namespace SFD
 			}
 			this.m_BeforeCreateProjectileArgs.FireResult = true;
 			this.m_BeforeCreateProjectileArgs.Handled = false;
-			this.m_BeforeCreateProjectileArgs.WorldPosition = vector + vector2 * num * currentRangedWeaponInUse.Properties.Projectile.GetSpeed();
-			this.m_BeforeCreateProjectileArgs.Direction = vector2;
-			this.m_BeforeCreateProjectileArgs.TunnelingWorldPosition = vector - vector2 * (currentRangedWeaponInUse.Properties.MuzzlePosition.X + this.GetRangedFireArmLength());
+			this.m_BeforeCreateProjectileArgs.WorldPosition = muzzlePosition + muzzleDirection * fireDelaySeconds * currentRangedWeaponInUse.Properties.Projectile.GetSpeed();
+			this.m_BeforeCreateProjectileArgs.Direction = muzzleDirection;
+			this.m_BeforeCreateProjectileArgs.TunnelingWorldPosition = muzzlePosition - muzzleDirection * (currentRangedWeaponInUse.Properties.MuzzlePosition.X + this.GetRangedFireArmLength());
 			this.m_BeforeCreateProjectileArgs.Player = this;
 			currentRangedWeaponInUse.BeforeCreateProjectile(this.m_BeforeCreateProjectileArgs);
 			if (this.m_BeforeCreateProjectileArgs.Handled)
@@ -635,35 +635,35 @@ namespace SFD
 			{
 				this.m_writeProjUpdateDataPool = new GenericClassPool<NetMessage.ProjectileUpdate.Data>(() => new NetMessage.ProjectileUpdate.Data());
 			}
-			NetMessage.ProjectileUpdate.Data[] array = new NetMessage.ProjectileUpdate.Data[(int)currentRangedWeaponInUse.Properties.ProjectilesEachBlast];
+			NetMessage.ProjectileUpdate.Data[] projectileUpdates = new NetMessage.ProjectileUpdate.Data[(int)currentRangedWeaponInUse.Properties.ProjectilesEachBlast];
 			for (int i = 0; i < currentRangedWeaponInUse.Properties.ProjectilesEachBlast; i++)
 			{
-				Vector2 vector3 = vector2;
-				float num2 = currentRangedWeaponInUse.Properties.AccuracyDeflection * 0.5f;
+				Vector2 projectileDirection = muzzleDirection;
+				float accuracyDeflection = currentRangedWeaponInUse.Properties.AccuracyDeflection * 0.5f;
 				if (currentRangedWeaponInUse.LazerUpgrade > 0)
 				{
-					num2 *= 0.5f;
+					accuracyDeflection *= 0.5f;
 				}
-				SFDMath.RotatePosition(ref vector3, (float)Constants.RANDOM.NextFloat(-num2, num2), out vector3);
-				Projectile projectile = this.GameWorld.CreateProjectile(currentRangedWeaponInUse.Properties.Projectile, currentRangedWeaponInUse, vector, vector3, this.GetID());
+				SFDMath.RotatePosition(ref projectileDirection, (float)Constants.RANDOM.NextFloat(-accuracyDeflection, accuracyDeflection), out projectileDirection);
+				Projectile projectile = this.GameWorld.CreateProjectile(currentRangedWeaponInUse.Properties.Projectile, currentRangedWeaponInUse, muzzlePosition, projectileDirection, this.GetID());
 				if (this.m_coverObject != null)
 				{
 					projectile.ObjectIDToIgnore = this.m_coverObject.ObjectID;
 				}
 				projectile.CheckTunneling = true;
-				projectile.TunnelingPosition = vector - vector2 * (currentRangedWeaponInUse.Properties.MuzzlePosition.X + this.GetRangedFireArmLength());
-				array[i] = this.m_writeProjUpdateDataPool.GetFreeItem();
-				array[i].SetData(projectile, projectile.MessageCountSend);
+				projectile.TunnelingPosition = muzzlePosition - muzzleDirection * (currentRangedWeaponInUse.Properties.MuzzlePosition.X + this.GetRangedFireArmLength());
+				projectileUpdates[i] = this.m_writeProjUpdateDataPool.GetFreeItem();
+				projectileUpdates[i].SetData(projectile, projectile.MessageCountSend);
 			}
 			if (this.GameOwner == GameOwnerEnum.Server)
 			{
-				NetMessage.ProjectileUpdate.Write(ref array, currentRangedWeaponInUse.Properties.ProjectilesEachBlast, this.GameWorld.GetMultiPacket());
+				NetMessage.ProjectileUpdate.Write(ref projectileUpdates, currentRangedWeaponInUse.Properties.ProjectilesEachBlast, this.GameWorld.GetMultiPacket());
 				NetMessage.PlayerReceiveItem.Data data = new NetMessage.PlayerReceiveItem.Data(this.GetID(), currentRangedWeaponInUse, (NetMessage.PlayerReceiveItem.ReceiveSourceType)(consumeAmmo ? 3 : 0));
 				this.m_game.Server.SendMessage(MessageType.PlayerReceiveItem, data);
 			}
-			foreach (NetMessage.ProjectileUpdate.Data item in array)
+			foreach (NetMessage.ProjectileUpdate.Data projectileUpdate in projectileUpdates)
 			{
-				this.m_writeProjUpdateDataPool.FlagFreeItem(item);
+				this.m_writeProjUpdateDataPool.FlagFreeItem(projectileUpdate);
 			}
 			return true;
         }

@@ -48,13 +48,13 @@ namespace SFD{
                 }
                 if (this.BurningInferno && this.m_fireBigEffect == null)
                 {
-                    BaseEffect[] array = EffectHandler.CreateEffect("FBG", Vector2.Zero, this.GameWorld, new object[]
+                    BaseEffect[] createdEffects = EffectHandler.CreateEffect("FBG", Vector2.Zero, this.GameWorld, new object[]
 				{
 					this.GetID()
 				});
-                    if (array != null && array.Length > 0)
+                    if (createdEffects != null && createdEffects.Length > 0)
                     {
-                        this.m_fireBigEffect = array[0];
+                        this.m_fireBigEffect = createdEffects[0];
                         this.GameWorld.GameEffects.Add(this.m_fireBigEffect);
                     }
                 }
@@ -396,9 +396,9 @@ namespace SFD{
                     ConsoleOutput.ShowMessage(ConsoleOutputType.Error, "TODO: Player.EquipWeaponItem." + weaponToEquip.Type.ToString());
                 }
             }
-            catch (Exception value)
+            catch (Exception exception)
             {
-                throw new Exception("Error: Player.EquipWeaponItem failed\r\n" + value);
+                throw new Exception("Error: Player.EquipWeaponItem failed\r\n" + exception);
             }
         }
 
@@ -415,7 +415,7 @@ namespace SFD{
                 {
                     Filter filter;
                     RayCastInput rayCastInput = default(RayCastInput);
-                    float num = 0.99f;
+                    float closestHitFraction = 0.99f;
                     rayCastInput.maxFraction = 1f;
                     rayCastInput.p1 = this.WorldBody.GetPosition() + new Vector2(0f, Player.BODY_CIRCLE_RADIUS_BOX2D);
                     rayCastInput.p2 = this.WorldBody.GetPosition() - new Vector2(0f, Player.BODY_CIRCLE_RADIUS_BOX2D);
@@ -425,15 +425,15 @@ namespace SFD{
                         if (Settings.b2ShouldCollide(this.m_playerFilterCollision, filter))
                         {
                             RayCastOutput rayCastOutput;
-                            if (fixture.RayCast(out rayCastOutput, ref rayCastInput) && rayCastOutput.fraction < num)
+                            if (fixture.RayCast(out rayCastOutput, ref rayCastInput) && rayCastOutput.fraction < closestHitFraction)
                             {
-                                num = rayCastOutput.fraction;
+                                closestHitFraction = rayCastOutput.fraction;
                             }
                         }
                     }
-                    if (num < 0.99f)
+                    if (closestHitFraction < 0.99f)
                     {
-                        this.Position = Converter.Box2DToWorld(rayCastInput.GetHitPosition(num));
+                        this.Position = Converter.Box2DToWorld(rayCastInput.GetHitPosition(closestHitFraction));
                     }
                     else
                     {
@@ -483,8 +483,8 @@ namespace SFD{
             {
                 if (this.CurrentAction == PlayerAction.ManualAim)
                 {
-                    Vector2 a = this.ManualAimBox2DTargetPosition.TargetPosition - this.WorldBody.GetPosition();
-                    if (Vector2.Dot(this.ManualAimBox2DTargetPosition.MovementDirection, a) <= 0f)
+                    Vector2 toTargetPosition = this.ManualAimBox2DTargetPosition.TargetPosition - this.WorldBody.GetPosition();
+                    if (Vector2.Dot(this.ManualAimBox2DTargetPosition.MovementDirection, toTargetPosition) <= 0f)
                     {
                         this.WorldBody.SetTransform(this.ManualAimBox2DTargetPosition.TargetPosition + new Vector2(0f, 1f), 0f);
                         this.WorldBody.SetTransform(this.ManualAimBox2DTargetPosition.TargetPosition, 0f);
@@ -515,8 +515,8 @@ namespace SFD{
             {
                 if (!this.InAir && this.Movement != PlayerMovement.Standing)
                 {
-                    float num = this.Energy.MaxValue / 3400f;
-                    this.DrainEnergy(num * msf);
+                    float energyDrainPerMs = this.Energy.MaxValue / 3400f;
+                    this.DrainEnergy(energyDrainPerMs * msf);
                     if (this.Energy.CurrentValue <= 0f)
                     {
                         this.Sprinting = false;
@@ -548,15 +548,15 @@ namespace SFD{
             bool result;
             try
             {
-                float num = (float)this.LastDirectionXVisual;
+                float directionX = (float)this.LastDirectionXVisual;
                 if (!this.InThrowingMode && (this.CurrentWeaponDrawn == WeaponItemType.Handgun || this.CurrentWeaponDrawn == WeaponItemType.Rifle))
                 {
-                    Vector2 vector = Vector2.Zero;
+                    Vector2 weaponPointOffset = Vector2.Zero;
                     RWeapon currentRangedWeaponInUse = this.GetCurrentRangedWeaponInUse();
                     if (currentRangedWeaponInUse == null)
                     {
-                        worldPosition = ((this.WorldBody != null) ? Converter.Box2DToWorld(this.WorldBody.GetPosition()) : this.Position) + new Vector2(num * 7f, 6f);
-                        direction = new Vector2(num, 0f);
+                        worldPosition = ((this.WorldBody != null) ? Converter.Box2DToWorld(this.WorldBody.GetPosition()) : this.Position) + new Vector2(directionX * 7f, 6f);
+                        direction = new Vector2(directionX, 0f);
                         result = false;
                     }
                     else
@@ -565,41 +565,41 @@ namespace SFD{
                         {
                             if (weaponInformation == Player.WeaponInformationType.LazerPosition)
                             {
-                                vector = currentRangedWeaponInUse.Properties.LazerPosition;
+                                weaponPointOffset = currentRangedWeaponInUse.Properties.LazerPosition;
                             }
                         }
                         else
                         {
-                            vector = currentRangedWeaponInUse.Properties.MuzzlePosition;
+                            weaponPointOffset = currentRangedWeaponInUse.Properties.MuzzlePosition;
                         }
                         List<AnimationPartData> subItemMarkerInfo = this.GetSubItemMarkerInfo(6);
                         if (subItemMarkerInfo.Count > 1)
                         {
-                            float num2 = 0f;
-                            Vector2 vector2 = Vector2.Zero;
-                            vector2 = new Vector2(subItemMarkerInfo[0].X, subItemMarkerInfo[0].Y);
-                            SFDMath.RotatePosition(ref vector2, this.m_subAnimations[1].Rotation * num, out vector2);
-                            vector2 += new Vector2(subItemMarkerInfo[1].X, subItemMarkerInfo[1].Y);
-                            num2 = this.Rotation + this.m_subAnimations[1].Rotation + subItemMarkerInfo[0].Rotation * num;
-                            vector2.X *= num;
-                            vector2.Y *= -1f;
-                            worldPosition = this.Position + vector2;
-                            float num3 = num2;
+                            float weaponRotation = 0f;
+                            Vector2 itemMarkerPosition = Vector2.Zero;
+                            itemMarkerPosition = new Vector2(subItemMarkerInfo[0].X, subItemMarkerInfo[0].Y);
+                            SFDMath.RotatePosition(ref itemMarkerPosition, this.m_subAnimations[1].Rotation * directionX, out itemMarkerPosition);
+                            itemMarkerPosition += new Vector2(subItemMarkerInfo[1].X, subItemMarkerInfo[1].Y);
+                            weaponRotation = this.Rotation + this.m_subAnimations[1].Rotation + subItemMarkerInfo[0].Rotation * directionX;
+                            itemMarkerPosition.X *= directionX;
+                            itemMarkerPosition.Y *= -1f;
+                            worldPosition = this.Position + itemMarkerPosition;
+                            float directionAngle = weaponRotation;
                             if (this.LastDirectionXVisual == -1)
                             {
-                                num3 += 3.14159274f;
+                                directionAngle += 3.14159274f;
                             }
-                            direction = new Vector2((float)Math.Cos((double)num3), -(float)Math.Sin((double)num3));
-                            SFDMath.RotatePosition(ref vector, num2 * num, out vector);
-                            vector.X *= num;
-                            vector.Y *= -1f;
-                            worldPosition += vector;
+                            direction = new Vector2((float)Math.Cos((double)directionAngle), -(float)Math.Sin((double)directionAngle));
+                            SFDMath.RotatePosition(ref weaponPointOffset, weaponRotation * directionX, out weaponPointOffset);
+                            weaponPointOffset.X *= directionX;
+                            weaponPointOffset.Y *= -1f;
+                            worldPosition += weaponPointOffset;
                             result = true;
                         }
                         else
                         {
-                            worldPosition = ((this.WorldBody != null) ? Converter.Box2DToWorld(this.WorldBody.GetPosition()) : this.Position) + new Vector2(num * 7f, 6f);
-                            direction = new Vector2(num, 0f);
+                            worldPosition = ((this.WorldBody != null) ? Converter.Box2DToWorld(this.WorldBody.GetPosition()) : this.Position) + new Vector2(directionX * 7f, 6f);
+                            direction = new Vector2(directionX, 0f);
                             result = false;
                         }
                     }
@@ -608,9 +608,9 @@ namespace SFD{
                 {
                     if (this.InThrowingMode || this.CurrentWeaponDrawn == WeaponItemType.Thrown)
                     {
-                        worldPosition = ((this.WorldBody != null) ? Converter.Box2DToWorld(this.WorldBody.GetPosition()) : this.Position) + new Vector2(num * -1f, 10f);
+                        worldPosition = ((this.WorldBody != null) ? Converter.Box2DToWorld(this.WorldBody.GetPosition()) : this.Position) + new Vector2(directionX * -1f, 10f);
                         direction = Vector2.UnitX;
-                        direction.X *= num;
+                        direction.X *= directionX;
                         if (this.LastDirectionX == 1)
                         {
                             SFDMath.RotatePosition(ref direction, -this.AimAngle, out direction);
@@ -623,15 +623,15 @@ namespace SFD{
                     }
                     else
                     {
-                        worldPosition = ((this.WorldBody != null) ? Converter.Box2DToWorld(this.WorldBody.GetPosition()) : this.Position) + new Vector2(num * 7f, 6f);
-                        direction = new Vector2(num, 0f);
+                        worldPosition = ((this.WorldBody != null) ? Converter.Box2DToWorld(this.WorldBody.GetPosition()) : this.Position) + new Vector2(directionX * 7f, 6f);
+                        direction = new Vector2(directionX, 0f);
                         result = false;
                     }
                 }
             }
-            catch (Exception value)
+            catch (Exception exception)
             {
-                throw new Exception("Error: GetWeaponMuzzleInformation failed\r\n" + value);
+                throw new Exception("Error: GetWeaponMuzzleInformation failed\r\n" + exception);
             }
             return result;
         }
@@ -656,7 +656,7 @@ namespace SFD{
             else
             {
                 SFDMath.RotatePosition(ref offset, -this.DiveRotation, out offset);
-                float num = Converter.ConvertWorldToBox2D(5f);
+                float aabbMargin = Converter.ConvertWorldToBox2D(5f);
                 Vector2[] offsets = new Vector2[6];
                 offsets[0] = offset * 1f;
                 offsets[1] = offset * 0.8f;
@@ -669,12 +669,12 @@ namespace SFD{
                 noffsets[1] = offset * -0.4f;
                 noffsets[2] = offset * -0.2f;
 
-                AABB aABB = default(AABB);
-                AABB.Create(ref aABB, this.WorldBody.GetPosition(), this.WorldBody.GetPosition(), num);
-                AABB aABB2 = default(AABB);
-                AABB.Create(ref aABB2, caughtPlayer.WorldBody.GetPosition(), caughtPlayer.WorldBody.GetPosition(), num);
-                aABB2.lowerBound.Y += 0.3f;
-                aABB.Combine(ref aABB, ref aABB2);
+                AABB queryAABB = default(AABB);
+                AABB.Create(ref queryAABB, this.WorldBody.GetPosition(), this.WorldBody.GetPosition(), aabbMargin);
+                AABB caughtPlayerAABB = default(AABB);
+                AABB.Create(ref caughtPlayerAABB, caughtPlayer.WorldBody.GetPosition(), caughtPlayer.WorldBody.GetPosition(), aabbMargin);
+                caughtPlayerAABB.lowerBound.Y += 0.3f;
+                queryAABB.Combine(ref queryAABB, ref caughtPlayerAABB);
                 bool foundPrimary = false;
                 bool foundBackup = false;
                 int backupOffsetToUse = 2;
@@ -717,7 +717,7 @@ namespace SFD{
                         }
                     }
                     return true;
-                }, ref aABB);
+                }, ref queryAABB);
                 if (foundPrimary)
                 {
                     offset = offsets[lowestOffsetToUse];
@@ -738,7 +738,7 @@ namespace SFD{
                 this.m_rayCastInputs[0].p1 = this.WorldBody.GetPosition();
                 this.m_rayCastInputs[0].p2 = caughtPlayer.WorldBody.GetPosition();
                 this.m_rayCastInputs[0].maxFraction = 1f;
-                AABB.Create(ref aABB, this.m_rayCastInputs[0].p1, this.m_rayCastInputs[0].p2, 0.1f);
+                AABB.Create(ref queryAABB, this.m_rayCastInputs[0].p1, this.m_rayCastInputs[0].p2, 0.1f);
                 this.GameWorld.GetActiveWorld.QueryAABB(delegate (Fixture fixture)
                 {
                     fixture.GetFilterData(out filterB);
@@ -758,7 +758,7 @@ namespace SFD{
                         }
                     }
                     return true;
-                }, ref aABB);
+                }, ref queryAABB);
             }
             caughtPlayer.WorldBody.SetTransform(this.WorldBody.GetPosition() + offset, 0f);
             caughtPlayer.WorldBody.SetLinearVelocity(this.WorldBody.GetLinearVelocity());
@@ -770,25 +770,25 @@ namespace SFD{
             {
                 return false;
             }
-            float num = player.WorldBody.GetPosition().X - this.WorldBody.GetPosition().X;
-            if (this.Diving && player.Diving && player.LastDirectionX == this.LastDirectionX && Math.Abs(num) > Converter.ConvertWorldToBox2D(6f))
+            float deltaX = player.WorldBody.GetPosition().X - this.WorldBody.GetPosition().X;
+            if (this.Diving && player.Diving && player.LastDirectionX == this.LastDirectionX && Math.Abs(deltaX) > Converter.ConvertWorldToBox2D(6f))
             {
                 return false;
             }
-            AABB aABB;
-            this.GetAABBDirection(out aABB, this.LastDirectionX);
-            AABB aABB2;
-            player.GetAABBWhole(out aABB2);
-            if (AABB.TestOverlap(ref aABB, ref aABB2))
+            AABB reachAABB;
+            this.GetAABBDirection(out reachAABB, this.LastDirectionX);
+            AABB playerAABB;
+            player.GetAABBWhole(out playerAABB);
+            if (AABB.TestOverlap(ref reachAABB, ref playerAABB))
             {
                 return true;
             }
-            num += (float)this.LastDirectionX * 0.15f;
-            if ((this.LastDirectionX == 1 && num > 0f) || (this.LastDirectionX == -1 && num < 0f))
+            deltaX += (float)this.LastDirectionX * 0.15f;
+            if ((this.LastDirectionX == 1 && deltaX > 0f) || (this.LastDirectionX == -1 && deltaX < 0f))
             {
-                AABB b;
-                this.GetAABBWhole(out b);
-                return AABB.TestOverlap(ref aABB2, ref b);
+                AABB ownAABB;
+                this.GetAABBWhole(out ownAABB);
+                return AABB.TestOverlap(ref playerAABB, ref ownAABB);
             }
             return false;
         }

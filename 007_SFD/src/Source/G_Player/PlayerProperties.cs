@@ -606,10 +606,10 @@ namespace SFD
                 return false;
             }
             
-            bool flag = this.m_haveTouchedGroundSinceLastInAir &&
+            bool canDive = this.m_haveTouchedGroundSinceLastInAir &&
                           this.StandingOnGround && !Rolling && !Diving && Sprinting &&
                           !Dazed && !Climbing;
-            return flag;
+            return canDive;
         }
 
         /// <summary>

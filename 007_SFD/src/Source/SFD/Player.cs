@@ -33,8 +33,8 @@ namespace SFD
                     this.ForceServerPositionState();
                     this.ActivatePlayerDeathSlowmotion();
                     this.CheckThrowableDisarm();
-                    bool flag = this.CheckRocketRideDeath();
-                    if (!flag)
+                    bool rocketRideDeath = this.CheckRocketRideDeath();
+                    if (!rocketRideDeath)
                     {
                         if (this.Sprinting)
                         {
@@ -180,13 +180,13 @@ namespace SFD
         {
             if (this.m_ignoredBodyIDs.Count > 0)
             {
-                List<int> list = new List<int>(this.m_ignoredBodyIDs.Keys);
-                foreach (int current in list)
+                List<int> bodyIDs = new List<int>(this.m_ignoredBodyIDs.Keys);
+                foreach (int bodyID in bodyIDs)
                 {
-                    this.m_ignoredBodyIDs[current] -= ms;
-                    if (this.m_ignoredBodyIDs[current] <= 0f)
+                    this.m_ignoredBodyIDs[bodyID] -= ms;
+                    if (this.m_ignoredBodyIDs[bodyID] <= 0f)
                     {
-                        this.StopIgnoreBodyID(current);
+                        this.StopIgnoreBodyID(bodyID);
                     }
                 }
             }
@@ -227,23 +227,23 @@ namespace SFD
             {
                 Body body = null;
                 Fixture playerTile = null;
-                float num = 99f;
-                this.GetRelativeBody(out body, out playerTile, out num, -Vector2.UnitY);
+                float fraction = 99f;
+                this.GetRelativeBody(out body, out playerTile, out fraction, -Vector2.UnitY);
                 data.Down.Body = body;
                 data.Down.Fixture = playerTile;
-                data.Down.Fraction = num;
-                this.GetRelativeBody(out body, out playerTile, out num, Vector2.UnitY);
+                data.Down.Fraction = fraction;
+                this.GetRelativeBody(out body, out playerTile, out fraction, Vector2.UnitY);
                 data.Up.Body = body;
                 data.Up.Fixture = playerTile;
-                data.Up.Fraction = num;
-                this.GetRelativeBody(out body, out playerTile, out num, -Vector2.UnitX);
+                data.Up.Fraction = fraction;
+                this.GetRelativeBody(out body, out playerTile, out fraction, -Vector2.UnitX);
                 data.Left.Body = body;
                 data.Left.Fixture = playerTile;
-                data.Left.Fraction = num;
-                this.GetRelativeBody(out body, out playerTile, out num, Vector2.UnitX);
+                data.Left.Fraction = fraction;
+                this.GetRelativeBody(out body, out playerTile, out fraction, Vector2.UnitX);
                 data.Right.Body = body;
                 data.Right.Fixture = playerTile;
-                data.Right.Fraction = num;
+                data.Right.Fraction = fraction;
             }
         }
 
@@ -260,8 +260,8 @@ namespace SFD
             Fixture minFixture = null;
             float minFraction = 1f;
             Filter testFixtureFilter;
-            Vector2 p = this.WorldBody.GetPosition();
-            Vector2 p2 = this.WorldBody.GetPosition() + direction * Converter.ConvertWorldToBox2D(36f);
+            Vector2 rayStart = this.WorldBody.GetPosition();
+            Vector2 rayEnd = this.WorldBody.GetPosition() + direction * Converter.ConvertWorldToBox2D(36f);
             float minFract = 0.11111111f;
             this.ScanningRelativeBody = true;
             this.GameWorld.GetActiveWorld.RayCast(delegate(Fixture testFixture, Vector2 point, Vector2 normal, float rayFraction)
@@ -288,7 +288,7 @@ namespace SFD
                 {
                     return 1f;
                 }
-            }, p, p2);
+            }, rayStart, rayEnd);
             this.ScanningRelativeBody = false;
             if (minFraction < minFract)
             {
@@ -311,11 +311,11 @@ namespace SFD
         {
             if (this.CurrentAction == PlayerAction.ManualAim)
             {
-                bool flag = this.VirtualKeyboard.PressingKey(VirtualKey.AimUp, false);
-                bool flag2 = this.VirtualKeyboard.PressingKey(VirtualKey.AimDown, false);
-                if (flag ^ flag2)
+                bool pressingAimUp = this.VirtualKeyboard.PressingKey(VirtualKey.AimUp, false);
+                bool pressingAimDown = this.VirtualKeyboard.PressingKey(VirtualKey.AimDown, false);
+                if (pressingAimUp ^ pressingAimDown)
                 {
-                    if (flag)
+                    if (pressingAimUp)
                     {
                         this.AimUp();
                     }
@@ -405,10 +405,10 @@ namespace SFD
                                         return true;
                                     }
                                 }
-                                float num = Vector2.Distance(objectData.Body.GetPosition(), this.WorldBody.GetPosition());
-                                if (num < closestDist)
+                                float distance = Vector2.Distance(objectData.Body.GetPosition(), this.WorldBody.GetPosition());
+                                if (distance < closestDist)
                                 {
-                                    closestDist = num;
+                                    closestDist = distance;
                                     closest = objectData;
                                 }
                             }
@@ -602,8 +602,8 @@ namespace SFD
         private void AddIgnoreObjectsImpacts(ObjectData od, Fixture fixture)
         {
             Vector2 linearVelocity = this.WorldBody.GetLinearVelocity();
-            Vector2 linearVelocity2 = fixture.GetBody().GetLinearVelocity();
-            if ((linearVelocity - linearVelocity2).Length() < 3f)
+            Vector2 objectLinearVelocity = fixture.GetBody().GetLinearVelocity();
+            if ((linearVelocity - objectLinearVelocity).Length() < 3f)
             {
                 this.m_tempIgnoreObjectImpacts.Add(new Pair<ObjectData, float>(od, Math.Max(this.GetAverageRoundtripTime() + 100f, 300f)));
             }
@@ -611,23 +611,23 @@ namespace SFD
 
         private void UpdateAntiKicking()
         {
-            List<int> list = null;
-            foreach (KeyValuePair<int, float> current in this.m_recentlyHitObjectsInKick)
+            List<int> expiredObjectIDs = null;
+            foreach (KeyValuePair<int, float> recentHit in this.m_recentlyHitObjectsInKick)
             {
-                if (current.Value <= this.GameWorld.ElapsedTotalTime - 300f)
+                if (recentHit.Value <= this.GameWorld.ElapsedTotalTime - 300f)
                 {
-                    if (list == null)
+                    if (expiredObjectIDs == null)
                     {
-                        list = new List<int>();
+                        expiredObjectIDs = new List<int>();
                     }
-                    list.Add(current.Key);
+                    expiredObjectIDs.Add(recentHit.Key);
                 }
             }
-            if (list != null)
+            if (expiredObjectIDs != null)
             {
-                foreach (int current2 in list)
+                foreach (int objectID in expiredObjectIDs)
                 {
-                    this.m_recentlyHitObjectsInKick.Remove(current2);
+                    this.m_recentlyHitObjectsInKick.Remove(objectID);
                 }
             }
         }
@@ -641,20 +641,20 @@ namespace SFD
             this.m_havePerformedJumpAttack = true;
             this.DeflectBulletFrameWindowTime = 100f;
             this.DeflectBulletFirstAttackFrameWindow = true;
-            AABB aABB;
-            this.GetAABBKick(out aABB);
+            AABB kickAABB;
+            this.GetAABBKick(out kickAABB);
             bool result = false;
             RayCastInput rciDynamic = default(RayCastInput);
             RayCastInput rciStatic1 = default(RayCastInput);
             RayCastInput rciStatic2 = default(RayCastInput);
             RayCastInput rciStatic3 = default(RayCastInput);
             RayCastOutput rayCastOutput = default(RayCastOutput);
-            rciDynamic.p1 = aABB.GetCenter();
-            rciDynamic.p1.X = ((this.LastDirectionX == 1) ? aABB.lowerBound.X : aABB.upperBound.X);
-            rciDynamic.p2 = aABB.GetCenter();
-            rciDynamic.p2.X = ((this.LastDirectionX != 1) ? aABB.lowerBound.X : aABB.upperBound.X);
+            rciDynamic.p1 = kickAABB.GetCenter();
+            rciDynamic.p1.X = ((this.LastDirectionX == 1) ? kickAABB.lowerBound.X : kickAABB.upperBound.X);
+            rciDynamic.p2 = kickAABB.GetCenter();
+            rciDynamic.p2.X = ((this.LastDirectionX != 1) ? kickAABB.lowerBound.X : kickAABB.upperBound.X);
             rciDynamic.maxFraction = 1f;
-            Vector2 value = Vector2.UnitX * (float)this.LastDirectionX;
+            Vector2 kickDirection = Vector2.UnitX * (float)this.LastDirectionX;
             rciStatic1.p1 = rciDynamic.p1;
             rciStatic2.p1 = rciDynamic.p1;
             rciStatic3.p1 = rciDynamic.p1;
@@ -662,16 +662,16 @@ namespace SFD
             rciStatic2.maxFraction = 1f;
             rciStatic3.maxFraction = 1f;
             rciStatic1.p2 = rciDynamic.p2;
-            rciStatic1.p2.Y = aABB.lowerBound.Y;
+            rciStatic1.p2.Y = kickAABB.lowerBound.Y;
             rciStatic2.p2 = rciDynamic.p2;
             rciStatic3.p2 = rciDynamic.p2;
-            rciStatic3.p2.Y = aABB.upperBound.Y;
+            rciStatic3.p2.Y = kickAABB.upperBound.Y;
             if (this.StandingOnGround)
             {
                 this.m_ignoreStandingOnBodyVelocityTimer = Math.Max(350f, this.GetAverageRoundtripTime() + 100f);
             }
             GameWorld.RayCastResult rayCastResult = default(GameWorld.RayCastResult);
-            rayCastResult = this.GameWorld.RayCast(Converter.ConvertBox2DToWorld(rciDynamic.p1), value, 0f, Converter.ConvertBox2DToWorld(aABB.upperBound.X - aABB.lowerBound.X), new GameWorld.RayCastFixtureCheck(this.KickRayCastFixtureCheck), new GameWorld.RayCastPlayerCheck(this.KickRayCastPlayerCheck));
+            rayCastResult = this.GameWorld.RayCast(Converter.ConvertBox2DToWorld(rciDynamic.p1), kickDirection, 0f, Converter.ConvertBox2DToWorld(kickAABB.upperBound.X - kickAABB.lowerBound.X), new GameWorld.RayCastFixtureCheck(this.KickRayCastFixtureCheck), new GameWorld.RayCastPlayerCheck(this.KickRayCastPlayerCheck));
             if (rayCastResult.EndFixture != null)
             {
                 ObjectData objectData = ObjectData.Read(rayCastResult.EndFixture);
@@ -700,59 +700,59 @@ namespace SFD
             {
                 if (testFixture != null && testFixture.GetUserData() != null && !testFixture.IsSensor() && testFixture.GetBody() != this.WorldBody)
                 {
-                    ObjectData objectData3 = ObjectData.Read(testFixture);
-                    if (!hitObjects.ContainsKey(objectData3) && !this.m_recentlyHitObjectsInKick.ContainsKey(objectData3.ObjectID))
+                    ObjectData testObjectData = ObjectData.Read(testFixture);
+                    if (!hitObjects.ContainsKey(testObjectData) && !this.m_recentlyHitObjectsInKick.ContainsKey(testObjectData.ObjectID))
                     {
                         float angle = Vector2.UnitX.Angle(Converter.ConvertBox2DToWorld(testFixture.GetBody().GetWorldCenter() - this.WorldBody.GetWorldCenter()));
-                        hitObjects.Add(objectData3, new Player.HitObjectInMelee
+                        hitObjects.Add(testObjectData, new Player.HitObjectInMelee
                         {
                             Fixture = testFixture,
-                            ObjectData = objectData3,
+                            ObjectData = testObjectData,
                             HitPos = testFixture.GetBody().GetPosition(),
                             Angle = angle
                         });
                     }
                 }
                 return true;
-            }, ref aABB);
-            foreach (KeyValuePair<ObjectData, Player.HitObjectInMelee> current in hitObjects)
+            }, ref kickAABB);
+            foreach (KeyValuePair<ObjectData, Player.HitObjectInMelee> hitObject in hitObjects)
             {
-                Vector2 vector = Converter.ConvertBox2DToWorld(current.Value.HitPos);
-                Fixture fixture = current.Value.Fixture;
-                ObjectData objectData2 = current.Value.ObjectData;
-                this.m_recentlyHitObjectsInKick.Add(objectData2.ObjectID, this.GameWorld.ElapsedTotalTime);
-                if (objectData2.IsPlayer)
+                Vector2 hitPosition = Converter.ConvertBox2DToWorld(hitObject.Value.HitPos);
+                Fixture fixture = hitObject.Value.Fixture;
+                ObjectData hitObjectData = hitObject.Value.ObjectData;
+                this.m_recentlyHitObjectsInKick.Add(hitObjectData.ObjectID, this.GameWorld.ElapsedTotalTime);
+                if (hitObjectData.IsPlayer)
                 {
-                    Player player = (Player)objectData2.InternalData;
+                    Player player = (Player)hitObjectData.InternalData;
                     if (!player.IsDead && this.InSameTeam(player))
                     {
                         continue;
                     }
                     AABB friendlyBox;
                     player.GetAABBSpecialKickFriendlyBox(out friendlyBox);
-                    if (!AABB.TestOverlap(ref aABB, ref friendlyBox))
+                    if (!AABB.TestOverlap(ref kickAABB, ref friendlyBox))
                     {
                         continue;
                     }
                 }
-                this.AddIgnoreObjectsImpacts(objectData2, fixture);
-                PlayerBeforeHitEventArgs e2 = new PlayerBeforeHitEventArgs(PlayerHitAction.Kick, fixture, vector, 5f);
-                objectData2.BeforePlayerMeleeHit(this, e2);
-                if (!e2.Cancel)
+                this.AddIgnoreObjectsImpacts(hitObjectData, fixture);
+                PlayerBeforeHitEventArgs beforeHitEventArgs = new PlayerBeforeHitEventArgs(PlayerHitAction.Kick, fixture, hitPosition, 5f);
+                hitObjectData.BeforePlayerMeleeHit(this, beforeHitEventArgs);
+                if (!beforeHitEventArgs.Cancel)
                 {
-                    PlayerHitEventArgs playerHitEventArgs2 = new PlayerHitEventArgs(PlayerHitAction.Kick, fixture, vector, 5f);
-                    objectData2.PlayerMeleeHit(this, playerHitEventArgs2);
-                    if (playerHitEventArgs2.HitSomething)
+                    PlayerHitEventArgs hitEventArgs = new PlayerHitEventArgs(PlayerHitAction.Kick, fixture, hitPosition, 5f);
+                    hitObjectData.PlayerMeleeHit(this, hitEventArgs);
+                    if (hitEventArgs.HitSomething)
                     {
-                        if (objectData2.GameOwner == GameOwnerEnum.Server)
+                        if (hitObjectData.GameOwner == GameOwnerEnum.Server)
                         {
-                            objectData2.GameWorld.AddForcedPositionUpdate(objectData2.BodyData);
+                            hitObjectData.GameWorld.AddForcedPositionUpdate(hitObjectData.BodyData);
                         }
-                        this.GameWorld.TrackKickedObject(this, objectData2);
-                        this.AddMissileObjectAndIgnoreTeammates(objectData2, ObjectMissileStatus.Dropped, true);
+                        this.GameWorld.TrackKickedObject(this, hitObjectData);
+                        this.AddMissileObjectAndIgnoreTeammates(hitObjectData, ObjectMissileStatus.Dropped, true);
                     }
-                    Material.HandleMeleeVsObject(Player.m_meleeFeet.Properties.WeaponMaterial, objectData2, fixture, PlayerHitAction.Kick, vector, this.GameWorld);
-                    result = (result | playerHitEventArgs2.HitSomething);
+                    Material.HandleMeleeVsObject(Player.m_meleeFeet.Properties.WeaponMaterial, hitObjectData, fixture, PlayerHitAction.Kick, hitPosition, this.GameWorld);
+                    result = (result | hitEventArgs.HitSomething);
                 }
             }
             hitObjects.Clear();
