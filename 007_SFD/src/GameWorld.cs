@@ -12,16 +12,16 @@ namespace SFD
     {
         internal void DrawLineTexture(SpriteBatch spriteBatch, Vector2 worldPos1, Vector2 worldPos2, Color color, Texture2D texture, float startOffset)
         {
-            Vector2 c;
-            Vector2 c2;
-            float num;
+            Vector2 direction;
+            Vector2 origin;
+            float rotation;
             Rectangle bounds = texture.Bounds;
-            c = worldPos1 - worldPos2;
-            c2 = new Vector2(texture.Width / 2f, 0f);
-            num = (float)Math.Atan2(c.Y, c.X) - 1.5707964f;
-            float num2 = (worldPos1 - worldPos2).Length();
-            c.Normalize();
-            c.Y *= -1f;
+            direction = worldPos1 - worldPos2;
+            origin = new Vector2(texture.Width / 2f, 0f);
+            rotation = (float)Math.Atan2(direction.Y, direction.X) - 1.5707964f;
+            float lineLength = (worldPos1 - worldPos2).Length();
+            direction.Normalize();
+            direction.Y *= -1f;
             startOffset %= texture.Height;
             if (startOffset < 0f)
             {
@@ -30,85 +30,85 @@ namespace SFD
             worldPos1 = Camera.ConvertWorldToScreen(worldPos1);
             if (startOffset > 0f)
             {
-                bounds.Height = (int)Math.Round(Math.Min(num2 - startOffset, startOffset), 0);
+                bounds.Height = (int)Math.Round(Math.Min(lineLength - startOffset, startOffset), 0);
                 bounds.Y = texture.Height - bounds.Height;
-                spriteBatch.Draw(texture, worldPos1, new Rectangle?(bounds), color, -num, c2, Camera.ZoomUpscaled, SpriteEffects.None, 0f);
+                spriteBatch.Draw(texture, worldPos1, new Rectangle?(bounds), color, -rotation, origin, Camera.ZoomUpscaled, SpriteEffects.None, 0f);
             }
             bounds.Y = 0;
-            float num3 = texture.Height * Camera.Zoom;
-            float num4 = startOffset / texture.Height;
-            for (float i = startOffset; i < num2; i += texture.Height)
+            float segmentScreenLength = texture.Height * Camera.Zoom;
+            float segmentIndex = startOffset / texture.Height;
+            for (float i = startOffset; i < lineLength; i += texture.Height)
             {
-                bounds.Height = (int)Math.Round(Math.Min(num2 - i, texture.Height), 0);
-                spriteBatch.Draw(texture, worldPos1 - c * num3 * num4, new Rectangle?(bounds), color, -num, c2, Camera.ZoomUpscaled, SpriteEffects.None, 0f);
-                num4 += 1f;
+                bounds.Height = (int)Math.Round(Math.Min(lineLength - i, texture.Height), 0);
+                spriteBatch.Draw(texture, worldPos1 - direction * segmentScreenLength * segmentIndex, new Rectangle?(bounds), color, -rotation, origin, Camera.ZoomUpscaled, SpriteEffects.None, 0f);
+                segmentIndex += 1f;
             }
         }
 
         internal void DrawLineTexture(SpriteBatch spriteBatch, Vector2 worldPos1, Vector2 worldPos2, Color color, Texture2D texture)
         {
-            Vector2 c;
-            Vector2 c2;
-            float num;
+            Vector2 direction;
+            Vector2 origin;
+            float rotation;
             Rectangle bounds = texture.Bounds;
-            float num2 = (worldPos1 - worldPos2).Length();
-            c = (worldPos1 - worldPos2);
-            c.Normalize();
-            if (!Box2D.XNA.MathUtils.IsValid(c)) //Sanity check
+            float lineLength = (worldPos1 - worldPos2).Length();
+            direction = (worldPos1 - worldPos2);
+            direction.Normalize();
+            if (!Box2D.XNA.MathUtils.IsValid(direction)) //Sanity check
             {
                 return;
             }
 
-            c2 = new Vector2((float)texture.Width * 0.5f, 0f);
-            num = (float)Math.Atan2(c.Y, c.X) - 1.5707964f;
+            origin = new Vector2((float)texture.Width * 0.5f, 0f);
+            rotation = (float)Math.Atan2(direction.Y, direction.X) - 1.5707964f;
             float renderedLine = Math.Max((float)texture.Height, 1);
 
             //Make sure the line is not located outside the screen this avoids massive cpu usage for outside lines.
             Area screenWorldArea = Camera.GetScreenWorldBounds();
             float distanceFromScreen = screenWorldArea.GetDistanceFromEdge(worldPos1);
 
-            if (distanceFromScreen > num2)
+            if (distanceFromScreen > lineLength)
             {
                 return;
             }
             else if(distanceFromScreen > renderedLine)
             {
-                worldPos1 -= c * (int)(distanceFromScreen / renderedLine) * renderedLine;
+                worldPos1 -= direction * (int)(distanceFromScreen / renderedLine) * renderedLine;
             }
 
             distanceFromScreen = screenWorldArea.GetDistanceFromEdge(worldPos2);
-            if (distanceFromScreen > num2)
+            if (distanceFromScreen > lineLength)
             {
                 return;
             }
             else if(distanceFromScreen > renderedLine)
             {
-                worldPos2 += c * (int)(distanceFromScreen / renderedLine) * renderedLine;
+                worldPos2 += direction * (int)(distanceFromScreen / renderedLine) * renderedLine;
             }
 
             //Redo the distance after the changes above.
-            num2 = (worldPos1 - worldPos2).Length();
+            lineLength = (worldPos1 - worldPos2).Length();
 
-            if (num2 <= 0f || renderedLine < 1 || float.IsInfinity(num2) || float.IsNaN(num2) || num2 > 1600)
+            if (lineLength <= 0f || renderedLine < 1 || float.IsInfinity(lineLength) || float.IsNaN(lineLength) || lineLength > 1600)
             {
                 return;
             }
 
-            c.Y *= -1f;
+            direction.Y *= -1f;
             worldPos1 = Camera.ConvertWorldToScreen(worldPos1);
 
-            float num3 = renderedLine * Camera.Zoom;
+            float segmentScreenLength = renderedLine * Camera.Zoom;
             if (renderedLine <= 0.1f)
             {
                 return;
             }
-            float num4 = 0f;
+            float segmentIndex = 0f;
 
-            for (float i = 0f; i < num2; i += renderedLine)
+            for (float i = 0f; i < lineLength; i += renderedLine)
             {
-                bounds.Height = (int)Math.Round(Math.Min(num2 - i, texture.Height), 0);
-                spriteBatch.Draw(texture, worldPos1 - c * num3 * num4, new Rectangle?(bounds), color, -num, c2, Camera.ZoomUpscaled, SpriteEffects.None, 0f);
-                num4 += 1f;
+                bounds.Height = (int)Math.Round(Math.Min(lineLength - i, texture.Height), 0);
+                spriteBatch.Draw(texture, worldPos1 - direction * segmentScreenLength * segmentIndex, new Rectangle?(bounds), color, -rotation, origin, Camera.ZoomUpscaled, SpriteEffects.None, 0f);
+                segmentIndex += 1f;
             }
         }
 
@@ -154,11 +154,11 @@ namespace SFD
         {
             Vector2 screenPos2 = Camera.ConvertWorldToScreen(worldPos2);
             Vector2 screenPos1 = Camera.ConvertWorldToScreen(worldPos1);
-            Vector2 a = screenPos1 - screenPos2;
+            Vector2 screenDelta = screenPos1 - screenPos2;
 
             float length = (screenPos1 - screenPos2).Length();
 
-            spriteBatch.Draw(Constants.WhitePixel, screenPos1 + ((screenPos2 - screenPos1) * 0.5f), null, color, (float)Math.Atan2(a.Y, a.X), new Vector2(0.5f, 0.5f), new Vector2(length, thickness), SpriteEffects.None, 0);
+            spriteBatch.Draw(Constants.WhitePixel, screenPos1 + ((screenPos2 - screenPos1) * 0.5f), null, color, (float)Math.Atan2(screenDelta.Y, screenDelta.X), new Vector2(0.5f, 0.5f), new Vector2(length, thickness), SpriteEffects.None, 0);
         }
 
         public void InvalidateFlags()
@@ -388,9 +388,9 @@ namespace SFD
                 {
                     //Render text at mouse position
                     Vector2 pos = mousePos;
-                    int num3 = (int)pos.X - 20;
-                    int num4 = (int)pos.Y + 20;
-                    int num = (int)Constants.MeasureString(DebugDraw._font, "ID\nID").Y / 2;
+                    int textX = (int)pos.X - 20;
+                    int textY = (int)pos.Y + 20;
+                    int lineHeight = (int)Constants.MeasureString(DebugDraw._font, "ID\nID").Y / 2;
 
                     for(int debugType = 0; debugType < 5; debugType++)
                     {
@@ -413,8 +413,8 @@ namespace SFD
                                         mapObjectID += " '" + customIDN + "'";
                                     }
                                     
-                                    b2_debugDraw.DrawString(num3, num4, new Color(1f, 1f, 0.6f, 1f), LanguageHelper.GetText("mapEditor.tooltop.objectNameAndID", hitObject.Tile != null ? hitObject.Tile.Name : hitObject.MapObjectID, mapObjectID));
-                                    num4 += num;
+                                    b2_debugDraw.DrawString(textX, textY, new Color(1f, 1f, 0.6f, 1f), LanguageHelper.GetText("mapEditor.tooltop.objectNameAndID", hitObject.Tile != null ? hitObject.Tile.Name : hitObject.MapObjectID, mapObjectID));
+                                    textY += lineHeight;
                                     break;
                                 }
                             case 1: //Print group id
@@ -437,8 +437,8 @@ namespace SFD
                                             }
                                         }
 
-                                        b2_debugDraw.DrawString(num3, num4, Color.LightBlue, LanguageHelper.GetText("mapEditor.tooltop.memberInGroup", groupID));
-                                        num4 += num;
+                                        b2_debugDraw.DrawString(textX, textY, Color.LightBlue, LanguageHelper.GetText("mapEditor.tooltop.memberInGroup", groupID));
+                                        textY += lineHeight;
                                     } 
                                     break;
                                 }
@@ -449,16 +449,16 @@ namespace SFD
                                     hitObject.GetObjectSize(out xSize, out ySize);
                                     if (xSize > 0 || ySize > 0)
                                     {
-                                        b2_debugDraw.DrawString(num3, num4, Color.White, LanguageHelper.GetText("mapEditor.tooltop.sizeXY", xSize.ToString(), ySize.ToString()));
-                                        num4 += num;
+                                        b2_debugDraw.DrawString(textX, textY, Color.White, LanguageHelper.GetText("mapEditor.tooltop.sizeXY", xSize.ToString(), ySize.ToString()));
+                                        textY += lineHeight;
                                     }
                                     break;
                                 }
                             case 3: //Print position xy
                                 {
                                     Vector2 worldPosition = hitObject.GetWorldPosition();
-                                    b2_debugDraw.DrawString(num3, num4, Color.White, LanguageHelper.GetText("mapEditor.tooltop.positionXY", string.Format("{0:0.#}", worldPosition.X), string.Format("{0:0.#}", worldPosition.Y)));
-                                    num4 += num;
+                                    b2_debugDraw.DrawString(textX, textY, Color.White, LanguageHelper.GetText("mapEditor.tooltop.positionXY", string.Format("{0:0.#}", worldPosition.X), string.Format("{0:0.#}", worldPosition.Y)));
+                                    textY += lineHeight;
                                     break;
                                 }
                             case 4: //Print angle degrees and radiant
@@ -468,8 +468,8 @@ namespace SFD
                                     const float epsilon = 0.001f;
                                     if (Math.Abs(angle) > epsilon && angle + epsilon < (float)Math.PI * 2.0f)
                                     {
-                                        b2_debugDraw.DrawString(num3, num4, Color.White, LanguageHelper.GetText("mapEditor.tooltop.angleDegAndRad", string.Format("{0:0.0}", Converter.ToDegrees(angle)), string.Format("{0:0.00}", angle)));
-                                        num4 += num;
+                                        b2_debugDraw.DrawString(textX, textY, Color.White, LanguageHelper.GetText("mapEditor.tooltop.angleDegAndRad", string.Format("{0:0.0}", Converter.ToDegrees(angle)), string.Format("{0:0.00}", angle)));
+                                        textY += lineHeight;
                                     }
                                     break;
                                 }
@@ -485,8 +485,8 @@ namespace SFD
             Vector2 mousePosBox2D = Camera.ConvertScreenToBox2D(mousePos);
             if (m_debugMouseObject != null && !m_debugMouseObject.IsDisposed)
             {
-                Vector2 vector14 = m_debugMouseJoint.GetAnchorB();
-                b2_debugDraw.DrawSegment(vector14, mousePosBox2D, Color.Orange);
+                Vector2 jointAnchorB = m_debugMouseJoint.GetAnchorB();
+                b2_debugDraw.DrawSegment(jointAnchorB, mousePosBox2D, Color.Orange);
             }
         }
     }

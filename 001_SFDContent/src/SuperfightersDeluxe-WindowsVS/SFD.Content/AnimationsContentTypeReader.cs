@@ -7,31 +7,31 @@ namespace SFD.Content
 	{
 		protected override AnimationsData Read(ContentReader input, AnimationsData existingInstance)
 		{
-			int num = input.ReadInt32();
-			AnimationData[] array = new AnimationData[num];
-			for (int i = 0; i < num; i++)
+			int animationCount = input.ReadInt32();
+			AnimationData[] animations = new AnimationData[animationCount];
+			for (int i = 0; i < animationCount; i++)
 			{
 				string name = input.ReadString();
-				int num2 = input.ReadInt32();
-				AnimationFrameData[] array2 = new AnimationFrameData[num2];
-				for (int j = 0; j < num2; j++)
+				int frameCount = input.ReadInt32();
+				AnimationFrameData[] frames = new AnimationFrameData[frameCount];
+				for (int j = 0; j < frameCount; j++)
 				{
-					string text = input.ReadString();
-					int num3 = input.ReadInt32();
-					int num4 = input.ReadInt32();
-					AnimationCollisionData[] array3 = new AnimationCollisionData[num4];
-					for (int k = 0; k < num4; k++)
+					string frameEvent = input.ReadString();
+					int frameTime = input.ReadInt32();
+					int collisionCount = input.ReadInt32();
+					AnimationCollisionData[] collisions = new AnimationCollisionData[collisionCount];
+					for (int k = 0; k < collisionCount; k++)
 					{
 						int type = input.ReadInt32();
 						float left = input.ReadSingle();
 						float top = input.ReadSingle();
 						float right = input.ReadSingle();
 						float bottom = input.ReadSingle();
-						array3[k] = new AnimationCollisionData(type, right, bottom, left, top);
+						collisions[k] = new AnimationCollisionData(type, right, bottom, left, top);
 					}
-					int num5 = input.ReadInt32();
-					AnimationPartData[] array4 = new AnimationPartData[num5];
-					for (int l = 0; l < num5; l++)
+					int partCount = input.ReadInt32();
+					AnimationPartData[] parts = new AnimationPartData[partCount];
+					for (int l = 0; l < partCount; l++)
 					{
 						int index = input.ReadInt32();
 						float x = input.ReadSingle();
@@ -41,15 +41,15 @@ namespace SFD.Content
 						float alpha = input.ReadSingle();
 						float scale = input.ReadSingle();
 						string active = input.ReadString();
-						array4[l] = new AnimationPartData(index, x, y, angle, flip, alpha, scale, active);
+						parts[l] = new AnimationPartData(index, x, y, angle, flip, alpha, scale, active);
 					}
 					input.ReadChar();
-					array2[j] = new AnimationFrameData(array4, array3, text, num3);
+					frames[j] = new AnimationFrameData(parts, collisions, frameEvent, frameTime);
 				}
 				input.ReadChar();
-				array[i] = new AnimationData(array2, name);
+				animations[i] = new AnimationData(frames, name);
 			}
-			return new AnimationsData(array);
+			return new AnimationsData(animations);
 		}
 	}
 }

@@ -10,10 +10,10 @@ namespace SFD.Content
 		protected override Item Read(ContentReader input, Item existingInstance)
 		{
 			GraphicsDevice graphicsDevice = this.GetGraphicsDevice(input.ContentManager);
-			string text = input.ReadString();
-			string text2 = input.ReadString();
-			int num = input.ReadInt32();
-			string text3 = input.ReadString();
+			string itemID = input.ReadString();
+			string gameName = input.ReadString();
+			int equipmentLayer = input.ReadInt32();
+			string colorPalette = input.ReadString();
 			bool feedHand = input.ReadBoolean();
 			bool feetSlowdown = input.ReadBoolean();
 			Texture2D overlay = null;
@@ -29,25 +29,25 @@ namespace SFD.Content
 			{
 				dynamicColorTable.AddColor(input.ReadColor());
 			}
-			int num2 = input.ReadInt32();
+			int partCount = input.ReadInt32();
 			input.ReadChar();
 
-			ItemPart[] array = new ItemPart[num2];
-			for (int j = 0; j < num2; j++)
+			ItemPart[] itemParts = new ItemPart[partCount];
+			for (int j = 0; j < partCount; j++)
 			{
 				int partType = input.ReadInt32();
-				int num3 = input.ReadInt32();
-				int num4 = tileWidth * tileHeight;
-				Texture2D[] array2 = new Texture2D[num3];
-				for (int k = 0; k < num3; k++)
+				int textureCount = input.ReadInt32();
+				int pixelCount = tileWidth * tileHeight;
+				Texture2D[] partTextures = new Texture2D[textureCount];
+				for (int k = 0; k < textureCount; k++)
 				{
 					bool hasTexture = input.ReadBoolean();
 					
 					if (hasTexture)
 					{
 						Color lastColor = new Color();
-						Color[] colors = new Color[num4];
-						for (int l = 0; l < num4; l++)
+						Color[] colors = new Color[pixelCount];
+						for (int l = 0; l < pixelCount; l++)
 						{
 							if (input.ReadBoolean())
 							{
@@ -61,17 +61,17 @@ namespace SFD.Content
 							}
 						}
 						input.ReadChar();
-						array2[k] = Utils.NewTexture2D(graphicsDevice, tileWidth, tileHeight);
-						array2[k].SetData<Color>(colors);
+						partTextures[k] = Utils.NewTexture2D(graphicsDevice, tileWidth, tileHeight);
+						partTextures[k].SetData<Color>(colors);
 					}
 					else
 					{
-						array2[k] = null;
+						partTextures[k] = null;
 					}
 				}
-				array[j] = new ItemPart(array2, partType);
+				itemParts[j] = new ItemPart(partTextures, partType);
 			}
-			return new Item(array, overlay, text2, text, num, text3, feedHand, feetSlowdown, model);
+			return new Item(itemParts, overlay, gameName, itemID, equipmentLayer, colorPalette, feedHand, feetSlowdown, model);
 		}
 		
 		private GraphicsDevice GetGraphicsDevice(ContentManager contentManager)

@@ -16,26 +16,26 @@ namespace SFD.Content
 			{
 				dynamicColorTable.AddColor(input.ReadColor());
 			}
-			int num = input.ReadInt32();
-			int num2 = input.ReadInt32();
-			Color[] array = new Color[num * num2];
+			int width = input.ReadInt32();
+			int height = input.ReadInt32();
+			Color[] pixels = new Color[width * height];
 			Color lastColor = new Color();
-			for (int i = 0; i < array.Length; i++)
+			for (int i = 0; i < pixels.Length; i++)
 			{
 				if (input.ReadBoolean())
 				{
-					array[i] = new Color((int)lastColor.R, (int)lastColor.G, (int)lastColor.B, (int)lastColor.A);
+					pixels[i] = new Color((int)lastColor.R, (int)lastColor.G, (int)lastColor.B, (int)lastColor.A);
 				}
 				else
 				{
 					byte colorIndex = input.ReadByte();
-					array[i] = dynamicColorTable.GetColor((int)colorIndex);
-					lastColor = array[i];
+					pixels[i] = dynamicColorTable.GetColor((int)colorIndex);
+					lastColor = pixels[i];
 				}
 			}
 			Texture2DB texture2DB = new Texture2DB();
-			texture2DB.Texture = Utils.NewTexture2D(graphicsDevice, num, num2);
-			texture2DB.Texture.SetData<Color>(array);
+			texture2DB.Texture = Utils.NewTexture2D(graphicsDevice, width, height);
+			texture2DB.Texture.SetData<Color>(pixels);
 			return texture2DB;
 		}
 		

@@ -460,14 +460,14 @@ namespace SFD.Effects {
 						break;
 					case "MZLED":
 						Player muzzlePlayer = (Player) args[0];
-						Vector2 vector2;
-						if (muzzlePlayer.GetWeaponInformation(Player.WeaponInformationType.MuzzlePosition, out worldPosition, out vector2)) {
+						Vector2 muzzleDirection;
+						if (muzzlePlayer.GetWeaponInformation(Player.WeaponInformationType.MuzzlePosition, out worldPosition, out muzzleDirection)) {
 							if (Constants.EFFECT_LEVEL >= 3)
-								effects.Set(new Cloud(worldPosition, vector2 * 2f, Constants.COLORS.EFFECT_SMOKE, 1f, 0.5f) { CategoryLayer = (byte) 4 },
-											new Cloud(worldPosition, vector2 * 2f, Constants.COLORS.EFFECT_SMOKE, 1.25f, 0.5f) { CategoryLayer = (byte) 4 },
+								effects.Set(new Cloud(worldPosition, muzzleDirection * 2f, Constants.COLORS.EFFECT_SMOKE, 1f, 0.5f) { CategoryLayer = (byte) 4 },
+											new Cloud(worldPosition, muzzleDirection * 2f, Constants.COLORS.EFFECT_SMOKE, 1.25f, 0.5f) { CategoryLayer = (byte) 4 },
 											new MuzzleFlashDynamic((Player) args[0], (string) args[1]));
 							else
-								effects.Set(new Cloud(worldPosition, vector2 * 2f, Constants.COLORS.EFFECT_SMOKE, 1.25f, 0.5f) { CategoryLayer = (byte) 4 },
+								effects.Set(new Cloud(worldPosition, muzzleDirection * 2f, Constants.COLORS.EFFECT_SMOKE, 1.25f, 0.5f) { CategoryLayer = (byte) 4 },
 											new MuzzleFlashDynamic((Player) args[0], (string) args[1]));
 						}
 						break;
@@ -628,10 +628,10 @@ namespace SFD.Effects {
 						break;
 					case "FBG":
 						int effectFireBigPlayerID = (int) args[0];
-						Player entity2 = gameWorld.GetPlayer(effectFireBigPlayerID);
-						if (entity2 == null)
+						Player burningPlayer = gameWorld.GetPlayer(effectFireBigPlayerID);
+						if (burningPlayer == null)
 							return effects.Get();
-						effects.Set(new FireBig(entity2));
+						effects.Set(new FireBig(burningPlayer));
 						break;
 					case "TR_SPR":
 						ObjectData traceSpawnerObjectData = null;
@@ -681,27 +681,27 @@ namespace SFD.Effects {
 		}
 
 		public static Vector2 GetRandomPosition(Vector2 worldPosition, float maxRadius) {
-			double num = Constants.RANDOM.NextDouble() * 3.1415926535897931d;
-			return worldPosition + new Vector2((float) Math.Cos(num), (float) Math.Sin(num)) * Constants.RANDOM.NextFloat(0f, maxRadius);
+			double angle = Constants.RANDOM.NextDouble() * 3.1415926535897931d;
+			return worldPosition + new Vector2((float) Math.Cos(angle), (float) Math.Sin(angle)) * Constants.RANDOM.NextFloat(0f, maxRadius);
 		}
 
 		public static Vector2 GetRandomAngle(float min, float max)
 		{
-			float num = (Constants.RANDOM.NextFloat(min, max)) * 3.1415927f;
-			return new Vector2((float)Math.Cos((double)num), (float)Math.Sin((double)num));
+			float angle = (Constants.RANDOM.NextFloat(min, max)) * 3.1415927f;
+			return new Vector2((float)Math.Cos((double)angle), (float)Math.Sin((double)angle));
 		}
 
 		public static Vector2 GetRandomAngle()
 		{
-			double num = Constants.RANDOM.NextDouble() * 3.1415926535897931d * 2.0;
-			return new Vector2((float) Math.Cos(num), (float) Math.Sin(num));
+			double angle = Constants.RANDOM.NextDouble() * 3.1415926535897931d * 2.0;
+			return new Vector2((float) Math.Cos(angle), (float) Math.Sin(angle));
 		}
 
 		public static Vector2 GetRandomSpeed(double min, double max)
 		{
-			double num = Constants.RANDOM.NextDouble() * 3.14159265358979 * 2.0;
-			double num2 = min + Constants.RANDOM.NextDouble() * (max - min);
-			return new Vector2((float)Math.Cos(num), (float)Math.Sin(num)) * (float)num2;
+			double angle = Constants.RANDOM.NextDouble() * 3.14159265358979 * 2.0;
+			double speed = min + Constants.RANDOM.NextDouble() * (max - min);
+			return new Vector2((float)Math.Cos(angle), (float)Math.Sin(angle)) * (float)speed;
 		}
 
 		public static string GetRandomId(string name, int min, int max) {

@@ -106,12 +106,12 @@ namespace SFD.Projectiles
                 this.m_nextTraceSpawn -= ms;
                 if (this.m_nextTraceSpawn <= 0f)
                 {
-                    Vector2 vector = (rocketRidePlayer != null) ? (-this.Direction * 3f) : Vector2.Zero;
+                    Vector2 traceOffset = (rocketRidePlayer != null) ? (-this.Direction * 3f) : Vector2.Zero;
                     if (Constants.EFFECT_LEVEL > 1)
                     {
-                        EffectHandler.PlayEffect("TR_S", this.Position + vector, this.GameWorld);
+                        EffectHandler.PlayEffect("TR_S", this.Position + traceOffset, this.GameWorld);
                     }
-                    EffectHandler.PlayEffect("TR_F", this.Position + vector, this.GameWorld);
+                    EffectHandler.PlayEffect("TR_F", this.Position + traceOffset, this.GameWorld);
                     if (Constants.EFFECT_LEVEL == 3)
                     {
                         this.m_nextTraceSpawn = 10f;
@@ -190,9 +190,9 @@ namespace SFD.Projectiles
                 }
             }
 
-            Vector2 vector2 = this.Velocity;
-            SFDMath.RotatePosition(ref vector2, this.m_currentDirectionChange * ms, out vector2);
-            this.Velocity = vector2;
+            Vector2 steeredVelocity = this.Velocity;
+            SFDMath.RotatePosition(ref steeredVelocity, this.m_currentDirectionChange * ms, out steeredVelocity);
+            this.Velocity = steeredVelocity;
         }
 
         private void CheckTriggerFireplosion(Player player)
@@ -305,8 +305,8 @@ namespace SFD.Projectiles
 
         private void UpdateSteering(bool isLeftPressed, bool isRightPressed)
         {
-            bool isLeftPressed2 = this.m_isLeftPressed;
-            bool isRightPressed2 = this.m_isRightPressed;
+            bool wasLeftPressed = this.m_isLeftPressed;
+            bool wasRightPressed = this.m_isRightPressed;
             if (isLeftPressed ^ isRightPressed)
             {
                 this.m_isLeftPressed = isLeftPressed;
@@ -318,7 +318,7 @@ namespace SFD.Projectiles
                 this.m_isRightPressed = false;
             }
             
-            if (isLeftPressed2 != this.m_isLeftPressed || isRightPressed2 != this.m_isRightPressed || this.m_dataBytes == null || this.m_dataBytes.Length != 1)
+            if (wasLeftPressed != this.m_isLeftPressed || wasRightPressed != this.m_isRightPressed || this.m_dataBytes == null || this.m_dataBytes.Length != 1)
             {
                 if (this.m_dataBytes == null || this.m_dataBytes.Length != 1)
                 {
@@ -355,11 +355,11 @@ namespace SFD.Projectiles
             for (int i = 0; i < this.m_randomDirectionChanges.Length; i++)
             {
                 this.m_randomDirectionChanges[i] = Constants.RANDOM.NextFloat(-0.002f, 0.002f);
-                var num = BitConverter.GetBytes(m_randomDirectionChanges[i]);
-                this.m_dataBytes[i * 4] = num[0];
-                this.m_dataBytes[i * 4 + 1] = num[1];
-                this.m_dataBytes[i * 4 + 2] = num[2];
-                this.m_dataBytes[i * 4 + 3] = num[3];
+                var changeBytes = BitConverter.GetBytes(m_randomDirectionChanges[i]);
+                this.m_dataBytes[i * 4] = changeBytes[0];
+                this.m_dataBytes[i * 4 + 1] = changeBytes[1];
+                this.m_dataBytes[i * 4 + 2] = changeBytes[2];
+                this.m_dataBytes[i * 4 + 3] = changeBytes[3];
             }
             this.m_dataBytes[this.m_dataBytes.Length - 1] = ((this.m_halfRandom) ? ((byte)1) : ((byte)0));
 

@@ -58,31 +58,31 @@ namespace SFD.Objects
 			{
 				return;
 			}
-			int value = (int)base.Properties.Get(ObjectPropertyID.ScriptPlayerSpawnWeaponRifle).Value;
-			int value2 = (int)base.Properties.Get(ObjectPropertyID.ScriptPlayerSpawnWeaponHandgun).Value;
-			int value3 = (int)base.Properties.Get(ObjectPropertyID.ScriptPlayerSpawnWeaponMelee).Value;
-			SFD.Weapons.WeaponItem weapon = ((value == -1) ? null : SFD.Weapons.WeaponDatabase.GetWeapon((short)value));
-			SFD.Weapons.WeaponItem weapon2 = ((value2 == -1) ? null : SFD.Weapons.WeaponDatabase.GetWeapon((short)value2));
-			SFD.Weapons.WeaponItem weapon3 = ((value3 == -1) ? null : SFD.Weapons.WeaponDatabase.GetWeapon((short)value3));
-			if (weapon != null)
+			int rifleWeaponID = (int)base.Properties.Get(ObjectPropertyID.ScriptPlayerSpawnWeaponRifle).Value;
+			int handgunWeaponID = (int)base.Properties.Get(ObjectPropertyID.ScriptPlayerSpawnWeaponHandgun).Value;
+			int meleeWeaponID = (int)base.Properties.Get(ObjectPropertyID.ScriptPlayerSpawnWeaponMelee).Value;
+			SFD.Weapons.WeaponItem rifleWeapon = ((rifleWeaponID == -1) ? null : SFD.Weapons.WeaponDatabase.GetWeapon((short)rifleWeaponID));
+			SFD.Weapons.WeaponItem handgunWeapon = ((handgunWeaponID == -1) ? null : SFD.Weapons.WeaponDatabase.GetWeapon((short)handgunWeaponID));
+			SFD.Weapons.WeaponItem meleeWeapon = ((meleeWeaponID == -1) ? null : SFD.Weapons.WeaponDatabase.GetWeapon((short)meleeWeaponID));
+			if (rifleWeapon != null)
 			{
-				m_previewPlayer.GrabWeaponItem(weapon);
+				m_previewPlayer.GrabWeaponItem(rifleWeapon);
 			}
 			else
 			{
 				m_previewPlayer.RemoveWeaponItem(SFD.Weapons.WeaponItemType.Rifle, true);
 			}
-			if (weapon2 != null)
+			if (handgunWeapon != null)
 			{
-				m_previewPlayer.GrabWeaponItem(weapon2);
+				m_previewPlayer.GrabWeaponItem(handgunWeapon);
 			}
 			else
 			{
 				m_previewPlayer.RemoveWeaponItem(SFD.Weapons.WeaponItemType.Handgun, true);
 			}
-			if (weapon3 != null)
+			if (meleeWeapon != null)
 			{
-				m_previewPlayer.GrabWeaponItem(weapon3);
+				m_previewPlayer.GrabWeaponItem(meleeWeapon);
 			}
 			else
 			{
@@ -110,10 +110,10 @@ namespace SFD.Objects
 
 		public ObjectPlayerProfileInfo GetTargetPlayerProfileInfoObject()
 		{
-			int num = (int)base.Properties.Get(ObjectPropertyID.ScriptPlayerSpawnProfileInfoTarget).Value;
-			if (num != 0)
+			int profileInfoTargetID = (int)base.Properties.Get(ObjectPropertyID.ScriptPlayerSpawnProfileInfoTarget).Value;
+			if (profileInfoTargetID != 0)
 			{
-				ObjectData objectDataByID = base.GameWorld.GetObjectDataByID(num);
+				ObjectData objectDataByID = base.GameWorld.GetObjectDataByID(profileInfoTargetID);
 				if (objectDataByID != null && objectDataByID is ObjectPlayerProfileInfo)
 				{
 					return (ObjectPlayerProfileInfo)objectDataByID;
@@ -135,23 +135,23 @@ namespace SFD.Objects
 			m_previewProfile.Name = name;
 			Player player = base.GameWorld.Players[base.GameWorld.Players.Count - 1];
 			player.LastDirectionX = FaceDirection;
-			int num = (int)base.Properties.Get(ObjectPropertyID.ScriptPlayerSpawnWeaponRifle).Value;
-			int num2 = (int)base.Properties.Get(ObjectPropertyID.ScriptPlayerSpawnWeaponHandgun).Value;
-			int num3 = (int)base.Properties.Get(ObjectPropertyID.ScriptPlayerSpawnWeaponMelee).Value;
-			SFD.Weapons.WeaponItem weapon = ((num == -1) ? null : SFD.Weapons.WeaponDatabase.GetWeapon((short)num));
-			SFD.Weapons.WeaponItem weapon2 = ((num2 == -1) ? null : SFD.Weapons.WeaponDatabase.GetWeapon((short)num2));
-			SFD.Weapons.WeaponItem weapon3 = ((num3 == -1) ? null : SFD.Weapons.WeaponDatabase.GetWeapon((short)num3));
-			if (weapon != null)
+			int rifleWeaponID = (int)base.Properties.Get(ObjectPropertyID.ScriptPlayerSpawnWeaponRifle).Value;
+			int handgunWeaponID = (int)base.Properties.Get(ObjectPropertyID.ScriptPlayerSpawnWeaponHandgun).Value;
+			int meleeWeaponID = (int)base.Properties.Get(ObjectPropertyID.ScriptPlayerSpawnWeaponMelee).Value;
+			SFD.Weapons.WeaponItem rifleWeapon = ((rifleWeaponID == -1) ? null : SFD.Weapons.WeaponDatabase.GetWeapon((short)rifleWeaponID));
+			SFD.Weapons.WeaponItem handgunWeapon = ((handgunWeaponID == -1) ? null : SFD.Weapons.WeaponDatabase.GetWeapon((short)handgunWeaponID));
+			SFD.Weapons.WeaponItem meleeWeapon = ((meleeWeaponID == -1) ? null : SFD.Weapons.WeaponDatabase.GetWeapon((short)meleeWeaponID));
+			if (rifleWeapon != null)
 			{
-				player.GrabWeaponItem(weapon);
+				player.GrabWeaponItem(rifleWeapon);
 			}
-			if (weapon2 != null)
+			if (handgunWeapon != null)
 			{
-				player.GrabWeaponItem(weapon2);
+				player.GrabWeaponItem(handgunWeapon);
 			}
-			if (weapon3 != null)
+			if (meleeWeapon != null)
 			{
-				player.GrabWeaponItem(weapon3);
+				player.GrabWeaponItem(meleeWeapon);
 			}
 			return player;
 		}

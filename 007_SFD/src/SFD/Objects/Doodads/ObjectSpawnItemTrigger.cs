@@ -41,14 +41,14 @@ namespace SFD.Objects
 			{
 				SFD.Weapons.WeaponBaseProperties baseProperties = SFD.Weapons.WeaponDatabase.GetWeapon((short)item.Key).BaseProperties;
 				int propertyID = 10000 + baseProperties.WeaponID;
-				int num = (int)base.Properties.Get(propertyID).Value;
-				if (num < 0)
+				int spawnChance = (int)base.Properties.Get(propertyID).Value;
+				if (spawnChance < 0)
 				{
-					num = item.Value;
+					spawnChance = item.Value;
 				}
-				if (num > 0)
+				if (spawnChance > 0)
 				{
-					ticketShare.Add(baseProperties.WeaponID, num);
+					ticketShare.Add(baseProperties.WeaponID, spawnChance);
 				}
 			}
 			short random = ticketShare.GetRandom();

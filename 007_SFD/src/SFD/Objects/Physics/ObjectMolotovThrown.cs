@@ -56,30 +56,30 @@ namespace SFD.Objects
 					return;
 				}
 				nextTrace -= ms;
-				float num = 0f;
+				float distanceMoved = 0f;
 				Microsoft.Xna.Framework.Vector2 worldPoint = body.GetWorldPoint(localOffset);
 				if (Constants.EFFECT_LEVEL >= 2)
 				{
-					num = Microsoft.Xna.Framework.Vector2.Distance(worldPoint, lastBodyPosition);
+					distanceMoved = Microsoft.Xna.Framework.Vector2.Distance(worldPoint, lastBodyPosition);
 				}
-				if (nextTrace <= 0f || num > distanceSpawn)
+				if (nextTrace <= 0f || distanceMoved > distanceSpawn)
 				{
-					int num2 = ((num > maxDistanceSpawn) ? 0 : ((int)Math.Round(num / distanceSpawn)));
+					int spawnCount = ((distanceMoved > maxDistanceSpawn) ? 0 : ((int)Math.Round(distanceMoved / distanceSpawn)));
 					if (Constants.EFFECT_LEVEL < 3)
 					{
-						num2 = (int)Math.Round((float)num2 * 0.5f, MidpointRounding.AwayFromZero);
+						spawnCount = (int)Math.Round((float)spawnCount * 0.5f, MidpointRounding.AwayFromZero);
 					}
 					Microsoft.Xna.Framework.Vector2 position = new Microsoft.Xna.Framework.Vector2(Constants.RANDOM.NextFloat(-2f, 2f), Constants.RANDOM.NextFloat(-2f, 2f));
-					if (num2 > 1)
+					if (spawnCount > 1)
 					{
-						float num3 = num / (float)num2;
-						Microsoft.Xna.Framework.Vector2 vector = worldPoint - lastBodyPosition;
-						vector.Normalize();
-						int num4 = 1;
-						while (num4 <= num2)
+						float spawnSpacing = distanceMoved / (float)spawnCount;
+						Microsoft.Xna.Framework.Vector2 moveDirection = worldPoint - lastBodyPosition;
+						moveDirection.Normalize();
+						int spawnIndex = 1;
+						while (spawnIndex <= spawnCount)
 						{
-							SFD.Effects.EffectHandler.PlayEffect(effect, Converter.ConvertBox2DToWorld(lastBodyPosition + vector * num3 * (float)num4) + position, gameWorld);
-							num4++;
+							SFD.Effects.EffectHandler.PlayEffect(effect, Converter.ConvertBox2DToWorld(lastBodyPosition + moveDirection * spawnSpacing * (float)spawnIndex) + position, gameWorld);
+							spawnIndex++;
 						}
 					}
 					else
@@ -249,12 +249,12 @@ namespace SFD.Objects
 
 		public override void OnDestroyObject()
 		{
-			Microsoft.Xna.Framework.Vector2 vector = base.Body.GetPosition() - Microsoft.Xna.Framework.Vector2.Normalize(base.Body.GetAverageLinearVelocity()) * 0.3f;
+			Microsoft.Xna.Framework.Vector2 firePosition = base.Body.GetPosition() - Microsoft.Xna.Framework.Vector2.Normalize(base.Body.GetAverageLinearVelocity()) * 0.3f;
 			float diameterWorld = 10f;
-			base.GameWorld.TriggerFireplosion(Converter.ConvertBox2DToWorld(vector), diameterWorld);
+			base.GameWorld.TriggerFireplosion(Converter.ConvertBox2DToWorld(firePosition), diameterWorld);
 			if (base.GameOwner != GameOwnerEnum.Client)
 			{
-				base.GameWorld.FireGrid.AddFireNodes(vector, 3f, 0.5f, 22, SFD.Fire.FireNodeTypeEnum.Molotov, base.Body.GetAverageLinearVelocity() * 0.04f);
+				base.GameWorld.FireGrid.AddFireNodes(firePosition, 3f, 0.5f, 22, SFD.Fire.FireNodeTypeEnum.Molotov, base.Body.GetAverageLinearVelocity() * 0.04f);
 			}
 			if (base.GameOwner != GameOwnerEnum.Server)
 			{

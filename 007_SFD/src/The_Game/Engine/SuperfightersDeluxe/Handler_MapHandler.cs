@@ -24,33 +24,33 @@ namespace SFD
 
         internal static char[] CalcOfficialMap(string header)
         {
-            char[] array = "0123456789".ToCharArray();
-            int num = array.Length;
+            char[] officialChars = "0123456789".ToCharArray();
+            int charCount = officialChars.Length;
 
             for (int i = 0; i < header.Length; i++)
             {
-                array[i % num] = (char)(array[i % num] + header[i % num]);
+                officialChars[i % charCount] = (char)(officialChars[i % charCount] + header[i % charCount]);
             }
 
-            array[0] = '1';
-            return array;
+            officialChars[0] = '1';
+            return officialChars;
         }
 
         internal static bool IsOfficialMap(string header, char[] chars)
         {
-            char[] array = "0123456789".ToCharArray();
-            int num = array.Length;
+            char[] expectedChars = "0123456789".ToCharArray();
+            int charCount = expectedChars.Length;
 
             for (int i = 0; i < header.Length; i++)
             {
-                array[i % num] = (char)(array[i % num] + header[i % num]);
+                expectedChars[i % charCount] = (char)(expectedChars[i % charCount] + header[i % charCount]);
             }
 
-            array[0] = '1';
+            expectedChars[0] = '1';
 
-            for (int i = 0; i < num; i++)
+            for (int i = 0; i < charCount; i++)
             {
-                if (array[i] != chars[i])
+                if (expectedChars[i] != chars[i])
                 {
                     return false;
                 }
@@ -74,7 +74,7 @@ namespace SFD
 
         public static List<MapInfo> GetOfficialMaps(bool includeTemplates)
         {
-            List<MapInfo> list = new List<MapInfo>();
+            List<MapInfo> officialMaps = new List<MapInfo>();
 
             for (int i = 0; i < MapList.Count; i++)
             {
@@ -82,12 +82,12 @@ namespace SFD
                 {
                     if (includeTemplates || !MapList[i].IsTemplate)
                     {
-                        list.Add(MapList[i]);
+                        officialMaps.Add(MapList[i]);
                     }
                 }
             }
 
-            return list;
+            return officialMaps;
         }
 
         /// <summary>
