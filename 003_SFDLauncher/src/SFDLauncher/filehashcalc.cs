@@ -61,8 +61,8 @@ namespace M5CalcFiles
             {
                 using ( var md5 = new MD5CryptoServiceProvider() )
                 {
-                    byte[] retVal = md5.ComputeHash( openedFile );
-                    returnValue = Convert.ToBase64String( retVal );
+                    byte[] hashBytes = md5.ComputeHash( openedFile );
+                    returnValue = Convert.ToBase64String( hashBytes );
                 }
                 openedFile.Flush();
                 openedFile.Close();
@@ -80,8 +80,8 @@ namespace M5CalcFiles
         {
             using ( var md5 = new MD5CryptoServiceProvider() )
             {
-                var retVal = md5.ComputeHash( bytes );
-                return Convert.ToBase64String( retVal );
+                var hashBytes = md5.ComputeHash( bytes );
+                return Convert.ToBase64String( hashBytes );
             }
         }
 

@@ -418,10 +418,10 @@ namespace SFD
             {
                 if (m_states != null)
                 {
-                    IState s = GetRunningState();
-                    if (s != null)
+                    IState runningState = GetRunningState();
+                    if (runningState != null)
                     {
-                        s.GameClosing(sender, e);
+                        runningState.GameClosing(sender, e);
                     }
                 }
                 if (!e.Cancel)
@@ -2287,12 +2287,12 @@ namespace SFD
                         }
                     
 
-                        Point point = new Point(dm.Width, dm.Height);
+                        Point displayResolution = new Point(dm.Width, dm.Height);
                         bool add = true;
                         for (int i = 0; i < m_availableDisplayResolutions.Count; i++)
                         {
-                            if (m_availableDisplayResolutions[i].X == point.X
-                                && m_availableDisplayResolutions[i].Y == point.Y)
+                            if (m_availableDisplayResolutions[i].X == displayResolution.X
+                                && m_availableDisplayResolutions[i].Y == displayResolution.Y)
                             {
                                 add = false;
                                 break;
@@ -2301,8 +2301,8 @@ namespace SFD
 
                         if (add)
                         {
-                            m_availableDisplayResolutions.Add(point);
-                            ConsoleOutput.ShowMessage(ConsoleOutputType.Loading, "Found supported Resolution " + point.X + ", " + point.Y);
+                            m_availableDisplayResolutions.Add(displayResolution);
+                            ConsoleOutput.ShowMessage(ConsoleOutputType.Loading, "Found supported Resolution " + displayResolution.X + ", " + displayResolution.Y);
                         }
                     }
                 }
@@ -2314,9 +2314,9 @@ namespace SFD
 
         internal bool ResolutionAvailable(int iWidth, int iHeight)
         {
-            foreach (Point p in m_availableDisplayResolutions)
+            foreach (Point displayResolution in m_availableDisplayResolutions)
             {
-                if (p.X == iWidth && p.Y == iHeight)
+                if (displayResolution.X == iWidth && displayResolution.Y == iHeight)
                     return true;
             }
             return false;
@@ -2428,10 +2428,10 @@ namespace SFD
 
         internal void NormalizeForm()
         {
-            Action a = null;
+            Action normalizeAction = null;
             if (m_form.InvokeRequired)
             {
-                m_form.BeginInvoke(a ?? (a = () => { m_form.WindowState = FormWindowState.Normal; }));
+                m_form.BeginInvoke(normalizeAction ?? (normalizeAction = () => { m_form.WindowState = FormWindowState.Normal; }));
             }
             else
             {

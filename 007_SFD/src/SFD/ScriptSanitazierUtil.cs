@@ -18,10 +18,10 @@ namespace SFD
         /// </summary>
         public static ObjectData GetValidObjectOfTypeFromScript<T>(IObject scriptObject, GameWorld gameWorld)
         {
-            List<ObjectData> x = GetValidObjectsOfTypeFromScript<T>(new IObject[] { scriptObject }, gameWorld);
-            if (x.Count >= 1)
+            List<ObjectData> validObjects = GetValidObjectsOfTypeFromScript<T>(new IObject[] { scriptObject }, gameWorld);
+            if (validObjects.Count >= 1)
             {
-                return x[0];
+                return validObjects[0];
             }
             return null;
         }
@@ -36,14 +36,14 @@ namespace SFD
             List<ObjectData> result = new List<ObjectData>();
             if (scriptObjects != null && gameWorld != null)
             {
-                foreach (IObject x in scriptObjects)
+                foreach (IObject scriptObject in scriptObjects)
                 {
-                    if (x != null)
+                    if (scriptObject != null)
                     {
-                        ObjectData y = gameWorld.GetObjectDataByID(x.UniqueId);
-                        if (y != null && !y.IsDisposed && y is T)
+                        ObjectData objectData = gameWorld.GetObjectDataByID(scriptObject.UniqueId);
+                        if (objectData != null && !objectData.IsDisposed && objectData is T)
                         {
-                            result.Add(y);
+                            result.Add(objectData);
                         }
                     }
                 }
@@ -64,9 +64,9 @@ namespace SFD
         public static List<ObjectTriggerBase> ConvertToObjectTriggerBase(List<ObjectData> objects)
         {
             List<ObjectTriggerBase> result = new List<ObjectTriggerBase>(objects.Count);
-            foreach (ObjectData x in objects)
+            foreach (ObjectData objectData in objects)
             {
-                result.Add((ObjectTriggerBase)x);
+                result.Add((ObjectTriggerBase)objectData);
             }
             return result;
         }

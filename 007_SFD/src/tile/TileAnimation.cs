@@ -154,9 +154,9 @@ namespace SFD.Tiles
         public void SetFrameTimes(int frameTimes)
         {
             m_frameTimes = new int[TotalFrames];
-            for (int a = 0; a < TotalFrames; a++)
+            for (int frameIndex = 0; frameIndex < TotalFrames; frameIndex++)
             {
-                m_frameTimes[a] = frameTimes;
+                m_frameTimes[frameIndex] = frameTimes;
             }
         }
 
@@ -230,9 +230,9 @@ namespace SFD.Tiles
             {
                 int tempTime = this.m_frameTimes[0];
                 this.m_frameTimes = new int[m_totalFrames];
-                for (int a = 0; a < this.m_totalFrames; a++)
+                for (int frameIndex = 0; frameIndex < this.m_totalFrames; frameIndex++)
                 {
-                    this.m_frameTimes[a] = tempTime;
+                    this.m_frameTimes[frameIndex] = tempTime;
                 }
             }
         }

@@ -60,13 +60,13 @@ namespace SFD.Tiles
 		}
 		internal void Unload(string name)
 		{
-			Texture2D texture2D = null;
+			Texture2D texture = null;
 			name = name.ToUpper();
-			if (this.m_textureTiles.TryGetValue(name, out texture2D))
+			if (this.m_textureTiles.TryGetValue(name, out texture))
 			{
 				this.m_textureTiles.Remove(name);
-				texture2D.Dispose();
-				texture2D = null;
+				texture.Dispose();
+				texture = null;
 			}
 		}
 		public void AddTexture(Texture2D texture, string name)
@@ -90,27 +90,27 @@ namespace SFD.Tiles
 				}
 				return;
 			}
-			bool flag = true;
-			Microsoft.Xna.Framework.Color[] array = new Microsoft.Xna.Framework.Color[texture.Width * texture.Height];
-			texture.GetData<Microsoft.Xna.Framework.Color>(array);
-			if (array.Length > 0)
+			bool isSolidColor = true;
+			Microsoft.Xna.Framework.Color[] pixels = new Microsoft.Xna.Framework.Color[texture.Width * texture.Height];
+			texture.GetData<Microsoft.Xna.Framework.Color>(pixels);
+			if (pixels.Length > 0)
 			{
-				Microsoft.Xna.Framework.Color color = array[0];
-				for (int i = 1; i < array.Length; i++)
+				Microsoft.Xna.Framework.Color color = pixels[0];
+				for (int i = 1; i < pixels.Length; i++)
 				{
-					if (color.R != array[i].R || color.G != array[i].G || color.B != array[i].B || color.A != array[i].A)
+					if (color.R != pixels[i].R || color.G != pixels[i].G || color.B != pixels[i].B || color.A != pixels[i].A)
 					{
-						flag = false;
+						isSolidColor = false;
 						break;
 					}
 				}
 			}
 			if (this.m_textureTilesSolidColor.ContainsKey(name))
 			{
-				this.m_textureTilesSolidColor[name] = flag;
+				this.m_textureTilesSolidColor[name] = isSolidColor;
 				return;
 			}
-			this.m_textureTilesSolidColor.Add(name, flag);
+			this.m_textureTilesSolidColor.Add(name, isSolidColor);
 		}
 		public bool CheckColoringSolid(string name)
 		{
@@ -152,15 +152,15 @@ namespace SFD.Tiles
 					}
 				}
 				TileTextures.m_alreadyLoadedFiles.Add(fullPath);
-				Texture2D texture2D = null;
+				Texture2D loadedTexture = null;
 				Utils.WaitForGraphicsDevice();
 				try
 				{
-					if (texture2D == null)
+					if (loadedTexture == null)
 					{
 						lock (GameSFD.SpriteBatchResourceObject)
 						{
-							texture2D = this.m_game.Content.Load<Texture2D>(contentAssetPathFromFullPath);
+							loadedTexture = this.m_game.Content.Load<Texture2D>(contentAssetPathFromFullPath);
 						}
 					}
 				}
@@ -170,7 +170,7 @@ namespace SFD.Tiles
 					{
 						lock (GameSFD.SpriteBatchResourceObject)
 						{
-							texture2D = this.m_game.Content.Load<Texture2DB>(contentAssetPathFromFullPath).Texture;
+							loadedTexture = this.m_game.Content.Load<Texture2DB>(contentAssetPathFromFullPath).Texture;
 						}
 					}
 					catch
@@ -179,9 +179,9 @@ namespace SFD.Tiles
 						return;
 					}
 				}
-				if (texture2D != null)
+				if (loadedTexture != null)
 				{
-					this.AddTexture(texture2D, fileNameWithoutExtension.ToUpper());
+					this.AddTexture(loadedTexture, fileNameWithoutExtension.ToUpper());
 				}
 				return;
 			}

@@ -77,10 +77,10 @@ namespace SFD.Weapons
         {
             SoundHandler.PlaySound("DestroySmall", ownerPlayer.GameWorld);
             EffectHandler.PlayEffect("DestroyWood", ownerPlayer.Position, ownerPlayer.GameWorld);
-            Vector2 b = new Vector2(ownerPlayer.Position.X, ownerPlayer.Position.Y + 16f);
+            Vector2 debrisCenter = new Vector2(ownerPlayer.Position.X, ownerPlayer.Position.Y + 16f);
             string[] textureIDs = new string[] { "", "BatonDebris1", "BatonDebris2" };
-            float num = 8f;
-            ownerPlayer.GameWorld.SpawnDebris(ownerPlayer.ObjectData, b, num, textureIDs);
+            float debrisRadius = 8f;
+            ownerPlayer.GameWorld.SpawnDebris(ownerPlayer.ObjectData, debrisCenter, debrisRadius, textureIDs);
         }
     }
 }

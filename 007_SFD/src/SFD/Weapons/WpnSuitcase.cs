@@ -73,10 +73,10 @@ namespace SFD.Weapons
             EffectHandler.PlayEffect("DestroyConcrete", ownerPlayer.Position, ownerPlayer.GameWorld);
             EffectHandler.PlayEffect("BulletHitCloth", ownerPlayer.Position, ownerPlayer.GameWorld);
             EffectHandler.PlayEffect("BulletHitPaper", ownerPlayer.Position, ownerPlayer.GameWorld);
-            Vector2 b = new Vector2(ownerPlayer.Position.X, ownerPlayer.Position.Y + 16f);
+            Vector2 debrisCenter = new Vector2(ownerPlayer.Position.X, ownerPlayer.Position.Y + 16f);
             string[] textureIDs = new string[] { "Suitcase00Debris1", "Suitcase00Debris2" };
-            float num = 8f;
-            ownerPlayer.GameWorld.SpawnDebris(ownerPlayer.ObjectData, b, num, textureIDs);
+            float debrisRadius = 8f;
+            ownerPlayer.GameWorld.SpawnDebris(ownerPlayer.ObjectData, debrisCenter, debrisRadius, textureIDs);
         }
 
         public WpnSuitcase(MWeaponProperties rwp, MWeaponVisuals rwv)

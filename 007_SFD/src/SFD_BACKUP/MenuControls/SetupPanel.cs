@@ -185,10 +185,10 @@ namespace SFD.MenuControls
             {
                 m_menuItemPort_TextSetValidation(textToValidate, e);
             }
-            char[] array = textToValidate.ToCharArray();
-            for (int i = 0; i < array.Length; i++)
+            char[] characters = textToValidate.ToCharArray();
+            for (int i = 0; i < characters.Length; i++)
             {
-                char c = array[i];
+                char c = characters[i];
                 if (c != '0' && c != '1' && c != '2' && c != '3' && c != '4' && c != '5' && c != '6' && c != '7' && c != '8' && c != '9')
                 {
                     e.Invalid = true;

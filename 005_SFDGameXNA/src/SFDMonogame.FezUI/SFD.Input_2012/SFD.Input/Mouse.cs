@@ -113,27 +113,27 @@ namespace SFD.Input
 		{
 			add
 			{
-				MoveEvent c = MoveEventHandler;
-				MoveEvent o;
+				MoveEvent currentHandler = MoveEventHandler;
+				MoveEvent previousHandler;
 				do
 				{
-					o = c;
-					MoveEvent n = (MoveEvent)(object)Delegate.Combine(o, value);
-					c = System.Threading.Interlocked.CompareExchange<MoveEvent>(ref MoveEventHandler, n, o);
+					previousHandler = currentHandler;
+					MoveEvent newHandler = (MoveEvent)(object)Delegate.Combine(previousHandler, value);
+					currentHandler = System.Threading.Interlocked.CompareExchange<MoveEvent>(ref MoveEventHandler, newHandler, previousHandler);
 				}
-				while ((object)c != (object)o);
+				while ((object)currentHandler != (object)previousHandler);
 			}
 			remove
 			{
-				MoveEvent c = MoveEventHandler;
-				MoveEvent o;
+				MoveEvent currentHandler = MoveEventHandler;
+				MoveEvent previousHandler;
 				do
 				{
-					o = c;
-					MoveEvent n = (MoveEvent)(object)Delegate.Remove(o, value);
-					c = System.Threading.Interlocked.CompareExchange<MoveEvent>(ref MoveEventHandler, n, o);
+					previousHandler = currentHandler;
+					MoveEvent newHandler = (MoveEvent)(object)Delegate.Remove(previousHandler, value);
+					currentHandler = System.Threading.Interlocked.CompareExchange<MoveEvent>(ref MoveEventHandler, newHandler, previousHandler);
 				}
-				while ((object)c != (object)o);
+				while ((object)currentHandler != (object)previousHandler);
 			}
 		}
 
@@ -308,13 +308,13 @@ namespace SFD.Input
 
 		static Mouse()
 		{
-			MouseButtonListener[] array = new MouseButtonListener[5];
-			array[0] = new MouseButtonListener(Mouse.mouseButtonValues[0]);
-			array[1] = new MouseScrollListener((MouseScrollValues)Mouse.mouseButtonValues[1]);
-			array[2] = new MouseButtonListener(Mouse.mouseButtonValues[2]);
-			array[3] = new MouseButtonListener(Mouse.mouseButtonValues[3]);
-			array[4] = new MouseButtonListener(Mouse.mouseButtonValues[4]);
-			Mouse.mouseButtons = array;
+			MouseButtonListener[] buttonListeners = new MouseButtonListener[5];
+			buttonListeners[0] = new MouseButtonListener(Mouse.mouseButtonValues[0]);
+			buttonListeners[1] = new MouseScrollListener((MouseScrollValues)Mouse.mouseButtonValues[1]);
+			buttonListeners[2] = new MouseButtonListener(Mouse.mouseButtonValues[2]);
+			buttonListeners[3] = new MouseButtonListener(Mouse.mouseButtonValues[3]);
+			buttonListeners[4] = new MouseButtonListener(Mouse.mouseButtonValues[4]);
+			Mouse.mouseButtons = buttonListeners;
 			Mouse.lastMouseLocation = new Point(Mouse.X, Mouse.Y);
 			Mouse.evokeEventsOutsideMouseArea = true;
 			Mouse.mouseArea = default(Rectangle);

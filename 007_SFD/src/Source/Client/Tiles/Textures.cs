@@ -140,10 +140,10 @@ namespace SFD.Tiles
         public static Texture2D RecolorTexture(Texture2D texture, string[] colors)
         {
 
-            Color[] c1 = ColorDatabase.GetColor(colors[0]);
-            Color[] c2 = ColorDatabase.GetColor(colors[1]);
-            Color[] c3 = ColorDatabase.GetColor(colors[2]);
-            Color[][] referenceColors = new Color[][] { c1, c2, c3 };
+            Color[] primaryColors = ColorDatabase.GetColor(colors[0]);
+            Color[] secondaryColors = ColorDatabase.GetColor(colors[1]);
+            Color[] tertiaryColors = ColorDatabase.GetColor(colors[2]);
+            Color[][] referenceColors = new Color[][] { primaryColors, secondaryColors, tertiaryColors };
 
             Color[] data = new Color[texture.Width * texture.Height];
             Color[] referenceMap = new Color[texture.Width * texture.Height];
@@ -159,28 +159,28 @@ namespace SFD.Tiles
                     int iLength = Math.Min(colorGroup.Length, ids.Length);
                     for (int i = 0; i < iLength; i++)
                     {
-                        for (int i2 = 0; i2 < data.Length; i2++)
+                        for (int pixelIndex = 0; pixelIndex < data.Length; pixelIndex++)
                         {
-                            Color color = referenceMap[i2];
+                            Color color = referenceMap[pixelIndex];
                             if (k == 0)
                             {
                                 if (color.R == ids[i] && color.G == 0 && color.B == 0)
                                 {
-                                    data[i2] = colorGroup[i];
+                                    data[pixelIndex] = colorGroup[i];
                                 }
                             }
                             else if (k == 1)
                             {
                                 if (color.R == 0 && color.G == ids[i] && color.B == 0)
                                 {
-                                    data[i2] = colorGroup[i];
+                                    data[pixelIndex] = colorGroup[i];
                                 }
                             }
                             else if (k == 2)
                             {
                                 if (color.R == 0 && color.G == 0 && color.B == ids[i])
                                 {
-                                    data[i2] = colorGroup[i];
+                                    data[pixelIndex] = colorGroup[i];
                                 }
                             }
                         }
@@ -228,16 +228,16 @@ namespace SFD.Tiles
                     referenceColors.Add(ColorDatabase.GetColor(colorPalette.Colors[k][i]));
                 }
                 int jLength = 0;
-                for (int i2 = 0; i2 < referenceColors.Count; i2++)
+                for (int referenceIndex = 0; referenceIndex < referenceColors.Count; referenceIndex++)
                 {
-                    jLength = Math.Max(jLength, referenceColors[i2].Length);
+                    jLength = Math.Max(jLength, referenceColors[referenceIndex].Length);
                 }
 
                 for (int j = 0; j < jLength; j++)
                 {
-                    for (int i2 = 0; i2 < map.Length; i2++)
+                    for (int pixelIndex = 0; pixelIndex < map.Length; pixelIndex++)
                     {
-                        Color color = map[i2];
+                        Color color = map[pixelIndex];
                         if (k == 0)
                         {
                             if (color.R == ids[j] && color.G == 0 && color.B == 0)

@@ -20,20 +20,20 @@ namespace SFD.Tiles
 
         public CircleShape GetCircleShape(short faceDirection)
         {
-            var cs = new CircleShape();
+            var circleShape = new CircleShape();
             if (CirclePoint != null)
             {
                 if (faceDirection == 1)
                 {
-                    cs._p = new Vector2(CirclePoint.x, CirclePoint.y);
+                    circleShape._p = new Vector2(CirclePoint.x, CirclePoint.y);
                 }
                 else
                 {
-                    cs._p = new Vector2(-CirclePoint.x, CirclePoint.y);
+                    circleShape._p = new Vector2(-CirclePoint.x, CirclePoint.y);
                 }
-                cs._radius = CirclePoint.r;
+                circleShape._radius = CirclePoint.r;
             }
-            return cs;
+            return circleShape;
         }
 
         public enum IndicesIndexMode
@@ -47,35 +47,35 @@ namespace SFD.Tiles
             if (vertices.Length != 4)
                 throw new NotSupportedException("TileFixture.GetExtremeIndicesIndex() can only hanlde vertices count = 4");
 
-            List<Tuple<int, Vector2>> item;
-            item = new List<Tuple<int, Vector2>>(4);
+            List<Tuple<int, Vector2>> indexedVertices;
+            indexedVertices = new List<Tuple<int, Vector2>>(4);
             for (int i = 0; i < vertices.Length; i++)
             {
-                item.Add(new Tuple<int, Vector2>(i, vertices[i]));
+                indexedVertices.Add(new Tuple<int, Vector2>(i, vertices[i]));
             }
 
             if (indicesIndexMode == IndicesIndexMode.Horizontal)
             {
-                item.Sort((Tuple<int, Vector2> item1, Tuple<int, Vector2> item2) =>
+                indexedVertices.Sort((Tuple<int, Vector2> left, Tuple<int, Vector2> right) =>
                 {
-                    return item1.Item2.X.CompareTo(item2.Item2.X);
+                    return left.Item2.X.CompareTo(right.Item2.X);
                 });
             }
             else
             {
-                item.Sort((Tuple<int, Vector2> item1, Tuple<int, Vector2> item2) =>
+                indexedVertices.Sort((Tuple<int, Vector2> left, Tuple<int, Vector2> right) =>
                    {
-                       return item1.Item2.Y.CompareTo(item2.Item2.Y);
+                       return left.Item2.Y.CompareTo(right.Item2.Y);
                    });
             }
 
             int[] result = new int[4];
             for (int i = 0; i < vertices.Length; i++)
             {
-                result[i] = item[i].Item1;
+                result[i] = indexedVertices[i].Item1;
             }
-            item.Clear();
-            item = null;
+            indexedVertices.Clear();
+            indexedVertices = null;
             return result;
         }
 

@@ -75,10 +75,10 @@ namespace SFD.Objects
                 return;
             }
 
-            ObjectData obj;
-            if( ScriptSanitazierUtil.CheckValidObjectOfTypeFromScript<ObjectData>( objectToDestroy, m_trigger.GameWorld, out obj ) )
+            ObjectData targetObject;
+            if( ScriptSanitazierUtil.CheckValidObjectOfTypeFromScript<ObjectData>( objectToDestroy, m_trigger.GameWorld, out targetObject ) )
             {
-                m_trigger.AddObjectToProperty( obj, ObjectPropertyID.DestroyTargets );
+                m_trigger.AddObjectToProperty( targetObject, ObjectPropertyID.DestroyTargets );
             }
         }
 
@@ -92,10 +92,10 @@ namespace SFD.Objects
                 return;
             }
 
-            ObjectData obj;
-            if (ScriptSanitazierUtil.CheckValidObjectOfTypeFromScript<ObjectData>(objectToDestroy, m_trigger.GameWorld, out obj))
+            ObjectData targetObject;
+            if (ScriptSanitazierUtil.CheckValidObjectOfTypeFromScript<ObjectData>(objectToDestroy, m_trigger.GameWorld, out targetObject))
             {
-                m_trigger.RemoveObjectFromProperty(obj, ObjectPropertyID.DestroyTargets);
+                m_trigger.RemoveObjectFromProperty(targetObject, ObjectPropertyID.DestroyTargets);
             }
         }
 

@@ -75,9 +75,9 @@ namespace SFD
                         break;
 
                     case Type.LoadRequestDataPacketNrSignal:
-                        int num1 = netIncomingMessage.ReadInt32();
-                        int num2 = netIncomingMessage.ReadInt32();
-                        data.Object = new Pair<int, int>(num1, num2);
+                        int requestedPacketNr = netIncomingMessage.ReadInt32();
+                        int pairItemB = netIncomingMessage.ReadInt32();
+                        data.Object = new Pair<int, int>(requestedPacketNr, pairItemB);
                         break;
 
                     default:

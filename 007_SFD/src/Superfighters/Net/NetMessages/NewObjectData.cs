@@ -28,9 +28,9 @@ namespace SFD
                 //Loop onwards read all of the objects into the list, until the remaining bit is set to zero
                 do
                 {
-                    NewObjectData obj = ReadOne(netIncomingMessage);
-                    obj.SyncIndex = startingIndex;
-                    correctOrderList.Add(obj);
+                    NewObjectData newObjectData = ReadOne(netIncomingMessage);
+                    newObjectData.SyncIndex = startingIndex;
+                    correctOrderList.Add(newObjectData);
                     startingIndex++;
                 } while (netIncomingMessage.ReadBoolean());
 

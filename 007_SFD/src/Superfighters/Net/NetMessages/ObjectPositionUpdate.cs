@@ -175,8 +175,8 @@ namespace SFD
                     //Write each connected object
                     for (int i = 0; i < (int)dataToWrite.ConnectedObjectsPosDataCount; i++)
                     {
-                        NetMessage.ObjectPositionUpdate.Data dataToWrite2 = dataToWrite.ConnectedObjectsPosData[i];
-                        NetMessage.ObjectPositionUpdate.WriteOne(ref dataToWrite2, netOutgoingMessage);
+                        NetMessage.ObjectPositionUpdate.Data connectedObjectData = dataToWrite.ConnectedObjectsPosData[i];
+                        NetMessage.ObjectPositionUpdate.WriteOne(ref connectedObjectData, netOutgoingMessage);
                     }
                 }
                 else
