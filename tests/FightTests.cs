@@ -189,7 +189,7 @@ namespace SFD.Tests
         }
 
         [Fact]
-        public void KickAtAWallHitsItOnce()
+        public void KickAtAWallRunsToItsEnd()
         {
             StartMatch(-140f);
             try
