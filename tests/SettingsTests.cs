@@ -99,6 +99,12 @@ namespace SFD.Tests
             SFDConfig.LoadConfig();
             VirtualKeyboard.LoadDefaultKeys();
             Assert.Equal((int)Keys.L, VirtualKeyboard.BindedKeys[1][right].PhysicalKeyValue);
+
+            // a config.ini without bindings for the other keys: each falls back to its own key, no two actions share one
+            File.WriteAllLines(Path.Combine(m_folder, "config.ini"), VirtualKeyboard.BindedKeys[0].Select(k => k.KeyCodeName + "="));
+            SFDConfig.LoadConfig();
+            VirtualKeyboard.LoadDefaultKeys();
+            Assert.Equal(VirtualKeyboard.BindedKeys[0].Count, VirtualKeyboard.BindedKeys[0].Select(k => k.PhysicalKeyValue).Distinct().Count());
         }
 
         [Fact]

@@ -286,7 +286,7 @@ namespace SFD
             SFDConfig.GetValueKey("K_SHOW_CHAT", (int)Keys.Enter, out key);
             VirtualKeyboard.BindedKeys[0].Add(new VirtualKey(key, VIRTUAL_KEY.K_SHOW_CHAT, "K_SHOW_CHAT", "SHOW CHAT", VirtualKeyboard.MISC_KEYS));
 
-            SFDConfig.GetValueKey("K_TOGGLE_CAMERA", (int)Keys.Tab, out key);
+            SFDConfig.GetValueKey("K_TOGGLE_CAMERA", (int)Keys.OemPipe, out key);
             VirtualKeyboard.BindedKeys[0].Add(new VirtualKey(key, VIRTUAL_KEY.K_TOGGLE_CAMERA, "K_TOGGLE_CAMERA", "TOGGLE CAMERA", VirtualKeyboard.MISC_KEYS));
 
             SFDConfig.GetValueKey("K_TOGGLE_GUI", (int)Keys.F9, out key);
@@ -298,40 +298,40 @@ namespace SFD
             SFDConfig.GetValueKey("K_PRINT_SCREEN", (int)Keys.PrintScreen, out key);
             VirtualKeyboard.BindedKeys[0].Add(new VirtualKey(key, VIRTUAL_KEY.K_PRINT_SCREEN, "K_PRINT_SCREEN", "PRINT SCREEN", VirtualKeyboard.MISC_KEYS));
 
-            SFDConfig.GetValueKey("K_TOGGLE_CONSOLE", (int)Keys.PrintScreen, out key);
+            SFDConfig.GetValueKey("K_TOGGLE_CONSOLE", (int)Keys.F11, out key);
             VirtualKeyboard.BindedKeys[0].Add(new VirtualKey(key, VIRTUAL_KEY.K_TOGGLE_CONSOLE, "K_TOGGLE_CONSOLE", "TOGGLE CONSOLE", VirtualKeyboard.MISC_KEYS));
 
-            SFDConfig.GetValueKey("K_SHOW_SCOREBOARD", (int)Keys.PrintScreen, out key);
+            SFDConfig.GetValueKey("K_SHOW_SCOREBOARD", (int)Keys.Tab, out key);
             VirtualKeyboard.BindedKeys[0].Add(new VirtualKey(key, VIRTUAL_KEY.K_SHOW_SCOREBOARD, "K_SHOW_SCOREBOARD", "SHOW SCOREBOARD", VirtualKeyboard.MISC_KEYS));
 
-            SFDConfig.GetValueKey("K_QUICK_RESOLUTION", (int)Keys.PrintScreen, out key);
+            SFDConfig.GetValueKey("K_QUICK_RESOLUTION", (int)Keys.F10, out key);
             VirtualKeyboard.BindedKeys[0].Add(new VirtualKey(key, VIRTUAL_KEY.K_QUICK_RESOLUTION, "K_QUICK_RESOLUTION", "QUICK RESOLUTION", VirtualKeyboard.MISC_KEYS));
 
             SFDConfig.GetValueKey("K_VOTE_NEXT_ROUND",(int)Keys.Space, out key);
             VirtualKeyboard.BindedKeys[0].Add(new VirtualKey(key, VIRTUAL_KEY.K_VOTE_NEXT_ROUND, "K_VOTE_NEXT_ROUND", "VOTE NEXT ROUND", VirtualKeyboard.MISC_KEYS));
 
-            SFDConfig.GetValueKey("K_VOTE_1", (int)Keys.PrintScreen, out key);
+            SFDConfig.GetValueKey("K_VOTE_1", (int)Keys.F1, out key);
             VirtualKeyboard.BindedKeys[0].Add(new VirtualKey(key, VIRTUAL_KEY.K_VOTE_1, "K_VOTE_1", "VOTE 1", VirtualKeyboard.MISC_KEYS));
 
-            SFDConfig.GetValueKey("K_VOTE_2", (int)Keys.PrintScreen, out key);
+            SFDConfig.GetValueKey("K_VOTE_2", (int)Keys.F2, out key);
             VirtualKeyboard.BindedKeys[0].Add(new VirtualKey(key, VIRTUAL_KEY.K_VOTE_2, "K_VOTE_2", "VOTE 2", VirtualKeyboard.MISC_KEYS));
 
-            SFDConfig.GetValueKey("K_VOTE_3", (int)Keys.PrintScreen, out key);
+            SFDConfig.GetValueKey("K_VOTE_3", (int)Keys.F3, out key);
             VirtualKeyboard.BindedKeys[0].Add(new VirtualKey(key, VIRTUAL_KEY.K_VOTE_3, "K_VOTE_3", "VOTE 3", VirtualKeyboard.MISC_KEYS));
 
-            SFDConfig.GetValueKey("K_VOTE_4", (int)Keys.PrintScreen, out key);
+            SFDConfig.GetValueKey("K_VOTE_4", (int)Keys.F4, out key);
             VirtualKeyboard.BindedKeys[0].Add(new VirtualKey(key, VIRTUAL_KEY.K_VOTE_4, "K_VOTE_4", "VOTE 4", VirtualKeyboard.MISC_KEYS));
 
-            SFDConfig.GetValueKey("K_VOTE_5", (int)Keys.PrintScreen, out key);
+            SFDConfig.GetValueKey("K_VOTE_5", (int)Keys.F5, out key);
             VirtualKeyboard.BindedKeys[0].Add(new VirtualKey(key, VIRTUAL_KEY.K_VOTE_5, "K_VOTE_5", "VOTE 5", VirtualKeyboard.MISC_KEYS));
 
-            SFDConfig.GetValueKey("K_VOTE_6", (int)Keys.PrintScreen, out key);
+            SFDConfig.GetValueKey("K_VOTE_6", (int)Keys.F6, out key);
             VirtualKeyboard.BindedKeys[0].Add(new VirtualKey(key, VIRTUAL_KEY.K_VOTE_6, "K_VOTE_6", "VOTE 6", VirtualKeyboard.MISC_KEYS));
 
-            SFDConfig.GetValueKey("K_VOTE_7", (int)Keys.PrintScreen, out key);
+            SFDConfig.GetValueKey("K_VOTE_7", (int)Keys.F7, out key);
             VirtualKeyboard.BindedKeys[0].Add(new VirtualKey(key, VIRTUAL_KEY.K_VOTE_7, "K_VOTE_7", "VOTE 7", VirtualKeyboard.MISC_KEYS));
 
-            SFDConfig.GetValueKey("K_VOTE_8", (int)Keys.PrintScreen, out key);
+            SFDConfig.GetValueKey("K_VOTE_8", (int)Keys.F8, out key);
             VirtualKeyboard.BindedKeys[0].Add(new VirtualKey(key, VIRTUAL_KEY.K_VOTE_8, "K_VOTE_8", "VOTE 8", VirtualKeyboard.MISC_KEYS));
 
             SFDConfig.GetValueKey("K_AIM_CLIMB_UP", (int)Keys.Up, out key);
